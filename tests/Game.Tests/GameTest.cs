@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts the program as the host does, with its own empty data folder.</summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+	protected GameTest()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+		Engine.Reset();
+		Scenes.Start(false);
+	}
+
+	protected static void Run(params string[] commands)
+	{
+		foreach (var c in commands) Commands.Execute(c);
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+	}
+}
