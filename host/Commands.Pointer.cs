@@ -1,7 +1,103 @@
-// The host's touch commands: tap, drag and type, delivered as Unity's input module would.
+// The host's touch commands: tap, drag and type, delivered as Unity's input module would: the
+// touches go to Input.touches (for the game's own touch code) and the pointer to the EventSystem.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
 public static partial class Commands
 {
+	const int DragSteps = 8;
+
 	static void AddPointerCommands()
 	{
+		s_commands["tap"] = a => Tap(Point(a, 0));
+		s_commands["drag"] = a => {
+			int next;
+			var from = Point(a, 0, out next);
+			Drag(from, Point(a, next));
+		};
+		s_commands["type"] = a => Type(Find(a[0]).GetComponent<InputField>() ?? throw new InvalidOperationException(a[0] + " has no InputField"), a.Length > 1 ? a[1] : "");
+	}
+
+	/// <summary>The first active object in hierarchy order with that name, or whose path ends with that path.</summary>
+	public static GameObject Find(string name)
+	{
+		var g = Engine.AllObjects().FirstOrDefault(o => o.activeInHierarchy && (o.name == name || (name.Contains("/") && ("/" + Path(o.transform)).EndsWith("/" + name.TrimStart('/')))));
+		if (g == null) throw new InvalidOperationException("no active object " + name);
+		return g;
+	}
+
+	/// <summary>The screen point of an object's centre (an overlay canvas's world position is in screen pixels).</summary>
+	public static Vector2 ScreenPoint(GameObject g)
+	{
+		var rt = g.transform as RectTransform;
+		if (rt == null) return g.transform.position;
+		var r = rt.rect;
+		return rt.TransformPoint(new Vector3(r.x + r.width / 2f, r.y + r.height / 2f, 0f));
+	}
+
+	static Vector2 Point(string[] a, int i) { int next; return Point(a, i, out next); }
+
+	/// <summary>"X Y" (two numbers) or a name, from word i.</summary>
+	static Vector2 Point(string[] a, int i, out int next)
+	{
+		float x, y;
+		if (i + 1 < a.Length && float.TryParse(a[i], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(a[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)) {
+			next = i + 2;
+			return new Vector2(x, y);
+		}
+		next = i + 1;
+		return ScreenPoint(Find(a[i]));
+	}
+
+	static void SetTouch(Vector2 p, Vector2 delta, TouchPhase phase)
+	{
+		Input.SetTouches(new Touch { fingerId = 0, position = p, deltaPosition = delta, phase = phase, tapCount = 1 });
+	}
+
+	public static void Tap(Vector2 p)
+	{
+		SetTouch(p, Vector2.zero, TouchPhase.Began);
+		EventSystem.Press(p);
+		Engine.Frame();
+		SetTouch(p, Vector2.zero, TouchPhase.Ended);
+		EventSystem.Release(p);
+		Engine.Frame();
+		Input.SetTouches();
+	}
+
+	public static void Drag(Vector2 from, Vector2 to)
+	{
+		SetTouch(from, Vector2.zero, TouchPhase.Began);
+		EventSystem.Press(from);
+		Engine.Frame();
+		var last = from;
+		for (int i = 1; i <= DragSteps; i++) {
+			var p = Vector2.Lerp(from, to, i / (float)DragSteps);
+			SetTouch(p, p - last, TouchPhase.Moved);
+			EventSystem.MovePointer(p);
+			Engine.Frame();
+			last = p;
+		}
+		SetTouch(to, Vector2.zero, TouchPhase.Ended);
+		EventSystem.Release(to);
+		Engine.Frame();
+		Input.SetTouches();
+	}
+
+	/// <summary>Focuses the field for a frame, sets its text, then ends the edit (onEndEdit) as leaving the field does.</summary>
+	public static void Type(InputField field, string text)
+	{
+		var es = EventSystem.current;
+		if (es != null) es.SetSelectedGameObject(field.gameObject);
+		else field.ActivateInputField();
+		Engine.Frame();
+		field.text = text;
+		if (es != null && es.currentSelectedGameObject == field.gameObject) es.SetSelectedGameObject(null);
+		field.DeactivateInputField();
+		Engine.Frame();
 	}
 }

@@ -220,6 +220,17 @@ public static class AI
         }
     }
 
+    /// <summary>
+    /// Values of Move.moveOrder: 0 a plain move, 1 the attack made from the new square, 2 from
+    /// the old square.
+    /// </summary>
+    public static class MoveType
+    {
+        public const short Any = 0;
+        public const short AttackFirst = 1;
+        public const short MoveFirst = 2;
+    }
+
     private class Tree
     {
         public Node initialNode;

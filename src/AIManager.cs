@@ -213,7 +213,7 @@ public class AIManager : MonoSingleton<AIManager>
                 toBePopulated.squareStates[x, y] = lookUpState[position[x, y].State];
                 // Square type precedence is door, then unlock item, then base type. A door
                 // square's own type is never sent to the search.
-                if (position[x, y].DoorType != SquareController.eDoorType.None)
+                if (position[x, y].DoorType != SquareController.eDoor.None)
                 {
                     // A locked door maps to 0, the same code as a wall or empty square. An
                     // unlocked door maps to 1, the same as ground.

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.Advertisements;
-using Mellarel.Global.Events;
+using static Mellarel.Global.Events;
 
 /// <summary>
 /// Manages all advertisements related functions
@@ -126,7 +126,7 @@ public class AdsManager : MonoSingleton<AdsManager> {
     void OnProfileAdHasBeenSeen()
     {
         MenuManager.UIMainController.xpAnims.SpawnNow("ads", PROFILE_AD_REWARD, 0,
-            MenuManager.UIMainController.m_profilPage.adsXPText);
+            MenuManager.UIMainController.m_profilPage.adsXPText, XPAnims.eStatus.normal);
 
         MonoSingleton<U_Analytics>.instance.Analytics_Ad_Profile();
         // The counter is decremented only after a completed ad.

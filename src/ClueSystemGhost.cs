@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Mellarel.Global.Events;
+using static Mellarel.Global.Events;
 
 /// <summary>
 /// Replays a recorded hint as a ghost of a player on the board: moving, firing an orb and

@@ -1,7 +1,6 @@
 using System.Linq;
 using Mellarel;
 using UnityEngine;
-using UnityEngine.Networking;
 using System.Collections.Generic;
 
 public class CompoundNotificationListener : NotificationListener

@@ -1059,6 +1059,18 @@ public partial class ConstructionController : MonoBehaviour {
     }
 
     /// <summary>
+    /// Placement of a wall on its center square, as when a refused drop puts it back: 50 units
+    /// toward the footprint, right-anchored pivot, and walls on the right half of the board
+    /// mirrored by a 180 degree turn.
+    /// </summary>
+    public static void GetPivotAndPosition(BuildState.Square square, Vector3 squarePosition, ref Vector2 pivot, ref Vector3 position, ref Quaternion rotation, int gridLength) {
+        bool rightHalf = square.length >= Mathf.CeilToInt(gridLength / 2.0f);
+        position = new Vector3(squarePosition.x + (rightHalf ? -50 : 50), squarePosition.y, squarePosition.z);
+        pivot = new Vector2(1, 0.5f);
+        rotation = Quaternion.Euler(0, rightHalf ? -180 : 0, 0);
+    }
+
+    /// <summary>
     /// Footprint squares keep their m_wall_deco reference, which Unity's == then reports as null
     /// once the object is destroyed.
     /// </summary>

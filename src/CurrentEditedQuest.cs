@@ -367,7 +367,7 @@ public class CurrentEditedQuest : MonoBehaviour
 
         // Deletes the old numbered files until the first missing one, so leftover files beyond the
         // new count are removed.
-        for (int i = 1; i < 1000; i++)
+        for (int i = 0; i < 1000; i++)
         {
             string path = Instance.pathToInput + nameTag + (i + 1);
 

@@ -88,8 +88,7 @@ public class DialogEditorPanel : MonoBehaviour
             areaTypeDropDown.value = DialogUtils.FindKeyByValue(DialogUtils.triggerStrings, 0, area.actualType);
         }
 
-        // Dropdown entry 2 is not used; stored value 2 shows as entry 3, and OnLimitToOneCharater
-        // maps entry 2 back to value 3.
+        // Dropdown entry 2 stands for character 3, as OnLimitToOneCharater stores it.
         switch(area.limitToOneCharacter)
         {
             case 0:
@@ -98,8 +97,8 @@ public class DialogEditorPanel : MonoBehaviour
             case 1:
                 limitToOneCharacterDropDown.value = 1;
                 break;
-            case 2:
-                limitToOneCharacterDropDown.value = 3;
+            case 3:
+                limitToOneCharacterDropDown.value = 2;
                 break;
         }
 

@@ -1,6 +1,4 @@
 using Mellarel.Global;
-using Mellarel.Ui.Defaults;
-using Photon;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using static SaveManager;
 
 /// <summary>

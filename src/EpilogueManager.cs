@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Mellarel;
+using Global = Mellarel.Global;
 using UnityEngine;
 
 public class EpilogueManager : MonoBehaviour

@@ -1,4 +1,3 @@
-using Mellarel.Coroutines;
 using Mellarel.Global;
 using UnityEngine;
 

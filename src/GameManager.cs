@@ -518,7 +518,7 @@ public class GameManager : MonoSingleton<GameManager> {
 	public static GameObject GetSquareAnim(SquareController.eType type) {
 		int index = MonoSingleton<GameManager>.instance.m_lSquareAnim.FindIndex(x => x.type == type);
 		if (index == -1) {
-			// Plain ground, and NONE_DECO below, have no animation by design, so a missing entry
+			// Plain ground, and Decoration_Case.None below, have no animation by design, so a missing entry
 			// for them is not logged.
 			if (type != SquareController.eType.Ground) Debug.LogWarning("No Square anim defined for type : " + type);
 			return null;
@@ -528,7 +528,7 @@ public class GameManager : MonoSingleton<GameManager> {
 	public static GameObject GetSquareAnimDeco(SquareController.Decoration_Case type_deco) {
 		int index = MonoSingleton<GameManager>.instance.m_lSquareAnim.FindIndex(x => x.case_deco == type_deco);
 		if (index == -1) {
-			if (type_deco!=SquareController.Decoration_Case.NONE_DECO) Debug.LogWarning("No Square anim defined for type : " + type_deco);
+			if (type_deco!=SquareController.Decoration_Case.None) Debug.LogWarning("No Square anim defined for type : " + type_deco);
 			return null;
 		}
 		return MonoSingleton<GameManager>.instance.m_lSquareAnim[index].squareAnim;

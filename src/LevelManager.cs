@@ -578,7 +578,7 @@ public class LevelManager : MonoSingleton<LevelManager>
         }
         SaveManager.AdventureSaveInfo.GetSaveLevelProgress(GameManager.BinaryMode)[m_currentLevelNumber, 0] = m_currentRoomNumber;
         SaveManager.AdventureSaveInfo.GetSaveLevelProgress(GameManager.BinaryMode)[m_currentLevelNumber, 3] = (int)GameManager.instance.PalaceController.Timer;
-        GameManager.instance.StartAdventure(GameManager.BinaryMode, m_currentLevelNumber, m_currentRoomNumber);
+        GameManager.instance.StartAdventure(GameManager.BinaryMode, m_currentLevelNumber, m_currentRoomNumber, false);
     }
 
     /// <summary>
@@ -1481,7 +1481,7 @@ public class LevelManager : MonoSingleton<LevelManager>
         {
             if (needRandomSpawnPositions)
             {
-                if (GameManager.TypeLevel == GameManager.eTypeLevel.Duel)
+                if (GameManager.TypeLevel == GameManager.eTypeLevel.Empty)
                 {
                     if (!GameManager.Online)
                     {

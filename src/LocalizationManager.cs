@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Mellarel;
+using Global = Mellarel.Global;
 using ReadWriteCsv;
 using UnityEngine;
 

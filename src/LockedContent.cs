@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mellarel;
+using Global = Mellarel.Global;
 using UnityEngine;
 
 /// <summary>

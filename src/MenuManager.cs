@@ -1,4 +1,3 @@
-using MoreMountains.NiceVibrations;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -248,7 +247,7 @@ public class MenuManager : MonoSingleton<MenuManager>
         GetCurrentUIController().InActionChange(b);
     }
 
-    public static void ActivateWaitPanel(string keyText, bool canCancel, string sName)
+    public static void ActivateWaitPanel(string keyText, bool canCancel = false, string sName = "")
     {
         GetInfoPanel().ActivateWaitPanel(keyText, canCancel, sName);
     }

@@ -1,14 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum Button_Mode
-{
-    Orb_Unlockable,
-    Orb_Already_Equip,
-    Orb_Equip,
-    Purchase_Orb
-}
-
 public class Orbe_Prefab : MonoBehaviour
 {
     public Text orbName;

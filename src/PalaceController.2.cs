@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Com.JalmeTo.Stratagem;
 
 using System.Linq;
 using System;
-using AllyConnector;
-using BrainCloudAPI;
 using ExitGames.Client.Photon;
-using PvP;
 using Random = UnityEngine.Random;
 
 public partial class PalaceController : Photon.PunBehaviour
@@ -91,7 +87,7 @@ public partial class PalaceController : Photon.PunBehaviour
 		MenuManager.ActivateCorrectPanel();
 		MenuManager.InitAdventureProgress();
 
-		if (GameManager.GameMode == GameManager.eGameMode.Vs) SoundManager.PlayClip(SoundManager.Music_combat2);
+		if (GameManager.GameMode == GameManager.eGameMode.Duel) SoundManager.PlayClip(SoundManager.Music_combat2);
 		else
 			SoundManager.PlayMusicClip(LevelManager.LevelInfos.music, (LevelManager.CurrentRoomNumber == 0 || LevelManager.ForceQuestOpening) && GameManager.GameMode != GameManager.eGameMode.Secret ? 5 : 0);
 
@@ -356,7 +352,7 @@ public partial class PalaceController : Photon.PunBehaviour
 						}
 						if (LevelManager.LevelInfos.beetle.height == i && LevelManager.LevelInfos.beetle.length == j)
 						{
-							m_squares[i, j].Item = SaveManager.AdventureSaveInfo.GetBeetleMedal(m_binaryMode)[LevelManager.CurrentLevelNumber] ? SquareController.eItem.BeetleGot : SquareController.eItem.BeetleNotGot;
+							m_squares[i, j].Item = SaveManager.AdventureSaveInfo.GetBeetleMedal(m_binaryMode)[LevelManager.CurrentLevelNumber] ? SquareController.eItem.GreyBeetle : SquareController.eItem.Beetle;
 						}
 						if (LevelManager.LevelInfos.fragment.height == i && LevelManager.LevelInfos.fragment.length == j)
 						{
@@ -428,7 +424,7 @@ public partial class PalaceController : Photon.PunBehaviour
 		{
 			for (int j = 0; j < length; j++)
 			{
-				if (LevelManager.LevelInfos.centralDecoWalls[i, j] != LevelManager.eState.None)
+				if (LevelManager.LevelInfos.centralDecoWalls[i, j] != SquareController.Decoration_Wall.None)
 				{
 					// A central wall decoration turns every square it covers into an Empty slab
 					// and stamps that decoration onto it. Only one visual object is spawned per
@@ -613,7 +609,7 @@ public partial class PalaceController : Photon.PunBehaviour
 			m_currentState = GenerateGameState(true);
 
 		// When the AI starts a local match, its first move is delayed by 5 seconds.
-		if ((GameManager.GameMode == GameManager.eGameMode.Vs) && GameManager.VsAI && m_currentTeam == 1) Utils.WaitAndMakeAction(5f, 
+		if ((GameManager.GameMode == GameManager.eGameMode.Duel) && GameManager.VsAI && m_currentTeam == 1) Utils.WaitAndMakeAction(5f, 
 			() => { AIManager.RequestAiMove(m_squares, m_allPlayersSquares, (short)m_nbMoves, true, GameManager.EasyModeAI, solo1v2); });
 		
 		#region Log des pseudos et des MapSeed
@@ -635,6 +631,19 @@ public partial class PalaceController : Photon.PunBehaviour
 		// checks.
 		if (i < 0 || j < 0 || i >= m_squares.GetLength(0) || j >= m_squares.GetLength(1)) return null;
 		return m_squares[i, j];
+	}
+
+	public void AddUnlockItemDown(SquareController.eUnlockItem item)
+	{
+		m_nbUnlockItemDown[item]++;
+	}
+
+	/// <summary>
+	/// True once every unlock item of this kind on the board has been taken, which opens its door.
+	/// </summary>
+	public bool CompareUnlockItemDown(SquareController.eUnlockItem item)
+	{
+		return m_nbUnlockItemDown[item] >= m_nbUnlockItem[item];
 	}
 
 	IEnumerator WaitForEnvironnementReadyToLogMovesCR()

@@ -1,12 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions.EasingCore;
-using UI;
 using TMPro;
-using Anim;
 using Photon;
 
 public partial class PalaceController : PunBehaviour
@@ -49,7 +45,7 @@ public partial class PalaceController : PunBehaviour
 					AttributeAdventureSkin(player);
 					if (!LevelManager.LevelInfos.attackLocked) AttributeOrb(player, LevelManager.LevelInfos.orbs[player.PlayerNbInTeam * 2]);
 				}
-				else if(GameManager.GameMode == GameManager.eGameMode.CartoMode
+				else if(GameManager.GameMode == GameManager.eGameMode.Duel
 					 || GameManager.GameMode == GameManager.eGameMode.Secret
 					)
 				{
@@ -85,7 +81,7 @@ public partial class PalaceController : PunBehaviour
 					player.AttributeSkin(VizirManager.GetAdventureVizir(player.Team + player.PlayerNbInTeam * 2), false);
 					if (!LevelManager.LevelInfos.attackLocked && !LevelManager.LevelInfos.vsBeast) AttributeOrb(player, LevelManager.LevelInfos.orbs[1 + player.PlayerNbInTeam * 2]);
 				}
-				else if(GameManager.GameMode == GameManager.eGameMode.CartoMode)
+				else if(GameManager.GameMode == GameManager.eGameMode.Duel)
 				{
 					AttributeOrb(player, enemyOrbIndex);
 				}
@@ -174,7 +170,7 @@ public partial class PalaceController : PunBehaviour
 		m_playerToStart = player;
 
         // In CartoMode the start is not scheduled here; DoStartGame must be called elsewhere.
-        if (GameManager.GameMode != GameManager.eGameMode.CartoMode)
+        if (GameManager.GameMode != GameManager.eGameMode.Duel)
         {
             Utils.WaitAndMakeAction(1, DoStartGame);
         }
@@ -195,7 +191,7 @@ public partial class PalaceController : PunBehaviour
 			pStart.ActivateBall(true, true);
 		}
 
-		if(GameManager.GameMode == GameManager.eGameMode.CartoMode && GameManager.Local || GameManager.GameMode == GameManager.eGameMode.Construction)
+		if(GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local || GameManager.GameMode == GameManager.eGameMode.Construction)
 			ActivateActiveCharacterAuras();
 		else
 			ActivatePlayerAuras();
@@ -214,6 +210,24 @@ public partial class PalaceController : PunBehaviour
 	{
 		TimerStart = true;
 	}
+
+	/// <summary>
+	/// Shows the current team's characters on the gauges, with the move and attack ranges each has
+	/// left this turn (0 once used or while the attack is locked). force rebuilds the gauges.
+	/// </summary>
+	private void UpdateGauges(bool force = false)
+	{
+		List<PlayerController> players = new List<PlayerController>();
+		int[] ranges = new int[4];
+		for (int i = m_currentTeam * m_nbPlayersPerTeam; i < (m_currentTeam + 1) * m_nbPlayersPerTeam; i++)
+		{
+			if (m_allPlayersController[i] == null) continue;
+			ranges[players.Count * 2] = m_hasMoved[i] ? 0 : GetMoveRange(m_allPlayersSquares[i], i);
+			ranges[players.Count * 2 + 1] = m_hasAttacked[i] || m_attackLocked ? 0 : GetAttackRange(m_allPlayersSquares[i], i);
+			players.Add(m_allPlayersController[i]);
+		}
+		MenuManager.UIPalaceController.playerGauges.UpdateGauges(players, ranges, CurrentPlayer, force);
+	}
 	
 	private bool PlayersAreInitialized()
 	{
@@ -225,7 +239,7 @@ public partial class PalaceController : PunBehaviour
 			{
 				// Slot 3 may stay empty except in CartoMode and Construction, where all four must
 				// exist before auras are set.
-				if(i != 3 || GameManager.GameMode == GameManager.eGameMode.CartoMode || GameManager.GameMode == GameManager.eGameMode.Construction)
+				if(i != 3 || GameManager.GameMode == GameManager.eGameMode.Duel || GameManager.GameMode == GameManager.eGameMode.Construction)
 				badInit = true;
 			}
 		}
@@ -439,7 +453,7 @@ public partial class PalaceController : PunBehaviour
 		}
 		else
 		{
-			CurrentPlayer.OpenMouth();
+			CurrentPlayer.OpenMouth(true);
 			
 			CurrentPlayer.ActivateBall(CurrentAttackRange > 0 && !m_currentPlayerHasAttacked ? true : false, m_currentPlayerHasAttacked);
 
@@ -588,7 +602,7 @@ public partial class PalaceController : PunBehaviour
 	/// Assumes the two squares share a row, a column or a diagonal; an axis with zero difference
 	/// stays on end's coordinate.
 	/// </summary>
-	List<SquareController> GetMiddleSquares(SquareController beginning, SquareController end, bool getEnd)
+	List<SquareController> GetMiddleSquares(SquareController beginning, SquareController end, bool getEnd = false)
 	{
 		List<SquareController> middleSquares = new List<SquareController>();
 
@@ -606,6 +620,19 @@ public partial class PalaceController : PunBehaviour
 			c++;
 		}
 		return middleSquares;
+	}
+
+	/// <summary>
+	/// The other portal of the board, or null. BoardAnalyzer calls it on its worker thread, so it
+	/// only reads the squares' fields and compares plain references.
+	/// </summary>
+	public SquareController GetSiblingPortal(SquareController portal)
+	{
+		foreach (SquareController square in m_squares)
+		{
+			if (!ReferenceEquals(square, portal) && square.Type == SquareController.eType.Portal) return square;
+		}
+		return null;
 	}
 
 	public void CheckSquareAttack(eDirection direction, int strength)
@@ -689,7 +716,7 @@ public partial class PalaceController : PunBehaviour
 				{
 					// From a Wings square the path is not checked.
 					if (m_currentPlayerSquare.Type == SquareController.eType.Wings) continue;
-					if (sq.State != SquareController.eState.Free || sq.Type == SquareController.eType.Anubis || sq.Type == SquareController.eType.Wall || sq.IsLocked)
+					if (sq.State != SquareController.eState.Free || sq.Type == SquareController.eType.Empty || sq.Type == SquareController.eType.Wall || sq.IsLocked)
 					{
 						ForbidAction(sq, true);
 						b = false;

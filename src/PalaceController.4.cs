@@ -5,9 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Photon;
-using Fenletor.Tools;
-using DG.Tweening;
-using DG.Tweening.Core;
 using UnityEngine.UI;
 using UnityEngine.Events;
 #if !UNITY_WSA_10_0 && !UNITY_WINRT
@@ -55,7 +52,7 @@ public partial class PalaceController : PunBehaviour
     //condition : la case doit être libre, praticable et non verrouillée
     private bool SquareIsMovableOn(SquareController square)
     {
-        return square.State == SquareController.eState.Idle
+        return square.State == SquareController.eState.Free
             && square.Type != SquareController.eType.Empty
             && square.Type != SquareController.eType.Wall
             && square.Type != SquareController.eType.Peak
@@ -67,7 +64,7 @@ public partial class PalaceController : PunBehaviour
     {
         bool result = square.Type != SquareController.eType.Empty
             && square.Type != SquareController.eType.Wall
-            && square.State == SquareController.eState.Idle
+            && square.State == SquareController.eState.Free
             && square.Type != SquareController.eType.Ankh;
 
         return result
@@ -145,8 +142,8 @@ public partial class PalaceController : PunBehaviour
                         //Si une des cases est posée on empêche le mouvement
                         //Si une case est un mur ou du vide on empêche au mouvement (au cas où.)
                         //Si une case a un détail ou est verrouillée on empêche le mouvement
-                        if (middleSquare.State != SquareController.eState.Idle || middleSquare.Type == SquareController.eType.Empty || middleSquare.Type == SquareController.eType.Wall
-                            || middleSquare.Type == SquareController.eType.Void || middleSquare.DecoCase != SquareController.eCase.None || middleSquare.DecoWall != SquareController.eWall.None || middleSquare.IsLocked)
+                        if (middleSquare.State != SquareController.eState.Free || middleSquare.Type == SquareController.eType.Empty || middleSquare.Type == SquareController.eType.Wall
+                            || middleSquare.Type == SquareController.eType.Void || middleSquare.DecoCase != SquareController.Decoration_Case.None || middleSquare.DecoWall != SquareController.Decoration_Wall.None || middleSquare.IsLocked)
                         {
                             allowed = false;
                         }
@@ -471,6 +468,29 @@ public partial class PalaceController : PunBehaviour
         return false;
     }
 
+    /// <summary>
+    /// Tue un personnage : animation de mort, jauge grisée, puis il compte comme mort.
+    /// Dans une salle marquée ignoreAIDeath, les personnages de l'IA ne meurent pas.
+    /// </summary>
+    private void Die(int index)
+    {
+        if ((GameManager.GameMode == GameManager.eGameMode.Adventure || GameManager.GameMode == GameManager.eGameMode.Secret)
+            && LevelManager.LevelInfos.ignoreAIDeath && !IndexIsPlayer(index))
+            return;
+
+        m_allPlayersController[index].End(false);
+        m_allPlayersController[index].GreyedOut(true);
+        FakeDeath(index);
+    }
+
+    /// <summary>
+    /// Compte un personnage comme mort sans le tuer à l'écran (l'IA qui part par un faux escalier)
+    /// </summary>
+    public void FakeDeath(int index)
+    {
+        m_isDead[index] = true;
+    }
+
     #endregion
 
     #region MISSED TURN
@@ -750,6 +770,50 @@ public partial class PalaceController : PunBehaviour
     }
 
     /// <summary>
+    /// Donne le tour à l'équipe suivante qui a encore un personnage vivant, remet à zéro les
+    /// actions du tour, le chrono et les jauges, et fait jouer l'IA si c'est son tour
+    /// </summary>
+    private void OnNextTurn()
+    {
+        if (m_triggerSuddenDeath)
+        {
+            m_triggerSuddenDeath = false;
+            EnableSuddenDeath(true);
+        }
+
+        for (int i = 0; i < m_hasMoved.Length; i++)
+        {
+            m_hasMoved[i] = false;
+            m_hasAttacked[i] = m_attackLocked && IndexIsPlayer(i);
+        }
+
+        do
+            m_currentTeam = (m_currentTeam + 1) % m_nbTeams;
+        while (m_isDead[m_currentTeam * m_nbPlayersPerTeam] && m_isDead[(m_currentTeam + 1) * m_nbPlayersPerTeam - 1]);
+
+        //En binaire, l'équipe commence avec son personnage vivant
+        if (m_isDead[m_currentTeam * m_nbPlayersPerTeam + m_toUsePlayerBinary[m_currentTeam]])
+            m_toUsePlayerBinary[m_currentTeam] = m_nbPlayersPerTeam - 1 - m_toUsePlayerBinary[m_currentTeam];
+        m_currentPlayerNbInTeam = m_toUsePlayerBinary[m_currentTeam];
+        m_currentPreviousSquare = m_currentPlayerSquare;
+
+        m_timePerTurn = ((m_binaryMode && !m_partnerIsDead) ? m_basicTimerPerTurn * 2f : m_basicTimerPerTurn) / (suddenDeath ? 6f : 1f);
+        m_countDown = m_timePerTurn;
+
+        if (IndexIsPlayer(m_currentPlayerIndex))
+            tutoTargets.OnNewTurn();
+        MenuManager.UpdateInfoRelativeToInitiativePlayer(CurrentPlayer.IsLocalPlayer, true);
+        GraphicalNewPlayerInitiative(true, 0f, true);
+        DisplayMovables();
+        if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local || GameManager.GameMode == GameManager.eGameMode.Construction)
+            ActivateActiveCharacterAuras();
+        UpdateGauges(true);
+
+        if (GameManager.VsAI && !IndexIsPlayer(m_currentPlayerIndex))
+            AskAIToPlay();
+    }
+
+    /// <summary>
     /// Met à jour l'affichage du numéro de tour
     /// </summary>
    private void UpdateUpperPanel()
@@ -855,6 +919,117 @@ public partial class PalaceController : PunBehaviour
     }
 
     /// <summary>
+    /// Quand un personnage du joueur est déjà tombé (variante _a ou _b), les répliques de mort de
+    /// l'IA prennent leur version alternative
+    /// </summary>
+    private void AlterStifleTexts()
+    {
+        LevelManager.LevelInfo infos = LevelManager.LevelInfos;
+        bool alt1 = LevelManager.LevelVariation == "_a";
+        if (!alt1 && LevelManager.LevelVariation != "_b")
+            return;
+
+        if (infos.stifleText1 != null)
+            infos.stifleText1 = (alt1 ? infos.stifleText1_alt1 : infos.stifleText1_alt2) ?? infos.stifleText1;
+        if (infos.stifleText2 != null)
+            infos.stifleText2 = (alt1 ? infos.stifleText2_alt1 : infos.stifleText2_alt2) ?? infos.stifleText2;
+    }
+
+    /// <summary>
+    /// Les ennemis sont morts : leur réplique de mort est dite une fois, et la victoire l'attend
+    /// </summary>
+    private void OnKillEnemiesInAdventure()
+    {
+        hasDeathDialog = LevelManager.LevelInfos.stifleText != null;
+        if (!hasDeathDialog)
+            return;
+
+        MenuManager.UIPalaceController.DisplayBubbleText(LevelManager.LevelInfos.stifleText);
+        LevelManager.LevelInfos.stifleText = null;
+    }
+
+    /// <summary>
+    /// true si un personnage doit apparaître à ce tour (showPlayer), false s'il doit disparaître
+    /// (hidePlayer), null sinon. Les deux valeurs sont : joueur, tour.
+    /// </summary>
+    public bool? PollCharacterHideShow()
+    {
+        LevelManager.LevelInfo infos = LevelManager.LevelInfos;
+        if (infos.showPlayerOnTurn != null && infos.showPlayerOnTurn[1] == m_nbMoves)
+            return true;
+        if (infos.hidePlayerOnTurn != null && infos.hidePlayerOnTurn[1] == m_nbMoves)
+            return false;
+        return null;
+    }
+
+    /// <summary>
+    /// Cache le personnage prévu (sa case se libère) ou réserve sa case pour qu'il apparaisse.
+    /// Renvoie false si rien n'a changé.
+    /// </summary>
+    public bool HideOrShowCharacter(bool? appear)
+    {
+        m_glitchedPlayer = null;
+        if (appear == null)
+            return false;
+
+        int index = GetPlayerControllerIndex(((bool)appear ? LevelManager.LevelInfos.showPlayerOnTurn : LevelManager.LevelInfos.hidePlayerOnTurn)[0]);
+        PlayerController player = m_allPlayersController[index];
+        if ((bool)appear)
+        {
+            if (player.Visible || m_allPlayersSquares[index].State != SquareController.eState.Free)
+                return false;
+            m_allPlayersSquares[index].State = SquareController.eState.Occupied;
+        }
+        else
+        {
+            if (!player.Visible)
+                return false;
+            player.Visible = false;
+            m_allPlayersSquares[index].State = SquareController.eState.Free;
+        }
+        m_glitchedPlayer = player;
+        return true;
+    }
+
+    private PlayerController m_glitchedPlayer;
+
+    /// <summary>
+    /// Effet de glitch pendant lequel le personnage qui apparaît ou disparaît clignote. Sans
+    /// personnage concerné, il n'y a de glitch que s'il est forcé.
+    /// </summary>
+    public void Glitch(bool? appear, bool forceGlitch)
+    {
+        if (appear != null || forceGlitch)
+            StartCoroutine(GlitchCR(appear == null ? null : m_glitchedPlayer, appear == true));
+    }
+
+    private IEnumerator GlitchCR(PlayerController player, bool appear)
+    {
+        isGlitching = true;
+        m_glitchedPlayer = null;
+        MenuManager.UIPalaceController.dialogs.ShowGlitchEffect(true);
+        for (int i = 0; i < 8; i++)
+        {
+            if (player != null)
+                player.Visible = (i % 2 == 0) == appear;
+            yield return new WaitForSeconds(0.15f);
+        }
+        if (player != null)
+            player.Visible = appear;
+        MenuManager.UIPalaceController.dialogs.ShowGlitchEffect(false);
+        isGlitching = false;
+    }
+
+    /// <summary>
+    /// Un dialogue passé n'atteint pas sa dernière page, où le personnage prévu disparaît
+    /// </summary>
+    public void ForceCharacterToHide()
+    {
+        if (PollCharacterHideShow() == false)
+            HideOrShowCharacter(false);
+    }
+
+    /// <summary>
     /// Méthode pour afficher les textes de son instuction à atteindre avant de jouer
     /// </summary>
     private void CheckDisplayBubbleText()
@@ -897,6 +1072,25 @@ public partial class PalaceController : PunBehaviour
         {
             yield return new WaitForSeconds(2f);
             MenuManager.UIPalaceController.dialogs.questAnims.GameOver();
+        }
+    }
+
+    /// <summary>
+    /// Effondre toutes les cases qui peuvent l'être ; avec killPlayers, aussi celles des
+    /// personnages, qui meurent
+    /// </summary>
+    private void CollapsePalace(bool killPlayers)
+    {
+        foreach (SquareController square in m_squares)
+        {
+            if (square.CanBeCollapsed && (killPlayers || square.State != SquareController.eState.Occupied))
+                square.SetState(SquareController.eState.Down, true, true);
+        }
+
+        for (int i = 0; killPlayers && i < m_isDead.Length; i++)
+        {
+            if (!m_isDead[i])
+                Die(i);
         }
     }
     #endregion
@@ -1157,6 +1351,94 @@ public partial class PalaceController : PunBehaviour
     private void WinAdventureGameAfterDialog()
     {
         StartCoroutine(WinAdventureGameCR());
+    }
+
+    /// <summary>
+    /// Les personnages du joueur sortent comme par l'escalier : salle suivante en aventure, fin de
+    /// la salle secrète sinon
+    /// </summary>
+    private IEnumerator WinAdventureGameCR()
+    {
+        GameManager.PalaceIsLocked = true;
+        MenuManager.UIPalaceController.DuringStairsOrDeath = true;
+        yield return new WaitForSeconds(1f);
+
+        if (GameManager.GameMode == GameManager.eGameMode.Secret)
+        {
+            MenuManager.UIPalaceController.dialogs.questAnims.UnlockSecret();
+            EndSecretRoom();
+            yield break;
+        }
+
+        for (int i = 0; i < m_nbPlayersPerTeam; i++)
+        {
+            if (!m_isDead[i])
+                m_allPlayersController[i].End(true);
+        }
+        yield return m_currentPlayerSquare.ChangeScene(1, null, false);
+    }
+    #endregion
+
+    #region LOSE ADVENTURE
+    //=========================================================================//
+    //////////////////////////////////////LOSE ADVENTURE///////////////////////
+    //=========================================================================//
+
+    /// <summary>
+    /// Perd la salle d'aventure ou secrète : après les répliques, game over (ou victoire si le
+    /// joueur a pris l'objet WinOnDeath)
+    /// </summary>
+    public void LoseAdventureOrSecretGame()
+    {
+        StartCoroutine(LoseAdventureOrSecretGameCR());
+    }
+
+    private IEnumerator LoseAdventureOrSecretGameCR()
+    {
+        GameManager.PalaceIsLocked = true;
+        MenuManager.UIPalaceController.DuringStairsOrDeath = true;
+        yield return new WaitForSeconds(1f);
+
+        while (waitBeforeDeath || MenuManager.UIPalaceController.dialogs.DialogActive)
+            yield return null;
+
+        if (GameManager.WinOnDeath)
+            WinAdventureGame();
+        else
+            MenuManager.UIPalaceController.dialogs.questAnims.GameOver();
+    }
+
+    /// <summary>
+    /// Le scarabée (colonne 2) ou le fragment (colonne 4) de cette salle a été pris et sera perdu
+    /// avec elle
+    /// </summary>
+    public bool HasLostBeetle
+    {
+        get { return GameManager.GameMode == GameManager.eGameMode.Adventure && LevelManager.LevelInfos.beetle.height >= 0 && SaveManager.AdventureSaveInfo.GetSaveLevelProgress(m_binaryMode)[LevelManager.CurrentLevelNumber, 2] != 0; }
+    }
+
+    public bool HasLostFragment
+    {
+        get { return GameManager.GameMode == GameManager.eGameMode.Adventure && LevelManager.LevelInfos.fragment.height >= 0 && SaveManager.AdventureSaveInfo.GetSaveLevelProgress(m_binaryMode)[LevelManager.CurrentLevelNumber, 4] != 0; }
+    }
+
+    /// <summary>
+    /// Avant de recommencer la salle : le scarabée et le fragment qui y ont été pris sont perdus
+    /// </summary>
+    public void OnLoseAdventureGame()
+    {
+        if (HasLostBeetle)
+            SaveManager.AdventureSaveInfo.GetSaveLevelProgress(m_binaryMode)[LevelManager.CurrentLevelNumber, 2] = 0;
+        if (HasLostFragment)
+            SaveManager.AdventureSaveInfo.GetSaveLevelProgress(m_binaryMode)[LevelManager.CurrentLevelNumber, 4] = 0;
+    }
+
+    /// <summary>
+    /// Avant de recharger la salle secrète : son chrono reprend où il en était
+    /// </summary>
+    public void OnLoseSecretGame()
+    {
+        MenuManager.SecretTimerSave = m_timer;
     }
     #endregion
 }

@@ -92,7 +92,7 @@ public partial class PalaceController : PunBehaviour
 
         if (!torchAttack)
         {
-            toAttack.SetState(SquareController.eState.Down, doVisualEffect: true, doExplosion:true);
+            toAttack.SetState(SquareController.eState.Down, playAnimation: true, playSound: true);
             toAttack.CheckUnlock();
         }
         else
@@ -172,7 +172,7 @@ public partial class PalaceController : PunBehaviour
             // delay, which keeps the explosions evenly paced along the line.
             if (SquareIsAttackable(item))
             {
-                item.SetState(SquareController.eState.Down, doVisualEffect: true, doExplosion: true);
+                item.SetState(SquareController.eState.Down, playAnimation: true, playSound: true);
                 item.CheckUnlock();
 
                 Instantiate(GetOrb(0).explosionFx, item.transform);
@@ -205,6 +205,22 @@ public partial class PalaceController : PunBehaviour
         }
     }
 
+    /// <summary>
+    /// Sudden death shortens the turns (see OnNextTurn) and shows its effect; it is turned off
+    /// when the duel's end panel opens.
+    /// </summary>
+    public void EnableSuddenDeath(bool enable)
+    {
+        suddenDeath = enable;
+        if (enable)
+        {
+            HasSeenSuddenDeath = true;
+            MenuManager.UIPalaceController.ShowSuddenDeathFX();
+        }
+        else
+            MenuManager.UIPalaceController.suddenDeathFX.SetActive(false);
+    }
+
 
 
     #endregion
@@ -232,7 +248,7 @@ public partial class PalaceController : PunBehaviour
         CurrentPlayer.currentOccupiedSquare.AudioEmitter.OnExit();
         GetComponent<MoveAudioEmitter>().Move(CurrentPlayer, CurrentPlayer.currentOccupiedSquare, m_currentPlayerSquare);
 
-        CurrentPlayer.Move(m_currentPlayerSquare);
+        CurrentPlayer.Move(m_currentPlayerSquare, true);
         CurrentPlayer.Moving = true;
 
         bool finishedMove = false;
@@ -292,7 +308,7 @@ public partial class PalaceController : PunBehaviour
                 // placed on the sibling, which becomes Occupied. Both half-second waits keep the
                 // palace locked for the portal animation.
                 m_currentPreviousSquare = m_currentPlayerSquare;
-                m_currentPreviousSquare.SetState(SquareController.eState.Down, doVisualEffect: true, doExplosion: true);
+                m_currentPreviousSquare.SetState(SquareController.eState.Down, playAnimation: true, playSound: true);
                 m_currentPlayerSquare = otherPortal;
                 m_currentPlayerSquare.State = SquareController.eState.Occupied;
 
@@ -368,7 +384,7 @@ public partial class PalaceController : PunBehaviour
                     // skipped below.
                     if (m_currentPlayerSquare == m_stair[i] && !m_stair[i].FakeWin)
                     {
-                        m_currentPlayerSquare.SetState(SquareController.eState.Down, doVisualEffect: true, doExplosion: true);
+                        m_currentPlayerSquare.SetState(SquareController.eState.Down, playAnimation: true, playSound: true);
                         CurrentPlayer.End(true);
                         SoundManager.PlayClip(SoundManager.Adventure_stair);
                         m_isDead[m_currentPlayerIndex] = true;
@@ -625,6 +641,75 @@ public partial class PalaceController : PunBehaviour
         }
     }
 
+    /// <summary>
+    /// Switching before the current character has moved kills it (suicide), so that is confirmed
+    /// first unless noConfirmation. In a cantSwitch room the player can not pick which character
+    /// plays first.
+    /// </summary>
+    private void CheckSwitchCharacter(bool noConfirmation, bool suicide)
+    {
+        if (LevelManager.LevelInfos.preventSwitch && !m_currentPlayerHasMoved)
+        {
+            m_partnerPlayerSquare.AppearIssueCross();
+            return;
+        }
+
+        if (!suicide || noConfirmation)
+        {
+            ManualSwitchCharacter(suicide, true);
+            return;
+        }
+
+        GameManager.PalaceIsLocked = true;
+        bool spun = MenuManager.UIPalaceController ? MenuManager.UIPalaceController.ScreenIsSpun : false;
+        MenuManager.DisplayChoiceMessage("EXAMPLES_MOVES", "EXAMPLES_TITLE", SwitchResponse, UI_InfoPanelController.eMainChoice.SuicideOnSwitch, spun);
+    }
+
+    /// <summary>
+    /// A switch asked by the player: recorded for the clues, and sent to both clients online.
+    /// </summary>
+    private void ManualSwitchCharacter(bool forceSuicide, bool playVoice)
+    {
+        if (GameManager.GameMode == GameManager.eGameMode.Construction)
+        {
+            m_previousStates = Utils.SpecialPush(m_previousStates, m_currentState, 10);
+            m_currentState = GenerateGameState();
+        }
+
+        SwitchEvent(PartnerPlayer.PlayerNbInTeam == 0);
+        NetworkedSwitchCharacter(forceSuicide, playVoice, false);
+    }
+
+    /// <summary>
+    /// Binary mode: the partner takes over the turn. forceSuicide kills the character left behind.
+    /// AIswitchBeforePlaying is the AI starting with its second character, so its first move is
+    /// not over yet; any other switch during an AI turn ends the AI's first move.
+    /// </summary>
+    private void SwitchCharacter(bool forceSuicide, bool playVoice, bool AIswitchBeforePlaying)
+    {
+        if (forceSuicide)
+            Die(m_currentPlayerIndex);
+
+        CurrentPlayer.ActivateBall(false, true);
+        DeactivateAllAccessible();
+
+        m_currentPlayerNbInTeam = 1 - m_currentPlayerNbInTeam;
+        m_currentPreviousSquare = m_currentPlayerSquare;
+        ReinitMoveImage();
+
+        if (m_nextSwitchIsAI && !AIswitchBeforePlaying)
+        {
+            m_nextSwitchIsAI = false;
+            m_firstMoveIsFinished = true;
+        }
+
+        GraphicalNewPlayerInitiative(playVoice, 0f, true);
+        DisplayMovables();
+        CurrentPlayer.ActivateBall(CurrentAttackRange > 0 && !m_currentPlayerHasAttacked, CurrentMoveRange > 0);
+        if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local || GameManager.GameMode == GameManager.eGameMode.Construction)
+            ActivateActiveCharacterAuras();
+    }
+
     #endregion
 
     #endregion
@@ -753,6 +838,42 @@ public partial class PalaceController : PunBehaviour
             else
                 Debug.LogError("Impossible move ?");
         }
+    }
+
+    /// <summary>
+    /// The AI's turn: a scripted room (forceAIMove, forceAIAttack) gives the moves of each AI turn,
+    /// the first AI's then the second's; otherwise the AI searches. In a 1v2 the second opponent is
+    /// given to the search in the first opponent's place.
+    /// </summary>
+    private void AskAIToPlay()
+    {
+        LevelManager.LevelInfo infos = LevelManager.LevelInfos;
+        AI.Move forced1 = GetForcedAIMove(infos.forcedAIMoves_p1, infos.forceAIAttacks_p1);
+        AI.Move forced2 = GetForcedAIMove(infos.forcedAIMoves_p2, infos.forceAIAttacks_p2);
+        bool secondOpponent = solo1v2 && m_currentTeam == 2;
+
+        if (m_binaryMode ? forced1 != null || forced2 != null : (secondOpponent ? forced2 : forced1) != null)
+            PlayMoveAI(secondOpponent ? forced2 : forced1, m_binaryMode ? forced2 : null, false);
+        else
+            AIManager.RequestAiMove(m_squares, secondOpponent ? new SquareController[] { m_allPlayersSquares[0], m_allPlayersSquares[2], m_allPlayersSquares[1] } : m_allPlayersSquares,
+                (short)m_nbMoves, m_isFirstTurnOfGame, GameManager.EasyModeAI, solo1v2);
+    }
+
+    /// <summary>
+    /// The scripted move of this AI turn (the player's turns are counted, so the AI's first turn
+    /// is entry 0), or null. With aiAttackFirst the AI attacks from the square it stands on before
+    /// moving, which PlayOneMove reads as MoveFirst.
+    /// </summary>
+    private AI.Move GetForcedAIMove(LevelManager.Square[] moves, LevelManager.Square[] attacks)
+    {
+        int turn = m_nbMoves - 1;
+        if (moves == null || turn < 0 || turn >= moves.Length)
+            return null;
+
+        LevelManager.Square attack = attacks != null && turn < attacks.Length ? attacks[turn] : null;
+        return new AI.Move(new AI.Square((short)moves[turn].height, (short)moves[turn].length),
+            attack == null ? null : new AI.Square((short)attack.height, (short)attack.length),
+            LevelManager.LevelInfos.aiAttackFirst && attack != null ? AI.MoveType.MoveFirst : AI.MoveType.Any);
     }
 
     public void PlayMoveAI(AI.Move move1, AI.Move move2, bool move2MustBeFirst)
@@ -912,7 +1033,7 @@ public partial class PalaceController : PunBehaviour
         m_constructionAIIsPlaying = true;
         // Construction mode uses the Beginner AI only on the first turn of the game and the Expert
         // AI after that.
-        AIManager.CurrentAI = m_isFirstTurnOfGame ? AIManager.eType.Beginner : AIManager.eType.Expert;
+        AIManager.CurrentAI = m_isFirstTurnOfGame ? AIManager.eType.CanMoveLessNotAttack : AIManager.eType.Normal;
         AIManager.RequestAiMove(m_squares, GetAdaptedPositions(m_allPlayersSquares), (short)m_nbMoves, m_isFirstTurnOfGame, false, solo1v2);
         return true;
     }

@@ -1,6 +1,4 @@
-using EPOOutline;
 using UnityEngine;
-using UnityEngine.UI.Extensions;
 using Photon;
 using Random = UnityEngine.Random;
 

@@ -99,8 +99,8 @@ public partial class PalaceController : Photon.PunBehaviour {
     private int m_currentPlayerIndexAbleToSkip;
     private bool m_playerHasAbandoned;
     
-	private readonly Dictionary<SquareController.eUnlockItem, int> m_nbUnlockItem = new Dictionary<SquareController.eUnlockItem, int>();
-    private readonly Dictionary<SquareController.eUnlockItem, int> m_nbUnlockItemDown = new Dictionary<SquareController.eUnlockItem, int>();
+	private Dictionary<SquareController.eUnlockItem, int> m_nbUnlockItem = new Dictionary<SquareController.eUnlockItem, int>();
+    private Dictionary<SquareController.eUnlockItem, int> m_nbUnlockItemDown = new Dictionary<SquareController.eUnlockItem, int>();
 
 	private float m_timePerTurn = m_basicTimerPerTurn;
     private bool firstTimeSuddenDeath = true;
@@ -406,7 +406,7 @@ public partial class PalaceController : Photon.PunBehaviour {
 	/// </summary>
 	public  bool ShouldTestSuddenDeath {
 		get {
-			return !suddenDeath && ((GameManager.GameMode == GameManager.eGameMode.Multiplayer) ||
+			return !suddenDeath && ((GameManager.GameMode == GameManager.eGameMode.Duel) ||
 			      (GameManager.GameMode == GameManager.eGameMode.Adventure && LevelManager.LevelInfos.duelRoom));
 		}
 	}
@@ -420,6 +420,13 @@ public partial class PalaceController : Photon.PunBehaviour {
         get;
         private set;
     }
+
+    /// <summary>
+    /// Set when an enemy lands on the key or the sapphire, which loses the room.
+    /// </summary>
+    public bool EnnemyStoleKey { get; set; }
+
+    public bool EnnemyStoleAmethyst { get; set; }
 
 	#region MovementPrivateAccessors
 
@@ -604,7 +611,7 @@ public partial class PalaceController : Photon.PunBehaviour {
         if (!GameManager.Online || NetworkManager.JoinOrCreate) {
 			InitGrid(height, length);
 
-            if(GameManager.GameMode == GameManager.eGameMode.Multiplayer)
+            if(GameManager.GameMode == GameManager.eGameMode.Duel)
             {
                 MenuManager.SetBonusXpEmote();
                 tempDebug = true;
@@ -675,10 +682,10 @@ public partial class PalaceController : Photon.PunBehaviour {
         if (m_countDown <= 0) {
             Debug.LogWarning("CountDown negative ! m_countDown : " + m_countDown + ". Frame : " + Time.frameCount);
         }
-        if(GameManager.GameMode == GameManager.eGameMode.Multiplayer && GameManager.Online)
+        if(GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Online)
             UpdateQueuingNetworkActions();
 
-        if(GameManager.GameMode == GameManager.eGameMode.Multiplayer)
+        if(GameManager.GameMode == GameManager.eGameMode.Duel)
         {
 			if (GameManager.IsPlayingPalace)
             {
@@ -715,14 +722,14 @@ public partial class PalaceController : Photon.PunBehaviour {
 
         // The match timer keeps running during a pause in Multiplayer and Construction modes. In
         // other modes a pause stops it.
-        if (!GameManager.IsPausing || GameManager.GameMode == GameManager.eGameMode.Multiplayer || GameManager.GameMode == GameManager.eGameMode.Construction)
+        if (!GameManager.IsPausing || GameManager.GameMode == GameManager.eGameMode.Duel || GameManager.GameMode == GameManager.eGameMode.Construction)
         {
 			if(TimerStart) {
 				m_timer += Time.deltaTime;
 			}
 		}
 
-        if(GameManager.GameMode == GameManager.eGameMode.Multiplayer && GameManager.Online)
+        if(GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Online)
             MenuManager.WaitForEmoteMenu();
 
 		if (Input.GetMouseButtonDown(0)) {
@@ -756,8 +763,7 @@ public partial class PalaceController : Photon.PunBehaviour {
         MenuManager.UIPalaceController.LeaveDuringGame();
         // The error is shown 1.5 s after leaving, so it appears after the menus change.
         Utils.WaitAndMakeAction(1.5f, () => {
-            MenuManager.DisplayMessage("NETWORK_ERROR_CONNECTIONLOST", "ERROR_DEFAULT_TITLE",
-                btnThree:true);
+            MenuManager.DisplayMessage("NETWORK_ERROR_CONNECTIONLOST", "ERROR_DEFAULT_TITLE");
         });
     }
 

@@ -341,7 +341,7 @@ public class PlayerController : Photon.PunBehaviour
 
     public void SetOutline(bool activateOutline)
     {
-        if (GameManager.GameMode == GameManager.eGameMode.Rankpalace)
+        if (GameManager.GameMode == GameManager.eGameMode.Duel)
             outline.SetActive(activateOutline);
     }
 
@@ -620,6 +620,7 @@ public class PlayerController : Photon.PunBehaviour
     public void TakePortal(bool into)
     {
         Animator.SetTrigger (into ? "PortalIn" : "PortalOut");
+        InPortal = into;
         // Shows the small orb only when leaving the portal.
         ActivateBall ( !into, true );
 

@@ -1,4 +1,3 @@
-using EPOOutline;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -75,7 +74,7 @@ public class PlayerGauge : MonoBehaviour
 
         // && binds tighter than ||, so the screen's spin alone makes the gauge spun. The
         // Rankpalace part applies only to a non-zero team, locally, before any move.
-        spun = MenuManager.UIPalaceController.ScreenIsSpun || MonoSingleton<GameManager>.instance.PalaceController.CurrentPlayer.Team != 0 && GameManager.GameMode == GameManager.eGameMode.Rankpalace && GameManager.Local && MonoSingleton<GameManager>.instance.PalaceController.NbMoves == 0;
+        spun = MenuManager.UIPalaceController.ScreenIsSpun || MonoSingleton<GameManager>.instance.PalaceController.CurrentPlayer.Team != 0 && GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local && MonoSingleton<GameManager>.instance.PalaceController.NbMoves == 0;
 
         if (spun && !keepGreyedIfSo)
         {

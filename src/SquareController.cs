@@ -422,7 +422,7 @@ public class SquareController : MonoBehaviour
 				m_downDiagAppear.ForceState(true);
 
 			if (Type == eType.Ankh || Type == eType.Water || Type == eType.Wings)
-				MenuManager.SetDustParticleSystemPosition(this.transform.position, this);
+				MenuManager.SetDustParticleSystemPosition(this.transform.position, this, null);
 
 			if (destroyText != null)
 				MenuManager.UIPalaceController.DisplayBubbleText(destroyText.text);
@@ -684,7 +684,7 @@ public class SquareController : MonoBehaviour
 		{
 			MonoSingleton<GameManager>.instance.PalaceController.EnnemyStoleKey = m_unlockItem == eUnlockItem.Key;
 			MonoSingleton<GameManager>.instance.PalaceController.EnnemyStoleAmethyst = m_unlockItem == eUnlockItem.Sapphire;
-			MenuManager.UIPalaceController.DisplayBubbleText();
+			MenuManager.UIPalaceController.DisplayBubbleText(LevelManager.LevelInfos.lostEnemyStoleKey);
 			MonoSingleton<GameManager>.instance.PalaceController.LoseAdventureOrSecretGame();
 			return;
 		}
@@ -862,7 +862,7 @@ public class SquareController : MonoBehaviour
 		// mode loads the next room.
 		if (GameManager.GameMode != GameManager.eGameMode.Secret)
 		{
-			pc.End();
+			pc.End(true);
 
 			SetState(eState.Down);
 			SoundManager.PlayClip(SoundManager.Adventure_stair);
@@ -1064,7 +1064,7 @@ public class SquareController : MonoBehaviour
 	{
 		yield return new WaitForSeconds(0.1f);
 		SoundManager.PlayClip(SoundManager.Adventure_stair);
-		MonoSingleton<GameManager>.instance.PalaceController.AllPlayers[player].End();
+		MonoSingleton<GameManager>.instance.PalaceController.AllPlayers[player].End(true);
 
 		yield return new WaitForSeconds(0.25f);
 		SetState(eState.Down);

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using Common;
 
 /// <summary>
 /// Holds every achievement as a three-tier record. Its index in success_active_list is also its
@@ -114,7 +113,7 @@ public class Success_Manager : MonoSingleton<Success_Manager>
         success_active_list.Add(newSuccess);
     }
 
-    public void IncrementSuccess(eSuccess success, int valueToIncrement)
+    public void IncrementSuccess(eSuccess success, int valueToIncrement = 1)
     {
         StartCoroutine(IncrementSuccessCR(success, valueToIncrement));
     }

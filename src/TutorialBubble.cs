@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Playables;
 
 /// <summary>
 /// Shows only the pointer facing the requested direction and offsets the body so that pointer's tip

@@ -63,7 +63,7 @@ public class TutorialBubbles : MonoBehaviour, UnityEngine.EventSystems.IPointerD
         public bool onlyCheckAtLevel;
 
         [HideInInspector]
-        public bool active;
+        public bool active = true;
         public UnityEvent onClick;
 
     }

@@ -76,8 +76,8 @@ public class UI_CreatedPalace : MonoBehaviour
                 mode = UI_MiniPalace.eMode.Detailed;
             else
                 mode = m_miniPalaceToPreview == null
-                           ? UI_MiniPalace.eMode.Simple
-                           : UI_MiniPalace.eMode.Hovered;
+                           ? UI_MiniPalace.eMode.Creation
+                           : UI_MiniPalace.eMode.Select;
 
             m_myMiniPalace.CreatedPalace = this;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using DG.Tweening;
 
 /// <summary>
 /// Duel start screen: shows both players' ratings, ranks and medals, then starts play after a fixed

@@ -220,7 +220,7 @@ public class UI_EmotePanel : MonoBehaviour
 
         // Only local emotes in classic games against the AI trigger a reply, so the reply itself
         // never triggers another.
-        if (GameManager.VsAI && GameManager.GameMode == GameManager.eGameMode.Classique && local) {
+        if (GameManager.VsAI && GameManager.GameMode == GameManager.eGameMode.Duel && local) {
             PlanAIEmoteResponse(emoteTrigger);
         }
 

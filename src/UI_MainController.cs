@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Mellarel;
+using Global = Mellarel.Global;
 
 public class UI_MainController : UI_Controller
 {
@@ -136,6 +136,7 @@ public class UI_MainController : UI_Controller
     public GameObject levelNoButton;
     public UI_PalaceRewardPanel m_palaceRewardPanel;
     public FabouTrigger fabouTrigger;
+    public SecretVizirTrigger evvivelTrigger;
     public UI_EndTournamentPanel m_endTournamentPanel;
     static int m_currentLevelsPage = 0;
     public static int CurrentLevelsPage { get { return m_currentLevelsPage; } set { m_currentLevelsPage = value; } }

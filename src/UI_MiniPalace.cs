@@ -278,7 +278,7 @@ public class UI_MiniPalace : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 		// logged.
 		Color[] result = ResourceManager.GroundColors;
 
-		if (type == SquareController.eType.None)
+		if (type == SquareController.eType.Empty)
 		{
 			result = ResourceManager.EmptyColors;
 		}

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Mellarel.Global.Events;
+using static Mellarel.Global.Events;
 
 public class UI_NecroLobby : MonoBehaviour
 {
@@ -293,12 +293,12 @@ public class UI_NecroLobby : MonoBehaviour
 
         if (playerTookAction)
         {
-            DisplayInfoChatMessage(m_playerName.text, m_playerReady ? UI_ChatMessageItem.eInfoMessage.Ready : UI_ChatMessageItem.eInfoMessage.NotReady);
+            DisplayInfoChatMessage(m_playerName.text, m_playerReady ? UI_ChatMessageItem.eInfoMessage.Ready : UI_ChatMessageItem.eInfoMessage.Unready);
         }
 
         if (opponentTookAction)
         {
-            DisplayInfoChatMessage(m_opponentName.text, m_opponentReady ? UI_ChatMessageItem.eInfoMessage.Ready : UI_ChatMessageItem.eInfoMessage.NotReady);
+            DisplayInfoChatMessage(m_opponentName.text, m_opponentReady ? UI_ChatMessageItem.eInfoMessage.Ready : UI_ChatMessageItem.eInfoMessage.Unready);
         }
 
         // Only a call with canStart true can launch the match. The local click passes false, so

@@ -210,7 +210,7 @@ public class UI_OptionPanel : MonoBehaviour
 			// PvP, green for adventure.
 			if (MenuManager.UIPalaceController != null)
 			{
-				if (GameManager.GameMode == GameManager.eGameMode.MultiPVP && GameManager.Online) // On met le bouton de sortie en rouge si c'est un match en ligne
+				if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Online) // On met le bouton de sortie en rouge si c'est un match en ligne
 				{
 					quitAnimator.SetTrigger("BeRed");
 				}
@@ -261,7 +261,7 @@ public class UI_OptionPanel : MonoBehaviour
 		{
 			m_quitLocalizedText.UpdateKey("OPTIONPANEL_QUIT");
 		}		
-		else if (GameManager.GameMode == GameManager.eGameMode.MultiPVP)
+		else if (GameManager.GameMode == GameManager.eGameMode.Duel)
 		{
 			m_quitLocalizedText.UpdateKey(GameManager.Online ? "OPTIONPANEL_ABANDON" : "OPTIONPANEL_QUIT");
 		}		

@@ -165,7 +165,7 @@ public class UI_PalaceController : UI_Controller {
             lockScreenSpin = false;
             EnableLockSpinScreenButton();
 
-        } else if (GameManager.GameMode == GameManager.eGameMode.Friends) {
+        } else if (GameManager.GameMode == GameManager.eGameMode.Duel) {
 
             // The intro panel is skipped when rejoining a room, and the flag is cleared so the
             // next match shows it.
@@ -235,7 +235,7 @@ public class UI_PalaceController : UI_Controller {
         MonoSingleton<GameManager>.instance.PalaceController.DoStartGame();
 
         // In a local duel, if the first player is not team 0, the screen is spun to face them.
-        if (MonoSingleton<GameManager>.instance.PalaceController.CurrentPlayer.Team != 0 && GameManager.GameMode == GameManager.eGameMode.Friends && GameManager.Local)
+        if (MonoSingleton<GameManager>.instance.PalaceController.CurrentPlayer.Team != 0 && GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local)
             SpinLocalGame();
     }
 
@@ -334,8 +334,8 @@ public class UI_PalaceController : UI_Controller {
 
     public override void UpdateInfoRelativeToInitiativePlayer(bool localPlayer, bool refillBar) {
 
-        (GameManager.GameMode == GameManager.eGameMode.Friends ? m_endTurnButtonMatch : m_endTurnButtonAdventure).interactable = GameManager.Local || localPlayer;
-        (GameManager.GameMode == GameManager.eGameMode.Friends ? m_endTurnImageMatch : m_endTurnImageAdventure).color = GameManager.Local || localPlayer ? CustomColors.buttonBeige : CustomColors.necropalaceGrey;
+        (GameManager.GameMode == GameManager.eGameMode.Duel ? m_endTurnButtonMatch : m_endTurnButtonAdventure).interactable = GameManager.Local || localPlayer;
+        (GameManager.GameMode == GameManager.eGameMode.Duel ? m_endTurnImageMatch : m_endTurnImageAdventure).color = GameManager.Local || localPlayer ? CustomColors.buttonBeige : CustomColors.necropalaceGrey;
 
         if (countDownBarAnim.gameObject.activeInHierarchy) {
             countDownBarAnim.SetInteger("state", GameManager.Local || localPlayer ? 0 : 2);
@@ -720,7 +720,7 @@ public class UI_PalaceController : UI_Controller {
             }
         }
 
-        if (GameManager.GameMode == GameManager.eGameMode.Friends) {
+        if (GameManager.GameMode == GameManager.eGameMode.Duel) {
             StartCoroutine(DisplayEndDuelPanelCR());
         }
         else {
@@ -836,10 +836,10 @@ public class UI_PalaceController : UI_Controller {
         else if (GameManager.GameMode == GameManager.eGameMode.Secret) {
             return eRewardTier.Secret;
         }
-        else if (GameManager.GameMode == GameManager.eGameMode.Friends && GameManager.VsAI && SaveManager.SettingsSaveInfo.AiType == 0) {
+        else if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.VsAI && SaveManager.SettingsSaveInfo.AiType == 0) {
             return eRewardTier.IAeasy;
         }
-        else if (GameManager.GameMode == GameManager.eGameMode.Friends && GameManager.VsAI && SaveManager.SettingsSaveInfo.AiType == 1) {
+        else if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.VsAI && SaveManager.SettingsSaveInfo.AiType == 1) {
             return eRewardTier.IAnormal;
         }
         else if (GameManager.Online && !NetworkManager.Ranked) {
@@ -1305,9 +1305,9 @@ public class UI_PalaceController : UI_Controller {
 
     public override void OnClickReturnMainMenu() {
 
-        if (GameManager.GameMode == GameManager.eGameMode.Friends && GameManager.Online) {
+        if (GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Online) {
             MenuManager.DisplayChoiceMessage("WARNING_ABANDON_BODY_" + (NetworkManager.Ranked ? "RANKED" : "FRIEND"),
-                "WARNING_ABANDON_TITLE", ConfirmAbandon, UI_InfoPanelController.eMainChoice.Abandon, interactableBedAckle: false, topWarningMessage: true);
+                "WARNING_ABANDON_TITLE", ConfirmAbandon, UI_InfoPanelController.eMainChoice.Abandon);
         } else 
             LeaveDuringGame();
 
@@ -1450,7 +1450,7 @@ public class UI_PalaceController : UI_Controller {
 
             // A local human duel with fewer than 6 moves grants nothing, so very short games give
             // no experience.
-            if (GameManager.Local && GameManager.GameMode == GameManager.eGameMode.Friends && !GameManager.VsAI && MonoSingleton<GameManager>.instance.PalaceController.NbMoves < 6)
+            if (GameManager.Local && GameManager.GameMode == GameManager.eGameMode.Duel && !GameManager.VsAI && MonoSingleton<GameManager>.instance.PalaceController.NbMoves < 6)
                 basicRewardToGive = 0;
 
             // GrantedXP is read by DisplayRewardPanel, where 0 skips the chests and leaves the

@@ -206,7 +206,7 @@ public static class UI_Utils
         ChangeColor(graphic, new Color(graphic.color.r, graphic.color.g, graphic.color.b, 0), secondsToFadeOut, OnEnd);
     }
 
-    public static SuperCoroutine FlashGraphic(Graphic graphic, Color color1, Color color2, float totalSecondsToFlash, float secondsToMakeTransition, Action OnEnd = null)
+    public static SuperCoroutine FlashGraphic(this Graphic graphic, Color color1, Color color2, float totalSecondsToFlash, float secondsToMakeTransition, Action OnEnd = null)
     {
         return new SuperCoroutine(FlashGraphicCR(graphic, color1, color2, totalSecondsToFlash, secondsToMakeTransition, OnEnd), 0).Start(GameManager.instance);
     }

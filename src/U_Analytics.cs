@@ -140,7 +140,7 @@ public class U_Analytics : MonoSingleton<U_Analytics>
             {
                 Timer_Secret_Mode += Time.deltaTime;
             }
-            else if (GameManager.GameMode == GameManager.eGameMode.Defined)
+            else if (GameManager.GameMode == GameManager.eGameMode.Duel)
             {
                 if (GameManager.VsAI)
                 {

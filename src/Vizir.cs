@@ -3,7 +3,6 @@ using UnityEngine;
 
 using static CustomColors;
 using System.Runtime.CompilerServices;
-using UnityEngine.Serialization;
 using URandom = UnityEngine.Random;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Mellarel;
+using Global = Mellarel.Global;
 using Random = UnityEngine.Random;
 
 using static ItemSaveWrapper;
@@ -153,7 +153,7 @@ public class VizirManager : MonoSingleton<VizirManager>
 		return GetVizir(infos[0], infos[1], infos[2]);
 	}
 
-	public static AbstractVizir GetVizir(int index, int acc, int opt)
+	public static AbstractVizir GetVizir(int index, int acc, int opt = 0)
 	{
 		return new AbstractVizir(index, acc, opt);
 	}

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Component, Behaviour): a component's object, its
 // searches and messages, and the enabled flag that sends OnEnable and OnDisable.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -29,6 +30,8 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
+
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_gameObject.GetComponentsInChildren(includeInactive, result); }
 
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 

@@ -203,6 +203,8 @@ namespace UnityEngine
 			g.m_scene.roots.Add(g);
 		}
 
+		internal static SceneData LoadedScene(int buildIndex) { return s_scenes.FirstOrDefault(s => s.buildIndex == buildIndex); }
+
 		static SceneData NewScene(string name, int index)
 		{
 			var sd = new SceneData { name = name, buildIndex = index };

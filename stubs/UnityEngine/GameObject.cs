@@ -77,6 +77,12 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
+		{
+			result.Clear();
+			CollectInChildren(transform, includeInactive, result);
+		}
+
 		static void CollectInChildren<T>(Transform t, bool includeInactive, List<T> list)
 		{
 			if (!includeInactive && !t.gameObject.activeInHierarchy) return;

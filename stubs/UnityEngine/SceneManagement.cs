@@ -36,6 +36,8 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetActiveScene() { return new Scene(Engine.s_active); }
 
+		public static Scene GetSceneByBuildIndex(int buildIndex) { return new Scene(Engine.LoadedScene(buildIndex)); }
+
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
 		{
 			Engine.RequestLoad(sceneBuildIndex, mode, null);

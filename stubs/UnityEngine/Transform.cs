@@ -108,7 +108,12 @@ namespace UnityEngine
 			get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
 		}
 
-		public Vector3 right { get { return rotation * new Vector3(1f, 0f, 0f); } }
+		/// <summary>Setting it turns the object in the screen's plane, where the UI lives.</summary>
+		public Vector3 right
+		{
+			get { return rotation * new Vector3(1f, 0f, 0f); }
+			set { rotation = Quaternion.Euler(0f, 0f, (float)(Math.Atan2(value.y, value.x) * 180.0 / Math.PI)); }
+		}
 
 		public Vector3 up { get { return rotation * new Vector3(0f, 1f, 0f); } }
 

@@ -1,0 +1,6 @@
+/// <summary>
+/// A room of the quest being edited, as DialogEditorContext holds it.
+/// </summary>
+public class PalaceRoom
+{
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Kind of a report sent with NetworkManager.ReportBug.
+/// </summary>
+public enum eTypeReport
+{
+    Bug,
+    RecordFile,
+    Emergency,
+    Automatic,
+    Other
+}
