@@ -1,23 +1,129 @@
 // The scene builders: each makes a scene's root objects with the game's own components and
 // leaves the rest to the engine stand-in's placeholder rule, setting only what a job needs and
 // the game cannot set itself.
+using System;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
-	public const int Loader = 0, Main = 1, Palace = 2, Epilogue = 3;
+	public const int Loader = 0, Main = 1, Palace = 2, Epilogue = 3, QuestEditor = 4;
 
 	public static void Register()
 	{
-		Engine.RegisterScene(Loader, "MainLoader", () => { });
+		Engine.RegisterScene(Loader, "MainLoader", BuildLoader);
+		Engine.RegisterScene(Main, "Main", BuildMain);
+		Engine.RegisterScene(Palace, "Palace", () => BuildPalace());
+		Engine.RegisterScene(Epilogue, "Epilogue", () => BuildEpilogue());
+		Engine.RegisterScene(QuestEditor, "QuestEditor", () => BuildQuestEditor());
 	}
 
-	/// <summary>Registers the builders, loads the first scene and runs its first frame.</summary>
+	// Each area's builder and its part of the Main scene live in the host's file for that area.
+	static partial void BuildPalace();
+	static partial void BuildEpilogue();
+	static partial void BuildQuestEditor();
+	static partial void WireAdventure(UI_MainController main);
+	static partial void WireStore(UI_MainController main);
+	static partial void WireOnline(UI_MainController main);
+	static partial void WirePalaces(UI_MainController main);
+
+	/// <summary>
+	/// Registers the builders, loads the loader scene, lets its splash play and fires what the
+	/// splash animation fires (StartLoading), then runs frames until the main menu is up.
+	/// </summary>
 	public static void Start(bool editor)
 	{
 		Register();
+		if (editor) {
+			SceneManager.LoadScene(QuestEditor);
+			Engine.Frames(2);
+			return;
+		}
 		SceneManager.LoadScene(Loader);
 		Engine.Frame();
+		Engine.RunSeconds(1.1f);
+		var loader = UnityEngine.Object.FindObjectOfType<MainLoader>();
+		if (loader != null) loader.StartLoading();
+		Engine.RunSeconds(2f);
+	}
+
+	// ---- Helpers ----
+
+	public static GameObject Obj(string name, Transform parent, params Type[] components)
+	{
+		var g = new GameObject(name, components);
+		if (parent != null) g.transform.SetParent(parent, false);
+		return g;
+	}
+
+	public static T Add<T>(string name, Transform parent) where T : Component
+	{
+		return Obj(name, parent, typeof(T)).GetComponent<T>();
+	}
+
+	/// <summary>A screen-space canvas: the root of a scene's UI.</summary>
+	public static RectTransform Canvas(string name)
+	{
+		return (RectTransform)Obj(name, null, typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler)).transform;
+	}
+
+	/// <summary>The camera that Camera.main finds and the event system that delivers touches.</summary>
+	static void CameraAndEvents()
+	{
+		Obj("Main Camera", null, typeof(Camera)).tag = "MainCamera";
+		Obj("EventSystem", null, typeof(EventSystem));
+	}
+
+	static T Prefab<T>() where T : Component
+	{
+		return Engine.CreatePrefab(typeof(T).Name, typeof(T)).GetComponent<T>();
+	}
+
+	// ---- Scenes ----
+
+	static void BuildLoader()
+	{
+		CameraAndEvents();
+		Obj("MainLoader", null, typeof(RectTransform), typeof(Canvas), typeof(Animator), typeof(AudioSource), typeof(MainLoader));
+	}
+
+	static void BuildMain()
+	{
+		CameraAndEvents();
+		var managers = Add<SingletonInstantiator>("SingletonInstantiator", null);
+		managers.m_logManager = Prefab<LogManager>();
+		managers.m_networkManagerPrefab = Prefab<NetworkManager>();
+		managers.m_levelManagerPrefab = Prefab<LevelManager>();
+		managers.m_saveManagerPrefab = Prefab<SaveManager>();
+		managers.m_gameManagerPrefab = Prefab<GameManager>();
+		managers.m_menuManagerPrefab = Prefab<MenuManager>();
+		managers.m_AiManagerPrefab = Prefab<AIManager>();
+		managers.m_inputManagerPrefab = Prefab<InputManager>();
+		var localization = managers.m_localizationManagerPrefab = Prefab<LocalizationManager>();
+		localization.m_languages = new[] { "english", "french" };
+		localization.m_texts = Array.ConvertAll(localization.m_languages, l => Resources.Load<TextAsset>("Localizations/" + l));
+		managers.m_vizirManagerPrefab = Prefab<VizirManager>();
+		managers.m_soundManagerPrefab = Prefab<SoundManager>();
+		managers.m_resourceManagerPrefab = Prefab<ResourceManager>();
+		managers.m_adsManagerPrefab = Prefab<AdsManager>();
+		managers.m_storeManagerPrefab = Prefab<StoreManager>();
+		managers.m_IAPManagerPrefab = Prefab<IAPManager>();
+		managers.m_SuccessManagerPrefab = Prefab<Success_Manager>();
+		managers.m_Secrets_ManagerPrefab = Prefab<Secrets_Manager>();
+		managers.m_U_AnalyticsPrefab = Prefab<U_Analytics>();
+		managers.m_spriteManagerPrefab = Prefab<SpriteManager>();
+		managers.m_notificationManager = Prefab<NotificationManager>();
+
+		var canvas = Canvas("Canvas");
+		var main = Add<UI_MainController>("MainMenu", canvas);
+		var duels = (DuelsMenuController)Obj("DuelMenuPage", main.transform, typeof(RectTransform), typeof(DuelsMenuController)).GetComponent<DuelsMenuController>();
+		main.duelMenuPanel = duels;
+		main.m_duelMenuPage = (RectTransform)duels.transform;
+		WireAdventure(main);
+		WireStore(main);
+		WireOnline(main);
+		WirePalaces(main);
 	}
 }

@@ -379,6 +379,7 @@ public class NetworkManager : MonoSingleton<NetworkManager>
 		RoomName = roomName;
 		Ranked = ranked;
 		s_joinPending = s_joining = true;
+		joinFriendRoomTime = 0f;
 		PhotonNetwork.playerName = SaveManager.PlayerSaveInfo.pseudo;
 		if (!PhotonNetwork.connected) {
 			PhotonNetwork.AuthValues = new AuthenticationValues(PlayerSaveId);

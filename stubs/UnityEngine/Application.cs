@@ -116,7 +116,8 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			var frame = (exception.StackTrace ?? "").Split('\n').FirstOrDefault() ?? "";
+			var frames = (exception.StackTrace ?? "").Split('\n');
+			var frame = frames.FirstOrDefault(f => !f.TrimStart().StartsWith("at System.")) ?? frames[0];
 			Write("[error] ", exception.GetType().Name + ": " + exception.Message + " " + frame.Trim(), LogType.Exception, exception.StackTrace ?? "");
 		}
 

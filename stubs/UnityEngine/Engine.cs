@@ -24,7 +24,7 @@ namespace UnityEngine
 		}
 
 		public const float FrameTime = 1f / 60f;
-		const int PlaceholderDepth = 3;
+		const int PlaceholderDepth = 6;
 		const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		static readonly Dictionary<int, KeyValuePair<string, Action>> s_builders = new Dictionary<int, KeyValuePair<string, Action>>();
@@ -691,7 +691,10 @@ namespace UnityEngine
 					var list = (IList)v;
 					for (int i = 0; i < list.Count; i++) {
 						if (typeof(Object).IsAssignableFrom(et) && (Object)list[i] == null) list[i] = Placeholder(et, f.Name, owner, depth);
-						else if (IsSerializableClass(et) && list[i] != null) FillFields(list[i], owner, depth, nesting + 1);
+						else if (IsSerializableClass(et) && et.GetConstructor(Type.EmptyTypes) != null) {
+							if (list[i] == null) list[i] = Activator.CreateInstance(et);
+							if (IsGameType(et)) FillFields(list[i], owner, depth, nesting + 1);
+						}
 					}
 				} else if (IsSerializableClass(ft) && ft.GetConstructor(Type.EmptyTypes) != null) {
 					if (v == null) f.SetValue(target, v = Activator.CreateInstance(ft));
@@ -735,6 +738,18 @@ namespace UnityEngine
 			var asset = (Object)Activator.CreateInstance(type, true);
 			asset.name = field;
 			return asset;
+		}
+
+		/// <summary>
+		/// A placeholder stands for the scene's object in that slot, which had the engine parts
+		/// (text, image, animator, ...) that the game's code looks for on it: asked for one it
+		/// lacks, it gets a blank one.
+		/// </summary>
+		internal static Component PlaceholderPart(GameObject g, Type type)
+		{
+			if (g.m_placeholderDepth == 0 || g.m_destroyed || IsGameType(type) || type.IsAbstract || type.IsInterface
+				|| !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
+			return AddComponent(g, type);
 		}
 
 		static GameObject Child(string name, GameObject owner, bool prefab, int depth)

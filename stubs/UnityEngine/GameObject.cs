@@ -59,7 +59,7 @@ namespace UnityEngine
 		{
 			foreach (var c in m_components)
 				if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
-			return null;
+			return Engine.PlaceholderPart(this, type);
 		}
 
 		public Component GetComponent(string type) { return m_components.FirstOrDefault(c => !c.m_destroyed && c.GetType().Name == type); }
@@ -68,7 +68,11 @@ namespace UnityEngine
 
 		public Component[] GetComponents(Type type) { return m_components.Where(c => !c.m_destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
-		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+		public T GetComponentInChildren<T>(bool includeInactive = false)
+		{
+			var found = GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+			return found != null ? found : (T)(object)Engine.PlaceholderPart(this, typeof(T));
+		}
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
