@@ -2,6 +2,7 @@
 // leaves the rest to the engine stand-in's placeholder rule, setting only what a job needs and
 // the game cannot set itself.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -45,8 +46,15 @@ public static partial class Scenes
 		Engine.Frame();
 		Engine.RunSeconds(1.1f);
 		var loader = UnityEngine.Object.FindObjectOfType<MainLoader>();
-		if (loader != null) loader.StartLoading();
-		Engine.RunSeconds(2f);
+		if (loader == null) return;
+		// The loader's clip: its first events start the load; once the menu is ready
+		// (OnFinishedLoading sets the "done" trigger) the doors open and it goes.
+		loader.IsLoading();
+		loader.StartLoading();
+		for (int i = 0; i < 600 && MainLoader.instance != null; i++) Engine.Frame();
+		foreach (var clipEvent in new[] { "Up", "Enter", "CheckNotificationManager", "SelfDestruct" })
+			if (loader != null) Engine.CallMethod(loader, clipEvent);
+		Engine.Frames(2);
 	}
 
 	// ---- Helpers ----
@@ -104,8 +112,14 @@ public static partial class Scenes
 		var localization = managers.m_localizationManagerPrefab = Prefab<LocalizationManager>();
 		localization.m_languages = new[] { "english", "french" };
 		localization.m_texts = Array.ConvertAll(localization.m_languages, l => Resources.Load<TextAsset>("Localizations/" + l));
-		managers.m_vizirManagerPrefab = Prefab<VizirManager>();
+		var vizirManager = managers.m_vizirManagerPrefab = Prefab<VizirManager>();
+		for (int i = 0; i < 22; i++) {
+			var vizir = Prefab<Vizir>();
+			vizir.index = i;
+			vizirManager.vizirs.Add(vizir);
+		}
 		managers.m_soundManagerPrefab = Prefab<SoundManager>();
+		managers.m_soundManagerPrefab.audioSources = new System.Collections.Generic.List<AudioSource>(new AudioSource[6]);
 		managers.m_resourceManagerPrefab = Prefab<ResourceManager>();
 		managers.m_adsManagerPrefab = Prefab<AdsManager>();
 		managers.m_storeManagerPrefab = Prefab<StoreManager>();
@@ -121,6 +135,21 @@ public static partial class Scenes
 		var duels = (DuelsMenuController)Obj("DuelMenuPage", main.transform, typeof(RectTransform), typeof(DuelsMenuController)).GetComponent<DuelsMenuController>();
 		main.duelMenuPanel = duels;
 		main.m_duelMenuPage = (RectTransform)duels.transform;
+		// The duel menu's four tabs (AI, local, online, ranked), each a button that LockedContent
+		// locks until the player's level opens it.
+		var tabs = duels.tabs = Add<TabGroup>("tabs", duels.transform);
+		tabs.controller = duels;
+		tabs.headers = new List<TabHeader>();
+		foreach (var mode in new[] { "duelIA", "duelLocal", "duelOnline", "duelRanked" }) {
+			var header = Obj(mode, tabs.transform, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button), typeof(ButtonLock), typeof(TabHeader)).GetComponent<TabHeader>();
+			header.ID = tabs.headers.Count;
+			tabs.headers.Add(header);
+		}
+		var locks = Add<LockedContent>("LockedContent", main.transform);
+		locks.duelIA = tabs.headers[0].gameObject;
+		locks.duelLocal = tabs.headers[1].gameObject;
+		locks.duelOnline = tabs.headers[2].gameObject;
+		locks.duelRanked = tabs.headers[3].gameObject;
 		WireAdventure(main);
 		WireStore(main);
 		WireOnline(main);

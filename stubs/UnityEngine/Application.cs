@@ -116,9 +116,9 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			var frames = (exception.StackTrace ?? "").Split('\n');
-			var frame = frames.FirstOrDefault(f => !f.TrimStart().StartsWith("at System.")) ?? frames[0];
-			Write("[error] ", exception.GetType().Name + ": " + exception.Message + " " + frame.Trim(), LogType.Exception, exception.StackTrace ?? "");
+			var frames = (exception.StackTrace ?? "").Split('\n').Select(f => f.Trim()).Where(f => f.StartsWith("at ") && !f.StartsWith("at System.")).Take(4)
+				.Select(f => System.Text.RegularExpressions.Regex.Replace(f, @"^at (.*?)(\(.*\))?( in .*[/\\](.*))?$", "$1 ($4)"));
+			Write("[error] ", exception.GetType().Name + ": " + exception.Message + " at " + string.Join(" < ", frames), LogType.Exception, exception.StackTrace ?? "");
 		}
 
 		public static void LogException(Exception exception, Object context) { LogException(exception); }

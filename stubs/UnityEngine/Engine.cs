@@ -724,6 +724,11 @@ namespace UnityEngine
 			bool prefab = owner == null || field.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
 			if (type == typeof(GameObject)) return Child(field, owner, prefab, depth);
 			if (typeof(Component).IsAssignableFrom(type)) {
+				// A slot for one of the game's components that the object or a parent carries
+				// points at that one: in a scene, such a reference goes back to its controller.
+				for (var t = prefab || !IsGameType(type) ? null : owner.transform; t != null; t = t.m_parent)
+					foreach (var c in t.gameObject.m_components)
+						if (type.IsInstanceOfType(c)) return c;
 				var g = Child(field, owner, prefab, depth);
 				if (type == typeof(Transform)) return g.transform;
 				if (type == typeof(RectTransform)) return ToRectTransform(g);
@@ -741,15 +746,24 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// A placeholder stands for the scene's object in that slot, which had the engine parts
-		/// (text, image, animator, ...) that the game's code looks for on it: asked for one it
-		/// lacks, it gets a blank one.
+		/// A placeholder stands for the scene's object in that slot, which had the parts (text,
+		/// image, animator, the game's own components) that the game's code looks for on it:
+		/// asked for one it lacks, it gets one, made as a builder makes it.
 		/// </summary>
 		internal static Component PlaceholderPart(GameObject g, Type type)
 		{
-			if (g.m_placeholderDepth == 0 || g.m_destroyed || IsGameType(type) || type.IsAbstract || type.IsInterface
+			if (g.m_placeholderDepth == 0 || g.m_destroyed || type.IsAbstract || type.IsInterface
 				|| !typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
-			return AddComponent(g, type);
+			Component c;
+			s_building++;
+			try {
+				c = AddComponent(g, type);
+				FillBuilt();
+			} finally {
+				s_building--;
+			}
+			if (c is MonoBehaviour mb && !Quiet(g) && g.activeInHierarchy) Wake(mb);
+			return c;
 		}
 
 		static GameObject Child(string name, GameObject owner, bool prefab, int depth)
@@ -809,6 +823,8 @@ namespace UnityEngine
 			g.tag = src.tag;
 			g.layer = src.layer;
 			g.m_activeSelf = src.m_activeSelf;
+			g.m_placeholderDepth = src.m_placeholderDepth;
+			g.m_placeholderDepth = src.m_placeholderDepth;
 			var st = src.transform;
 			if (st is RectTransform srt) {
 				var rt = ToRectTransform(g);

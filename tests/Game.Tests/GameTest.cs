@@ -14,6 +14,16 @@ public abstract class GameTest : IDisposable
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		Engine.Reset();
+		Backend.Reset();
+		ExitGames.Client.Photon.LocalRoomServer.Reset();
+		Scenes.Start(false);
+	}
+
+	/// <summary>A new start of the program on the same data folder (the servers keep theirs).</summary>
+	protected static void Restart()
+	{
+		Engine.Reset();
+		ExitGames.Client.Photon.LocalRoomServer.Reset();
 		Scenes.Start(false);
 	}
 

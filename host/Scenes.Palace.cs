@@ -1,0 +1,115 @@
+// The Palace scene: the board of duels, adventure rooms and secret rooms. The scene holds the
+// palace UI (UI_PalaceController) and the board's parent; GameManager instantiates the
+// PalaceController from its prefab, which builds the squares and the players from theirs.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+	static GameManager s_palacePrefabsOwner;
+	static PlayerController s_playerPrefab;
+
+	static partial void BuildPalace()
+	{
+		CameraAndEvents();
+		var canvas = Canvas("Canvas");
+		var ui = UI<UI_PalaceController>("UI_PalaceController", canvas);
+		Stretch((RectTransform)ui.transform);
+		// The board's parent: the PalaceController puts itself under the object tagged PalaceParent.
+		var board = Obj("PalaceParent", ui.transform, typeof(RectTransform));
+		board.tag = "PalaceParent";
+		((RectTransform)board.transform).sizeDelta = new Vector2(1000f, 1500f);
+		ui.palaceParent = board;
+		ui.m_playerOneName = new Text[2];
+		ui.m_playerTwoName = new Text[2];
+		// The chat button's icon holder: chat, (unused), spin unlocked, spin locked, emote.
+		ui.chatButton = UI<Button>("chatButton", ui.transform);
+		var icons = Obj("icons", ui.chatButton.transform, typeof(RectTransform)).transform;
+		for (int i = 0; i < 5; i++) Obj("icon" + i, icons, typeof(RectTransform), typeof(Image));
+		UI<TutorialBubbles>("TutorialBubbles", ui.transform);
+		if (GameManager.instanceExists) PalacePrefabs(GameManager.instance);
+		ui.currentPC = s_playerPrefab; // set by SetMainPC; not a scene object
+	}
+
+	static T UI<T>(string name, Transform parent) where T : Component
+	{
+		return Obj(name, parent, typeof(RectTransform), typeof(T)).GetComponent<T>();
+	}
+
+	static void Stretch(RectTransform rt)
+	{
+		rt.anchorMin = Vector2.zero;
+		rt.anchorMax = Vector2.one;
+		rt.sizeDelta = Vector2.zero;
+	}
+
+	static T UIPrefab<T>(string name) where T : Component
+	{
+		return Engine.CreatePrefab(name, typeof(RectTransform), typeof(T)).GetComponent<T>();
+	}
+
+	/// <summary>
+	/// The GameManager's palace prefabs and the Inspector slots they rest on, made once for each
+	/// GameManager: a board filling its parent, the squares in a grid of one column per square of
+	/// a row, the men above them, the orbs, the squares' animations and the wall decorations.
+	/// </summary>
+	static void PalacePrefabs(GameManager gm)
+	{
+		if (s_palacePrefabsOwner == gm) return;
+		s_palacePrefabsOwner = gm;
+		var pc = Engine.CreatePrefab("PalaceController", typeof(RectTransform), typeof(PalaceController), typeof(TutorialTargets), typeof(MoveAudioEmitter)).GetComponent<PalaceController>();
+		var root = (RectTransform)pc.transform;
+		Stretch(root);
+		pc.m_gridLayoutGroup = UI<GridLayoutGroup>("Squares", root);
+		pc.m_gridLayoutGroup.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		pc.m_gridLayoutGroup.childAlignment = TextAnchor.MiddleCenter;
+		pc.m_squaresParent = (RectTransform)pc.m_gridLayoutGroup.transform;
+		foreach (var name in new[] { "WallDecos", "Men", "Orbs" }) Obj(name, root, typeof(RectTransform));
+		foreach (RectTransform child in root) Stretch(child);
+		pc.m_wallDecoparent = (RectTransform)root.Find("WallDecos");
+		pc.m_menParent = (RectTransform)root.Find("Men");
+		pc.Orb_Parent = root.Find("Orbs").gameObject;
+
+		var square = pc.m_squarePrefab = UIPrefab<SquareController>("Square");
+		square.gameObject.AddComponent<TileSoundEmitter>();
+		square.m_scribbledSquare = new Sprite[1];
+		var player = s_playerPrefab = pc.m_playerPrefab = UIPrefab<PlayerController>("Player");
+		player.gameObject.AddComponent<Animator>();
+		player.m_rectTransform = (RectTransform)player.transform;
+		player.currentOccupiedSquare = square; // set by InitPlayer
+		// The orbs in the store's order; an adventure room names them by adventureIndex.
+		pc.orbPrefabs = new List<OrbsIdentifier>();
+		for (int i = 0; i < 12; i++) {
+			var orb = UIPrefab<OrbsIdentifier>("Orb" + i);
+			orb.adventureIndex = i;
+			pc.orbPrefabs.Add(orb);
+		}
+		gm.m_palaceControllerPrefab = pc;
+
+		gm.m_allLinesSprites = new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) };
+		gm.wallPrefab = new WallDeco[5];
+		for (int i = 0; i < 5; i++) gm.wallPrefab[i] = UIPrefab<WallDeco>("Wall" + (i + 1));
+		// One animation for each kind of square, item and door (a door's has its closed and open looks).
+		gm.m_lSquareAnim.Clear();
+		foreach (SquareController.eType t in Enum.GetValues(typeof(SquareController.eType)))
+			if (t != SquareController.eType.Empty && t != SquareController.eType.Ground) gm.m_lSquareAnim.Add(new GameManager.SquareAnim { type = t, squareAnim = SquareAnim(t.ToString()) });
+		foreach (SquareController.eItem t in Enum.GetValues(typeof(SquareController.eItem)))
+			if (t != 0) gm.m_lSquareAnim.Add(new GameManager.SquareAnim { item = t, squareAnim = SquareAnim(t.ToString()) });
+		foreach (SquareController.eDoor t in Enum.GetValues(typeof(SquareController.eDoor)))
+			if (t != 0) gm.m_lSquareAnim.Add(new GameManager.SquareAnim { door = t, squareAnim = SquareAnim(t.ToString(), typeof(StairsDoor)) });
+		foreach (SquareController.eUnlockItem t in Enum.GetValues(typeof(SquareController.eUnlockItem)))
+			if (t != 0) gm.m_lSquareAnim.Add(new GameManager.SquareAnim { unlockItem = t, squareAnim = SquareAnim(t.ToString()) });
+		foreach (SquareController.Decoration_Case t in Enum.GetValues(typeof(SquareController.Decoration_Case)))
+			if (t != 0) gm.m_lSquareAnim.Add(new GameManager.SquareAnim { case_deco = t, squareAnim = SquareAnim(t.ToString()) });
+	}
+
+	static GameObject SquareAnim(string name, params Type[] components)
+	{
+		var g = Engine.CreatePrefab(name, typeof(RectTransform));
+		foreach (var c in components) g.AddComponent(c);
+		for (int i = 0; i < 4; i++) Obj("look" + i, g.transform, typeof(RectTransform));
+		return g;
+	}
+}
