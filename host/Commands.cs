@@ -22,6 +22,7 @@ public static partial class Commands
 		s_commands["screen"] = a => Console.Write(Screen());
 		s_commands["quit"] = a => Application.Quit();
 		AddPointerCommands();
+		AddPeerCommands();
 	}
 
 	public static void Run(TextReader reader)

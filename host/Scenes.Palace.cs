@@ -22,13 +22,17 @@ public static partial class Scenes
 		board.tag = "PalaceParent";
 		((RectTransform)board.transform).sizeDelta = new Vector2(1000f, 1500f);
 		ui.palaceParent = board;
+		board.AddComponent<InputRect>().mode = InputManager.eMode.Game;
 		ui.m_playerOneName = new Text[2];
 		ui.m_playerTwoName = new Text[2];
 		// The chat button's icon holder: chat, (unused), spin unlocked, spin locked, emote.
 		ui.chatButton = UI<Button>("chatButton", ui.transform);
 		var icons = Obj("icons", ui.chatButton.transform, typeof(RectTransform)).transform;
 		for (int i = 0; i < 5; i++) Obj("icon" + i, icons, typeof(RectTransform), typeof(Image));
-		UI<TutorialBubbles>("TutorialBubbles", ui.transform);
+		// The tutorial bubble shows only while a tutorial bubble is up.
+		var bubbles = UI<TutorialBubbles>("TutorialBubbles", ui.transform);
+		bubbles.bubble = UI<TutorialBubble>("bubble", bubbles.transform);
+		bubbles.bubble.gameObject.SetActive(false);
 		if (GameManager.instanceExists) PalacePrefabs(GameManager.instance);
 		ui.currentPC = s_playerPrefab; // set by SetMainPC; not a scene object
 	}

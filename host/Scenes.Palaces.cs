@@ -1,6 +1,9 @@
 // The Main scene's part for palaces made by players: the created and favourite palaces list, the
-// selected palace's panel, the certification panel and the palace chooser.
+// selected palace's panel, the certification panel and the palace chooser. A list entry's mini
+// palace takes the taps on its whole area; entries are laid out three to a row.
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -9,10 +12,33 @@ public static partial class Scenes
 	{
 		var list = Obj("CreatedPalacesPage", main.transform, typeof(RectTransform), typeof(UI_CreationController)).GetComponent<UI_CreationController>();
 		list.m_createdPalacePrefab = list.prefabPalaceCree = CreatedPalacePrefab();
+		// The list scrolls in its view; the scroll's moves reach UI_CreationController.Scroll.
+		var view = list.m_scrollRect = Obj("View", list.transform, typeof(RectTransform), typeof(Image), typeof(ScrollRect)).GetComponent<ScrollRect>();
+		PlaceRect(view.transform, new Vector2(0.5f, 1f), new Vector2(1080f, 1190f), Vector2.zero);
+		view.horizontal = false;
+		view.onValueChanged.AddPersistentCall(list, "Scroll");
+		var grid = Obj("Palaces", view.transform, typeof(RectTransform), typeof(GridLayoutGroup)).GetComponent<GridLayoutGroup>();
+		PlaceRect(grid.transform, new Vector2(0.5f, 1f), new Vector2(1080f, 1190f), Vector2.zero);
+		view.content = (RectTransform)grid.transform;
+		grid.cellSize = new Vector2(360f, 595f);
+		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		grid.constraintCount = 3;
+		list.palaisCreesContainer = list.content = (RectTransform)grid.transform;
+		list.m_evaluatingMiniPalaceParent = PlaceRect(Obj("EvaluatingPalace", list.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 0f), new Vector2(360f, 595f), Vector2.zero);
+		list.m_createdButton = PalaceLabel(list.transform, "CreatedButton", "MAINCREATEDPALACE_TITLE");
+		list.m_favoriteButton = PalaceLabel(list.transform, "FavoriteButton", "MAINFAVORITEDPALACE_TITLE");
 		main.m_pageCreation = list;
 
 		var selected = Obj("CreatedPalaceSelectedPage", main.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
-		selected.prefabPalaceCree = CreatedPalacePrefab();
+		// The panel shows the palace in its stat-panel form, the entry without a delete button.
+		var statPanel = selected.prefabPalaceCree = CreatedPalacePrefab();
+		UnityAction<Scene, LoadSceneMode> unset = null;
+		unset = (scene, mode) => {
+			SceneManager.sceneLoaded -= unset;
+			Object.DestroyImmediate(statPanel.m_deleteButton.gameObject);
+			statPanel.m_deleteButton = null;
+		};
+		SceneManager.sceneLoaded += unset;
 		main.m_PFcreatedPalace = selected;
 
 		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
@@ -21,28 +47,72 @@ public static partial class Scenes
 
 		var choose = Obj("ChoosePalace", main.transform, typeof(RectTransform), typeof(UI_ChoosePalace)).GetComponent<UI_ChoosePalace>();
 		choose.nbElementsPerPage = 4;
-		choose.palacesToChooseParent = (RectTransform)Obj("Palaces", choose.transform, typeof(RectTransform), typeof(GridLayoutGroup)).transform;
+		var slots = Obj("Palaces", choose.transform, typeof(RectTransform), typeof(GridLayoutGroup));
+		PlaceRect(slots.transform, new Vector2(0.5f, 0.5f), new Vector2(800f, 1200f), Vector2.zero);
+		slots.GetComponent<GridLayoutGroup>().cellSize = new Vector2(400f, 600f);
+		choose.palacesToChooseParent = (RectTransform)slots.transform;
 		for (int i = 0; i < choose.nbElementsPerPage; i++)
-			((RectTransform)Obj("Slot" + i, choose.palacesToChooseParent, typeof(RectTransform)).transform).sizeDelta = new Vector2(300f, 400f);
+			((RectTransform)Obj("Slot" + i, slots.transform, typeof(RectTransform)).transform).sizeDelta = new Vector2(400f, 600f);
 		choose.prefabPalaceCree = CreatedPalacePrefab();
 		main.choosePalace = choose;
 		main.duelMenuPanel.m_miniPalacePrefab = MiniPalacePrefab();
+		main.duelMenuPanel.m_sliderPrefab = TypeSliderPrefab();
+
+		// The mini palaces' tiles are cut from a sprite sheet of 5 x 5 tiles of 16 pixels: here each
+		// tile is a colour of its own.
+		var sheet = new Texture2D(80, 80);
+		var pixels = new Color[80 * 80];
+		for (int i = 0; i < pixels.Length; i++)
+			pixels[i] = new Color((i % 80 / 16) / 4f, (i / 80 / 16) / 4f, 0.5f, 1f);
+		sheet.SetPixels(pixels);
+		var resources = Object.FindObjectOfType<SingletonInstantiator>().m_resourceManagerPrefab;
+		typeof(ResourceManager).GetField("miniPalaceSpriteSheet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(resources, Sprite.Create(sheet, new Rect(0, 0, 80, 80), Vector2.zero));
 	}
 
-	/// <summary>A list entry: its mini palace (a prefab of its own) and its delete button.</summary>
+	static LocalizedText PalaceLabel(Transform parent, string name, string key)
+	{
+		var label = Obj(name, parent, typeof(RectTransform), typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>();
+		label.m_key = key;
+		return label;
+	}
+
+	static RectTransform PlaceRect(Transform t, Vector2 anchor, Vector2 size, Vector2 position)
+	{
+		var rt = (RectTransform)t;
+		rt.anchorMin = rt.anchorMax = rt.pivot = anchor;
+		rt.sizeDelta = size;
+		rt.anchoredPosition = position;
+		return rt;
+	}
+
+	/// <summary>A list entry: its mini palace in the upper part, its delete button in the upper right corner.</summary>
 	static UI_CreatedPalace CreatedPalacePrefab()
 	{
 		var palace = Engine.CreatePrefab("CreatedPalace", typeof(RectTransform), typeof(UI_CreatedPalace)).GetComponent<UI_CreatedPalace>();
 		palace.m_miniPalacePrefab = MiniPalacePrefab();
-		palace.m_deleteButton = Add<Button>("DeleteButton", palace.transform);
+		palace.m_miniPalaceParent = PlaceRect(Obj("MiniPalaceParent", palace.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 1f), new Vector2(280f, 400f), new Vector2(0f, -70f));
+		palace.m_deleteButton = Obj("DeleteButton", palace.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+		PlaceRect(palace.m_deleteButton.transform, Vector2.one, new Vector2(60f, 60f), Vector2.zero);
 		palace.m_deleteButton.onClick.AddPersistentCall(palace, "OnClickDelete");
+		// The statistics' lines, each in the layout that FeedTypeDependentItem shows or hides.
+		palace.m_totalMatchesLayout = Obj("TotalMatchesLayout", palace.transform, typeof(RectTransform), typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
+		palace.m_typePalace = Obj("Type", palace.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
+		palace.m_totalMatches = PalaceLabel(palace.m_totalMatchesLayout.transform, "TotalMatches", "TYPE_PALACE_CREATED_PLAYED");
+		palace.m_favoritesLayout = Obj("FavoritesLayout", palace.transform, typeof(RectTransform), typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
+		palace.m_favoriteText = PalaceLabel(palace.m_favoritesLayout.transform, "Favorite", "TYPE_PALACE_CREATED_FAVORITE");
 		return palace;
 	}
 
+	/// <summary>The mini palace fills its parent and is its own button.</summary>
 	static UI_MiniPalace MiniPalacePrefab()
 	{
-		var mini = Engine.CreatePrefab("MiniPalace", typeof(RectTransform), typeof(UI_MiniPalace)).GetComponent<UI_MiniPalace>();
-		mini.m_button = Add<Button>("Button", mini.transform);
+		var mini = Engine.CreatePrefab("MiniPalace", typeof(RectTransform), typeof(Image), typeof(Button), typeof(UI_MiniPalace)).GetComponent<UI_MiniPalace>();
+		var rt = (RectTransform)mini.transform;
+		rt.anchorMin = Vector2.zero;
+		rt.anchorMax = Vector2.one;
+		rt.sizeDelta = Vector2.zero;
+		mini.m_button = mini.GetComponent<Button>();
 		mini.m_button.onClick.AddPersistentCall(mini, "OnClick");
 		return mini;
 	}

@@ -14,6 +14,7 @@ public static partial class Scenes
 
 	public static void Register()
 	{
+		RegisterClips();
 		Engine.RegisterScene(Loader, "MainLoader", BuildLoader);
 		Engine.RegisterScene(Main, "Main", BuildMain);
 		Engine.RegisterScene(Palace, "Palace", () => BuildPalace());
@@ -51,10 +52,20 @@ public static partial class Scenes
 		// (OnFinishedLoading sets the "done" trigger) the doors open and it goes.
 		loader.IsLoading();
 		loader.StartLoading();
-		for (int i = 0; i < 600 && MainLoader.instance != null; i++) Engine.Frame();
-		foreach (var clipEvent in new[] { "Up", "Enter", "CheckNotificationManager", "SelfDestruct" })
-			if (loader != null) Engine.CallMethod(loader, clipEvent);
+		for (int i = 0; i < 600 && loader != null; i++) Engine.Frame();
 		Engine.Frames(2);
+	}
+
+	/// <summary>The clips the start and the menus wait on.</summary>
+	static void RegisterClips()
+	{
+		// The loader's doors open once the menu is ready, then the loader goes.
+		Clips.On<MainLoader>("done", loader => Clips.Events(loader, 1f, "Up", "Enter", "CheckNotificationManager", "SelfDestruct"));
+		// Opening the profile shows its quote bubble.
+		Clips.On("m_transitionAnimator", "toProfile", animator => {
+			var main = MenuManager.UIMainController;
+			if (main != null) main.m_profilPage.GetComponentInChildren<ProfileBubble>(true).gameObject.SetActive(true);
+		});
 	}
 
 	// ---- Helpers ----
@@ -84,6 +95,14 @@ public static partial class Scenes
 		Obj("EventSystem", null, typeof(EventSystem));
 	}
 
+	/// <summary>A UI text that LocalizationManager fills from its key.</summary>
+	public static LocalizedText Text(string name, Transform parent, string key)
+	{
+		var text = (LocalizedText)Obj(name, parent, typeof(RectTransform), typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>();
+		text.m_key = key;
+		return text;
+	}
+
 	static T Prefab<T>() where T : Component
 	{
 		return Engine.CreatePrefab(typeof(T).Name, typeof(T)).GetComponent<T>();
@@ -104,6 +123,7 @@ public static partial class Scenes
 		managers.m_logManager = Prefab<LogManager>();
 		managers.m_networkManagerPrefab = Prefab<NetworkManager>();
 		managers.m_levelManagerPrefab = Prefab<LevelManager>();
+		managers.m_levelManagerPrefab.defaultMellarelLevel.Add(Resources.Load<TextAsset>("Levels/DuelRooms/default"));
 		managers.m_saveManagerPrefab = Prefab<SaveManager>();
 		managers.m_gameManagerPrefab = Prefab<GameManager>();
 		managers.m_menuManagerPrefab = Prefab<MenuManager>();
@@ -132,6 +152,7 @@ public static partial class Scenes
 
 		var canvas = Canvas("Canvas");
 		var main = Add<UI_MainController>("MainMenu", canvas);
+		var locks = Add<LockedContent>("LockedContent", main.transform);
 		var duels = (DuelsMenuController)Obj("DuelMenuPage", main.transform, typeof(RectTransform), typeof(DuelsMenuController)).GetComponent<DuelsMenuController>();
 		main.duelMenuPanel = duels;
 		main.m_duelMenuPage = (RectTransform)duels.transform;
@@ -145,7 +166,21 @@ public static partial class Scenes
 			header.ID = tabs.headers.Count;
 			tabs.headers.Add(header);
 		}
-		var locks = Add<LockedContent>("LockedContent", main.transform);
+		// The options panel, shut until its menu button opens it; the profile's pseudo field.
+		main.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
+		Obj("Panel", main.optionMenuPanel.transform, typeof(RectTransform));
+		main.optionMenuPanel.SetActive(false);
+		// The profile page: its pseudo field, level, stats and quote bubble.
+		var profile = main.m_profilPage = Add<UI_ProfilMenu>("ProfilePage", main.transform);
+		main.m_pseudoInputField = profile.playerNameInputField = Add<InputField>("m_pseudoInputField", profile.transform);
+		main.m_playerLevelInBar = Text("m_playerLevelInBar", main.transform, "LEVEL_X");
+		main.m_playerLevelProfilMenu = Text("m_playerLevelProfilMenu", profile.transform, "MAINPROFILE_LEVEL");
+		Text("Stats", profile.transform, "MAINPROFILE_STATS");
+		var bubble = Obj("QuoteBubble", profile.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText), typeof(ProfileBubble));
+		profile.quoteBubbleText = bubble.GetComponent<Text>();
+		bubble.SetActive(false);
+		main.m_pseudoInputField.onValueChanged.AddPersistentCall(main, "OnNameChanged");
+		main.m_pseudoInputField.onEndEdit.AddPersistentCall(main, "OnEndEditProfileName");
 		locks.duelIA = tabs.headers[0].gameObject;
 		locks.duelLocal = tabs.headers[1].gameObject;
 		locks.duelOnline = tabs.headers[2].gameObject;

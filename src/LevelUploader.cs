@@ -16,7 +16,7 @@ public class LevelUploader : MonoBehaviour
     IEnumerator UploadLevel()
     {
         // The resource bytes are read as UTF-7 text and sent re-encoded as UTF-8.
-        string getResourceText = System.Text.Encoding.UTF7.GetString((Resources.Load("Levels/lvl1_2") as TextAsset).bytes);
+        string getResourceText = System.Text.Encoding.UTF7.GetString((Resources.Load("Levels/Aventure/lvl1_2") as TextAsset).bytes);
         byte[] bytesToSend = System.Text.Encoding.UTF8.GetBytes(getResourceText);
         // Two six-character slices of random file names give twelve characters, e.g. "k3j2ab" +
         // "x9q7mz" + ".bytes".

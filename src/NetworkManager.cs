@@ -103,16 +103,19 @@ public class NetworkManager : MonoSingleton<NetworkManager>
 	void OnDisable() { SceneManager.sceneLoaded -= OnSceneLoaded; }
 
 	/// <summary>The room's messages wait while a duel's scene loads.</summary>
-	void OnSceneLoaded(Scene scene, LoadSceneMode mode) { PhotonNetwork.isMessageQueueRunning = true; }
-
-	void Start()
+	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
-		// The duel's networked prefabs are the board and the player pieces of the offline duel.
+		// The duel's networked prefabs are the board and the player pieces of the offline duel, as the loaded scene has them.
 		if (GameManager.instanceExists) {
 			var palace = MonoSingleton<GameManager>.instance.m_palaceControllerPrefab;
 			PhotonNetwork.PrefabCache[k_palacePrefab] = palace.gameObject;
 			PhotonNetwork.PrefabCache[k_playerPrefab] = palace.m_playerPrefab.gameObject;
 		}
+		PhotonNetwork.isMessageQueueRunning = true;
+	}
+
+	void Start()
+	{
 		StartCoroutine(ConnectOnFirstLoadCR());
 	}
 

@@ -96,6 +96,11 @@ public class UI_CreationController : MonoBehaviour
     public void OnDeleteCreatedPalace(UI_CreatedPalace item)
     {
         l_createdPalace.Remove(item);
+        // toDisplay, the built range and the shown indices follow, so that index i still names
+        // the same palace in both lists.
+        toDisplay.Remove(item.Level);
+        currentRangeIndex -= 1;
+        miniPalaceShowsIndex.RemoveAll(i => i >= l_createdPalace.Count);
     }
 
     #endregion

@@ -970,7 +970,7 @@ public class UI_MainController : UI_Controller
         // An empty name falls back to the default pseudo.
         if (s == string.Empty)
         {
-            m_pseudoInputField.text = SaveManager.DefaultPseudo;
+            m_pseudoInputField.text = SaveManager.PlayerSaveInfo.pseudo = SaveManager.DefaultPseudo;
         }
         else if (!SaveManager.MoreData.PlayerOwnsBadge(NetworkManager.eBadge.Mellarel) && s.IndexOf("mellarel", StringComparison.OrdinalIgnoreCase) >= 0)
         {

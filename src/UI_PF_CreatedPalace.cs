@@ -106,7 +106,7 @@ public class UI_PF_CreatedPalace : MonoBehaviour {
 		removePalaceButtonIsPressed = false;
 		//Play deletion Palace Sound
 		SoundManager.PlayClip(SoundManager.Menu_destroyPalace);
-		levelItem.Level.isFavorite = false;
+		SaveManager.UnfavoriteLevel(levelItem.Level.file, NetworkManager.PlayerSaveId);
 		Destroy(levelItem.gameObject);
 		MenuManager.UIMainController.m_pageCreation.OnDeleteCreatedPalace(levelItem);
 		levelItem = null;

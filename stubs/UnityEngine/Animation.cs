@@ -50,7 +50,18 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { m_parameters[name] = value; }
 
 		/// <summary>A trigger stays set until a transition would consume it or ResetTrigger clears it.</summary>
-		public void SetTrigger(string name) { m_parameters[name] = true; }
+		/// <summary>
+		/// The host's handle (not a Unity API): no clip plays here, so the host plays what a
+		/// clip started by a trigger would do (objects it shows, events it fires) where a job
+		/// waits on it.
+		/// </summary>
+		public static event Action<Animator, string> TriggerSet;
+
+		public void SetTrigger(string name)
+		{
+			m_parameters[name] = true;
+			TriggerSet?.Invoke(this, name);
+		}
 
 		public void ResetTrigger(string name) { m_parameters[name] = false; }
 

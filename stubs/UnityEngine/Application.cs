@@ -35,7 +35,11 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
-		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		/// <summary>The machine's language: French where its culture is French, else English.</summary>
+		public static SystemLanguage systemLanguage
+		{
+			get { return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "fr" ? SystemLanguage.French : SystemLanguage.English; }
+		}
 
 		/// <summary>The folder named by GAME_DATA_DIR, else ./data.</summary>
 		public static string persistentDataPath

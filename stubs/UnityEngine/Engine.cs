@@ -824,7 +824,6 @@ namespace UnityEngine
 			g.layer = src.layer;
 			g.m_activeSelf = src.m_activeSelf;
 			g.m_placeholderDepth = src.m_placeholderDepth;
-			g.m_placeholderDepth = src.m_placeholderDepth;
 			var st = src.transform;
 			if (st is RectTransform srt) {
 				var rt = ToRectTransform(g);

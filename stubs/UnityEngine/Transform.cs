@@ -31,6 +31,8 @@ namespace UnityEngine
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
+			// Unity refuses a parent that is the object itself or one of its children.
+			if (p != null && p.IsChildOf(this)) return;
 			Vector3 pos = position;
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;

@@ -7,6 +7,7 @@ public class TestScriptsTests : GameTest
 	[Fact]
 	public void TestPrefabInstantiatorKeepsOneInstanceOfItsPrefab()
 	{
+		if (!OwnProcess()) return;
 		Run("add TestPrefabInstantiator", "frames 1", "call TestPrefabInstantiator.Create", "call TestPrefabInstantiator.Create", "frames 1");
 		var script = Object.FindObjectOfType<TestPrefabInstantiator>();
 		Assert.Equal(1, script.transform.childCount);

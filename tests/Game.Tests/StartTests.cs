@@ -1,0 +1,68 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 1 to 4: the start, the options, the languages and the profile's pseudo.</summary>
+public class StartTests : GameTest
+{
+	[Fact]
+	public void TheStartLoadsANewSaveAndShowsTheMainMenu()
+	{
+		if (!OwnProcess()) return;
+		Assert.True(SaveManager.FirstLoadIsDone);
+		Assert.Null(Object.FindObjectOfType<MainLoader>());
+		Assert.False(MenuManager.UIMainController.m_loadingPanel.gameObject.activeSelf);
+		Assert.Equal(SaveManager.DefaultPseudo, SaveManager.PlayerSaveInfo.pseudo);
+		var screen = Commands.Screen();
+		Assert.Contains("m_pseudoInputField: \"" + SaveManager.DefaultPseudo + "\"", screen);
+		Assert.Contains("DuelMenuPage/iaLevel: \"Easy\"", screen);
+	}
+
+	[Fact]
+	public void OptionsAndLanguageHoldAfterQuittingFromTheMenu()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
+			"call UI_OptionPanel.ChangeSoundsButton", "call UI_OptionPanel.ChangeMusicsButton", "call UI_OptionPanel.ChangeVoicesButton",
+			"call UI_OptionPanel.ChangeDialogsButton", "call LocalizationManager.SwitchLanguage french", "frames 1");
+		Assert.False(SoundManager.useSounds);
+		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());
+		Run("call UI_OptionPanel.OnClickMainMenu", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Assert.True(Engine.QuitRequested);
+
+		var screen = RunProgram("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "screen", "quit");
+		Assert.Contains("m_soundsText: \"Sons<color=#00000000>.</color>: coupés\"", screen);
+		Assert.Contains("m_musicText: \"Musique<color=#00000000>.</color>: coupée\"", screen);
+		Assert.Contains("m_voiceText: \"Voix<color=#00000000>.</color>: coupées\"", screen);
+		Assert.Contains("m_dialogsText: \"Histoire<color=#00000000>.</color>: coupée\"", screen);
+	}
+
+	[Fact]
+	public void ANewPseudoIsKeptWithinTheRules()
+	{
+		if (!OwnProcess()) return;
+		Run("type m_pseudoInputField Bob");
+		Assert.Equal("Bob", SaveManager.PlayerSaveInfo.pseudo);
+		Run("type m_pseudoInputField ThisNameIsFarTooLong");
+		Assert.Equal("ThisNameIsFarTo", SaveManager.PlayerSaveInfo.pseudo);
+		Run("type m_pseudoInputField TheMellarelFan");
+		Assert.Equal("ThisNameIsFarTo", SaveManager.PlayerSaveInfo.pseudo);
+		Run("type m_pseudoInputField \"\"");
+		Assert.Equal(SaveManager.DefaultPseudo, SaveManager.PlayerSaveInfo.pseudo);
+		Run("type m_pseudoInputField Bob", "quit");
+
+		Assert.Contains("m_pseudoInputField: \"Bob\"", RunProgram("screen", "quit"));
+	}
+
+	[Fact]
+	public void TheProfileShowsLevelStatsAndTheEquippedQuote()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_MainController.OnClickProfilWindow", "wait 2");
+		var screen = Commands.Screen();
+		Assert.Contains("ProfilePage/m_playerLevelProfilMenu: \"Level 1\"", screen);
+		Assert.Contains("ProfilePage/Stats: \"Time played: \\nLocal duels: 0", screen);
+		var bubble = MenuManager.UIMainController.m_profilPage.GetComponentInChildren<ProfileBubble>();
+		Assert.Equal(StoreManager.ActiveQuote.Id, bubble.GetComponent<LocalizedText>().m_key);
+	}
+}
