@@ -1,11 +1,144 @@
-// The adventure's part of the Main scene: the quest buttons' icons.
+// The adventure's part of the Main scene (the quest buttons, the secrets page, the records), and
+// what the Palace scene's adventure panels need once it is loaded: the quest animations' clips,
+// the tutorial bubble's clips and the clue dialog's listeners with the recorded clues.
+using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
+	static ClueRecordings s_clueRecordings;
+
 	static partial void WireAdventure(UI_MainController main)
 	{
 		main.m_adventureLevelIcons = Enumerable.Range(1, 10).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f))).ToArray();
+		// A quest button: locked, its number; open, its name and number and the button that opens it.
+		var quest = Engine.CreatePrefab("QuestButton", typeof(RectTransform), typeof(UI_AdventureButton)).GetComponent<UI_AdventureButton>();
+		var open = quest.thisLevelPanel = (RectTransform)Obj("thisLevelPanel", quest.transform, typeof(RectTransform)).transform;
+		quest.thisEmptyLevelPanel = (RectTransform)Obj("thisEmptyLevelPanel", quest.transform, typeof(RectTransform)).transform;
+		quest.thisLevelName = Text("thisLevelName", open, "");
+		quest.thisLevelQuestNumber = Text("thisLevelQuestNumber", open, "MAINADVENTURE_QUEST_NUMBER");
+		quest.lockedQuestNumber = Text("lockedQuestNumber", quest.thisEmptyLevelPanel, "MAINADVENTURE_QUEST_NUMBER");
+		quest.buttonImage = Obj("buttonImage", open, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Image>();
+		quest.buttonImage.GetComponent<Button>().onClick.AddPersistentCall(quest, "OnClickAdventureLevel");
+		main.m_adventureLevelPrefab = quest.gameObject;
+
+		// The secrets page: the items that Secrets_Manager makes from its list go in its container.
+		var secrets = Obj("SecretsPage", main.transform, typeof(RectTransform), typeof(UI_SecretsPage)).GetComponent<UI_SecretsPage>();
+		main.m_SecretsMenu = (RectTransform)secrets.transform;
+		main.secretScrollContentView = main.Container_Prefab_Secrets = secrets.Container_Prefab_Secrets = (RectTransform)Obj("Container", secrets.transform, typeof(RectTransform)).transform;
+		var item = Engine.CreatePrefab("SecretItem", typeof(RectTransform), typeof(UI_SecretsItem)).GetComponent<UI_SecretsItem>();
+		item.bouton_image = Obj("button", item.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Image>();
+		item.bouton_image.GetComponent<Button>().onClick.AddPersistentCall(item, "StartSecretRoom");
+		item.jumpToEndButton = Obj("jumpToEndButton", item.transform, typeof(RectTransform), typeof(Animator), typeof(Button));
+		item.jumpToEndButton.GetComponent<Button>().onClick.AddPersistentCall(item, "OnClickJumpToEnd");
+		item.title_text = Text("title_text", item.transform, "SECRETS_TITLE_UNKNOWN").GetComponent<Text>();
+
+		// The records of the rooms are kept by a component of the managers, which outlive the scenes.
+		var managers = UnityEngine.Object.FindObjectOfType<SingletonInstantiator>();
+		managers.m_Secrets_ManagerPrefab.prefab_secret = item;
+		managers.m_levelManagerPrefab.gameObject.AddComponent<SaveRecords>();
+
+		SceneManager.sceneLoaded -= OnAdventureScene;
+		SceneManager.sceneLoaded += OnAdventureScene;
+		RegisterAdventureClips();
+	}
+
+	/// <summary>The Palace scene's adventure panels, set as the scene held them.</summary>
+	static void OnAdventureScene(Scene scene, LoadSceneMode mode)
+	{
+		var ui = MenuManager.UIPalaceController;
+		if (scene.buildIndex != Palace || ui == null) return;
+		var quest = ui.dialogs.questAnims;
+		// The panels that the quest animations show are hidden until shown; the opening and the
+		// closing end with their event, the others hide themselves at their clip's end.
+		foreach (var panel in new[] { quest.opening, quest.closing, quest.gameOver, quest.victory, quest.defeat, quest.gameEnd, quest.visualTint.gameObject, ui.dialogs.dialogPrompt, ui.dialogs.glitchEffect })
+			panel.SetActive(false);
+		OnEnableClip(quest.opening, 2f, () => quest.OnAnimationEnd(quest.opening));
+		OnEnableClip(quest.closing, 3.5f, () => quest.OnAnimationEnd(quest.closing));
+		foreach (var panel in new[] { quest.beetleTaken, quest.fragmentTaken, quest.secretUnlocked, quest.turnLimit }) {
+			panel.SetActive(false);
+			OnEnableClip(panel, 2f, () => panel.SetActive(false));
+		}
+
+		quest.openingQuestNumber.m_key = quest.closingQuestNumber.m_key = "MAINADVENTURE_QUEST_NUMBER";
+		quest.closingQuestOver.m_key = "ADVENTURE_QUEST_OVER";
+		foreach (var text in new[] { quest.openingQuestNumber, quest.openingQuestTitle }) text.transform.SetParent(quest.opening.transform, false);
+		foreach (var text in new[] { quest.closingQuestNumber, quest.closingQuestOver }) text.transform.SetParent(quest.closing.transform, false);
+		ui.m_adventureOptimalTurn.GetComponent<LocalizedText>().m_key = "ADVENTURE_OPTIMAL_TURNS";
+
+		// The tutorial's help bubbles explain the adventure panel, which is shut until the room
+		// shows it: they are looked for when it opens. The bubbles' animator, the body's fading
+		// and the image that catches the taps while a bubble is up.
+		var tutorial = TutorialBubbles.Instance;
+		var adventurePanel = ui.m_adventurePanel.gameObject;
+		adventurePanel.SetActive(false);
+		foreach (var bubble in tutorial.bubbles) {
+			bubble.parent.SetActive(false);
+			bubble.parent = adventurePanel;
+		}
+		adventurePanel.AddComponent<TutorialBubbles.TutorialHelpEnabler>().tutorialBubbles = tutorial;
+		Stretch((RectTransform)tutorial.transform);
+		tutorial.transform.SetAsLastSibling();
+		if (tutorial.GetComponent<Animator>() == null) tutorial.gameObject.AddComponent<Animator>();
+		if (tutorial.bubble.GetComponent<CanvasGroup>() == null) tutorial.bubble.gameObject.AddComponent<CanvasGroup>();
+		tutorial.bubbleText.transform.SetParent(tutorial.bubble.transform, false);
+		var catcher = tutorial.GetComponent<Image>() ?? tutorial.gameObject.AddComponent<Image>();
+		catcher.enabled = false;
+		typeof(TutorialBubbles).GetField("raycastTarget", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tutorial, catcher);
+
+		// The clue dialog plays the clues it gives on the board's display, and closes. The clue
+		// creator (a developer's tool) is shut until opened; it shares the display and the
+		// recorded clues.
+		var clues = ui.cluePanel;
+		var display = clues.creator.cluePlayer.clueDisplay;
+		display.transform.SetParent(ui.palaceParent.transform, false);
+		clues.creator.gameObject.SetActive(false);
+		if (s_clueRecordings == null) {
+			s_clueRecordings = ScriptableObject.CreateInstance<ClueRecordings>();
+			JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("Prefabs/ClueRecordings").text, s_clueRecordings);
+		}
+		display.recordings = clues.creator.allRecordings = s_clueRecordings;
+		// A ghost's clips call it: its animator is on its own object.
+		display.ghostPrefab.animator = display.ghostPrefab.GetComponent<Animator>();
+		clues.dialogGUI.onSeeClue.AddPersistentCall(display, "PlayClue");
+		clues.dialogGUI.onClose.AddPersistentCall(clues, "Close");
+	}
+
+	static void RegisterAdventureClips()
+	{
+		// The tutorial bubble's clips show and hide it; a clue's ghost goes at the end of its clip.
+		Clips.On<TutorialBubbles>("Open", bubbles => bubbles.bubble.gameObject.SetActive(true));
+		Clips.On<TutorialBubbles>("Close", bubbles => bubbles.bubble.gameObject.SetActive(false));
+		Clips.On<ClueSystemGhost>("Disappear", ghost => Clips.Events(ghost, 0.5f, "DestroyObject"));
+	}
+
+	static void OnEnableClip(GameObject panel, float length, Action end)
+	{
+		var clip = panel.AddComponent<EnableClip>();
+		clip.length = length;
+		clip.end = end;
+	}
+}
+
+/// <summary>A clip that plays when its object is enabled and runs its last event at its end.</summary>
+class EnableClip : MonoBehaviour
+{
+	public float length;
+	public Action end;
+
+	void OnEnable()
+	{
+		StartCoroutine(Play());
+	}
+
+	IEnumerator Play()
+	{
+		yield return new WaitForSeconds(length);
+		end();
 	}
 }

@@ -1,7 +1,7 @@
 // The Main scene's online part: the friend tab's room name, the friend lobby (UI_NecroLobby), the
 // ranked tab's rankings, tournament clock and search panel, the end-of-tournament panel and the
-// pantheon. OnlineClips does what the lobby's clips would (see there).
-using System.Collections.Generic;
+// pantheon, and the clips these pages wait on.
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,8 +22,9 @@ public static partial class Scenes
 		var sliderParent = lobby.m_sliderParent = (RectTransform)Obj("SliderParent", lobby.transform, typeof(RectTransform)).transform;
 		sliderParent.anchoredPosition = new Vector2(0f, -600f);
 		sliderParent.sizeDelta = new Vector2(800f, 100f);
+		lobby.m_readyText = Text("m_readyText", lobby.transform, "NECROLOBBY_READY");
 		lobby.gameObject.SetActive(false);
-		Obj("OnlineClips", main.transform, typeof(OnlineClips));
+		OnlineClips();
 
 		// The ranked tab: the two ladders of six rows and the search panel.
 		var ranks = duels.rankPanel = Rect<RankPanelController>("RankPanel", duels.transform);
@@ -36,10 +37,43 @@ public static partial class Scenes
 		var pantheon = Rect<Display_Pantheon>("Pantheon", main.transform);
 		pantheon.Pantheon_Prefab = Engine.CreatePrefab("PantheonEntry", typeof(RectTransform), typeof(Pantheon_Prefab)).GetComponent<Pantheon_Prefab>();
 		var entry = Obj("Entry", pantheon.Pantheon_Prefab.transform, typeof(RectTransform)).transform;
-		Rect<Text>("Number", entry);
+		Rect<UnityEngine.UI.Text>("Number", entry);
 		Rect<TMPro.TextMeshProUGUI>("SoloWinner", entry);
 		Rect<TMPro.TextMeshProUGUI>("BinaryWinner", entry);
-		Obj("Period", entry, typeof(RectTransform), typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>().m_key = "PANTHEON_PERIOD";
+		Text("Period", entry, "PANTHEON_PERIOD");
+
+		// The end-of-tournament panel stays hidden until its box's "On" clip shows it.
+		var box = Obj("EndTournament", main.transform, typeof(RectTransform), typeof(Animator));
+		var end = main.m_endTournamentPanel = Rect<UI_EndTournamentPanel>("EndTournamentPanel", box.transform);
+		end.m_myAnimator = box.GetComponent<Animator>();
+		end.m_rank = Text("m_rank", end.transform, "ENDTOURNAMENTPANEL_RANK");
+		end.gameObject.SetActive(false);
+	}
+
+	/// <summary>
+	/// The online pages' clips: the canvas's lobby transitions show the lobby on top in place of
+	/// the duel menu, or give the duel menu back; a lobby vizir panel's "Show" clip ends with
+	/// OnShowVizirEnd; the end-of-tournament box shows or hides its panel.
+	/// </summary>
+	static void OnlineClips()
+	{
+		Action<Animator> show = a => ShowLobby(true), hide = a => ShowLobby(false);
+		Clips.On("canvasAnimator", "toSimpleDual", show);
+		Clips.On("canvasAnimator", "reopenLobby", show);
+		Clips.On("m_transitionAnimator", "rankedBackToDuals", hide);
+		Clips.On("m_transitionAnimator", "fromSimpleDual", hide);
+		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
+		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
+		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));
+		Clips.On("EndTournament", "Off", a => a.transform.GetChild(0).gameObject.SetActive(false));
+	}
+
+	static void ShowLobby(bool lobby)
+	{
+		var main = MenuManager.UIMainController;
+		main.m_necroLobby.gameObject.SetActive(lobby);
+		main.m_necroLobby.transform.SetAsLastSibling();
+		main.m_duelMenuPage.gameObject.SetActive(!lobby);
 	}
 
 	static RankElement[] RankRows(string name, Transform parent)
@@ -70,40 +104,5 @@ public static partial class Scenes
 		}
 		Rect<UI_SliderChoiceSelector>("Selector", slider.transform).m_slider = slider;
 		return slider;
-	}
-}
-
-/// <summary>
-/// What the Main scene's clips do for the online pages: the canvas's lobby transitions show or
-/// hide the lobby (and the duel menu), and the end of a lobby vizir panel's "Show" clip sends its
-/// OnShowVizirEnd event.
-/// </summary>
-class OnlineClips : MonoBehaviour
-{
-	void LateUpdate()
-	{
-		var main = MenuManager.UIMainController;
-		if (main == null) return;
-		var lobby = main.m_necroLobby;
-		if (Fired(main.canvasAnimator, "toSimpleDual") | Fired(main.canvasAnimator, "reopenLobby")) {
-			main.m_duelMenuPage.gameObject.SetActive(false);
-			lobby.gameObject.SetActive(true);
-		}
-		if (Fired(main.m_transitionAnimator, "rankedBackToDuals")) {
-			lobby.gameObject.SetActive(false);
-			main.m_duelMenuPage.gameObject.SetActive(true);
-		}
-		if (Fired(main.m_transitionAnimator, "fromSimpleDual")) lobby.gameObject.SetActive(false);
-		if (!lobby.gameObject.activeInHierarchy) return;
-		if (Fired(lobby.localVizirPanelAnimator, "Show")) lobby.OnShowVizirEnd(true);
-		if (Fired(lobby.opponentVizirPanelAnimator, "Show")) lobby.OnShowVizirEnd(false);
-	}
-
-	/// <summary>A set trigger is taken by its transition.</summary>
-	static bool Fired(Animator animator, string trigger)
-	{
-		if (animator == null || !animator.GetBool(trigger)) return false;
-		animator.ResetTrigger(trigger);
-		return true;
 	}
 }

@@ -25,10 +25,42 @@ public static partial class Scenes
 		board.AddComponent<InputRect>().mode = InputManager.eMode.Game;
 		ui.m_playerOneName = new Text[2];
 		ui.m_playerTwoName = new Text[2];
+		ui.m_movingParticleSystem = new ParticleSystem[10]; // dust of each kind of square, then the flash move
+		// The end turn button, below the board.
+		ui.m_endTurnButtonMatch = UI<Button>("m_endTurnButtonMatch", ui.transform);
+		ui.m_endTurnButtonMatch.gameObject.AddComponent<Image>();
+		((RectTransform)ui.m_endTurnButtonMatch.transform).anchoredPosition = new Vector2(0f, -850f);
+		ui.m_endTurnButtonMatch.onClick.AddPersistentCall(ui, "OnClickSkipTurn");
 		// The chat button's icon holder: chat, (unused), spin unlocked, spin locked, emote.
 		ui.chatButton = UI<Button>("chatButton", ui.transform);
 		var icons = Obj("icons", ui.chatButton.transform, typeof(RectTransform)).transform;
 		for (int i = 0; i < 5; i++) Obj("icon" + i, icons, typeof(RectTransform), typeof(Image));
+		// The duel's end panel, shown by DisplayEndDuelPanelCR; the rewards' screen and its three
+		// chests, whose buttons hand their chest to OnClickRewardButton as the Inspector's argument.
+		ui.duelPanelEnd = Obj("duelPanelEnd", ui.transform, typeof(RectTransform), typeof(Animator), typeof(UI_DuelEndPanelController));
+		ui.duelPanelEnd.SetActive(false);
+		var end = ui.duelPanelEnd.GetComponent<UI_DuelEndPanelController>();
+		end.m_miniPalaceParent = (RectTransform)Obj("m_miniPalaceParent", ui.duelPanelEnd.transform, typeof(RectTransform)).transform;
+		end.favoriteButton = UI<Button>("favoriteButton", ui.duelPanelEnd.transform);
+		end.favoriteButton.gameObject.AddComponent<Image>();
+		((RectTransform)end.favoriteButton.transform).anchoredPosition = new Vector2(400f, -800f);
+		end.favoriteButton.onClick.AddListener(() => end.OnClick(end.favoriteButton));
+		ui.m_uiReward = (RectTransform)Obj("m_uiReward", ui.transform, typeof(RectTransform), typeof(Animator)).transform;
+		Stretch(ui.m_uiReward);
+		ui.chestTransforms = new RectTransform[3];
+		for (int i = 0; i < 3; i++) {
+			var chest = ui.chestTransforms[i] = (RectTransform)Obj("chest" + i, ui.m_uiReward, typeof(RectTransform), typeof(Animator), typeof(RewardChest), typeof(Image), typeof(Button)).transform;
+			Obj("xpText", UI<XPChest>("xpChest", chest).transform, typeof(RectTransform), typeof(Text));
+			chest.GetComponent<Button>().onClick.AddListener(() => ui.OnClickRewardButton(chest));
+		}
+		// The gauges' panel slides with its own animator, whose clips end with OnEndSlide; the end
+		// panel's clip counts the ratings and lets the winner speak.
+		var gauges = ui.playerGauges = UI<PlayerGauges>("playerGauges", ui.transform);
+		gauges.panelAnimator = gauges.gameObject.AddComponent<Animator>();
+		foreach (var slide in new[] { "appear", "disappear" })
+			Clips.On<PlayerGauges>(slide, g => Clips.Events(g, 0.5f, "OnEndSlide"));
+		foreach (var show in new[] { "Show", "ShowFree" })
+			Clips.On<UI_DuelEndPanelController>(show, p => Clips.Events(p, 0.5f, "StartIncrementingWinnerElo", "StartDecrementingLoserElo", "StartTalking"));
 		// The tutorial bubble shows only while a tutorial bubble is up.
 		var bubbles = UI<TutorialBubbles>("TutorialBubbles", ui.transform);
 		bubbles.bubble = UI<TutorialBubble>("bubble", bubbles.transform);
@@ -65,6 +97,10 @@ public static partial class Scenes
 		s_palacePrefabsOwner = gm;
 		var pc = Engine.CreatePrefab("PalaceController", typeof(RectTransform), typeof(PalaceController), typeof(TutorialTargets), typeof(MoveAudioEmitter)).GetComponent<PalaceController>();
 		var root = (RectTransform)pc.transform;
+		var moveAudio = pc.GetComponent<MoveAudioEmitter>();
+		moveAudio.move1audio = new AudioClip[1];
+		moveAudio.move2audio = new AudioClip[1];
+		moveAudio.move3audio = new AudioClip[1];
 		Stretch(root);
 		pc.m_gridLayoutGroup = UI<GridLayoutGroup>("Squares", root);
 		pc.m_gridLayoutGroup.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
@@ -79,6 +115,10 @@ public static partial class Scenes
 		var square = pc.m_squarePrefab = UIPrefab<SquareController>("Square");
 		square.gameObject.AddComponent<TileSoundEmitter>();
 		square.m_scribbledSquare = new Sprite[1];
+		// The scribbled image that the down animation draws over a fallen square.
+		var down = UI<DiagAppear>("downSquare", square.transform);
+		square.m_downDiagAppear = down;
+		square.m_downSquare = down.GetComponent<Image>();
 		var player = s_playerPrefab = pc.m_playerPrefab = UIPrefab<PlayerController>("Player");
 		player.gameObject.AddComponent<Animator>();
 		player.m_rectTransform = (RectTransform)player.transform;

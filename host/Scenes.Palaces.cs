@@ -32,13 +32,10 @@ public static partial class Scenes
 		var selected = Obj("CreatedPalaceSelectedPage", main.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
 		// The panel shows the palace in its stat-panel form, the entry without a delete button.
 		var statPanel = selected.prefabPalaceCree = CreatedPalacePrefab();
-		UnityAction<Scene, LoadSceneMode> unset = null;
-		unset = (scene, mode) => {
-			SceneManager.sceneLoaded -= unset;
+		WhenBuilt(() => {
 			Object.DestroyImmediate(statPanel.m_deleteButton.gameObject);
 			statPanel.m_deleteButton = null;
-		};
-		SceneManager.sceneLoaded += unset;
+		});
 		main.m_PFcreatedPalace = selected;
 
 		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
@@ -57,6 +54,8 @@ public static partial class Scenes
 		main.choosePalace = choose;
 		main.duelMenuPanel.m_miniPalacePrefab = MiniPalacePrefab();
 		main.duelMenuPanel.m_sliderPrefab = TypeSliderPrefab();
+		SceneManager.sceneLoaded -= OnClueRecordingScene;
+		SceneManager.sceneLoaded += OnClueRecordingScene;
 
 		// The mini palaces' tiles are cut from a sprite sheet of 5 x 5 tiles of 16 pixels: here each
 		// tile is a colour of its own.
@@ -68,6 +67,49 @@ public static partial class Scenes
 		var resources = Object.FindObjectOfType<SingletonInstantiator>().m_resourceManagerPrefab;
 		typeof(ResourceManager).GetField("miniPalaceSpriteSheet", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 			.SetValue(resources, Sprite.Create(sheet, new Rect(0, 0, 80, 80), Vector2.zero));
+	}
+
+	/// <summary>
+	/// The Palace scene's clue recording, as the scene held it: the clue button's handler (in an
+	/// adventure room it shows the button and lets the moves be recorded), the clue creator's
+	/// record, play and pause buttons, and its sliders: the event's and the clues' bounds.
+	/// </summary>
+	static void OnClueRecordingScene(Scene scene, LoadSceneMode mode)
+	{
+		var ui = MenuManager.UIPalaceController;
+		if (scene.buildIndex != Palace || ui == null) return;
+		var clues = ui.cluePanel;
+		var handler = Obj("ClueButtonHandler", clues.transform, typeof(ClueSystemButtonHandler)).GetComponent<ClueSystemButtonHandler>();
+		handler.cluePanel = clues;
+		handler.clueButton = clues.clueButton;
+		handler.gameRulesButton = Obj("gameRulesButton", ui.transform, typeof(RectTransform));
+		var creator = clues.creator;
+		var display = creator.cluePlayer.clueDisplay;
+		creator.recButton.onClick.AddPersistentCall(creator, "StartRecording");
+		creator.playButton.onClick.AddPersistentCall(display, "Play");
+		creator.pauseButton.onClick.AddPersistentCall(display, "Stop");
+		creator.cluePlayer.slider.onValueChanged.AddPersistentCall(creator.cluePlayer, "OnSliderChanged");
+		var setter = creator.cluePlayer.clueSetter;
+		foreach (var bounds in new[] { setter.clueSetter1, setter.clueSetter2, setter.clueSetter3 }) {
+			bounds.sliderLeft.onValueChanged.AddPersistentCall(bounds, "OnLeftSliderChanged");
+			bounds.sliderRight.onValueChanged.AddPersistentCall(bounds, "OnRightSliderChanged");
+			bounds.sliderLeft.handleRect = (RectTransform)Obj("Handle", bounds.sliderLeft.transform, typeof(RectTransform)).transform;
+			bounds.sliderRight.handleRect = (RectTransform)Obj("Handle", bounds.sliderRight.transform, typeof(RectTransform)).transform;
+		}
+	}
+
+	/// <summary>
+	/// Runs once the scene being built is filled: there a slot that the scene leaves empty (which
+	/// the placeholder rule has filled) is emptied again.
+	/// </summary>
+	static void WhenBuilt(System.Action action)
+	{
+		UnityAction<Scene, LoadSceneMode> once = null;
+		once = (scene, mode) => {
+			SceneManager.sceneLoaded -= once;
+			action();
+		};
+		SceneManager.sceneLoaded += once;
 	}
 
 	static LocalizedText PalaceLabel(Transform parent, string name, string key)
@@ -90,8 +132,9 @@ public static partial class Scenes
 	static UI_CreatedPalace CreatedPalacePrefab()
 	{
 		var palace = Engine.CreatePrefab("CreatedPalace", typeof(RectTransform), typeof(UI_CreatedPalace)).GetComponent<UI_CreatedPalace>();
+		((RectTransform)palace.transform).sizeDelta = new Vector2(360f, 595f);
 		palace.m_miniPalacePrefab = MiniPalacePrefab();
-		palace.m_miniPalaceParent = PlaceRect(Obj("MiniPalaceParent", palace.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 1f), new Vector2(280f, 400f), new Vector2(0f, -70f));
+		palace.m_miniPalaceParent = PlaceRect(Obj("MiniPalaceParent", palace.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 1f), new Vector2(280f, 400f), new Vector2(0f, -10f));
 		palace.m_deleteButton = Obj("DeleteButton", palace.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
 		PlaceRect(palace.m_deleteButton.transform, Vector2.one, new Vector2(60f, 60f), Vector2.zero);
 		palace.m_deleteButton.onClick.AddPersistentCall(palace, "OnClickDelete");

@@ -1,7 +1,8 @@
 // The store's, the profile's and the rewards' part of the Main scene: the vizirs' values, the
 // store's lists (orbs, emotes, quotes, vizirs, bank), the vizir panel, XP and level-up, loyalty,
-// successes, badges, secret vizirs and notifications. Slots the game reads parts from (a label's
-// LocalizedText, a row's children) are built; the rest is left to the placeholder rule.
+// successes and medals, badges, easter eggs, secret vizirs, notifications and the bug report's
+// fields. Slots the game reads parts from (a label's LocalizedText, a row's children) are built;
+// the rest is left to the placeholder rule.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,16 +17,48 @@ public static partial class Scenes
 	{
 		var managers = Object.FindObjectOfType<SingletonInstantiator>();
 		Shop.Vizirs(managers.m_vizirManagerPrefab);
+		var vizirs = managers.m_vizirManagerPrefab.vizirs;
 
-		// images_bank: the store's button and icon sprites, read by index up to 17.
-		main.images_bank = new Sprite[20];
 		var shop = main.m_shopPage = Shop.Child(main.transform, "ShopPage");
 		main.display_orbe = Shop.Orbs(shop);
 		main.display_emojis = Shop.Emotes(shop);
+		main.storeEmotesVizirPreview = Shop.EmotePreview(shop);
 		main.displayDevises = Shop.Quotes(shop);
 		main.display_vizir = Shop.VizirList(shop);
-		main.profilPanel = Shop.VizirPanel(main);
 		main.iapBank = Shop.Bank(shop);
+		main.m_amethystButton = main.iapBank.button_purchase;
+		main.profilPanel = Shop.VizirPanel(main);
+		main.Money_Bank = Shop.Child(shop, "Money_Bank", typeof(Text)).GetComponent<Text>();
+		main.Money_Bank_Profile = Shop.Child(main.m_profilPage.transform, "Money_Bank_Profile", typeof(Text)).GetComponent<Text>();
+		main.m_playerExpBarImage = new Image[1];
+
+		// The menu's tutorial bubbles (none are shown here) and the XP, level-up and reward panels.
+		var tutorial = Add<TutorialBubbles>("TutorialBubbles", main.transform);
+		tutorial.gameObject.AddComponent<Image>();
+		tutorial.bubbles = new List<TutorialBubbles.TutorialHelpBubble>();
+		main.profilButton = Shop.Child(main.transform, "ProfilButton", typeof(UI_ProfilButton)).GetComponent<UI_ProfilButton>();
+		main.xpAnims = Shop.XP(main, tutorial);
+		main.m_RewardPanel = Shop.Rewards(main.transform);
+
+		// Successes, medals, the secret vizirs' triggers, the easter eggs.
+		main.successNotification = Shop.Child(main.transform, "SuccessGranted", typeof(Animator), typeof(UI_SuccessGranted)).GetComponent<UI_SuccessGranted>();
+		main.successNotification.gameObject.SetActive(false);
+		main.m_successMedalsPage = Shop.Child(main.transform, "SuccessMedalsPage", typeof(Animator), typeof(UI_SuccesMedalsMenu)).GetComponent<UI_SuccesMedalsMenu>();
+		Shop.Child(main.m_successMedalsPage.transform, "Medals", typeof(Display_Medals));
+		main.evvivelTrigger = Shop.SecretTrigger(main.transform, "EvvivelTrigger", vizirs[26]);
+		main.fabouTrigger = (FabouTrigger)Shop.SecretTrigger(main.transform, "FabouTrigger", vizirs[25]);
+		Shop.EasterEggs(main.transform);
+
+		// The daily gifts, the notifications and their badges.
+		Shop.Loyalty(main.transform, vizirs);
+		Shop.Notifications(main);
+
+		// The bug report's description field on the options panel, its text shown by its label.
+		var options = main.optionMenuPanel.GetComponent<UI_OptionPanel>();
+		options.reportDescriptionInputField = Shop.Child(options.transform, "reportDescriptionInputField", typeof(Image), typeof(InputField)).GetComponent<InputField>();
+		options.reportDescriptionInputField.textComponent = options.reportDescriptionInputFieldText = Shop.Child(options.reportDescriptionInputField.transform, "Text", typeof(Text)).GetComponent<Text>();
+
+		Shop.RegisterClips();
 	}
 
 	/// <summary>The store builder's helpers.</summary>
@@ -48,15 +81,8 @@ public static partial class Scenes
 			if (f.FieldType != typeof(GameObject) && f.FieldType != typeof(RectTransform)) types.Add(f.FieldType);
 			types.AddRange(parts);
 			var rt = Child(owner.transform, field, types.ToArray());
-			object value = f.FieldType == typeof(GameObject) ? rt.gameObject : f.FieldType == typeof(RectTransform) ? rt : (object)rt.GetComponent(f.FieldType);
-			f.SetValue(owner, value);
+			f.SetValue(owner, f.FieldType == typeof(GameObject) ? rt.gameObject : f.FieldType == typeof(RectTransform) ? rt : (object)rt.GetComponent(f.FieldType));
 			return rt;
-		}
-
-		/// <summary>Localized labels: the owner's Text fields, each on a child with its LocalizedText (and a Shadow where the code reads one).</summary>
-		public static void Labels(Component owner, params string[] fields)
-		{
-			foreach (var field in fields) Slot(owner, field, typeof(LocalizedText), typeof(Shadow));
 		}
 
 		public static void Set(object owner, string field, object value) { FieldOf(owner.GetType(), field).SetValue(owner, value); }
@@ -77,39 +103,56 @@ public static partial class Scenes
 			return Engine.CreatePrefab(name, types.ToArray()).GetComponent<T>();
 		}
 
+		static JObject Data(string name) { return JObject.Parse(Resources.Load<TextAsset>("Prefabs/" + name).text); }
+
 		/// <summary>
 		/// The vizirs (one prefab each, in VizirManager's order) and the enemies, with the values
 		/// of Prefabs/Vizirs.json: 35 vizirs (0 and 1 given at the start, 2-7 opened by level,
-		/// 8-19 sold, 20-34 hidden: the story's, the badge's and the secret ones) and the enemies.
+		/// 8-19 sold, 20-34 hidden: the story's, the badge's and the secret ones) and the enemies
+		/// (the mummy, the shadow).
 		/// Each skin has its three accessories and three optional items.
 		/// </summary>
 		public static void Vizirs(VizirManager manager)
 		{
-			var data = JObject.Parse(Resources.Load<TextAsset>("Prefabs/Vizirs").text);
-			Fill(manager.vizirs, (JArray)data["vizirs"], 0);
-			Fill(manager.enemies, (JArray)data["enemies"], -1);
+			var data = Data("Vizirs");
+			Fill(manager.vizirs, (JArray)data["vizirs"], false);
+			Fill(manager.enemies, (JArray)data["enemies"], true);
 		}
 
-		static void Fill(List<Vizir> list, JArray values, int sign)
+		static void Fill(List<Vizir> list, JArray values, bool enemies)
 		{
 			for (int i = 0; i < values.Count; i++) {
 				if (i == list.Count) list.Add(Engine.CreatePrefab("Vizir", typeof(Vizir)).GetComponent<Vizir>());
 				var v = list[i];
-				v.index = sign < 0 ? -i - 1 : i;
+				v.index = enemies ? -i - 1 : i;
 				v.skin = new Vizir.Skin { accessories = new Sprite[3], optionnal = new Sprite[3], shopAccessory = new Sprite[3], shopOptionnal = new Sprite[3], closedEyesIfShadow = new Sprite[3] };
 				JsonUtility.FromJsonOverwrite(values[i].ToString(), v);
 				v.name = v.trueName;
 			}
 		}
 
-		/// <summary>The store's orbs: a row (its name's label, then the orb's holder) and the orbs' animation with its particles.</summary>
+		/// <summary>The clips these panels wait on.</summary>
+		public static void RegisterClips()
+		{
+			// The vizir panel shows on "On" and goes on "Off".
+			Clips.On<UI_ProfilPanel>("On", panel => panel.gameObject.SetActive(true));
+			Clips.On<UI_ProfilPanel>("Off", panel => panel.gameObject.SetActive(false));
+			// A reward ball's clips: it is born, and goes once it has reached its target.
+			Clips.On<XPBall>("Live", ball => Clips.Events(ball, 0f, "OnBirth"));
+			Clips.On<XPBall>("LiveAmethyst", ball => Clips.Events(ball, 0f, "OnBirth"));
+			Clips.On<XPBall>("Die", ball => Clips.Events(ball, 0.25f, "OnDeath"));
+			// The level-up panel's closing spawns its amethysts and ends it; an unlocked item's
+			// reveal hands the tap on to the next one.
+			Clips.On<LevelUpAnim>("close", panel => Clips.Events(panel, 0.5f, "SpawnAmethysts", "OnAnimationEnd"));
+			Clips.On<UnlockableItem>("UserClick", item => Clips.Events(item, 0.5f, "OnRevealEnd"));
+		}
+
+		/// <summary>The store's orbs: a row (its arrow for each orb) and the orbs' animation with its particles.</summary>
 		public static Display_Orbes Orbs(Transform shop)
 		{
 			var d = Child(shop, "Orbs", typeof(Display_Orbes)).GetComponent<Display_Orbes>();
-			var row = d.prefab_Orbe = UIPrefab<Orbe_Prefab>("Orbe_Prefab");
-			Labels(row, "orbName");
-			Child(row.transform, "orb");
-			row.arrow_orbe = new Sprite[12];
+			d.prefab_Orbe = UIPrefab<Orbe_Prefab>("Orbe_Prefab");
+			d.prefab_Orbe.arrow_orbe = new Sprite[12];
 			var orb = UIPrefab<OrbsIdentifier>("Orb");
 			foreach (var layer in new[] { "layer001", "layer002", "particles", "arrow", "canonball" }) Child(orb.transform, layer);
 			orb.transform.GetChild(2).gameObject.AddComponent<ParticleSystem>();
@@ -120,7 +163,6 @@ public static partial class Scenes
 			d.prefab_anim_orbe = new OrbsIdentifier[12];
 			for (int i = 0; i < 12; i++) d.prefab_anim_orbe[i] = orb;
 			PurchaseButton(d);
-			Labels(d, "dispo_to_purchase", "title_orbe_selected", "description_orbe_selected");
 			return d;
 		}
 
@@ -128,43 +170,53 @@ public static partial class Scenes
 		static void PurchaseButton(Component display)
 		{
 			var button = Slot(display, "button_purchase", typeof(Image), typeof(UI_EventAllButtons));
-			Set(display, "text_purchase", Child(button.transform, "text_purchase", typeof(Text), typeof(LocalizedText), typeof(Shadow), typeof(CanvasGroup)).GetComponent<Text>());
+			Set(display, "text_purchase", Child(button, "text_purchase", typeof(Text), typeof(LocalizedText), typeof(Shadow), typeof(CanvasGroup)).GetComponent<Text>());
 		}
 
-		/// <summary>The store's emotes: a cell (its name's label, the possession icon that takes the barrel roll's taps, the emote).</summary>
+		/// <summary>The store's emotes.</summary>
 		public static Display_Emojis Emotes(Transform shop)
 		{
 			var d = Child(shop, "Emotes", typeof(Display_Emojis)).GetComponent<Display_Emojis>();
-			var cell = d.prefab_Orbe = UIPrefab<Emoji_Prefab>("Emoji_Prefab");
-			Labels(cell, "emoteName");
-			Slot(cell, "i_possession", typeof(EasterEggEmoteTrigger));
 			PurchaseButton(d);
-			Labels(d, "dispo_to_purchase", "title_emoji_selected", "description_emoji_selected");
 			// Its first enable selects the first emote, which exists once Init_Boutique has made the cells.
 			d.RefreshOnLoad = false;
 			return d;
 		}
 
-		/// <summary>The store's quotes: a row with its title's label; the free quotes' counter shows its number on its first child.</summary>
+		/// <summary>The emotes' preview: a vizir's piece (a preview, not a duel's player) and the model it is remade from.</summary>
+		public static EmotePreviewHandler EmotePreview(Transform shop)
+		{
+			var preview = Child(shop, "EmotePreview", typeof(EmotePreviewHandler)).GetComponent<EmotePreviewHandler>();
+			preview.playerController = Piece(Child(preview.transform, "PlayerPiece", typeof(Animator), typeof(PlayerController)).GetComponent<PlayerController>());
+			preview.playerPiece = preview.playerController.gameObject;
+			preview.playerPieceModel = Piece(UIPrefab<PlayerController>("PlayerPiece", typeof(Animator))).gameObject;
+			return preview;
+		}
+
+		static PlayerController Piece(PlayerController piece)
+		{
+			piece.isPreview = true;
+			piece.m_rectTransform = (RectTransform)piece.transform;
+			return piece;
+		}
+
+		/// <summary>The store's quotes: the free quotes' counter shows its number on its first child.</summary>
 		public static Display_Devises Quotes(Transform shop)
 		{
 			var d = Child(shop, "Quotes", typeof(Display_Devises)).GetComponent<Display_Devises>();
-			var row = d.Quotes_Prefab = UIPrefab<Devise_Prefab>("Devise_Prefab");
-			Labels(row, "titleQuote");
 			PurchaseButton(d);
 			Child(Slot(d, "notif_gratis_quotes"), "count", typeof(Text));
 			return d;
 		}
 
-		/// <summary>The store's vizirs: a row with its avatar, name and number labels and its two equip buttons.</summary>
+		/// <summary>The store's vizirs: a row with its avatar, its number's label, its two equip buttons and its unlock light.</summary>
 		public static Display_Vizir VizirList(Transform shop)
 		{
 			var d = Child(shop, "Vizirs", typeof(Display_Vizir)).GetComponent<Display_Vizir>();
 			var row = UIPrefab<Vizir_Prefab>("Vizir_Prefab", typeof(CanvasGroup));
 			Set(d, "vizir_Prefab", row);
 			Set(row, "vizirAvatarPrefab", Child(row.transform, "avatar", typeof(Animator), typeof(VizirAvatarController)));
-			Set(row, "vizirName", Child(row.transform, "name", typeof(Text), typeof(LocalizedText)));
-			Set(row, "vizirNumber", Child(row.transform, "number", typeof(Text), typeof(LocalizedText)));
+			Set(row, "vizirNumber", Text("vizirNumber", row.transform, "VIZIR_NUMBER").transform);
 			var dual = Slot(row, "dualButtons");
 			foreach (var b in new[] { "setMain", "setSecondary" }) Child(dual, b, typeof(Image), typeof(Button));
 			var anim = UIPrefab<Image>("unlockAnim");
@@ -174,38 +226,35 @@ public static partial class Scenes
 		}
 
 		/// <summary>
-		/// The vizir panel: hidden until its animator's "On" shows it; its six accessory slots (the
-		/// slot's frame, its image first); the labels and the buy button the code reads.
+		/// The vizir panel: hidden until its animator's "On"; its six accessory slots (a slot's
+		/// frame, its image first); the buy button's image.
 		/// </summary>
 		public static UI_ProfilPanel VizirPanel(UI_MainController main)
 		{
-			var holder = Child(main.transform, "VizirPanel", typeof(Animator), typeof(AnimatorClips));
-			holder.GetComponent<AnimatorClips>().Add("On", 0f, "ShowChildren").Add("Off", 0.5f, "HideChildren");
-			var p = Child(holder, "ProfilPanel", typeof(UI_ProfilPanel)).GetComponent<UI_ProfilPanel>();
+			var p = Child(main.transform, "VizirPanel", typeof(Animator), typeof(UI_ProfilPanel)).GetComponent<UI_ProfilPanel>();
 			p.gameObject.SetActive(false);
-			Set(p, "vizirPanel", holder.GetComponent<Animator>());
+			Set(p, "vizirPanel", p.GetComponent<Animator>());
 			Set(p, "displayVizir", main.display_vizir);
 			var slots = Slot(p, "accessoriesParent");
 			var images = new Image[6];
 			for (int i = 0; i < 6; i++)
 				images[i] = Child(Child(slots, "accessory" + i, typeof(Image), typeof(Animator), typeof(Button)), "item", typeof(Image)).GetComponent<Image>();
 			Set(p, "accessoriesImage", images);
-			Slot(p, "purchaseOrUnlockableText", typeof(Text), typeof(LocalizedText));
-			var buy = (Button)Slot(p, "purchaseButton", typeof(Image)).GetComponent<Button>();
+			var buy = Slot(p, "purchaseButton", typeof(Image)).GetComponent<Button>();
 			buy.targetGraphic = buy.GetComponent<Image>();
-			Labels(p, "titleButtonText");
 			return p;
 		}
 
 		/// <summary>
 		/// The bank: its six articles (a card: the amount and its icon, the image, the title's
 		/// label) and the header whose fourth child shows the chosen article (its title row with
-		/// the amount, its subtitle, description and image).
+		/// the amounts, its subtitle, description and image).
 		/// </summary>
 		public static Display_Bank_Amethystes Bank(Transform shop)
 		{
 			var d = Child(shop, "Bank", typeof(Display_Bank_Amethystes)).GetComponent<Display_Bank_Amethystes>();
 			var card = UIPrefab<Bank_Article>("Bank_Article", typeof(Canvas));
+			card.bank_Amethystes = d;
 			var amount = Child(card.transform, "amount");
 			Child(amount, "quantity", typeof(Text));
 			Child(amount, "icon", typeof(Image));
@@ -224,56 +273,121 @@ public static partial class Scenes
 			PurchaseButton(d);
 			return d;
 		}
-	}
-}
 
-/// <summary>
-/// Stands for an Animator's clips where a job waits on them (the engine stand-in plays none):
-/// when a clip's trigger is set, the clip's animation events are sent to the object after its
-/// length; a clip without a trigger plays each time the object is enabled. ShowChildren and
-/// HideChildren are the events of the clips that show or hide a panel.
-/// </summary>
-public class AnimatorClips : MonoBehaviour
-{
-	[Serializable]
-	public class Clip
-	{
-		public string trigger;
-		public float length;
-		public string[] events;
-	}
+		/// <summary>
+		/// The XP balls' animations: the screen blocker (up while balls fly), the ball, the level-up
+		/// panel (hidden until a level is reached; its opening ends after a second), the secret
+		/// vizir's reveal (hidden until shown).
+		/// </summary>
+		public static XPAnims XP(UI_MainController main, TutorialBubbles tutorial)
+		{
+			var xp = Child(main.transform, "XPAnims", typeof(XPAnims)).GetComponent<XPAnims>();
+			xp.screenBlocker = Slot(xp, "screenBlocker").gameObject;
+			xp.screenBlocker.SetActive(false);
+			xp.profileButton = main.profilButton;
+			xp.profilePage = main.m_profilPage.gameObject;
+			xp.profileAmethystText = main.Money_Bank_Profile;
+			var ball = UIPrefab<XPBall>("XPBall", typeof(Animator), typeof(Canvas));
+			ball.xpAnims = xp;
+			xp.xpBallModel = ball.gameObject;
+			var secret = xp.unlockedSecretVizir = Child(xp.transform, "UnlockedSecretVizir", typeof(Animator), typeof(UnlockedSecretVizir)).GetComponent<UnlockedSecretVizir>();
+			Slot(secret, "container").gameObject.SetActive(false);
 
-	public List<Clip> clips = new List<Clip>();
+			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim)).GetComponent<LevelUpAnim>();
+			levelUp.xpAnims = xp;
+			levelUp.tutorialBubbles = tutorial;
+			levelUp.unlockablePrefab = UnlockablePrefab();
+			var opening = levelUp.gameObject.AddComponent<EnableClip>();
+			opening.length = 1f;
+			opening.end = levelUp.SetUnlock01Finished;
+			xp.levelUp = levelUp.gameObject;
+			levelUp.gameObject.SetActive(false);
+			return xp;
+		}
 
-	public AnimatorClips Add(string trigger, float length, params string[] events)
-	{
-		clips.Add(new Clip { trigger = trigger, length = length, events = events });
-		return this;
-	}
+		static UnlockableItem s_unlockable;
 
-	void OnEnable()
-	{
-		foreach (var clip in clips)
-			if (string.IsNullOrEmpty(clip.trigger)) StartCoroutine(Play(clip));
-	}
+		/// <summary>An unlocked item of the level-up and reward panels, revealed by its animator.</summary>
+		static UnlockableItem UnlockablePrefab()
+		{
+			return s_unlockable = s_unlockable ?? UIPrefab<UnlockableItem>("UnlockableItem", typeof(Animator));
+		}
 
-	void Update()
-	{
-		var animator = GetComponent<Animator>();
-		foreach (var clip in clips)
-			if (!string.IsNullOrEmpty(clip.trigger) && animator.GetBool(clip.trigger)) {
-				animator.ResetTrigger(clip.trigger);
-				StartCoroutine(Play(clip));
+		/// <summary>The badges' reward panel and its three badges (Prefabs/Badges.json).</summary>
+		public static RewardPanel Rewards(Transform parent)
+		{
+			var panel = Child(parent, "RewardPanel", typeof(Animator), typeof(RewardPanel)).GetComponent<RewardPanel>();
+			Set(panel, "unlockableItem_Prefab", UnlockablePrefab());
+			foreach (var badge in Data("Badges").Properties()) {
+				var b = ScriptableObject.CreateInstance<Badge>();
+				b.name = badge.Name;
+				JsonUtility.FromJsonOverwrite(badge.Value.ToString(), b);
+				Set(panel, badge.Name, b);
 			}
+			return panel;
+		}
+
+		/// <summary>A secret vizir's trigger: an image that counts the taps on it and unlocks its vizir.</summary>
+		public static SecretVizirTrigger SecretTrigger(Transform parent, string name, Vizir vizir)
+		{
+			var trigger = Child(parent, name, typeof(Image), typeof(FabouTrigger)).GetComponent<FabouTrigger>();
+			trigger.unlockable = vizir;
+			return trigger;
+		}
+
+		/// <summary>The easter eggs' manager and its effects, each hidden until launched and gone at its clip's end.</summary>
+		public static void EasterEggs(Transform parent)
+		{
+			var manager = Child(parent, "EasterEggs", typeof(EasterEggsManager));
+			foreach (EasterEggsManager.EasterEggType type in Enum.GetValues(typeof(EasterEggsManager.EasterEggType))) {
+				var egg = Child(manager, type.ToString(), typeof(Animator), type == EasterEggsManager.EasterEggType.vintage ? typeof(EasterEggVintage) : typeof(EasterEgg)).GetComponent<EasterEgg>();
+				egg.type = type;
+				if (type == EasterEggsManager.EasterEggType.vintage) continue;
+				var clip = egg.gameObject.AddComponent<EnableClip>();
+				clip.length = 2f;
+				clip.end = egg.OnAnimationEnd;
+				egg.gameObject.SetActive(false);
+			}
+		}
+
+		/// <summary>
+		/// The loyalty button and its panel: the grid of the 30 days' gifts (Prefabs/LoyaltyRewardGrid.json;
+		/// a day's cell: Prefabs/LoyaltyRewardGridCell.json) and the vizirs a vizir gift gives, in order.
+		/// </summary>
+		public static void Loyalty(Transform parent, List<Vizir> vizirs)
+		{
+			var button = Child(parent, "LoyaltyButton", typeof(Image), typeof(Button), typeof(Animator), typeof(LoyaltyButton)).GetComponent<LoyaltyButton>();
+			var panel = button.panel = Child(parent, "LoyaltyPanel", typeof(Animator), typeof(LoyaltyPanel)).GetComponent<LoyaltyPanel>();
+			var grid = panel.rewardGrid = Child(panel.transform, "rewardGrid", typeof(LoyaltyRewardGrid)).GetComponent<LoyaltyRewardGrid>();
+			grid.cellModel = UIPrefab<LoyaltyRewardGridCell>("LoyaltyRewardGridCell", typeof(Animator));
+			grid.earlyVizirs = vizirs.GetRange(8, 12).ToArray();
+		}
+
+		/// <summary>
+		/// The notification panel (shown when the game is opened from a reminder) and the menu's
+		/// badges: the store's counts the unlocked items and free quotes waiting, the successes'
+		/// the successes whose XP waits.
+		/// </summary>
+		public static void Notifications(UI_MainController main)
+		{
+			main.m_NotificationPanel = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).gameObject;
+			main.m_NotificationPanel.SetActive(false);
+			var store = Child(main.transform, "StoreButton", typeof(Image), typeof(Button), typeof(CompoundNotificationListener)).GetComponent<CompoundNotificationListener>();
+			main.Nb_Notif_Store = store.notificationObject = Child(store.transform, "Nb_Notif_Store", typeof(Image)).gameObject;
+			store.notificationText = Child(store.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
+			store.listenTo = "_";
+			store.listenToQuotes = true;
+			store.compound = new List<NotificationListener>();
+			foreach (var prefix in new[] { "ORB_", "EMOJI_", "VIZIR_", "BANK_", "" }) {
+				var listener = Child(store.transform, prefix == "" ? "quotes" : prefix, typeof(NotificationListener)).GetComponent<NotificationListener>();
+				listener.listenTo = prefix;
+				listener.listenToQuotes = prefix == "";
+				store.compound.Add(listener);
+			}
+			var successes = Child(main.transform, "SuccessesButton", typeof(Image), typeof(Button), typeof(NotificationListener)).GetComponent<NotificationListener>();
+			main.Nb_Notif_Stats_Success = successes.notificationObject = Child(successes.transform, "Nb_Notif_Stats_Success", typeof(Image)).gameObject;
+			successes.notificationText = Child(successes.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
+			successes.listenToSuccess = true;
+		}
 	}
-
-	System.Collections.IEnumerator Play(Clip clip)
-	{
-		if (clip.length > 0) yield return new WaitForSeconds(clip.length);
-		foreach (var e in clip.events) SendMessage(e);
-	}
-
-	void ShowChildren() { foreach (Transform child in transform) child.gameObject.SetActive(true); }
-
-	void HideChildren() { foreach (Transform child in transform) child.gameObject.SetActive(false); }
 }

@@ -17,7 +17,7 @@ public static class AI
     private static short m_moveRangeDiff;          //Diff to the range of every character, for it to be easier/harder
     private static short m_attackRangeDiff;        //Diff to the range of every character, for it to be easier/harder
     private static bool m_canAttack;                // Can void attack if set to false
-    private static bool m_isFirstTurnOfGame;       // Adventure mode -> 1 move less on first turn
+    private static bool m_isFirstTurnOfGame;       // First turn of the game -> move range 1
     private static bool m_binary;
     private static bool m_easyMode;
     private static bool m_randomizeMove;
@@ -499,21 +499,21 @@ public static class AI
     }
 
     /// <summary>
-    /// The human side uses the base range (minus 1 on the first turn). The AI side adds the
-    /// difficulty difference and never drops below 1.
+    /// On the first turn of the game a piece moves 1, as in the game. Otherwise the human side uses
+    /// the base range, and the AI side adds the difficulty difference and never drops below 1.
     /// </summary>
     private static int GetRealMoveRange(short squareType, bool ai)
     {
-        return !ai ?
-            lookUpRange[squareType].moveRange - (m_isFirstTurnOfGame ? 1 : 0)
-            : Math.Max(1, lookUpRange[squareType].moveRange + m_moveRangeDiff - (m_isFirstTurnOfGame ? 1 : 0));
+        return m_isFirstTurnOfGame ? 1 : !ai ?
+            lookUpRange[squareType].moveRange
+            : Math.Max(1, lookUpRange[squareType].moveRange + m_moveRangeDiff);
     }
 
     private static int GetRealAttackRange(short squareType, bool ai)
     {
         return !ai ?
             lookUpRange[squareType].attackRange
-            : Math.Max(1, lookUpRange[squareType].attackRange + m_attackRangeDiff);
+            : Math.Max(0, lookUpRange[squareType].attackRange + m_attackRangeDiff);
     }
 
     private static bool IsFinalPosition(Position p)
@@ -533,7 +533,7 @@ public static class AI
         if (toAttack.Equals(from))
             return false;
 
-        if (typeFrom == (int)Character.Types.Stun && typeFrom == (int)Character.Types.Crystal)
+        if (typeFrom == (int)Character.Types.Stun || typeFrom == (int)Character.Types.Crystal)
             return false;
 
         //attackRange 2 means 2 at more in straight line (height or length) or diagonal. Hence, checking condition using math.max on height/length

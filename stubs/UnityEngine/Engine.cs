@@ -354,7 +354,7 @@ namespace UnityEngine
 				var batch = s_startQueue.ToArray();
 				s_startQueue.Clear();
 				foreach (var mb in batch)
-					if (!mb.m_started && Running(mb)) {
+					if (!mb.m_started && Running(mb) && !DestroyPending(mb)) {
 						mb.m_started = true;
 						Call(mb, "Start");
 					}
@@ -368,6 +368,14 @@ namespace UnityEngine
 			g.m_scene.roots.Remove(g);
 			g.m_scene = s_dontDestroy;
 			s_dontDestroy.roots.Add(g);
+		}
+
+		/// <summary>A behaviour destroyed, with its object, earlier in the frame gets no Start, as in Unity.</summary>
+		static bool DestroyPending(MonoBehaviour mb)
+		{
+			foreach (var d in s_destroyQueue)
+				if (d.Value <= s_time + 1e-6 && (d.Key == (Object)mb || (d.Key is GameObject g && mb.transform.IsChildOf(g.transform)))) return true;
+			return false;
 		}
 
 		internal static void Destroy(Object obj, float t)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -77,8 +78,9 @@ public class PalacesTests : GameTest
 		Assert.Empty(errors);
 
 		var screen = RunProgram("call UI_MainController.OnClickCreatedPalacesPage", "frames 3", "screen", "call UI_MainController.OnClickFavoritePalacesPage", "frames 3", "screen", "quit");
-		Assert.Single(screen.Split('\n'), l => l.EndsWith("/Type: \"Draft\""));
-		Assert.DoesNotContain("/Type: \"bob\"", screen);
+		// The created list holds the draft left, the favourites list nothing.
+		Assert.Single(screen.Split('\n'), l => l.EndsWith("Palaces/CreatedPalace(Clone)/MiniPalaceParent/MiniPalace(Clone) [button]"));
+		Assert.Contains("Palaces/CreatedPalace(Clone)/Type: \"Draft\"", screen);
 	}
 
 	[Fact]
@@ -127,5 +129,106 @@ public class PalacesTests : GameTest
 		Assert.Equal(Draft, SaveManager.GetLevelInfo("mine").type);
 		Assert.False(Backend.Levels.ContainsKey("mine"));
 		Assert.Empty(Entries(page.m_evaluatingMiniPalaceParent));
+	}
+
+	[Fact]
+	public void TheQuestEditorPaintsARoomSetsAVizirAndADialogAndWritesTheQuestBack()
+	{
+		if (!OwnProcess()) return;
+		// The editor's own start.
+		Engine.Reset();
+		Scenes.Start(true);
+		Run("call QuestViewBuilder.ShowQuest \"\" 1", "frames 2");
+		var rooms = Object.FindObjectOfType<QuestViewBuilder>().buttonsParent.GetComponentsInChildren<TriButton>();
+		Assert.Equal(2, rooms.Length);
+		Tap(rooms[0].button1);
+		var room = Object.FindObjectOfType<PalaceGenerator>();
+		Assert.Equal(new[] { 8, 12 }, new[] { room.Width, room.Height });
+		Assert.Equal('s', room.GetTileAt(3, 2).CurrentTile.character);
+
+		Tap(Object.FindObjectOfType<TileButtonInstantiator>().GetComponentsInChildren<TileButton>().First(b => b.info.character == 'w'));
+		Tap(room.GetTileAt(1, 1));
+		Run("wait 0.5");
+		Assert.Equal('w', room.GetTileAt(1, 1).CurrentTile.character);
+		// A double click empties a tile.
+		Tap(room.GetTileAt(2, 1));
+		Tap(room.GetTileAt(2, 1));
+		Run("wait 0.5");
+		Assert.Null(room.GetTileAt(2, 1).CurrentTile);
+
+		Run("call UIEditorController.OnClickEditVizirs", "frames 1", "tap Slot0", "frames 1", "tap <Scory>", "frames 1");
+		Tap(room.GetTileAt(2, 3));
+		Run("wait 0.5");
+		Assert.Equal((int)Vizirs.VIZIRS.SCORY, room.GetTileAt(2, 3).Vizir.index);
+
+		Run("call UIEditorController.OnClickEditDialogs", "frames 1");
+		Tap(room.GetTileAt(4, 6));
+		Run("wait 0.5", "type DialogEditorPanel/InputField \"Hello there\"");
+		Assert.Equal("slabText|6,4|[/center/left/0/0] Hello there\n", Object.FindObjectOfType<DialogEditorPanel>().ExportDialogs());
+
+		// A room after the second, the first deleted, the quest written back.
+		var empty = Resources.Load<TextAsset>("Levels/Empty/empty_1").text;
+		CurrentEditedQuest.AddRoomAt("UnlocalizedLevels/lvl1_2", empty, true);
+		Run("call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
+		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
+		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+		var first = File.ReadAllLines(Path.Combine(folder, "lvl1_1.bytes"));
+		Assert.Equal(new[] { "x.s....x", "spawnPlayer1|10,4", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, new[] { first[2], first[12], first[13], first[14] });
+		var second = File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes"));
+		Assert.Equal(empty.Split('\n').Where(l => l.Trim() != "").Select(l => l.Trim()).Concat(new[] { "fadeout" }), second);
+	}
+
+	[Fact]
+	public void SavingAQuestReplacesItsOldRoomFilesAndWritesVariationsWithoutTheQuestCommands()
+	{
+		if (!OwnProcess()) return;
+		Engine.Reset();
+		Scenes.Start(true);
+		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
+		foreach (var old in new[] { "lvl1_1", "lvl1_2", "lvl1_3", "lvl1_3_a" }) File.WriteAllText(Path.Combine(folder, old + ".bytes"), "old");
+		Run("call QuestViewBuilder.ShowQuest \"\" 1", "call CurrentEditedQuest.CreateVariationsIfNeeded UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
+		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes", "lvl1_2_a.bytes", "lvl1_2_b.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+		Assert.Equal("fadeout", File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes")).Last());
+		var variation = File.ReadAllLines(Path.Combine(folder, "lvl1_2_a.bytes"));
+		Assert.Equal(new[] { "x.s....x", "variation" }, new[] { variation[2], variation.Last() });
+		Assert.DoesNotContain("fadeout", variation);
+	}
+
+	[Fact]
+	public void AClueIsRecordedWhileARoomIsPlayedItsBoundsAreSetAndItIsSavedAndPlayedBack()
+	{
+		if (!OwnProcess()) return;
+		// The story is off, so that the room's dialogs don't hold the moves.
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton", "call UI_Controller.OnClickOptionMenuButton false", "wait 1",
+			"call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
+		Tap(GameManager.instance.PalaceController.Squares[1, 2]);
+		Run("wait 6");
+		Tap(GameManager.instance.PalaceController.Squares[1, 3]);
+		Run("wait 6");
+		Assert.Equal("lvl1_2", LevelManager.CurrentLevelFile);
+		var recordings = MenuManager.UIPalaceController.cluePanel.creator.allRecordings;
+		Assert.Equal("0,1,1,1;0,1,2,1;0,1,3,1", recordings.Get("lvl1_1"));
+		Assert.Equal(new[] { 0, 2, 0, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
+
+		// Back in the room, the creator's sliders end the first clue at the second move and start the second clue at the third.
+		Run("call UI_PalaceController.OnClickPreviousButton", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1");
+		var creator = MenuManager.UIPalaceController.cluePanel.creator;
+		creator.cluePlayer.clueSetter.clueSetter1.sliderRight.value = 1;
+		creator.cluePlayer.clueSetter.clueSetter2.sliderLeft.value = 2;
+		Run("call ClueSystemPanel.OnClickLeaveCreation");
+		Assert.Equal(new[] { 0, 1, 2, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
+
+		// Played back from the first event.
+		Run("call ClueSystemPanel.OnClickCreation", "frames 1");
+		creator.cluePlayer.slider.value = 0;
+		creator.playButton.onClick.Invoke();
+		Run("wait 1.2");
+		Assert.NotNull(Object.FindObjectOfType<ClueSystemGhost>());
+		Assert.Equal(1f, creator.cluePlayer.slider.value);
+		Assert.False(creator.playButton.interactable);
+		Run("wait 5");
+		Assert.Equal(2f, creator.cluePlayer.slider.value);
+		Assert.True(creator.playButton.interactable);
+		Assert.Null(Object.FindObjectOfType<ClueSystemGhost>());
 	}
 }

@@ -14,4 +14,22 @@ public class TestScriptsTests : GameTest
 		Assert.True(script.transform.GetChild(0).gameObject.activeSelf);
 		Assert.Equal("prefab(Clone)", script.transform.GetChild(0).name);
 	}
+
+	[Fact]
+	public void UtilsTestScalesAndColoursItsTextAndBringsThemBack()
+	{
+		if (!OwnProcess()) return;
+		var logs = new System.Collections.Generic.List<string>();
+		Application.logMessageReceived += (text, stack, type) => logs.Add(text);
+		Run("add UtilsTest", "frames 1");
+		var label = Object.FindObjectOfType<UtilsTest>().text;
+		var before = label.color;
+		Run("wait 1.1");
+		Assert.True(label.transform.localScale.x > 1f);
+		Assert.NotEqual(before, label.color);
+		Run("wait 0.5");
+		Assert.Equal(Vector3.one, label.transform.localScale);
+		Assert.Equal(before, label.color);
+		Assert.Equal(new[] { "Finito ! Scale", "Finito ! Color" }, logs.Where(l => l.StartsWith("Finito")));
+	}
 }

@@ -1,0 +1,154 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Jobs 11 to 14: the adventure's quests, their dialogs and clues, and the secret rooms.</summary>
+public class AdventureTests : GameTest
+{
+	static int[,] Rooms { get { return SaveManager.AdventureSaveInfo.GetSaveLevelProgress(false); } }
+
+	static QuestAnimations Quest { get { return MenuManager.UIPalaceController.dialogs.questAnims; } }
+
+	/// <summary>Opens quest 1 and reads its intro; the tutorial's bubble that follows is closed.</summary>
+	static void OpenQuestOne()
+	{
+		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
+			"call UI_PalaceDialogs.OnClickBubble", "wait 3", "tap 20 20", "wait 1");
+	}
+
+	/// <summary>Room 1: the beetle, its text, then the stairs to room 2 and its intro.</summary>
+	static void CrossRoomOne()
+	{
+		Run("tap \"Square 1x2\"", "wait 3", "call UI_PalaceDialogs.OnClickBubble", "wait 2", "tap \"Square 1x3\"", "wait 8",
+			"call UI_PalaceDialogs.OnClickBubble", "wait 3");
+	}
+
+	[Fact]
+	public void AQuestIsPlayedRoomByRoomWithItsMedalsRecordsGameOverAndRetry()
+	{
+		if (!OwnProcess()) return;
+		OpenQuestOne();
+		CrossRoomOne();
+		Assert.Equal("lvl1_2", LevelManager.CurrentLevelFile);
+		Assert.Equal(1, Rooms[0, 2]);
+		// Room 2 allows one turn: a turn spent elsewhere than on the stairs loses it.
+		Run("tap \"Square 2x1\"", "wait 2", "call UI_PalaceDialogs.OnClickBubble", "wait 5");
+		Assert.True(Quest.gameOver.activeSelf);
+		Run("call QuestAnimations.OnClickRestart", "wait 4", "tap \"Square 1x2\"", "wait 8");
+		Assert.Equal(1, SaveManager.AdventureSaveInfo.GetProgress(false)[0]);
+		Assert.True(SaveManager.AdventureSaveInfo.GetBeetleMedal(false)[0]);
+		Assert.True(SaveManager.AdventureSaveInfo.GetTurnMedal(false)[0]);
+		Assert.Equal(0, Rooms[0, 0]);
+		Run("wait 3", "tap chest0", "wait 6");
+		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Run("quit");
+
+		var records = File.ReadAllText(Path.Combine(DataDir, "records.txt"));
+		Assert.Contains("S;1;1;2;lvl1_1", records);
+		Assert.Contains("S;1;2;1;lvl1_2", records);
+		// Quest 1 done once gives less XP the next time.
+		Assert.Contains("m_adventureSimpleContent/QuestButton(Clone)/thisLeveltXp: \"+10\\nXP\"", RunProgram("screen", "quit"));
+	}
+
+	[Fact]
+	public void AQuestLeftMidwayResumesInItsRoomUntilItIsRestarted()
+	{
+		if (!OwnProcess()) return;
+		OpenQuestOne();
+		CrossRoomOne();
+		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
+		Assert.Equal(1, Rooms[0, 0]);
+		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Assert.Equal(0, Rooms[0, 0]);
+		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 2");
+		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
+	}
+
+	[Fact]
+	public void TheLastQuestEndsWithTheEpilogue()
+	{
+		if (!OwnProcess()) return;
+		MenuManager.UIMainController.m_adventureSimpleLevelsScripts[9].OnClickAdventureLevel();
+		Run("wait 5", "tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 10");
+		var text = Object.FindObjectOfType<EpilogueText>();
+		Assert.Equal("The palace fell silent behind her.", text.text1.GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal("And the sand covered its last stair.", text.text2.GetComponent<UnityEngine.UI.Text>().text);
+		Run("wait 6");
+		Assert.Null(Object.FindObjectOfType<EpilogueManager>());
+		Assert.True(Quest.closing.activeInHierarchy);
+		Assert.Equal(1, SaveManager.AdventureSaveInfo.GetProgress(false)[9]);
+	}
+
+	[Fact]
+	public void TheRoomsDialogsTutorialBubbleAndTargetShow()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+		Assert.Contains("dialogs/bubbleText: \"So this is the palace.", Commands.Screen());
+		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2");
+		Assert.Contains("dialogs/bubbleText: \"The stairs lead further in.", Commands.Screen());
+		Run("call UI_PalaceDialogs.OnClickBubble", "wait 3");
+		Assert.Contains("TutorialBubbles/bubble/bubbleText: \"Tap a lit square to move there.\"", Commands.Screen());
+		// The tutorial's target: only the square it marks can be moved on.
+		Assert.NotNull(GameObject.Find("Square 1x2").transform.Find("moveTargetPrefab(Clone)"));
+		Run("tap 20 20", "wait 1", "tap \"Square 2x1\"", "wait 2");
+		Assert.Equal(0, GameManager.instance.PalaceController.NbMoves);
+		Run("tap \"Square 1x2\"", "wait 3");
+		Assert.Contains("dialogs/bubbleText: \"A golden beetle!", Commands.Screen());
+	}
+
+	[Fact]
+	public void WithoutTheStoryTheRoomOpensWithoutItsDialogs()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton",
+			"call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+		Assert.True(GameManager.IgnoreStory);
+		Assert.False(MenuManager.UIPalaceController.dialogs.DialogActive);
+		Run("tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 3");
+		Assert.Equal(1, GameManager.instance.PalaceController.NbMoves);
+		Assert.DoesNotContain("A golden beetle!", Commands.Screen());
+	}
+
+	[Fact]
+	public void AClueUnlocksInTimeIsBoughtWithAnAdAndPlayedOnTheBoard()
+	{
+		if (!OwnProcess()) return;
+		OpenQuestOne();
+		var clues = MenuManager.UIPalaceController.cluePanel;
+		Run("wait 100");
+		Assert.False(clues.dialogGUI.buyButton.activeSelf);
+		Run("wait 20", "call ClueSystemPanel.Open", "wait 1");
+		Assert.True(clues.dialogGUI.buyButton.activeSelf);
+		Run("call ClueSystemPlayerInterface.OnClickBuy", "wait 0.5");
+		Assert.Equal(1, ClueSystemPlayerInterface.CluesAvailable);
+		Assert.Equal(1, ClueSystemSaver.GetDataFor("lvl1_1"));
+		// The recorded clue plays: a ghost of the player goes over the board, then goes.
+		var display = clues.creator.cluePlayer.clueDisplay;
+		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
+		Run("wait 3");
+		Assert.Equal(0, display.transform.childCount);
+		Assert.True(clues.dialogGUI.seeButton.activeSelf);
+	}
+
+	[Fact]
+	public void ASecretRoomOpensAtItsLevelIsFinishedRetriedAndJumpedToItsEnd()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_SecretsItem.StartSecretRoom", "wait 2");
+		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		SaveManager.PlayerSaveInfo.playerLevel = 2;
+		Run("call UI_SecretsItem.Update_Secret", "call UI_SecretsItem.StartSecretRoom", "wait 4");
+		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
+		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2", "tap \"Square 2x1\"", "wait 2", "call UI_PalaceController.OnClickRestartLevel", "wait 4");
+		Assert.Equal(0, GameManager.instance.PalaceController.NbMoves);
+		Run("tap \"Square 1x2\"", "wait 5");
+		Assert.Contains("dialogs/bubbleText: \"The secret is mine.", Commands.Screen());
+		Run("call UI_PalaceDialogs.OnClickBubble", "wait 4");
+		Assert.True(SaveManager.PlayerSaveInfo.HasFinishedSecret(0));
+		Run("tap chest0", "wait 6", "call UI_SecretsItem.OnClickJumpToEnd", "wait 5");
+		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
+		Assert.True(MenuManager.UIPalaceController.dialogs.DialogActive);
+	}
+}

@@ -1,0 +1,229 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 24 to 26 and 31: online duels against a second client typed for (the host's "peer"), ranked play, reconnection, the level upload test.</summary>
+public class OnlineTests : GameTest
+{
+	/// <summary>What the other player's client sends on joining: pseudo, skins, badges, medals, quote, elo, rank, binary, answer.</summary>
+	const string BobInfo = "peer rpc RpcPlayerInfo Bob 2,1,0,0,3,1,0,0 false false 0 0 DEVISE_1 1000 0 false false";
+
+	static string[] Received { get { return Commands.Peer.Received.ToArray(); } }
+
+	/// <summary>The server's clock says Thursday noon of this week, whatever the machine's says.</summary>
+	static OnlineTests()
+	{
+		var now = DateTime.UtcNow;
+		Backend.ClockOffset = now.Date.AddDays(3.5 - ((int)now.DayOfWeek + 6) % 7) - now;
+	}
+
+	/// <summary>The player is at level 5 (friend and ranked tabs open) and its duel menu shows the tab.</summary>
+	static void OpenDuelTab(int tab)
+	{
+		Run("call SaveManager.ExperienceAdd 3000", "call LockedContent.Poll", "call TabGroup.OnClick " + tab, "wait 1");
+	}
+
+	/// <summary>From the friend tab, the lobby of ROOM1 with Bob in it, both allowed to be ready.</summary>
+	static UI_NecroLobby LobbyWithBob()
+	{
+		Run("type roomName ROOM1", "call DuelsMenuController.OnClickPlay", "wait 3",
+			"peer join ROOM1 Bob", BobInfo, "peer rpc RpcRequestInfoToInitNecroLobby", "wait 2", "peer rpc RpcAuthorizeToggleReady", "frames 2");
+		return MenuManager.UIMainController.m_necroLobby;
+	}
+
+	[Fact]
+	public void AFriendDuelByRoomNameGoesFromTheLobbyToTheBoard()
+	{
+		if (!OwnProcess()) return;
+		OpenDuelTab(2);
+		var lobby = LobbyWithBob();
+		Assert.True(lobby.gameObject.activeInHierarchy);
+		Assert.Equal("Bob", lobby.m_opponentName.text);
+		Assert.True(lobby.m_readyImageButton.GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.Contains("rpc 2 RpcPlayerInfo \"Vizir\" 0,1,0,0,1,1,0,0 False False 0 0 \"DEVISE_0\" 1000 0 False True", Received);
+
+		// The mode and the palace type go each way, and so do chat messages.
+		Run("call UI_NecroLobby.OnClickArrowNecroLobby true", "tap NecroLobby/SliderParent/TypeSlider(Clone)/Choices/New",
+			"call UI_NecroLobby.OnClickAnswerChatMessage", "call UnityEngine.TouchScreenKeyboard.Submit \"Hello Bob\"", "frames 1");
+		Assert.Equal(new[] { "rpc 2 RpcBinaryChange True", "rpc 2 RpcTypeLevelChange 3", "rpc 2 RpcChatMessage \"Vizir\" \"Hello Bob\"" }, Received.Where(r => r.Contains("Change ") || r.Contains("Chat")));
+		Run("peer rpc RpcBinaryChange false", "peer rpc RpcTypeLevelChange 0", "peer rpc RpcChatMessage Bob \"Hi there\"", "wait 1");
+		Assert.False(GameManager.BinaryMode);
+		Assert.Equal(GameManager.eTypeLevel.Empty, GameManager.TypeLevel);
+		var chat = Commands.Screen();
+		Assert.Contains("m_message: \"<b>Vizir</b> : Hello Bob\"", chat);
+		Assert.Contains("m_message: \"<b>Bob</b> : Hi there\"", chat);
+
+		// Both ready: the master (the game, first in the room) starts with its level and starting player.
+		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		var start = Received.Single(r => r.Contains("RpcStartGame"));
+		Assert.StartsWith("rpc 2 RpcStartGame \"" + PalaceController.CurrentLevelFile + "\"", start);
+		Assert.Contains("instantiate PalaceController 1001 12 8 False", Received);
+		Assert.True(GameManager.Online);
+		var palace = GameManager.instance.PalaceController;
+		var words = start.Split(' ');
+		Assert.Equal(words[words.Length - 2] == "1" ? 0 : 1, palace.GetPalaceState().CurrentTeam);
+
+		// Bob (team 0) and the game (team 1, by touch) each move a square sideways and attack 2 squares ahead, in turn.
+		var spawns = Squares(palace.GetPalaceState());
+		var moved = PlayBothTurns();
+		Assert.Contains("rpc 1 RpcMoveOnClients " + spawns[1].Replace(",", " ") + " " + moved[1].Replace(",", " ") + " 1", Received);
+		Assert.Contains("rpc 1 RpcRequestAttack Top 2 1", Received);
+		var state = palace.GetPalaceState();
+		Assert.Equal(moved, Squares(state));
+		Assert.Subset(Squares(state.CurrentDownCasesHeight, state.CurrentDownCasesLength).ToHashSet(), spawns.Concat(moved.Select((m, i) => Offset(m, i == 0 ? 2 : -2, 0))).ToHashSet());
+
+		// Bob gives up: the game is told, Bob's vizir falls and the game wins.
+		Run("peer rpc 1 RpcAbandon", "wait 6");
+		Assert.True(palace.OpponentHasAbandoned && palace.DeadPlayers[0] && !palace.DeadPlayers[1]);
+		Assert.Contains("duelPanelEnd/winnerName: \"Vizir\"", Commands.Screen());
+	}
+
+	static string[] Squares(int[] heights, int[] lengths) { return heights.Select((h, i) => h + "," + lengths[i]).ToArray(); }
+
+	static string[] Squares(PalaceController.PalaceState s) { return Squares(s.CurrentPlayersPositionsHeight, s.CurrentPlayersPositionsLength); }
+
+	static string Offset(string square, int height, int length)
+	{
+		var hl = square.Split(',').Select(int.Parse).ToArray();
+		return (hl[0] + height) + "," + (hl[1] + length);
+	}
+
+	static Vector2 Square(string square)
+	{
+		return Commands.ScreenPoint(UnityEngine.Object.FindObjectsOfType<SquareController>().First(s => s.Height + "," + s.Length == square).gameObject);
+	}
+
+	/// <summary>
+	/// Whoever starts, on either empty palace: Bob moves a square towards the middle column and attacks 2 squares
+	/// down; the game does the same by a tap and a slide 2 squares up. Returns where they stand.
+	/// </summary>
+	static string[] PlayBothTurns()
+	{
+		var state = GameManager.instance.PalaceController.GetPalaceState();
+		var from = Squares(state);
+		var to = from.Select(s => Offset(s, 0, s.EndsWith(",1") ? 1 : -1)).ToArray();
+		for (int turn = 0; turn < 2; turn++) {
+			if ((state.CurrentTeam == 0) == (turn == 0)) {
+				Run("peer rpc 1 RpcMoveOnClients " + from[0].Replace(",", " ") + " " + to[0].Replace(",", " ") + " 0", "wait 2", "peer rpc 1 RpcRequestAttack Bottom 2 0", "wait 3");
+			} else {
+				Commands.Tap(Square(to[1]));
+				Run("wait 2");
+				Commands.Drag(Square(to[1]), Square(Offset(to[1], -2, 0)));
+				Run("wait 3");
+			}
+		}
+		return to;
+	}
+
+	[Fact]
+	public void APlayerBackInARunningDuelGetsItsStateBack()
+	{
+		if (!OwnProcess()) return;
+		OpenDuelTab(2);
+		LobbyWithBob();
+		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		PlayBothTurns();
+		var palace = GameManager.instance.PalaceController;
+		var before = palace.GetPalaceState();
+
+		// Bob loses his connection, comes back and asks: the game sends him the board.
+		Run("peer leave lost", "peer join ROOM1", "peer rpc RpcRequestPalaceState", "frames 2");
+		var state = Received.Last(r => r.Contains("RpcSetPalaceState"));
+		Assert.StartsWith("rpc 1 RpcSetPalaceState " + before.CurrentTeam + " 0 False,False False,False False,False", state);
+
+		// The game loses its own: its board goes, it rejoins the room, gets a new board and asks Bob,
+		// who answers with the board as he has it.
+		Run("call PhotonNetwork.Disconnect", "wait 2");
+		Assert.True(palace == null && NetworkManager.IAmRequestingPalaceState && PhotonNetwork.inRoom && !PhotonNetwork.isMasterClient);
+		Assert.Equal("rpc 2 RpcRequestPalaceState", Received.Last());
+		palace = GameManager.instance.PalaceController;
+		Assert.NotEqual(Squares(before), Squares(palace.GetPalaceState()));
+		Run("peer " + state, "wait 2");
+		var after = palace.GetPalaceState();
+		Assert.False(NetworkManager.IAmRequestingPalaceState);
+		Assert.Equal(Squares(before), Squares(after));
+		Assert.Equal(Squares(before.CurrentDownCasesHeight, before.CurrentDownCasesLength), Squares(after.CurrentDownCasesHeight, after.CurrentDownCasesLength));
+		Assert.Equal(new[] { before.CurrentTeam, before.NbMoves }, new[] { after.CurrentTeam, after.NbMoves });
+	}
+
+	[Fact]
+	public void AnEmptyRoomNameJoinsNothingAndAnOpponentLeavingTheLobbyIsToldOf()
+	{
+		if (!OwnProcess()) return;
+		OpenDuelTab(2);
+		Run("type roomName \"\"", "call DuelsMenuController.OnClickPlay", "wait 1");
+		Assert.Contains("m_infoText: \"Type the name of a palace to meet your friend.\"", Commands.Screen());
+		Assert.False(PhotonNetwork.inRoom);
+
+		var lobby = LobbyWithBob();
+		Run("peer leave", "frames 2");
+		Assert.Equal("Waiting...", lobby.m_opponentName.text);
+		Assert.False(lobby.m_readyImageButton.GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.Contains("m_message: \"Bob left the palace\"", Commands.Screen());
+	}
+
+	[Fact]
+	public void AGameThatCannotGetBackToTheServerLeavesTheDuelAndSaysSo()
+	{
+		if (!OwnProcess()) return;
+		OpenDuelTab(2);
+		LobbyWithBob();
+		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		Backend.Reachable = false;
+		Run("call PhotonNetwork.Disconnect", "wait 6");
+		Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.False(PhotonNetwork.inRoom || GameManager.Online);
+		Assert.Contains("m_infoText: \"The connection to your opponent was lost.\"", Commands.Screen());
+	}
+
+	[Fact]
+	public void ARankedSearchIsCancelledAndAWonDuelUploadsItsResult()
+	{
+		if (!OwnProcess()) return;
+		// A past tournament's winner and a player of the running one, on the server.
+		Backend.Accounts["A1"] = new Backend.Account { Id = "A1", Pseudo = "Anna", Won = new[] { 3, 0 }, Elo = new[] { 1100, 1000 } };
+		Backend.EndTournament();
+		Backend.Accounts["B1"] = new Backend.Account { Id = "B1", Pseudo = "Bea", Won = new[] { 1, 0 }, Elo = new[] { 1050, 1000 } };
+		OpenDuelTab(3);
+		// The tournament ends next Monday at 00:00, by the server's clock.
+		var clock = MenuManager.UIMainController.duelMenuPanel.tournamentCountdown;
+		for (var t = DateTime.UtcNow; !clock.text.Contains("3d 11h 59m") && DateTime.UtcNow - t < TimeSpan.FromSeconds(3); ) Run("frames 1");
+		Assert.Contains("3d 11h 59m", clock.text);
+		var ranks = MenuManager.UIMainController.duelMenuPanel.rankPanel;
+		Run("call DuelsMenuController.OnClickPlay", "frames 1");
+		Assert.Equal("Bea", ranks.simpleRanksElements[0].playerName.text);
+		Assert.Equal("1050", ranks.simpleRanksElements[0].playerElo.text);
+		Assert.Equal("Anna", ranks.waitPanel.bestPlayerName.text);
+		Assert.Equal("Tournament " + Backend.Tournament, ranks.waitPanel.title.text);
+		Assert.True(NetworkManager.IsSeakingRanked && PhotonNetwork.inRoom);
+
+		Run("call TournamentWaitPanel.Close", "frames 1");
+		Assert.False(NetworkManager.IsSeakingRanked || PhotonNetwork.inRoom);
+
+		// The next search waits in a new room, where Bob comes; the game, master, starts; Bob gives up.
+		Run("call DuelsMenuController.OnClickPlay", "frames 1", "peer join RANKED_2 Bob", BobInfo, "wait 8", "peer rpc 1 RpcAbandon", "wait 8");
+		Assert.Equal(1016, NetworkManager.MyElo[true]);
+		Assert.Equal(new[] { 1016, 984 }, new[] { Backend.Accounts["P1"].Elo[0], Backend.Accounts[Commands.Peer.UserId].Elo[0] });
+		Assert.Contains("duelPanelEnd/winnerElo: \"1016★\"", Commands.Screen());
+
+		// The week ends on the server, Bea first, the player second: back in the menu, its medal and the pantheon show.
+		Backend.EndTournament();
+		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 3", "tap chest1", "wait 8");
+		var screen = Commands.Screen();
+		Assert.Contains("EndTournamentPanel/m_rank: \"Rank 2\"", screen);
+		Assert.Contains("EndTournamentPanel/m_ankh: \"Gold ankh\"", screen);
+		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Bea\"", screen);
+		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Anna\"", screen);
+	}
+
+	[Fact]
+	public void TheLevelUploadTestPostsARoomAndReadsItBack()
+	{
+		if (!OwnProcess()) return;
+		Run("add LevelUploader", "frames 1", "call LevelUploader.StartUpload", "wait 16");
+		var level = Backend.Levels.Values.Single();
+		Assert.Equal("test", level.Maker);
+		Assert.Equal(Resources.Load<TextAsset>("Levels/Aventure/lvl1_2").text, level.Content);
+	}
+}

@@ -1,0 +1,318 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Jobs 15 to 23: buying and equipping, the bank, ads, XP and level-ups, the daily gifts,
+/// successes and medals, badges and easter eggs, notifications and the bug report.
+/// </summary>
+public class StoreTests : GameTest
+{
+	static UI_MainController Main { get { return MenuManager.UIMainController; } }
+	static SaveManager.PlayerInfo Player { get { return SaveManager.PlayerSaveInfo; } }
+	static string Message { get { return UnityEngine.Object.FindObjectOfType<UI_InfoPanelController>().m_infoText.m_key; } }
+
+	SaveManager.PlayerInfo Saved
+	{
+		get { return JsonUtility.FromJson<SaveManager.PlayerInfo>(File.ReadAllText(Path.Combine(DataDir, "Save", "player.json"))); }
+		set { File.WriteAllText(Path.Combine(DataDir, "Save", "player.json"), JsonUtility.ToJson(value)); }
+	}
+
+	/// <summary>A button's listener, called while the finger is on the screen.</summary>
+	static void Touching(Action listener)
+	{
+		Input.SetTouches(new Touch { position = new Vector2(540, 960), phase = TouchPhase.Began });
+		listener();
+		Input.SetTouches();
+	}
+
+	static T Find<T>(Func<T, bool> which) where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().First(which); }
+
+	static Success SpentSuccess { get { return Success_Manager.instance.success_active_list.First(s => s.successEnum == eSuccess.AmethystsSpent); } }
+
+	[Fact]
+	public void OrbEmoteQuoteVizirAndAccessoryAreBoughtEquippedAndKept()
+	{
+		if (!OwnProcess()) return;
+		Player.virtualMoney = 200;
+		Main.display_orbe.gOrbs_prefab[4].OnClick_Orbe();
+		// The hold on the buy button buys the orb (30), then equips it.
+		Run("call UI_MainController.OnClick_Buy__Orbe", "call UI_MainController.OnClick_Buy__Orbe");
+		Main.display_emojis.gEmojis_prefab[6].OnClick_Emoji();
+		Run("call UI_MainController.OnClick_Buy__Emoji", "call UI_MainController.OnClick_Buy__Devise", "frames 2");
+		// The random quote (5) is equipped by a tap on its row.
+		var row = Find<Devise_Prefab>(d => d.devise.Article_Owned && d.devise.Number != 0);
+		int quote = row.devise.Number;
+		Touching(row.OnClick_Devise);
+		// Vizir 8 (50) bought in its panel and made the main one; its second accessory (20).
+		Find<Vizir_Prefab>(v => v.id == 8).OnClick_Vizir();
+		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
+		Find<Vizir_Prefab>(v => v.id == 8).Equip_Vizir(true);
+		Run("call UI_ProfilPanel.OnClick_Accessory 1", "call UI_ProfilPanel.BuyVizir");
+		Assert.Equal(200 - 30 - 25 - 5 - 50 - 20, Player.virtualMoney);
+
+		Run("quit");
+		var screen = RunProgram("screen", "quit");
+		Assert.Contains("ShopPage/Money_Bank: \"70\"", screen);
+		Assert.Contains("title_orbe_selected: \"Orb 5\"", screen);
+		var saved = Saved;
+		Assert.Equal(new[] { "ORB_4", "EMOJI_6", "DEVISE_" + quote, "VIZIR_8" }, saved.allItems.Skip(4));
+		Assert.Equal(new[] { 4, quote, 8, 2 }, new[] { saved.iOrbEquiped, saved.iQuoteEquiped, saved.equipedSkin, saved.GetEquippedItem(8, true) });
+		Assert.Equal(new[] { 1 + 6 * 8 }, saved.Accessories_Vizir);
+	}
+
+	[Fact]
+	public void WithoutEnoughAmethystsNothingIsBought()
+	{
+		if (!OwnProcess()) return;
+		Player.virtualMoney = 4;
+		Main.display_orbe.gOrbs_prefab[4].OnClick_Orbe();
+		Run("call UI_MainController.OnClick_Buy__Orbe", "frames 1");
+		Assert.Equal("ERROR_NOT_ENOUGH_MONEY", Message);
+		Run("call UI_MainController.OnClick_Buy__Devise");
+		Main.profilPanel.OpenPanel(8);
+		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
+		Assert.Equal(4, Player.virtualMoney);
+		Assert.Equal(new[] { "VIZIR_0", "VIZIR_1", "ORB_0", "DEVISE_0" }, Player.allItems);
+		Assert.Equal("ERROR_NOT_ENOUGH_MONEY", Message);
+	}
+
+	[Fact]
+	public void BuyingAmethystsOrNoAdsGoesToTheStoreWhichAnswersUnpaid()
+	{
+		if (!OwnProcess()) return;
+		foreach (var id in new[] { 0, 5 }) {
+			Find<Bank_Article>(b => b.ID == id).On_click_purchase();
+			Run("frames 1");
+			Assert.Equal("ERROR_SERVOR", Message);
+		}
+		Assert.Equal(0, Player.virtualMoney);
+		Assert.False(Player.BoughtFirewallAmethyst);
+	}
+
+	[Fact]
+	public void APaidPackAndAGiftedPackStreamTheirAmethystsIntoTheBank()
+	{
+		if (!OwnProcess()) return;
+		// Only a test's own call pays: the pack of 150.
+		UnityEngine.Purchasing.BillingStandIn.SetPaid("Amethysts1");
+		Find<Bank_Article>(b => b.ID == 1).On_click_purchase();
+		// A pack given by a badge is claimed without the store.
+		ItemSaveWrapper.UnlockItem(ItemSaveWrapper.eTypeItem.Bank, 0);
+		Find<Bank_Article>(b => b.ID == 0).On_click_purchase();
+		Run("wait 5");
+		Assert.Equal(200, Player.virtualMoney);
+		Assert.Equal(200, Main.iapBank.Money);
+		Assert.Empty(Player.allItemsUnlocked);
+	}
+
+	[Fact]
+	public void AnAdWatchedForXPGivesItAndUsesOneOfTheHour()
+	{
+		if (!OwnProcess()) return;
+		Assert.Equal(3, Player.nbAdsAutorised);
+		Run("call UI_MainController.Play_Pub_Volontary", "wait 4");
+		Assert.Equal(15, Player.exp);
+		Assert.Equal(2, Player.nbAdsAutorised);
+		Assert.False(Main.xpAnims.Busy);
+	}
+
+	[Fact]
+	public void TheAdsAllowanceRunsOutAndOneComesBackEachHour()
+	{
+		if (!OwnProcess()) return;
+		Player.nbAdsAutorised = 0;
+		Run("frames 1");
+		Assert.False(Main.Ad_Profile.activeSelf);
+		Player.profileAdTimestamp -= 3600;
+		Run("frames 2");
+		Assert.Equal(1, Player.nbAdsAutorised);
+		Assert.True(Main.Ad_Profile.activeSelf);
+	}
+
+	[Fact]
+	public void TheAdOfferedAtADuelsEndIsWatchedAndTheChestsGiveDoubleXP()
+	{
+		if (!OwnProcess()) return;
+		// Past level 2, ten minutes after the last ad, a duel won against the medium AI.
+		SaveManager.ExperienceAdd(220);
+		Player.endgameAdTimer = 700;
+		SaveManager.SaveLevel("test", "", 0, "........\n........\n........\n........\n......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|5,7", maker: "bob", type: SaveManager.eLevelType.Certified);
+		GameManager.TypeLevel = GameManager.eTypeLevel.Created;
+		PalaceController.CurrentLevelFile = "test";
+		Run("call DuelsMenuController.ChangeIALevel", "call DuelsMenuController.OnClickPlay", "wait 6");
+		var palace = GameManager.instance.PalaceController;
+		for (int i = 0; i < 3600 && GameManager.IsPlayingPalace && !(palace.CurrentPlayer.IsLocalPlayer && !GameManager.PalaceIsLocked); i++) {
+			Engine.Frame();
+			Thread.Sleep(1);
+		}
+		Run("wait 0.5");
+		if (GameManager.IsPlayingPalace) {
+			Commands.Tap(Commands.ScreenPoint(palace.Squares.Cast<SquareController>().First(s => s.m_movableOnImage.gameObject.activeSelf).gameObject));
+			Run("wait 0.5");
+			for (int i = 0; i < 2; i++) Commands.Tap(Commands.ScreenPoint(palace.CurrentPlayer.currentOccupiedSquare.gameObject));
+		}
+		Run("wait 6", "call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
+		Assert.True(MenuManager.UIPalaceController.m_adPanel.contentPanel.activeSelf);
+		int xp = MenuManager.GrantedXP;
+		Run("call UI_PalaceController.OnClickSeeAdYes", "wait 2");
+		Assert.Equal(2 * xp, MenuManager.GrantedXP);
+		Run("tap chest1", "wait 1");
+		var chest = Find<RewardChest>(c => c.name == "chest1");
+		Assert.True(chest.xpModifiers.GetBool("ad"));
+		Assert.Equal("REWARD_DOUBLEXP_FROM_ADS", chest.adModifierText.m_key);
+	}
+
+	[Fact]
+	public void ALevelUpShowsItsUnlocksGivesItsAmethystsAndOpensLockedContent()
+	{
+		if (!OwnProcess()) return;
+		Player.exp = 90;
+		Run("call UI_MainController.Play_Pub_Volontary", "wait 4");
+		var levelUp = Main.xpAnims.levelUp.GetComponent<LevelUpAnim>();
+		Assert.Equal(new[] { 2, 5 }, new[] { Player.playerLevel, Player.exp });
+		var gauge = (Image)typeof(UI_ProfilButton).GetField("xpFill", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Main.profilButton);
+		Assert.Equal(0.82f * 5 / 120 + 0.09f, gauge.fillAmount, 3);
+		Assert.True(levelUp.gameObject.activeSelf);
+		Assert.Equal(new[] { "LEVELUP_UNLOCK_ORB", "LEVELUP_UNLOCK_SECRET", "LEVELUP_UNLOCK_MODE_AI", "LEVELUP_REWARD_AMETHYSTS" },
+			levelUp.unlockedParent.GetComponentsInChildren<UnlockableItem>().Select(i => i.text.m_key));
+		// Each tap reveals the next item; the last shows the confirm button.
+		for (int i = 0; i < 4; i++) {
+			levelUp.OnPointerClick(null);
+			Run("wait 1");
+		}
+		Run("call LevelUpAnim.OnClickOk", "wait 3");
+		Assert.False(levelUp.gameObject.activeSelf);
+		Assert.Equal("10", Main.Money_Bank.text);
+
+		Assert.False(LockedContent.instance.duelLocal.GetComponent<Button>().interactable);
+		SaveManager.ExperienceAdd(120);
+		SceneManager.LoadScene(Scenes.Main);
+		Run("wait 2");
+		Assert.True(LockedContent.instance.duelLocal.GetComponent<Button>().interactable);
+	}
+
+	[Fact]
+	public void TheDailyGiftMovesOnTheNextDayIsTakenAndResetsAfterAMissedDay()
+	{
+		if (!OwnProcess()) return;
+		Func<int, string> daysAgo = days => {
+			var d = NetworkManager.Now.Value.AddDays(-days);
+			return d.Year + ":" + d.Month + ":" + d.Day + ":" + d.Hour + ":" + d.Minute + ":" + d.Second;
+		};
+		var player = Saved;
+		player.lastLaunch = daysAgo(1);
+		Saved = player;
+		RunProgram("wait 1", "quit");
+		Assert.Equal(new[] { 1, 0 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked });
+
+		RunProgram("call LoyaltyPanel.Open", "wait 1", "call LoyaltyPanel.OnTakeReward", "wait 5", "quit");
+		Assert.Equal(new[] { 1, 1, 50 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked, Saved.exp });
+
+		player = Saved;
+		player.lastLaunch = daysAgo(3);
+		Saved = player;
+		RunProgram("wait 3", "quit");
+		Assert.Equal(new[] { 0, 0 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked });
+	}
+
+	[Fact]
+	public void ASuccessReachesItsStepShowsAndItsXPIsTakenAndTheMedalsShow()
+	{
+		if (!OwnProcess()) return;
+		Player.virtualMoney = 100;
+		Main.profilPanel.OpenPanel(14);
+		Run("frames 1", "call UI_ProfilPanel.BuyVizir", "wait 0.1");
+		Assert.Equal(100, SpentSuccess.iActual_total);
+		Assert.True(Main.successNotification.IsShowing);
+		var row = Success_Manager.instance.list_prefab_success[(int)eSuccess.AmethystsSpent];
+		Assert.True(row.bGain_XP.interactable);
+		row.Gain_XP();
+		Run("wait 4");
+		Assert.Equal(50, Player.exp);
+		Assert.Equal(2, SpentSuccess.inb_Palier);
+		Assert.Equal(2, SaveManager.StatsSaveInfo.Paliers_Success[(int)eSuccess.AmethystsSpent]);
+
+		// A gold medal (3rd of 40) won in a tournament shows in the medals' page.
+		var player = Saved;
+		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
+		Saved = player;
+		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", RunProgram("screen", "quit"));
+	}
+
+	[Fact]
+	public void AReservedPseudoClaimsItsBadgeAndItsRewardsOpen()
+	{
+		if (!OwnProcess()) return;
+		Run("type m_pseudoInputField vip42master", "wait 3");
+		Assert.Equal(SaveManager.DefaultPseudo, Player.pseudo);
+		Assert.True(SaveManager.MoreData.PlayerOwnsBadge(NetworkManager.eBadge.VIP));
+		Assert.Contains(1, Backend.Accounts[NetworkManager.PlayerSaveId].Badges);
+		Assert.True(Player.BoughtFirewallAmethyst);
+		Assert.Equal(new[] { "BANK_3" }, Player.allItemsUnlocked);
+		var panel = Main.m_RewardPanel;
+		Assert.Equal(new[] { "REWARD_XP_100", "REWARD_SHIELD", "REWARD_PALACE", "REWARD_VIP_GRADE" },
+			panel.GetComponentsInChildren<UnlockableItem>().Select(i => i.text.m_key));
+		for (int i = 0; i < 4; i++) {
+			panel.OnPointerClick(null);
+			Run("wait 1");
+		}
+		Run("call RewardPanel.OnClickOk", "wait 5");
+		Assert.Equal(2, Player.playerLevel);
+	}
+
+	[Fact]
+	public void TheBarrelRollsTapsFireItAndTheSecretVizirsTapsUnlockHim()
+	{
+		if (!OwnProcess()) return;
+		// Mocking, perplexed, three times over, on the store's emotes.
+		foreach (var emote in new[] { 8, 9, 8, 9, 8, 9 })
+			Main.display_emojis.gEmojis_prefab[emote].i_possession.GetComponent<EasterEggEmoteTrigger>().OnPointerDown(null);
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<EasterEgg>(), e => e.type == EasterEggsManager.EasterEggType.barrelroll);
+
+		for (int i = 0; i < 5; i++) Main.fabouTrigger.OnPointerDown(null);
+		Run("frames 2");
+		Assert.True(VizirManager.IsAvailable(25));
+		Main.profilPanel.OpenPanel(25);
+		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
+		Assert.True(VizirManager.IsOwned(25));
+		Assert.Single(SaveManager.PlayerSaveInfo.AllHiddenAcquiredVizir);
+	}
+
+	[Fact]
+	public void TheBadgesCountWhatWaitsAndTheNotificationPanelGivesItsXP()
+	{
+		if (!OwnProcess()) return;
+		ItemSaveWrapper.UnlockItem(ItemSaveWrapper.eTypeItem.Bank, 2);
+		StoreManager.GrantNewQuote();
+		Run("frames 1");
+		Assert.True(Main.Nb_Notif_Store.activeSelf);
+		Assert.Equal("2", Main.Nb_Notif_Store.GetComponentInChildren<Text>().text);
+		Assert.False(Main.Nb_Notif_Stats_Success.activeSelf);
+
+		// The reminders set when quitting; one is tapped on the phone.
+		Run("call NotificationManager.SetNotifications");
+		UTNotifications.Manager.Instance.Click(1);
+		Assert.True(NotificationManager.instance.ShowNotificationPanelAfterLoading);
+		Run("call NotificationManager.ShowNotificationPanel", "frames 1", "call NotificationPanel.OnClickButtonNotificationXP", "wait 4");
+		Assert.Equal(15, Player.exp);
+	}
+
+	[Fact]
+	public void ABugReportReachesTheServer()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
+			"type reportDescriptionInputField \"The orb froze\"", "call UI_OptionPanel.OnClickSendReport", "frames 1");
+		Assert.Equal("REPORTPANEL_THANKS_TEXT", Message);
+		var report = Backend.Reports.Single();
+		Assert.Equal(NetworkManager.PlayerSaveId, report.PlayerId);
+		Assert.Contains("DESCRIPTION:\n\tThe orb froze", report.Content);
+	}
+}
