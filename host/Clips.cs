@@ -10,9 +10,21 @@ public static class Clips
 {
 	static readonly Dictionary<string, Action<Component>> s_clips = new Dictionary<string, Action<Component>>();
 
+	static readonly Dictionary<string, Action<Animator, bool>> s_boolClips = new Dictionary<string, Action<Animator, bool>>();
+
 	static Clips()
 	{
 		Animator.TriggerSet += Play;
+		Animator.BoolSet += (animator, name, value) => {
+			Action<Animator, bool> clip;
+			if (s_boolClips.TryGetValue(animator.gameObject.name + "/" + name, out clip)) clip(animator, value);
+		};
+	}
+
+	/// <summary>When a bool is set on the animator of the object of that name, plays the clip.</summary>
+	public static void OnBool(string objectName, string parameter, Action<Animator, bool> clip)
+	{
+		s_boolClips[objectName + "/" + parameter] = clip;
 	}
 
 	/// <summary>

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -84,12 +83,9 @@ public static partial class Scenes
 		adventurePanel.AddComponent<TutorialBubbles.TutorialHelpEnabler>().tutorialBubbles = tutorial;
 		Stretch((RectTransform)tutorial.transform);
 		tutorial.transform.SetAsLastSibling();
-		if (tutorial.GetComponent<Animator>() == null) tutorial.gameObject.AddComponent<Animator>();
 		if (tutorial.bubble.GetComponent<CanvasGroup>() == null) tutorial.bubble.gameObject.AddComponent<CanvasGroup>();
 		tutorial.bubbleText.transform.SetParent(tutorial.bubble.transform, false);
-		var catcher = tutorial.GetComponent<Image>() ?? tutorial.gameObject.AddComponent<Image>();
-		catcher.enabled = false;
-		typeof(TutorialBubbles).GetField("raycastTarget", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tutorial, catcher);
+		tutorial.GetComponent<Image>().enabled = false;
 
 		// The clue dialog plays the clues it gives on the board's display, and closes. The clue
 		// creator (a developer's tool) is shut until opened; it shares the display and the

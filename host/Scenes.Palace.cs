@@ -62,7 +62,8 @@ public static partial class Scenes
 		foreach (var show in new[] { "Show", "ShowFree" })
 			Clips.On<UI_DuelEndPanelController>(show, p => Clips.Events(p, 0.5f, "StartIncrementingWinnerElo", "StartDecrementingLoserElo", "StartTalking"));
 		// The tutorial bubble shows only while a tutorial bubble is up.
-		var bubbles = UI<TutorialBubbles>("TutorialBubbles", ui.transform);
+		// Its Image catches the taps while a bubble is up; its animator shows the bubble.
+		var bubbles = (TutorialBubbles)Obj("TutorialBubbles", ui.transform, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(TutorialBubbles)).GetComponent<TutorialBubbles>();
 		bubbles.bubble = UI<TutorialBubble>("bubble", bubbles.transform);
 		bubbles.bubble.gameObject.SetActive(false);
 		if (GameManager.instanceExists) PalacePrefabs(GameManager.instance);
@@ -114,7 +115,6 @@ public static partial class Scenes
 
 		var square = pc.m_squarePrefab = UIPrefab<SquareController>("Square");
 		square.gameObject.AddComponent<TileSoundEmitter>();
-		square.m_scribbledSquare = new Sprite[1];
 		// The scribbled image that the down animation draws over a fallen square.
 		var down = UI<DiagAppear>("downSquare", square.transform);
 		square.m_downDiagAppear = down;

@@ -3,6 +3,8 @@
 // the game cannot set itself.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -15,6 +17,7 @@ public static partial class Scenes
 	public static void Register()
 	{
 		RegisterClips();
+		Engine.FrameStarting += WaitForTheAI;
 		Engine.RegisterScene(Loader, "MainLoader", BuildLoader);
 		Engine.RegisterScene(Main, "Main", BuildMain);
 		Engine.RegisterScene(Palace, "Palace", () => BuildPalace());
@@ -56,11 +59,24 @@ public static partial class Scenes
 		Engine.Frames(2);
 	}
 
+	/// <summary>
+	/// The AI searches on a thread of its own while frames go on. Frames run here faster than
+	/// the clock, so a frame waits for a running search: the AI answers within a frame, and runs
+	/// repeat exactly.
+	/// </summary>
+	static void WaitForTheAI()
+	{
+		var search = (Thread)typeof(AIManager).GetField("m_thread", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		if (search != null) search.Join();
+	}
+
 	/// <summary>The clips the start and the menus wait on.</summary>
 	static void RegisterClips()
 	{
 		// The loader's doors open once the menu is ready, then the loader goes.
 		Clips.On<MainLoader>("done", loader => Clips.Events(loader, 1f, "Up", "Enter", "CheckNotificationManager", "SelfDestruct"));
+		// The duel menu shows its palace type slider in the AI and local modes.
+		Clips.OnBool("m_sliderParent", "Show", (animator, show) => animator.transform.GetChild(0).gameObject.SetActive(show));
 		// Opening the profile shows its quote bubble.
 		Clips.On("m_transitionAnimator", "toProfile", animator => {
 			var main = MenuManager.UIMainController;
@@ -124,6 +140,7 @@ public static partial class Scenes
 		managers.m_networkManagerPrefab = Prefab<NetworkManager>();
 		managers.m_levelManagerPrefab = Prefab<LevelManager>();
 		managers.m_levelManagerPrefab.defaultMellarelLevel.Add(Resources.Load<TextAsset>("Levels/DuelRooms/default"));
+		managers.m_levelManagerPrefab.defaultMellarelLevel.Add(Resources.Load<TextAsset>("Levels/DuelRooms/cutoff"));
 		managers.m_saveManagerPrefab = Prefab<SaveManager>();
 		managers.m_gameManagerPrefab = Prefab<GameManager>();
 		managers.m_menuManagerPrefab = Prefab<MenuManager>();
@@ -156,6 +173,10 @@ public static partial class Scenes
 		var duels = (DuelsMenuController)Obj("DuelMenuPage", main.transform, typeof(RectTransform), typeof(DuelsMenuController)).GetComponent<DuelsMenuController>();
 		main.duelMenuPanel = duels;
 		main.m_duelMenuPage = (RectTransform)duels.transform;
+		// The palace type slider's holder: an element of the AI and local modes, shown by its clip.
+		duels.m_sliderParent = (RectTransform)Obj("m_sliderParent", duels.transform, typeof(RectTransform), typeof(Animator)).transform;
+		duels.IAElements = new List<GameObject> { duels.m_sliderParent.gameObject };
+		duels.LocalElements = new List<GameObject> { duels.m_sliderParent.gameObject };
 		// The duel menu's four tabs (AI, local, online, ranked), each a button that LockedContent
 		// locks until the player's level opens it.
 		var tabs = duels.tabs = Add<TabGroup>("tabs", duels.transform);
@@ -164,6 +185,7 @@ public static partial class Scenes
 		foreach (var mode in new[] { "duelIA", "duelLocal", "duelOnline", "duelRanked" }) {
 			var header = Obj(mode, tabs.transform, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button), typeof(ButtonLock), typeof(TabHeader)).GetComponent<TabHeader>();
 			header.ID = tabs.headers.Count;
+			header.GetComponent<Button>().onClick.AddPersistentCall(header, "OnClick");
 			tabs.headers.Add(header);
 		}
 		// The options panel, shut until its menu button opens it; the profile's pseudo field.

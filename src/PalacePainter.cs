@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Applies the editor's current brush to the clicked or dragged tile of the PalaceGenerator on the
 /// same object: the tile chosen in the palette, the vizir chosen in the selector (its spawn square),
-/// or a new dialog area.
+/// or a new dialog area; the room's text in CurrentEditedQuest follows each change.
 /// </summary>
 public class PalacePainter : MonoBehaviour
 {
@@ -65,6 +65,8 @@ public class PalacePainter : MonoBehaviour
                 }
                 break;
         }
+
+        GetComponent<PalaceGenerator>().UpdateRoom();
     }
 
     /// <summary>
@@ -75,6 +77,7 @@ public class PalacePainter : MonoBehaviour
         if (brush == eBrush.Tile && tileSelector.SelectedTile != null && tile.CurrentTile != tileSelector.SelectedTile)
         {
             tile.ChangeTypeTo(tileSelector.SelectedTile);
+            GetComponent<PalaceGenerator>().UpdateRoom();
         }
     }
 }

@@ -36,9 +36,13 @@ public class QuestViewBuilder : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The room left keeps its edits (its dialog areas are written before they are cleared).
+    /// </summary>
     public void OpenRoom(string levelName)
     {
+        generator.UpdateRoom();
         dialogEditor.ClearAll();
-        generator.Generate(CurrentEditedQuest.AllRooms[levelName]);
+        generator.Generate(levelName);
     }
 }

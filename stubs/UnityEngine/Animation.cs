@@ -39,7 +39,14 @@ namespace UnityEngine
 
 		public RuntimeAnimatorController runtimeAnimatorController { get { return m_controller; } set { m_controller = value; } }
 
-		public void SetBool(string name, bool value) { m_parameters[name] = value; }
+		/// <summary>The same handle as TriggerSet, for a bool parameter the clips follow.</summary>
+		public static event Action<Animator, string, bool> BoolSet;
+
+		public void SetBool(string name, bool value)
+		{
+			m_parameters[name] = value;
+			BoolSet?.Invoke(this, name, value);
+		}
 
 		public bool GetBool(string name)
 		{

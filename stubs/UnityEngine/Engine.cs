@@ -54,6 +54,9 @@ namespace UnityEngine
 			public float repeat;
 		}
 
+		/// <summary>Runs as each frame begins: where the host waits for work the frame depends on.</summary>
+		public static event Action FrameStarting;
+
 		/// <summary>Runs before rendering in each frame: where the UI lays itself out.</summary>
 		public static event Action BeforeRender;
 
@@ -129,6 +132,7 @@ namespace UnityEngine
 
 		public static void Frame()
 		{
+			FrameStarting?.Invoke();
 			s_frame++;
 			if (s_frame > 1) {
 				s_time += FrameTime * Time.timeScale;

@@ -327,25 +327,31 @@ public class DuelTests : GameTest
 	// ---- Job 8 ----
 
 	/// <summary>
-	/// The timer ends a turn that runs out (the vizir that moved stays); leaving the only bridge
-	/// cuts the players off, so sudden death starts: a turn lasts 5 s, and a vizir that lets it
-	/// run out without moving falls.
+	/// The timer ends a turn that runs out (the vizir that moved stays); on the default palace not
+	/// played yet, the "New" type's, a wall cuts the players off, so the first move brings sudden
+	/// death: a turn lasts 5 s, a vizir that lets it run out without moving falls, and the end
+	/// panel explains sudden death.
 	/// </summary>
 	[Fact]
 	public void TheTimerEndsTurnsAndSuddenDeathShortensThem()
 	{
 		if (!OwnProcess()) return;
-		StartDuel(true, ".....\n.....\nxx.xx\n.....\n.....\nspawnPlayer1|2,2\nspawnPlayer2|4,4");
-		if (Palace.CurrentPlayerIndex == 1) MoveAndEndTurn(Palace.Squares[3, 4]);
-		Tap(Palace.Squares[1, 2]);
+		SaveManager.StatsSaveInfo.AddPalacePlayed("default");
+		// The duel menu's palace type slider: its "New" type is chosen.
+		Run("call UI_Slider.SetSelected New");
+		StartDuel(true);
+		Assert.Equal("cutoff", PalaceController.CurrentLevelFile);
+		int first = Palace.CurrentPlayerIndex;
+		Tap(Palace.Squares.Cast<SquareController>().First(Lit));
 		Run("wait 31");
-		Assert.Equal(1, Palace.CurrentPlayerIndex);
-		Assert.False(Palace.DeadPlayers[0]);
-		Assert.True(Palace.IsInSuddenDeath);
+		Assert.Equal(1 - first, Palace.CurrentPlayerIndex);
+		Assert.False(Palace.DeadPlayers[first]);
+		Assert.True(Palace.IsInSuddenDeath && MenuManager.UIPalaceController.suddenDeathFX.activeSelf);
 		Assert.InRange(int.Parse(MenuManager.UIPalaceController.m_countdownText.text.TrimEnd('s')), 1, 5);
-		Run("wait 6");
-		Assert.True(Palace.DeadPlayers[1]);
+		Run("wait 8");
+		Assert.True(Palace.DeadPlayers[1 - first]);
 		Assert.False(GameManager.IsPlayingPalace);
+		Assert.Contains("m_infoTitle: \"Sudden death\"", Commands.Screen());
 	}
 
 	// ---- Job 9 ----

@@ -90,9 +90,8 @@ public class PalacesTests : GameTest
 		Save("first", Certified, "2020:02:01:10:00:00", true, "bob");
 		Save("second", Certified, "2020:03:01:10:00:00", true, "alice");
 		var duels = MenuManager.UIMainController.duelMenuPanel;
-		// The duel menu's clip shows the palace type slider.
-		duels.m_sliderParent.GetChild(0).gameObject.SetActive(true);
-		Run("frames 2");
+		// Saved after the menu opened: the slider offers favourites as it does when there are some.
+		duels.m_sliderParent.GetComponentInChildren<UI_Slider>().EnableChoice(1, true);
 		duels.m_sliderParent.GetComponentsInChildren<UI_SliderChoice>().First(c => c.m_toCast == (int)GameManager.eTypeLevel.Favorite).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		var preview = duels.m_miniPalaceParent.GetComponentInChildren<UI_MiniPalace>();
 		preview.m_button.onClick.Invoke();
@@ -166,14 +165,15 @@ public class PalacesTests : GameTest
 		Run("wait 0.5", "type DialogEditorPanel/InputField \"Hello there\"");
 		Assert.Equal("slabText|6,4|[/center/left/0/0] Hello there\n", Object.FindObjectOfType<DialogEditorPanel>().ExportDialogs());
 
-		// A room after the second, the first deleted, the quest written back.
+		// Another room opened, a room after the second, the second deleted, the quest written back.
+		Tap(rooms[1].button1);
 		var empty = Resources.Load<TextAsset>("Levels/Empty/empty_1").text;
 		CurrentEditedQuest.AddRoomAt("UnlocalizedLevels/lvl1_2", empty, true);
-		Run("call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
+		Run("call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_2", "call CurrentEditedQuest.SaveAllToFiles");
 		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
 		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
 		var first = File.ReadAllLines(Path.Combine(folder, "lvl1_1.bytes"));
-		Assert.Equal(new[] { "x.s....x", "spawnPlayer1|10,4", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, new[] { first[2], first[12], first[13], first[14] });
+		Assert.Equal(new[] { "xwx....x", "x..s...x", "spawnPlayer1|3,2", "slabText|6,4|[/center/left/0/0] Hello there", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, first.Skip(1).Take(2).Concat(first.Skip(12)));
 		var second = File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes"));
 		Assert.Equal(empty.Split('\n').Where(l => l.Trim() != "").Select(l => l.Trim()).Concat(new[] { "fadeout" }), second);
 	}
