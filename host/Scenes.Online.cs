@@ -11,11 +11,11 @@ public static partial class Scenes
 	{
 		var duels = main.duelMenuPanel;
 		// The friend tab's field is the one the main controller reads the room name from.
-		var room = duels.roomName = main.m_friendRoomNameInputField = Rect<InputField>("roomName", duels.transform);
+		var room = duels.roomName = main.m_friendRoomNameInputField = UI<InputField>("roomName", duels.transform);
 		room.onEndEdit.AddPersistentCall(duels, "ValidateRoomName");
 
 		// The friend lobby is a page of its own, shown by the canvas's clips.
-		var lobby = main.m_necroLobby = Rect<UI_NecroLobby>("NecroLobby", main.transform);
+		var lobby = main.m_necroLobby = UI<UI_NecroLobby>("NecroLobby", main.transform);
 		main.m_simpleDuelPage = (RectTransform)lobby.transform;
 		lobby.m_sliderPrefab = TypeSliderPrefab();
 		// The palace type slider lies at the bottom, clear of the rest.
@@ -27,24 +27,24 @@ public static partial class Scenes
 		OnlineClips();
 
 		// The ranked tab: the two ladders of six rows and the search panel.
-		var ranks = duels.rankPanel = Rect<RankPanelController>("RankPanel", duels.transform);
+		var ranks = duels.rankPanel = UI<RankPanelController>("RankPanel", duels.transform);
 		ranks.simpleRanksElements = RankRows("Simple", ranks.transform);
 		ranks.binaryRanksElements = RankRows("Binary", ranks.transform);
-		ranks.waitPanel = duels.waitPanel = Rect<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
+		ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
 		ranks.waitPanel.gameObject.AddComponent<Animator>();
 
 		// The hall of fame: one entry a tournament, its number, two winners and period.
-		var pantheon = Rect<Display_Pantheon>("Pantheon", main.transform);
+		var pantheon = UI<Display_Pantheon>("Pantheon", main.transform);
 		pantheon.Pantheon_Prefab = Engine.CreatePrefab("PantheonEntry", typeof(RectTransform), typeof(Pantheon_Prefab)).GetComponent<Pantheon_Prefab>();
 		var entry = Obj("Entry", pantheon.Pantheon_Prefab.transform, typeof(RectTransform)).transform;
-		Rect<UnityEngine.UI.Text>("Number", entry);
-		Rect<TMPro.TextMeshProUGUI>("SoloWinner", entry);
-		Rect<TMPro.TextMeshProUGUI>("BinaryWinner", entry);
+		UI<UnityEngine.UI.Text>("Number", entry);
+		UI<TMPro.TextMeshProUGUI>("SoloWinner", entry);
+		UI<TMPro.TextMeshProUGUI>("BinaryWinner", entry);
 		Text("Period", entry, "PANTHEON_PERIOD");
 
 		// The end-of-tournament panel stays hidden until its box's "On" clip shows it.
 		var box = Obj("EndTournament", main.transform, typeof(RectTransform), typeof(Animator));
-		var end = main.m_endTournamentPanel = Rect<UI_EndTournamentPanel>("EndTournamentPanel", box.transform);
+		var end = main.m_endTournamentPanel = UI<UI_EndTournamentPanel>("EndTournamentPanel", box.transform);
 		end.m_myAnimator = box.GetComponent<Animator>();
 		end.m_rank = Text("m_rank", end.transform, "ENDTOURNAMENTPANEL_RANK");
 		end.gameObject.SetActive(false);
@@ -79,30 +79,24 @@ public static partial class Scenes
 	static RankElement[] RankRows(string name, Transform parent)
 	{
 		var rows = new RankElement[6];
-		for (int i = 0; i < rows.Length; i++) rows[i] = Rect<RankElement>(name + i, parent);
+		for (int i = 0; i < rows.Length; i++) rows[i] = UI<RankElement>(name + i, parent);
 		return rows;
-	}
-
-	/// <summary>A UI object carrying T.</summary>
-	static T Rect<T>(string name, Transform parent) where T : Component
-	{
-		return Obj(name, parent, typeof(RectTransform), typeof(T)).GetComponent<T>();
 	}
 
 	/// <summary>The palace type slider: one choice a level type, in the type's order, and its handle.</summary>
 	static UI_Slider TypeSliderPrefab()
 	{
 		var slider = Engine.CreatePrefab("TypeSlider", typeof(RectTransform), typeof(UI_Slider)).GetComponent<UI_Slider>();
-		var row = Rect<HorizontalLayoutGroup>("Choices", slider.transform);
+		var row = UI<HorizontalLayoutGroup>("Choices", slider.transform);
 		((RectTransform)row.transform).sizeDelta = new Vector2(800f, 100f);
 		foreach (GameManager.eTypeLevel type in System.Enum.GetValues(typeof(GameManager.eTypeLevel))) {
-			var choice = Rect<UI_SliderChoice>(type.ToString(), row.transform);
+			var choice = UI<UI_SliderChoice>(type.ToString(), row.transform);
 			choice.m_toCast = (int)type;
 			choice.m_slider = slider;
 			choice.gameObject.AddComponent<Image>();
 			choice.gameObject.AddComponent<Button>().onClick.AddPersistentCall(choice, "OnClick");
 		}
-		Rect<UI_SliderChoiceSelector>("Selector", slider.transform).m_slider = slider;
+		UI<UI_SliderChoiceSelector>("Selector", slider.transform).m_slider = slider;
 		return slider;
 	}
 }

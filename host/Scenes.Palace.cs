@@ -82,9 +82,11 @@ public static partial class Scenes
 		rt.sizeDelta = Vector2.zero;
 	}
 
-	static T UIPrefab<T>(string name) where T : Component
+	static T UIPrefab<T>(string name, params Type[] parts) where T : Component
 	{
-		return Engine.CreatePrefab(name, typeof(RectTransform), typeof(T)).GetComponent<T>();
+		var types = new List<Type> { typeof(RectTransform), typeof(T) };
+		types.AddRange(parts);
+		return Engine.CreatePrefab(name, types.ToArray()).GetComponent<T>();
 	}
 
 	/// <summary>

@@ -25,8 +25,8 @@ public static partial class Scenes
 		grid.constraintCount = 3;
 		list.palaisCreesContainer = list.content = (RectTransform)grid.transform;
 		list.m_evaluatingMiniPalaceParent = PlaceRect(Obj("EvaluatingPalace", list.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 0f), new Vector2(360f, 595f), Vector2.zero);
-		list.m_createdButton = PalaceLabel(list.transform, "CreatedButton", "MAINCREATEDPALACE_TITLE");
-		list.m_favoriteButton = PalaceLabel(list.transform, "FavoriteButton", "MAINFAVORITEDPALACE_TITLE");
+		list.m_createdButton = Text("CreatedButton", list.transform, "MAINCREATEDPALACE_TITLE");
+		list.m_favoriteButton = Text("FavoriteButton", list.transform, "MAINFAVORITEDPALACE_TITLE");
 		main.m_pageCreation = list;
 
 		var selected = Obj("CreatedPalaceSelectedPage", main.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
@@ -112,13 +112,6 @@ public static partial class Scenes
 		SceneManager.sceneLoaded += once;
 	}
 
-	static LocalizedText PalaceLabel(Transform parent, string name, string key)
-	{
-		var label = Obj(name, parent, typeof(RectTransform), typeof(Text), typeof(LocalizedText)).GetComponent<LocalizedText>();
-		label.m_key = key;
-		return label;
-	}
-
 	static RectTransform PlaceRect(Transform t, Vector2 anchor, Vector2 size, Vector2 position)
 	{
 		var rt = (RectTransform)t;
@@ -141,9 +134,9 @@ public static partial class Scenes
 		// The statistics' lines, each in the layout that FeedTypeDependentItem shows or hides.
 		palace.m_totalMatchesLayout = Obj("TotalMatchesLayout", palace.transform, typeof(RectTransform), typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
 		palace.m_typePalace = Obj("Type", palace.transform, typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(LocalizedText)).GetComponent<LocalizedText>();
-		palace.m_totalMatches = PalaceLabel(palace.m_totalMatchesLayout.transform, "TotalMatches", "TYPE_PALACE_CREATED_PLAYED");
+		palace.m_totalMatches = Text("TotalMatches", palace.m_totalMatchesLayout.transform, "TYPE_PALACE_CREATED_PLAYED");
 		palace.m_favoritesLayout = Obj("FavoritesLayout", palace.transform, typeof(RectTransform), typeof(HorizontalLayoutGroup)).GetComponent<HorizontalLayoutGroup>();
-		palace.m_favoriteText = PalaceLabel(palace.m_favoritesLayout.transform, "Favorite", "TYPE_PALACE_CREATED_FAVORITE");
+		palace.m_favoriteText = Text("Favorite", palace.m_favoritesLayout.transform, "TYPE_PALACE_CREATED_FAVORITE");
 		return palace;
 	}
 

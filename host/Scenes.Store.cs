@@ -96,13 +96,6 @@ public static partial class Scenes
 			throw new MissingFieldException(type.Name, field);
 		}
 
-		public static T UIPrefab<T>(string name, params Type[] parts) where T : Component
-		{
-			var types = new List<Type> { typeof(RectTransform), typeof(T) };
-			types.AddRange(parts);
-			return Engine.CreatePrefab(name, types.ToArray()).GetComponent<T>();
-		}
-
 		static JObject Data(string name) { return JObject.Parse(Resources.Load<TextAsset>("Prefabs/" + name).text); }
 
 		/// <summary>
