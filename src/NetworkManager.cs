@@ -302,7 +302,7 @@ public class NetworkManager : MonoSingleton<NetworkManager>
 	public static void GetBothRankings(Action<List<RankingInfo>> simpleRanks, Action<List<RankingInfo>> binaryRanks, Action<int> averageWaitSimple, Action<int> averageWaitBinary,
 		Action<BestPlayerRankInfo, bool> bestPlayer, Action<int> tournamentNumber, bool searchRankedAfter)
 	{
-		var rankings = Backend.GetRankings(PlayerSaveId);
+		var rankings = IsAuthenticated || Authenticate() ? Backend.GetRankings(PlayerSaveId) : null;
 		if (rankings == null) {
 			simpleRanks(null);
 			binaryRanks(null);

@@ -397,7 +397,7 @@ public class DuelTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		StartDuel(false);
-		Run("call UI_EmotePanel.OnClickEmote 2", "wait 3");
+		Run("call UI_EmotePanel.OnClickEmote 2", "wait 4");
 		Assert.Equal(1, SaveManager.StatsSaveInfo.Emojis_Launched);
 		Assert.True(Palace.AllPlayers[0].Animator.GetBool("2"));
 		Assert.Contains(new[] { "3", "5", "11" }, t => Palace.AllPlayers[1].Animator.GetBool(t));

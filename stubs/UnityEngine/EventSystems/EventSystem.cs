@@ -192,8 +192,11 @@ namespace UnityEngine.EventSystems
 				if (cg.enabled && !cg.blocksRaycasts) return;
 			foreach (var m in g.GetComponents<Mask>())
 				if (m.enabled && !RectTransformUtility.RectangleContainsScreenPoint(m.rectTransform, p, null)) return;
+			// A blank placeholder lies where its scene object isn't: it takes a touch only when it is
+			// something to touch.
+			bool touchable = g.m_placeholderDepth == 0 || ExecuteEvents.GetEventHandler<IEventSystemHandler>(g) != null;
 			foreach (var gr in g.GetComponents<Graphic>())
-				if (gr.enabled && gr.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(gr.rectTransform, p, null)) hit = g;
+				if (touchable && gr.enabled && gr.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(gr.rectTransform, p, null)) hit = g;
 			foreach (var c in t.m_children.ToArray()) Raycast(c, p, ref hit);
 		}
 
