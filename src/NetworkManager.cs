@@ -302,7 +302,8 @@ public class NetworkManager : MonoSingleton<NetworkManager>
 	public static void GetBothRankings(Action<List<RankingInfo>> simpleRanks, Action<List<RankingInfo>> binaryRanks, Action<int> averageWaitSimple, Action<int> averageWaitBinary,
 		Action<BestPlayerRankInfo, bool> bestPlayer, Action<int> tournamentNumber, bool searchRankedAfter)
 	{
-		var rankings = IsAuthenticated || Authenticate() ? Backend.GetRankings(PlayerSaveId) : null;
+		Backend.Rankings rankings = null;
+		CheckMellarelConnectionAndMakeAction(() => rankings = Backend.GetRankings(PlayerSaveId), true);
 		if (rankings == null) {
 			simpleRanks(null);
 			binaryRanks(null);

@@ -194,9 +194,9 @@ namespace UnityEngine.EventSystems
 				if (m.enabled && !RectTransformUtility.RectangleContainsScreenPoint(m.rectTransform, p, null)) return;
 			// A blank placeholder lies where its scene object isn't: it takes a touch only when it is
 			// something to touch.
-			bool touchable = g.m_placeholderDepth == 0 || ExecuteEvents.GetEventHandler<IEventSystemHandler>(g) != null;
 			foreach (var gr in g.GetComponents<Graphic>())
-				if (touchable && gr.enabled && gr.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(gr.rectTransform, p, null)) hit = g;
+				if (gr.enabled && gr.raycastTarget && RectTransformUtility.RectangleContainsScreenPoint(gr.rectTransform, p, null)
+					&& (g.m_placeholderDepth == 0 || ExecuteEvents.GetEventHandler<IEventSystemHandler>(g) != null)) hit = g;
 			foreach (var c in t.m_children.ToArray()) Raycast(c, p, ref hit);
 		}
 
