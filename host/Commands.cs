@@ -85,6 +85,7 @@ public static partial class Commands
 		var type = FindType(target.Substring(0, dot));
 		// Billing answers unpaid: only a test's own call may mark a purchase paid, never the start.
 		if (type.Namespace == "UnityEngine.Purchasing") throw new InvalidOperationException("the billing stand-in can't be called from the start");
+		if (type == typeof(IAPManager) || type == typeof(ItemSaveWrapper)) throw new InvalidOperationException(type.Name + " grants what the store sells: it can't be called from the start");
 		string name = target.Substring(dot + 1);
 		var method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 			.FirstOrDefault(m => m.Name == name && m.GetParameters().Length >= args.Length && m.GetParameters().Skip(args.Length).All(p => p.HasDefaultValue));

@@ -92,6 +92,8 @@ public class StoreTests : GameTest
 			Run("frames 1");
 			Assert.Equal("ERROR_SERVOR", Message);
 		}
+		// Nor can the start reach what grants a bank article.
+		Run("call IAPManager.OnBuyingConsumable Amethysts4 4", "call IAPManager.OnBuyingConsumable NoAds 5", "call ItemSaveWrapper.UnlockItem Bank 0", "call Bank_Article.On_click_purchase", "wait 5");
 		Assert.Equal(0, Player.virtualMoney);
 		Assert.False(Player.BoughtFirewallAmethyst);
 	}
