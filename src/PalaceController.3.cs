@@ -169,7 +169,7 @@ public partial class PalaceController : PunBehaviour
 	{
 		m_playerToStart = player;
 
-        // In CartoMode the start is not scheduled here; DoStartGame must be called elsewhere.
+        // In Duel mode the start is not scheduled here; DoStartGame must be called elsewhere.
         if (GameManager.GameMode != GameManager.eGameMode.Duel)
         {
             Utils.WaitAndMakeAction(1, DoStartGame);
@@ -237,7 +237,7 @@ public partial class PalaceController : PunBehaviour
 		{
 			if (m_allPlayersController[i] == null)
 			{
-				// Slot 3 may stay empty except in CartoMode and Construction, where all four must
+				// Slot 3 may stay empty except in Duel and Construction, where all four must
 				// exist before auras are set.
 				if(i != 3 || GameManager.GameMode == GameManager.eGameMode.Duel || GameManager.GameMode == GameManager.eGameMode.Construction)
 				badInit = true;

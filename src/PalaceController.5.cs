@@ -1031,7 +1031,7 @@ public partial class PalaceController : PunBehaviour
     public bool MakeAiPlayNextMove()
     {
         m_constructionAIIsPlaying = true;
-        // Construction mode uses the Beginner AI only on the first turn of the game and the Expert
+        // Construction mode uses the CanMoveLessNotAttack AI only on the first turn of the game and the Normal
         // AI after that.
         AIManager.CurrentAI = m_isFirstTurnOfGame ? AIManager.eType.CanMoveLessNotAttack : AIManager.eType.Normal;
         AIManager.RequestAiMove(m_squares, GetAdaptedPositions(m_allPlayersSquares), (short)m_nbMoves, m_isFirstTurnOfGame, false, solo1v2);

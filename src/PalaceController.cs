@@ -720,7 +720,7 @@ public partial class PalaceController : Photon.PunBehaviour {
             }
         }
 
-        // The match timer keeps running during a pause in Multiplayer and Construction modes. In
+        // The match timer keeps running during a pause in Duel and Construction modes. In
         // other modes a pause stops it.
         if (!GameManager.IsPausing || GameManager.GameMode == GameManager.eGameMode.Duel || GameManager.GameMode == GameManager.eGameMode.Construction)
         {

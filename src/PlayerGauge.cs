@@ -73,7 +73,7 @@ public class PlayerGauge : MonoBehaviour
         UpdateGauges(pc.currentOccupiedSquare, moveRange, attackRange);
 
         // && binds tighter than ||, so the screen's spin alone makes the gauge spun. The
-        // Rankpalace part applies only to a non-zero team, locally, before any move.
+        // Duel part applies only to a non-zero team, locally, before any move.
         spun = MenuManager.UIPalaceController.ScreenIsSpun || MonoSingleton<GameManager>.instance.PalaceController.CurrentPlayer.Team != 0 && GameManager.GameMode == GameManager.eGameMode.Duel && GameManager.Local && MonoSingleton<GameManager>.instance.PalaceController.NbMoves == 0;
 
         if (spun && !keepGreyedIfSo)

@@ -63,7 +63,7 @@ public class TutorialBubbles : MonoBehaviour, UnityEngine.EventSystems.IPointerD
         public bool onlyCheckAtLevel;
 
         [HideInInspector]
-        public bool active = true;
+        public bool active;
         public UnityEvent onClick;
 
     }
