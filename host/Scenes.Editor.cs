@@ -1,9 +1,11 @@
 // The quest editor, a start of its own (--editor): the quest's rooms (Resources/UnlocalizedLevels),
 // the room's grid of tiles with its painter, the tile palette, the vizir selector, the dialog
 // editor and the quest's room buttons. The editor writes the quest's room files in the folder
-// "UnlocalizedLevels" of the data folder (Application.persistentDataPath).
+// "UnlocalizedLevels" of the data folder (Application.persistentDataPath), where Resources.Load
+// reads them once it holds them.
 using System.IO;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -139,11 +141,20 @@ public static partial class Scenes
 		return rt.GetComponent<T>();
 	}
 
-	/// <summary>A tile of the grid: its own button, with a click (or a double click) for the painter.</summary>
+	/// <summary>
+	/// A tile of the grid: its own button, with a click (or a double click) for the painter, and its
+	/// event trigger: a finger down starts a drag that paints the tiles it enters, up ends it.
+	/// </summary>
 	static BasicTile EditorTilePrefab()
 	{
-		var tile = Engine.CreatePrefab("BasicTile", typeof(RectTransform), typeof(Image), typeof(Button), typeof(BasicTile)).GetComponent<BasicTile>();
+		var tile = Engine.CreatePrefab("BasicTile", typeof(RectTransform), typeof(Image), typeof(Button), typeof(EventTrigger), typeof(BasicTile)).GetComponent<BasicTile>();
 		tile.GetComponent<Button>().onClick.AddPersistentCall(tile, "OnClick");
+		foreach (var id in new[] { EventTriggerType.PointerDown, EventTriggerType.PointerEnter, EventTriggerType.PointerUp }) {
+			var entry = new EventTrigger.Entry { eventID = id };
+			if (id == EventTriggerType.PointerEnter) entry.callback.AddPersistentCall(tile, "OnDrag");
+			else entry.callback.AddPersistentCall(tile, "OnHandleDrag", id == EventTriggerType.PointerDown);
+			tile.GetComponent<EventTrigger>().triggers.Add(entry);
+		}
 		tile.tileParent = Obj("Tile", tile.transform, typeof(RectTransform)).transform;
 		return tile;
 	}

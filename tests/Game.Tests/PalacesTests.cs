@@ -145,10 +145,15 @@ public class PalacesTests : GameTest
 		Assert.Equal(new[] { 8, 12 }, new[] { room.Width, room.Height });
 		Assert.Equal('s', room.GetTileAt(3, 2).CurrentTile.character);
 
-		Tap(Object.FindObjectOfType<TileButtonInstantiator>().GetComponentsInChildren<TileButton>().First(b => b.info.character == 'w'));
+		var palette = Object.FindObjectOfType<TileButtonInstantiator>().GetComponentsInChildren<TileButton>();
+		Tap(palette.First(b => b.info.character == 'w'));
 		Tap(room.GetTileAt(1, 1));
 		Run("wait 0.5");
 		Assert.Equal('w', room.GetTileAt(1, 1).CurrentTile.character);
+		// A drag paints the tiles that the finger enters after the one it went down on.
+		Tap(palette.First(b => b.info.character == 'h'));
+		Commands.Drag(Commands.ScreenPoint(room.GetTileAt(0, 4).gameObject), Commands.ScreenPoint(room.GetTileAt(7, 4).gameObject));
+		Assert.Equal("xhhhhhhh", new string(Enumerable.Range(0, 8).Select(x => room.GetTileAt(x, 4).CurrentTile?.character ?? 'x').ToArray()));
 		// A double click empties a tile.
 		Tap(room.GetTileAt(2, 1));
 		Tap(room.GetTileAt(2, 1));
