@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's services: Application, Screen (1080 x 1920), Time (1/60 s a
 // frame), Debug (one line on standard output), PlayerPrefs (a file in persistentDataPath),
-// Resources (files under Resources/ beside the assemblies), TextAsset, ScriptableObject,
-// JsonUtility (Unity's field rules, through Newtonsoft.Json), Input (touches the host injects).
+// Resources (files under Resources/ beside the assemblies, or the data folder's), TextAsset,
+// ScriptableObject, JsonUtility (Unity's field rules, through Newtonsoft.Json), Input (touches the
+// host injects).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -220,7 +221,11 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Loads Resources/&lt;path&gt;.* beside the assemblies; .bytes, .txt, .csv and .json are TextAssets.</summary>
+	/// <summary>
+	/// Loads Resources/&lt;path&gt;.* beside the assemblies; .bytes, .txt, .csv and .json are TextAssets.
+	/// A folder of the data folder that holds files stands instead for the Resources folder of that
+	/// name: the quest editor writes its rooms there, as it does in the project's Resources.
+	/// </summary>
 	public static class Resources
 	{
 		static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
@@ -232,10 +237,10 @@ namespace UnityEngine
 		{
 			Object found;
 			if (s_cache.TryGetValue(path, out found)) return found;
-			var dir = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? "");
-			var file = Directory.Exists(dir)
-				? s_textExtensions.Select(e => Path.Combine(dir, Path.GetFileName(path) + e)).FirstOrDefault(File.Exists)
-				: null;
+			var dir = Path.GetDirectoryName(path);
+			var written = Path.Combine(Application.persistentDataPath, dir);
+			var root = dir != "" && Directory.Exists(written) && Directory.EnumerateFiles(written).Any() ? Application.persistentDataPath : Path.Combine(AppContext.BaseDirectory, "Resources");
+			var file = s_textExtensions.Select(e => Path.Combine(root, path + e)).FirstOrDefault(File.Exists);
 			if (file != null) found = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			s_cache[path] = found;
 			return found;

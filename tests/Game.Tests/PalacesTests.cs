@@ -131,7 +131,7 @@ public class PalacesTests : GameTest
 	}
 
 	[Fact]
-	public void TheQuestEditorPaintsARoomSetsAVizirAndADialogAndWritesTheQuestBack()
+	public void TheQuestEditorPaintsARoomSetsAVizirAndADialogWritesTheQuestBackAndReadsItAtItsNextStart()
 	{
 		if (!OwnProcess()) return;
 		// The editor's own start.
@@ -178,9 +178,19 @@ public class PalacesTests : GameTest
 		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
 		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
 		var first = File.ReadAllLines(Path.Combine(folder, "lvl1_1.bytes"));
-		Assert.Equal(new[] { "xwx....x", "x..s...x", "spawnPlayer1|3,2", "slabText|6,4|[/center/left/0/0] Hello there", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, first.Skip(1).Take(2).Concat(first.Skip(12)));
+		Assert.Equal(new[] { "xwx....x", "x..s...x", "xhhhhhhh", "spawnPlayer1|3,2", "slabText|6,4|[/center/left/0/0] Hello there", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, first.Skip(1).Take(2).Concat(first.Skip(4).Take(1)).Concat(first.Skip(12)));
 		var second = File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes"));
 		Assert.Equal(empty.Split('\n').Where(l => l.Trim() != "").Select(l => l.Trim()).Concat(new[] { "fadeout" }), second);
+
+		// A second start of the editor reads back the quest it wrote.
+		Engine.Reset();
+		Scenes.Start(true);
+		Run("call QuestViewBuilder.ShowQuest \"\" 1", "frames 2");
+		Tap(Object.FindObjectOfType<QuestViewBuilder>().buttonsParent.GetComponentsInChildren<TriButton>()[0].button1);
+		room = Object.FindObjectOfType<PalaceGenerator>();
+		Assert.Equal(new[] { 'w', 'h', 's' }, new[] { room.GetTileAt(1, 1).CurrentTile.character, room.GetTileAt(7, 4).CurrentTile.character, room.GetTileAt(3, 2).CurrentTile.character });
+		Assert.Contains("slabText|6,4|[/center/left/0/0] Hello there", CurrentEditedQuest.AllRooms["UnlocalizedLevels/lvl1_1"]);
+		Assert.Equal(second, CurrentEditedQuest.AllRooms["UnlocalizedLevels/lvl1_2"].Split('\n').Select(l => l.Trim()).Where(l => l != "").ToArray());
 	}
 
 	[Fact]
@@ -189,9 +199,11 @@ public class PalacesTests : GameTest
 		if (!OwnProcess()) return;
 		Engine.Reset();
 		Scenes.Start(true);
+		// The quest saved before with a third room and its variations; the third room is deleted.
 		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
-		foreach (var old in new[] { "lvl1_1", "lvl1_2", "lvl1_3", "lvl1_3_a" }) File.WriteAllText(Path.Combine(folder, old + ".bytes"), "old");
-		Run("call QuestViewBuilder.ShowQuest \"\" 1", "call CurrentEditedQuest.CreateVariationsIfNeeded UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
+		foreach (var room in new[] { "lvl1_1", "lvl1_2" }) File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "UnlocalizedLevels", room + ".bytes"), Path.Combine(folder, room + ".bytes"));
+		foreach (var old in new[] { "lvl1_3", "lvl1_3_a", "lvl1_3_b" }) File.WriteAllText(Path.Combine(folder, old + ".bytes"), "old");
+		Run("call QuestViewBuilder.ShowQuest \"\" 1", "call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_3", "call CurrentEditedQuest.CreateVariationsIfNeeded UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
 		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes", "lvl1_2_a.bytes", "lvl1_2_b.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
 		Assert.Equal("fadeout", File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes")).Last());
 		var variation = File.ReadAllLines(Path.Combine(folder, "lvl1_2_a.bytes"));
