@@ -72,7 +72,8 @@ public static partial class Scenes
 	/// <summary>
 	/// The Palace scene's clue recording, as the scene held it: the clue button's handler (in an
 	/// adventure room it shows the button and lets the moves be recorded), the clue creator's
-	/// record, play and pause buttons, and its sliders: the event's and the clues' bounds.
+	/// record, play and pause buttons, and its sliders: the event's and the clues' bounds, a row
+	/// each in the lower part of the screen, the two handles of a clue's bounds on the same row.
 	/// </summary>
 	static void OnClueRecordingScene(Scene scene, LoadSceneMode mode)
 	{
@@ -90,11 +91,16 @@ public static partial class Scenes
 		creator.pauseButton.onClick.AddPersistentCall(display, "Stop");
 		creator.cluePlayer.slider.onValueChanged.AddPersistentCall(creator.cluePlayer, "OnSliderChanged");
 		var setter = creator.cluePlayer.clueSetter;
-		foreach (var bounds in new[] { setter.clueSetter1, setter.clueSetter2, setter.clueSetter3 }) {
+		var rows = new[] { setter.clueSetter1, setter.clueSetter2, setter.clueSetter3 };
+		for (int row = 0; row < rows.Length; row++) {
+			var bounds = rows[row];
 			bounds.sliderLeft.onValueChanged.AddPersistentCall(bounds, "OnLeftSliderChanged");
 			bounds.sliderRight.onValueChanged.AddPersistentCall(bounds, "OnRightSliderChanged");
-			bounds.sliderLeft.handleRect = (RectTransform)Obj("Handle", bounds.sliderLeft.transform, typeof(RectTransform)).transform;
-			bounds.sliderRight.handleRect = (RectTransform)Obj("Handle", bounds.sliderRight.transform, typeof(RectTransform)).transform;
+			foreach (var slider in new[] { bounds.sliderLeft, bounds.sliderRight }) {
+				PlaceRect(slider.transform, new Vector2(0.5f, 0.5f), new Vector2(900f, 60f), new Vector2(0f, -500f - 100f * row));
+				slider.handleRect = PlaceRect(UI<Image>("Handle", slider.transform).transform, new Vector2(0f, 0.5f), new Vector2(60f, 60f), Vector2.zero);
+				slider.handleRect.pivot = new Vector2(0.5f, 0.5f);
+			}
 		}
 	}
 

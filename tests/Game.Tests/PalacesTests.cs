@@ -227,11 +227,13 @@ public class PalacesTests : GameTest
 		Assert.Equal("0,1,1,1;0,1,2,1;0,1,3,1", recordings.Get("lvl1_1"));
 		Assert.Equal(new[] { 0, 2, 0, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
 
-		// Back in the room, the creator's sliders end the first clue at the second move and start the second clue at the third.
+		// Back in the room, drags on the creator's sliders end the first clue at the second move and start the second clue at the third.
 		Run("call UI_PalaceController.OnClickPreviousButton", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1");
 		var creator = MenuManager.UIPalaceController.cluePanel.creator;
-		creator.cluePlayer.clueSetter.clueSetter1.sliderRight.value = 1;
-		creator.cluePlayer.clueSetter.clueSetter2.sliderLeft.value = 2;
+		var right = creator.cluePlayer.clueSetter.clueSetter1.sliderRight;
+		var left = creator.cluePlayer.clueSetter.clueSetter2.sliderLeft;
+		Commands.Drag(Commands.ScreenPoint(right.handleRect.gameObject), Commands.ScreenPoint(right.gameObject));
+		Commands.Drag(Commands.ScreenPoint(left.handleRect.gameObject), Commands.ScreenPoint(left.gameObject) + new Vector2(450f, 0f));
 		Run("call ClueSystemPanel.OnClickLeaveCreation");
 		Assert.Equal(new[] { 0, 1, 2, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
 

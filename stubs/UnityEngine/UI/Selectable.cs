@@ -1,6 +1,7 @@
 // Stand-in for Unity UI's controls (UnityEngine.UI: Selectable, SpriteState, Button, Toggle,
 // ToggleGroup, Slider, Scrollbar, InputField, Dropdown, ScrollRect): their values and events, a
-// Button's click, a Toggle's flip, an InputField's focus and end of edit, a ScrollRect's drag.
+// Button's click, a Toggle's flip, a Slider's press and drag, an InputField's focus and end of
+// edit, a ScrollRect's drag.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -149,12 +150,13 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IDragHandler
 	{
 		[Serializable]
 		public class SliderEvent : UnityEvent<float> { }
 
 		[SerializeField] float m_Value;
+		[NonSerialized] Vector2 m_Offset;
 
 		public SliderEvent onValueChanged = new SliderEvent();
 
@@ -183,6 +185,27 @@ namespace UnityEngine.UI
 		}
 
 		public float normalizedValue { get { return maxValue == minValue ? 0f : (value - minValue) / (maxValue - minValue); } set { this.value = minValue + (maxValue - minValue) * value; } }
+
+		/// <summary>A finger down on the handle takes hold of it; elsewhere the value jumps to the finger.</summary>
+		public override void OnPointerDown(PointerEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable()) return;
+			base.OnPointerDown(eventData);
+			m_Offset = Vector2.zero;
+			if (handleRect != null && RectTransformUtility.RectangleContainsScreenPoint(handleRect, eventData.position, null))
+				RectTransformUtility.ScreenPointToLocalPointInRectangle(handleRect, eventData.position, null, out m_Offset);
+			else OnDrag(eventData);
+		}
+
+		/// <summary>The value follows the finger, left to right over the handle's area (its parent) or the fill's.</summary>
+		public virtual void OnDrag(PointerEventData eventData)
+		{
+			var area = (handleRect != null ? handleRect.parent : fillRect != null ? fillRect.parent : null) as RectTransform;
+			Vector2 cursor;
+			if (!IsActive() || !IsInteractable() || area == null || area.rect.width <= 0f
+				|| !RectTransformUtility.ScreenPointToLocalPointInRectangle(area, eventData.position, null, out cursor)) return;
+			normalizedValue = Mathf.Clamp01((cursor.x - area.rect.x - m_Offset.x) / area.rect.width);
+		}
 
 		/// <summary>Left to right: the handle's anchors at the value, the fill from the left edge to it.</summary>
 		void UpdateVisuals()
