@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Events: UnityEventBase, UnityEvent, UnityEvent<T0>):
 // runtime listeners, and the persistent calls that a scene's Inspector would hold (a target, a
-// method name and its static arguments, if any; Instantiate copies them and points them at the copy). The UnityAction delegates
-// are in SceneManagement.cs.
+// method name and its static arguments, if any; Instantiate copies them and points them at the
+// copy). The UnityAction delegates are in SceneManagement.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
