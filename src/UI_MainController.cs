@@ -260,6 +260,7 @@ public class UI_MainController : UI_Controller
         int forceDeactivateLevel = shouldPlayAdventureButtonEffect ? LevelManager.CurrentLevelNumber+1 : -1;
 
         UpdateExperience();
+        sTime_Gaming = Utils.ConvertNbSecondsToReadableTimeSpan(SaveManager.StatsSaveInfo.secondsInGame);
         
         // Only the list matching the current quest side, and only when XP was just granted,
         // receives the level to animate. The other list passes -1, so its buttons are built

@@ -54,6 +54,7 @@ public class StartTests : GameTest
 		Assert.Contains("m_pseudoInputField: \"Bob\"", RunProgram("screen", "quit"));
 	}
 
+	/// <summary>The profile: level, stats (the time played kept after a restart) and quote.</summary>
 	[Fact]
 	public void TheProfileShowsLevelStatsAndTheEquippedQuote()
 	{
@@ -61,8 +62,11 @@ public class StartTests : GameTest
 		Run("call UI_MainController.OnClickProfilWindow", "wait 2");
 		var screen = Commands.Screen();
 		Assert.Contains("ProfilePage/m_playerLevelProfilMenu: \"Level 1\"", screen);
-		Assert.Contains("ProfilePage/Stats: \"Time played: \\nLocal duels: 0", screen);
+		Assert.Contains("ProfilePage/Stats: \"Time played: 0s\\nLocal duels: 0", screen);
 		var bubble = MenuManager.UIMainController.m_profilPage.GetComponentInChildren<ProfileBubble>();
 		Assert.Equal(StoreManager.ActiveQuote.Id, bubble.GetComponent<LocalizedText>().m_key);
+		Run("wait 61", "quit");
+
+		Assert.Contains("ProfilePage/Stats: \"Time played: 1m ", RunProgram("call UI_MainController.OnClickProfilWindow", "wait 2", "screen", "quit"));
 	}
 }
