@@ -399,6 +399,7 @@ public class XPAnims : MonoBehaviour {
         MenuManager.GrantedXP = 0;
         MenuManager.PlayerWasLevel = SaveManager.PlayerSaveInfo.playerLevel;
         MenuManager.PlayerHadXP = SaveManager.PlayerSaveInfo.exp;
+        this.adsMode = false;
 
         XPAnims.Available = true;
         Yield();

@@ -287,10 +287,12 @@ public class StoreTests : GameTest
 		Assert.Single(SaveManager.PlayerSaveInfo.AllHiddenAcquiredVizir);
 	}
 
+	/// <summary>The badges count what waits; after a profile ad, the notification panel's XP is counted once.</summary>
 	[Fact]
 	public void TheBadgesCountWhatWaitsAndTheNotificationPanelGivesItsXP()
 	{
 		if (!OwnProcess()) return;
+		Run("call UI_MainController.Play_Pub_Volontary", "wait 4");
 		ItemSaveWrapper.UnlockItem(ItemSaveWrapper.eTypeItem.Bank, 2);
 		StoreManager.GrantNewQuote();
 		Run("frames 1");
@@ -303,7 +305,7 @@ public class StoreTests : GameTest
 		UTNotifications.Manager.Instance.Click(1);
 		Assert.True(NotificationManager.instance.ShowNotificationPanelAfterLoading);
 		Run("call NotificationManager.ShowNotificationPanel", "frames 1", "call NotificationPanel.OnClickButtonNotificationXP", "wait 4");
-		Assert.Equal(15, Player.exp);
+		Assert.Equal(30, Player.exp);
 	}
 
 	[Fact]
