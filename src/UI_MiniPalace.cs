@@ -73,13 +73,13 @@ public class UI_MiniPalace : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 
 	public void DisplayBasicMiniPalace()
 	{
-		LevelManager.LoadLevelByName("empty_1");
+		LevelManager.LoadLevelByName("empty_1", false);
 		DisplayMiniPalaceContent(LevelManager.LevelInfos, eMode.DoNotOpenSelection, false, CustomColors.buttonBeige);
 	}
 
 	public void DisplayNewMiniPalace()
 	{
-		LevelManager.LoadLevelByName("empty_1");
+		LevelManager.LoadLevelByName("empty_1", false);
 		DisplayMiniPalaceContent(LevelManager.LevelInfos, eMode.DoNotOpenSelection, true, CustomColors.buttonBeige);
 	}
 

@@ -111,6 +111,22 @@ public class DuelTests : GameTest
 		Assert.Equal(new[] { false, false }, Palace.DeadPlayers);
 	}
 
+	/// <summary>An empty palace's starting squares are drawn for each duel, mirrored through its centre: two AI duels in a row start apart.</summary>
+	[Fact]
+	public void EachDuelOnAnEmptyPalaceStartsOnSquaresDrawnForIt()
+	{
+		if (!OwnProcess()) return;
+		var starts = new string[2];
+		for (int duel = 0; duel < 2; duel++) {
+			Run("call DuelsMenuController.OnClickPlay", "wait 3");
+			var squares = Palace.AllPlayers.Select(p => p.currentOccupiedSquare).ToArray();
+			Assert.Equal(new[] { Palace.GridHeight - 1, Palace.GridLength - 1 }, new[] { squares[0].Height + squares[1].Height, squares[0].Length + squares[1].Length });
+			starts[duel] = squares[0].ToStringLight() + squares[1].ToStringLight();
+			Run("call UI_PalaceController.LeaveDuringGame", "wait 6");
+		}
+		Assert.NotEqual(starts[0], starts[1]);
+	}
+
 	/// <summary>The AI's model of the ranges (AI.cs) against the game's: from an ankh no attack, on the first turn a move of 1, a handicapped AI on water no attack.</summary>
 	[Fact]
 	public void TheAIRangesAreTheGameRanges()

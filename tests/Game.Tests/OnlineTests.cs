@@ -64,8 +64,10 @@ public class OnlineTests : GameTest
 		var words = start.Split(' ');
 		Assert.Equal(words[words.Length - 2] == "1" ? 0 : 1, palace.GetPalaceState().CurrentTeam);
 
-		// Bob (team 0) and the game (team 1, by touch) each move a square sideways and attack 2 squares ahead, in turn.
+		// The vizirs start on the squares the master sent; Bob (team 0) and the game (team 1, by touch)
+		// each move a square sideways and attack 2 squares ahead, in turn.
 		var spawns = Squares(palace.GetPalaceState());
+		Assert.Equal(Squares(words[5].Split(',').Select(int.Parse).ToArray(), words[6].Split(',').Select(int.Parse).ToArray()), spawns);
 		var moved = PlayBothTurns();
 		Assert.Contains("rpc 1 RpcMoveOnClients " + spawns[1].Replace(",", " ") + " " + moved[1].Replace(",", " ") + " 1", Received);
 		Assert.Contains("rpc 1 RpcRequestAttack Top 2 1", Received);
@@ -102,7 +104,7 @@ public class OnlineTests : GameTest
 	{
 		var state = GameManager.instance.PalaceController.GetPalaceState();
 		var from = Squares(state);
-		var to = from.Select(s => Offset(s, 0, s.EndsWith(",1") ? 1 : -1)).ToArray();
+		var to = from.Select(s => Offset(s, 0, int.Parse(s.Split(',')[1]) < 4 ? 1 : -1)).ToArray();
 		for (int turn = 0; turn < 2; turn++) {
 			if ((state.CurrentTeam == 0) == (turn == 0)) {
 				Run("peer rpc 1 RpcMoveOnClients " + from[0].Replace(",", " ") + " " + to[0].Replace(",", " ") + " 0", "wait 2", "peer rpc 1 RpcRequestAttack Bottom 2 0", "wait 3");
