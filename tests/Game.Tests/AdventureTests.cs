@@ -70,7 +70,9 @@ public class AdventureTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		MenuManager.UIMainController.m_adventureSimpleLevelsScripts[9].OnClickAdventureLevel();
-		Run("wait 5", "tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 10");
+		Run("wait 5");
+		Assert.Contains("m_adventureOptimalTurn: \"1 turns for the medal\"", Commands.Screen());
+		Run("tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 10");
 		var text = Object.FindObjectOfType<EpilogueText>();
 		Assert.Equal("The palace fell silent behind her.", text.text1.GetComponent<UnityEngine.UI.Text>().text);
 		Assert.Equal("And the sand covered its last stair.", text.text2.GetComponent<UnityEngine.UI.Text>().text);
