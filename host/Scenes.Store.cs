@@ -57,6 +57,17 @@ public static partial class Scenes
 		var options = main.optionMenuPanel.GetComponent<UI_OptionPanel>();
 		options.reportDescriptionInputField = Shop.Child(options.transform, "reportDescriptionInputField", typeof(Image), typeof(InputField)).GetComponent<InputField>();
 		options.reportDescriptionInputField.textComponent = options.reportDescriptionInputFieldText = Shop.Child(options.reportDescriptionInputField.transform, "Text", typeof(Text)).GetComponent<Text>();
+		// Its category: a dropdown above it, the placeholder option that the report refuses first,
+		// then the report types, its caption the label the report reads; the send button below.
+		var selector = Shop.Child(options.transform, "reportTypeSelector", typeof(Image), typeof(Dropdown));
+		selector.anchoredPosition = new Vector2(0f, 700f);
+		var types = selector.GetComponent<Dropdown>();
+		types.options.Add(new Dropdown.OptionData("Sélectionner une catégorie"));
+		foreach (var type in Enum.GetNames(typeof(eTypeReport))) types.options.Add(new Dropdown.OptionData(type));
+		types.captionText = options.reportTypeSelectorLabelText = Shop.Child(selector, "Label", typeof(Text)).GetComponent<Text>();
+		var send = Shop.Child(options.transform, "sendReportButton", typeof(Image), typeof(Button));
+		send.anchoredPosition = new Vector2(0f, -700f);
+		send.GetComponent<Button>().onClick.AddPersistentCall(options, "OnClickSendReport");
 
 		Shop.RegisterClips();
 	}

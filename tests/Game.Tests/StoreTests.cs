@@ -310,11 +310,21 @@ public class StoreTests : GameTest
 	public void ABugReportReachesTheServer()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
-			"type reportDescriptionInputField \"The orb froze\"", "call UI_OptionPanel.OnClickSendReport", "frames 1");
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"",
+			"tap reportTypeSelector", "tap \"Item 1: Bug\"", "tap sendReportButton", "frames 1");
 		Assert.Equal("REPORTPANEL_THANKS_TEXT", Message);
 		var report = Backend.Reports.Single();
 		Assert.Equal(NetworkManager.PlayerSaveId, report.PlayerId);
+		Assert.Equal("Bug", report.Type);
 		Assert.Contains("DESCRIPTION:\n\tThe orb froze", report.Content);
+	}
+
+	[Fact]
+	public void AReportWithoutACategoryIsRefused()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"", "tap sendReportButton", "frames 1");
+		Assert.Equal("REPORTPANEL_ERROR_CATEGORY", Message);
+		Assert.Empty(Backend.Reports);
 	}
 }

@@ -262,7 +262,7 @@ namespace UnityEngine.UI
 		public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); }
 	}
 
-	public class Dropdown : Selectable
+	public class Dropdown : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class OptionData
@@ -279,12 +279,15 @@ namespace UnityEngine.UI
 		public class DropdownEvent : UnityEvent<int> { }
 
 		[SerializeField] int m_Value;
+		[NonSerialized] GameObject m_List;
 
 		public List<OptionData> options = new List<OptionData>();
 
 		public DropdownEvent onValueChanged = new DropdownEvent();
 
-		/// <summary>As in Unity, a Dropdown without options keeps its value.</summary>
+		public Text captionText { get; set; }
+
+		/// <summary>As in Unity, a Dropdown without options keeps its value; the caption shows the chosen option.</summary>
 		public int value
 		{
 			get { return m_Value; }
@@ -292,8 +295,50 @@ namespace UnityEngine.UI
 			{
 				if (value == m_Value || options.Count == 0) return;
 				m_Value = Mathf.Clamp(value, 0, options.Count - 1);
+				RefreshShownValue();
 				onValueChanged.Invoke(m_Value);
 			}
+		}
+
+		void Start() { RefreshShownValue(); }
+
+		public void RefreshShownValue()
+		{
+			if (captionText != null) captionText.text = options.Count > 0 ? options[Mathf.Clamp(m_Value, 0, options.Count - 1)].text : "";
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) Show();
+		}
+
+		/// <summary>The list of options under the dropdown, one below the other: a tap on an item chooses it and closes the list.</summary>
+		public void Show()
+		{
+			if (m_List != null) return;
+			m_List = new GameObject("Dropdown List", typeof(RectTransform));
+			m_List.transform.SetParent(transform, false);
+			var size = ((RectTransform)transform).rect.size;
+			for (int i = 0; i < options.Count; i++) {
+				int index = i;
+				var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform), typeof(Image), typeof(Toggle));
+				var rt = (RectTransform)item.transform;
+				rt.SetParent(m_List.transform, false);
+				rt.sizeDelta = size;
+				rt.anchoredPosition = new Vector2(0f, -size.y * (i + 1));
+				var label = new GameObject("Item Label", typeof(RectTransform), typeof(Text));
+				label.transform.SetParent(rt, false);
+				label.GetComponent<Text>().text = options[i].text;
+				var toggle = item.GetComponent<Toggle>();
+				toggle.isOn = i == m_Value;
+				toggle.onValueChanged.AddListener(on => { value = index; Hide(); });
+			}
+		}
+
+		public void Hide()
+		{
+			if (m_List != null) Destroy(m_List);
+			m_List = null;
 		}
 	}
 
