@@ -144,6 +144,7 @@ public static partial class Scenes
 		managers.m_saveManagerPrefab = Prefab<SaveManager>();
 		managers.m_gameManagerPrefab = Prefab<GameManager>();
 		managers.m_menuManagerPrefab = Prefab<MenuManager>();
+		managers.m_menuManagerPrefab.m_uiInfoPanelControllerPrefab = InfoPanelPrefab();
 		managers.m_AiManagerPrefab = Prefab<AIManager>();
 		managers.m_inputManagerPrefab = Prefab<InputManager>();
 		var localization = managers.m_localizationManagerPrefab = Prefab<LocalizationManager>();

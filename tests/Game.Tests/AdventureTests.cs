@@ -59,7 +59,7 @@ public class AdventureTests : GameTest
 		CrossRoomOne();
 		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
 		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);

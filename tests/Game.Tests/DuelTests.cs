@@ -269,7 +269,10 @@ public class DuelTests : GameTest
 		Assert.True(Down(portal));
 	}
 
-	/// <summary>A vizir that ends its turn without moving falls once the player confirms it, and its side loses.</summary>
+	/// <summary>
+	/// A vizir that ends its turn without moving is asked first: answered No, the turn goes on;
+	/// confirmed, it falls and its side loses.
+	/// </summary>
 	[Fact]
 	public void AVizirThatDoesNotMoveFallsAndItsSideLoses()
 	{
@@ -278,8 +281,12 @@ public class DuelTests : GameTest
 		int starter = Palace.CurrentPlayerIndex;
 		DoubleTap();
 		Run("wait 0.5");
+		Assert.Contains("m_noImage/m_noText: \"No\"", Commands.Screen());
+		Run("tap m_noImage", "wait 0.5");
 		Assert.Equal(starter, Palace.CurrentPlayerIndex);
-		Run("call UI_InfoPanelController.OnClickChoiceYes", "wait 2");
+		Assert.DoesNotContain("m_choiceText", Commands.Screen());
+		DoubleTap();
+		Run("wait 0.5", "tap m_yesImage", "wait 2");
 		Assert.True(Palace.DeadPlayers[starter]);
 		Assert.False(GameManager.IsPlayingPalace);
 		Assert.Equal(starter == 0 ? 1 : 0, SaveManager.StatsSaveInfo.localMatchesLost);
@@ -378,7 +385,7 @@ public class DuelTests : GameTest
 		Assert.True(SaveManager.IsFavorite("test"));
 		// Cut off from the start, the AI brought sudden death if the player moved first: its
 		// explanation comes with the results, the first time.
-		if (MenuManager.InfoPanelIsActive()) Run("call UI_InfoPanelController.OnClickOkErrorMessage");
+		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
 		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
 		// The chests are drawn in random bands; one off the screen's centre, where the info panel lies.
 		Tap(MenuManager.UIPalaceController.chestTransforms.First(c => c.anchorMin.y != 1f / 3));

@@ -61,7 +61,7 @@ public class PalacesTests : GameTest
 		Application.logMessageReceived += (text, stack, type) => { if (text.Contains("UI_CreationController")) errors.Add(text); };
 		Run("call UI_MainController.OnClickCreatedPalacesPage", "frames 3");
 		Tap(ListEntries()[1].m_deleteButton);
-		Run("call UI_InfoPanelController.OnClickChoiceYes", "frames 1");
+		Run("tap m_yesImage", "frames 1");
 		var view = Commands.ScreenPoint(MenuManager.UIMainController.m_pageCreation.m_scrollRect.gameObject);
 		Commands.Drag(view, view - new Vector2(0f, 200f));
 		Assert.Equal(new[] { "mine" }, ListEntries().Select(e => e.Level.file));

@@ -27,7 +27,9 @@ public class StartTests : GameTest
 			"call UI_OptionPanel.ChangeDialogsButton", "call LocalizationManager.SwitchLanguage french", "frames 1");
 		Assert.False(SoundManager.useSounds);
 		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());
-		Run("call UI_OptionPanel.OnClickMainMenu", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Run("call UI_OptionPanel.OnClickMainMenu", "frames 2");
+		Assert.Contains("m_yesImage/m_yesText: \"Oui\"", Commands.Screen());
+		Run("tap m_yesImage", "wait 1");
 		Assert.True(Engine.QuitRequested);
 
 		var screen = RunProgram("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "screen", "quit");

@@ -165,6 +165,8 @@ public class StoreTests : GameTest
 		int xp = MenuManager.GrantedXP;
 		Run("call UI_PalaceController.OnClickSeeAdYes", "wait 2");
 		Assert.Equal(2 * xp, MenuManager.GrantedXP);
+		// The sudden death's explanation, if the AI brought it, is closed first.
+		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
 		Run("tap chest1", "wait 1");
 		var chest = Find<RewardChest>(c => c.name == "chest1");
 		Assert.True(chest.xpModifiers.GetBool("ad"));
