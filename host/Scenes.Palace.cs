@@ -35,6 +35,30 @@ public static partial class Scenes
 		ui.chatButton = UI<Button>("chatButton", ui.transform);
 		var icons = Obj("icons", ui.chatButton.transform, typeof(RectTransform)).transform;
 		for (int i = 0; i < 5; i++) Obj("icon" + i, icons, typeof(RectTransform), typeof(Image));
+		// The emote panel: its button opens the bubble, whose third child, the emotes' grid, its
+		// clips show and hide; an emote, named as the panel names it, plays it, its label first.
+		var emotes = ui.emotes = UI<UI_EmotePanel>("emotes", ui.transform);
+		emotes.emoteButton = UI<Button>("emoteButton", emotes.transform);
+		emotes.emoteButton.gameObject.AddComponent<Image>();
+		((RectTransform)emotes.emoteButton.transform).anchoredPosition = new Vector2(-400f, -850f);
+		emotes.emoteButton.onClick.AddPersistentCall(emotes, "OnClickEmoteMenu");
+		var bubble = emotes.emoteBubblePanel = UI<Animator>("emoteBubblePanel", emotes.transform);
+		emotes.getEmotesText = Obj("getEmotesText", bubble.transform, typeof(RectTransform));
+		Obj("bubble", bubble.transform, typeof(RectTransform));
+		var grid = UI<GridLayoutGroup>("emoteContainerPanel", bubble.transform);
+		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+		grid.constraintCount = 4;
+		grid.cellSize = new Vector2(200f, 200f);
+		emotes.emoteContainerPanel = grid.gameObject;
+		foreach (var emote in emotes.Emotes) {
+			var button = UI<Button>(emote.Key, grid.transform);
+			button.gameObject.AddComponent<Image>();
+			Text("label", button.transform, "EMOJI_TITLE_" + emote.Value);
+			button.onClick.AddListener(() => emotes.OnClickEmote(emote.Value));
+		}
+		grid.gameObject.SetActive(false);
+		foreach (var open in new[] { "On", "On_online", "Off" })
+			Clips.On("emoteBubblePanel", open, animator => animator.transform.GetChild(2).gameObject.SetActive(open != "Off"));
 		// The duel's end panel, shown by DisplayEndDuelPanelCR; the rewards' screen and its three
 		// chests, whose buttons hand their chest to OnClickRewardButton as the Inspector's argument.
 		ui.duelPanelEnd = Obj("duelPanelEnd", ui.transform, typeof(RectTransform), typeof(Animator), typeof(UI_DuelEndPanelController));

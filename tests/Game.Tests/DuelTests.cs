@@ -398,15 +398,20 @@ public class DuelTests : GameTest
 
 	// ---- Job 10 ----
 
-	/// <summary>An emote against the AI: the player's vizir plays it, it is counted, and the AI answers with one of its replies.</summary>
+	/// <summary>
+	/// An emote bought in the store, then played against the AI from the emote panel: the player's
+	/// vizir plays it, it is counted, and the AI answers with one of its replies.
+	/// </summary>
 	[Fact]
 	public void AnEmoteIsPlayedAndTheAIAnswers()
 	{
 		if (!OwnProcess()) return;
+		SaveManager.PlayerSaveInfo.virtualMoney = 25;
+		Run("call Emoji_Prefab.OnClick_Emoji", "call UI_MainController.OnClick_Buy__Emoji");
 		StartDuel(false);
-		Run("call UI_EmotePanel.OnClickEmote 2", "wait 4");
+		Run("tap emoteButton", "wait 1", "tap laugh", "wait 4");
 		Assert.Equal(1, SaveManager.StatsSaveInfo.Emojis_Launched);
-		Assert.True(Palace.AllPlayers[0].Animator.GetBool("2"));
-		Assert.Contains(new[] { "3", "5", "11" }, t => Palace.AllPlayers[1].Animator.GetBool(t));
+		Assert.True(Palace.AllPlayers[0].Animator.GetBool("0"));
+		Assert.Contains(new[] { "5", "8", "0", "1" }, t => Palace.AllPlayers[1].Animator.GetBool(t));
 	}
 }
