@@ -103,6 +103,16 @@ public static partial class Scenes
 		display.ghostPrefab.animator = display.ghostPrefab.GetComponent<Animator>();
 		clues.dialogGUI.onSeeClue.AddPersistentCall(display, "PlayClue");
 		clues.dialogGUI.onClose.AddPersistentCall(clues, "Close");
+		// Its buy and see buttons, side by side at the top of the screen.
+		ClueButton(clues.dialogGUI, clues.dialogGUI.buyButton, -200f, "OnClickBuy");
+		ClueButton(clues.dialogGUI, clues.dialogGUI.seeButton, 200f, "OnClickSee");
+	}
+
+	static void ClueButton(ClueSystemPlayerInterface dialog, GameObject control, float x, string method)
+	{
+		control.AddComponent<Image>();
+		control.AddComponent<Button>().onClick.AddPersistentCall(dialog, method);
+		((RectTransform)control.transform).anchoredPosition = new Vector2(x, 800f);
 	}
 
 	static void RegisterAdventureClips()

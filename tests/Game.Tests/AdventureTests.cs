@@ -121,7 +121,7 @@ public class AdventureTests : GameTest
 		Assert.False(clues.dialogGUI.buyButton.activeSelf);
 		Run("wait 20", "call ClueSystemPanel.Open", "wait 1");
 		Assert.True(clues.dialogGUI.buyButton.activeSelf);
-		Run("call ClueSystemPlayerInterface.OnClickBuy", "wait 0.5");
+		Run("tap buyButton", "wait 0.5");
 		Assert.Equal(1, ClueSystemPlayerInterface.CluesAvailable);
 		Assert.Equal(1, ClueSystemSaver.GetDataFor("lvl1_1"));
 		// The recorded clue plays: a ghost of the player goes over the board, then goes.
@@ -129,7 +129,9 @@ public class AdventureTests : GameTest
 		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
 		Run("wait 3");
 		Assert.Equal(0, display.transform.childCount);
-		Assert.True(clues.dialogGUI.seeButton.activeSelf);
+		// Seen again from its button.
+		Run("tap seeButton", "wait 0.5");
+		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
 	}
 
 	[Fact]
