@@ -59,7 +59,7 @@ public class AdventureTests : GameTest
 		CrossRoomOne();
 		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
 		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
@@ -123,7 +123,7 @@ public class AdventureTests : GameTest
 		Assert.False(clues.dialogGUI.buyButton.activeSelf);
 		Run("wait 20", "call ClueSystemPanel.Open", "wait 1");
 		Assert.True(clues.dialogGUI.buyButton.activeSelf);
-		Run("call ClueSystemPlayerInterface.OnClickBuy", "wait 0.5");
+		Run("tap buyButton", "wait 0.5");
 		Assert.Equal(1, ClueSystemPlayerInterface.CluesAvailable);
 		Assert.Equal(1, ClueSystemSaver.GetDataFor("lvl1_1"));
 		// The recorded clue plays: a ghost of the player goes over the board, then goes.
@@ -131,7 +131,9 @@ public class AdventureTests : GameTest
 		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
 		Run("wait 3");
 		Assert.Equal(0, display.transform.childCount);
-		Assert.True(clues.dialogGUI.seeButton.activeSelf);
+		// Seen again from its button.
+		Run("tap seeButton", "wait 0.5");
+		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
 	}
 
 	[Fact]

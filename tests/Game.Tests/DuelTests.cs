@@ -285,7 +285,10 @@ public class DuelTests : GameTest
 		Assert.True(Down(portal));
 	}
 
-	/// <summary>A vizir that ends its turn without moving falls once the player confirms it, and its side loses.</summary>
+	/// <summary>
+	/// A vizir that ends its turn without moving is asked first: answered No, the turn goes on;
+	/// confirmed, it falls and its side loses.
+	/// </summary>
 	[Fact]
 	public void AVizirThatDoesNotMoveFallsAndItsSideLoses()
 	{
@@ -294,8 +297,12 @@ public class DuelTests : GameTest
 		int starter = Palace.CurrentPlayerIndex;
 		DoubleTap();
 		Run("wait 0.5");
+		Assert.Contains("m_noImage/m_noText: \"No\"", Commands.Screen());
+		Run("tap m_noImage", "wait 0.5");
 		Assert.Equal(starter, Palace.CurrentPlayerIndex);
-		Run("call UI_InfoPanelController.OnClickChoiceYes", "wait 2");
+		Assert.DoesNotContain("m_choiceText", Commands.Screen());
+		DoubleTap();
+		Run("wait 0.5", "tap m_yesImage", "wait 2");
 		Assert.True(Palace.DeadPlayers[starter]);
 		Assert.False(GameManager.IsPlayingPalace);
 		Assert.Equal(starter == 0 ? 1 : 0, SaveManager.StatsSaveInfo.localMatchesLost);
@@ -394,7 +401,7 @@ public class DuelTests : GameTest
 		Assert.True(SaveManager.IsFavorite("test"));
 		// Cut off from the start, the AI brought sudden death if the player moved first: its
 		// explanation comes with the results, the first time.
-		if (MenuManager.InfoPanelIsActive()) Run("call UI_InfoPanelController.OnClickOkErrorMessage");
+		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
 		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
 		// The chests are drawn in random bands; one off the screen's centre, where the info panel lies.
 		Tap(MenuManager.UIPalaceController.chestTransforms.First(c => c.anchorMin.y != 1f / 3));
@@ -407,15 +414,20 @@ public class DuelTests : GameTest
 
 	// ---- Job 10 ----
 
-	/// <summary>An emote against the AI: the player's vizir plays it, it is counted, and the AI answers with one of its replies.</summary>
+	/// <summary>
+	/// An emote bought in the store, then played against the AI from the emote panel: the player's
+	/// vizir plays it, it is counted, and the AI answers with one of its replies.
+	/// </summary>
 	[Fact]
 	public void AnEmoteIsPlayedAndTheAIAnswers()
 	{
 		if (!OwnProcess()) return;
+		SaveManager.PlayerSaveInfo.virtualMoney = 25;
+		Run("call Emoji_Prefab.OnClick_Emoji", "call UI_MainController.OnClick_Buy__Emoji");
 		StartDuel(false);
-		Run("call UI_EmotePanel.OnClickEmote 2", "wait 4");
+		Run("tap emoteButton", "wait 1", "tap laugh", "wait 4");
 		Assert.Equal(1, SaveManager.StatsSaveInfo.Emojis_Launched);
-		Assert.True(Palace.AllPlayers[0].Animator.GetBool("2"));
-		Assert.Contains(new[] { "3", "5", "11" }, t => Palace.AllPlayers[1].Animator.GetBool(t));
+		Assert.True(Palace.AllPlayers[0].Animator.GetBool("0"));
+		Assert.Contains(new[] { "5", "8", "0", "1" }, t => Palace.AllPlayers[1].Animator.GetBool(t));
 	}
 }

@@ -165,6 +165,8 @@ public class StoreTests : GameTest
 		int xp = MenuManager.GrantedXP;
 		Run("call UI_PalaceController.OnClickSeeAdYes", "wait 2");
 		Assert.Equal(2 * xp, MenuManager.GrantedXP);
+		// The sudden death's explanation, if the AI brought it, is closed first.
+		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
 		Run("tap chest1", "wait 1");
 		var chest = Find<RewardChest>(c => c.name == "chest1");
 		Assert.True(chest.xpModifiers.GetBool("ad"));
@@ -312,11 +314,21 @@ public class StoreTests : GameTest
 	public void ABugReportReachesTheServer()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
-			"type reportDescriptionInputField \"The orb froze\"", "call UI_OptionPanel.OnClickSendReport", "frames 1");
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"",
+			"tap reportTypeSelector", "tap \"Item 1: Bug\"", "tap sendReportButton", "frames 1");
 		Assert.Equal("REPORTPANEL_THANKS_TEXT", Message);
 		var report = Backend.Reports.Single();
 		Assert.Equal(NetworkManager.PlayerSaveId, report.PlayerId);
+		Assert.Equal("Bug", report.Type);
 		Assert.Contains("DESCRIPTION:\n\tThe orb froze", report.Content);
+	}
+
+	[Fact]
+	public void AReportWithoutACategoryIsRefused()
+	{
+		if (!OwnProcess()) return;
+		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"", "tap sendReportButton", "frames 1");
+		Assert.Equal("REPORTPANEL_ERROR_CATEGORY", Message);
+		Assert.Empty(Backend.Reports);
 	}
 }
