@@ -1,7 +1,6 @@
 // The Main scene's online part: the friend tab's room name, the friend lobby (UI_NecroLobby), the
 // ranked tab's rankings, tournament clock and search panel, the end-of-tournament panel and the
 // pantheon, and the clips these pages wait on.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,7 +13,7 @@ public static partial class Scenes
 		var room = duels.roomName = main.m_friendRoomNameInputField = UI<InputField>("roomName", duels.transform);
 		room.onEndEdit.AddPersistentCall(duels, "ValidateRoomName");
 
-		// The friend lobby is a page of its own, shown by the canvas's clips.
+		// The friend lobby is a page of its own, shown by the canvas's clips (Scenes.Menu.cs).
 		var lobby = main.m_necroLobby = UI<UI_NecroLobby>("NecroLobby", main.transform);
 		main.m_simpleDuelPage = (RectTransform)lobby.transform;
 		lobby.m_sliderPrefab = TypeSliderPrefab();
@@ -51,29 +50,15 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The online pages' clips: the canvas's lobby transitions show the lobby on top in place of
-	/// the duel menu, or give the duel menu back; a lobby vizir panel's "Show" clip ends with
-	/// OnShowVizirEnd; the end-of-tournament box shows or hides its panel.
+	/// The online pages' clips: a lobby vizir panel's "Show" clip ends with OnShowVizirEnd; the
+	/// end-of-tournament box shows or hides its panel.
 	/// </summary>
 	static void OnlineClips()
 	{
-		Action<Animator> show = a => ShowLobby(true), hide = a => ShowLobby(false);
-		Clips.On("canvasAnimator", "toSimpleDual", show);
-		Clips.On("canvasAnimator", "reopenLobby", show);
-		Clips.On("m_transitionAnimator", "rankedBackToDuals", hide);
-		Clips.On("m_transitionAnimator", "fromSimpleDual", hide);
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
 		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));
 		Clips.On("EndTournament", "Off", a => a.transform.GetChild(0).gameObject.SetActive(false));
-	}
-
-	static void ShowLobby(bool lobby)
-	{
-		var main = MenuManager.UIMainController;
-		main.m_necroLobby.gameObject.SetActive(lobby);
-		main.m_necroLobby.transform.SetAsLastSibling();
-		main.m_duelMenuPage.gameObject.SetActive(!lobby);
 	}
 
 	static RankElement[] RankRows(string name, Transform parent)

@@ -30,6 +30,11 @@ public static partial class Scenes
 		main.profilPanel = Shop.VizirPanel(main);
 		main.Money_Bank = Shop.Child(shop, "Money_Bank", typeof(Text)).GetComponent<Text>();
 		main.Money_Bank_Profile = Shop.Child(main.m_profilPage.transform, "Money_Bank_Profile", typeof(Text)).GetComponent<Text>();
+		// The profile's ad button, which AdsManager hides once the hour's ads are spent.
+		var ad = main.m_profilPage.m_adButton = Shop.Child(main.m_profilPage.transform, "m_adButton", typeof(Image), typeof(Button)).GetComponent<Button>();
+		ad.onClick.AddPersistentCall(main, "Play_Pub_Volontary");
+		ad.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -500f);
+		main.Ad_Profile = ad.gameObject;
 		main.m_playerExpBarImage = new Image[1];
 
 		// The menu's tutorial bubbles (none are shown here) and the XP, level-up and reward panels.
@@ -45,6 +50,8 @@ public static partial class Scenes
 		main.successNotification.gameObject.SetActive(false);
 		main.m_successMedalsPage = Shop.Child(main.transform, "SuccessMedalsPage", typeof(Animator), typeof(UI_SuccesMedalsMenu)).GetComponent<UI_SuccesMedalsMenu>();
 		Shop.Child(main.m_successMedalsPage.transform, "Medals", typeof(Display_Medals));
+		var success = managers.m_SuccessManagerPrefab.gPrefab_Success = UIPrefab<Success_Prefab>("gPrefab_Success");
+		Shop.RowButton(() => success, r => r.bGain_XP, "Gain_XP");
 		main.evvivelTrigger = Shop.SecretTrigger(main.transform, "EvvivelTrigger", vizirs[26]);
 		main.fabouTrigger = (FabouTrigger)Shop.SecretTrigger(main.transform, "FabouTrigger", vizirs[25]);
 		Shop.EasterEggs(main.transform);
@@ -86,6 +93,52 @@ public static partial class Scenes
 		}
 
 		public static void Set(object owner, string field, object value) { FieldOf(owner.GetType(), field).SetValue(owner, value); }
+
+		/// <summary>
+		/// A list of rows that its display makes in itself, in the upper part of the screen: a grid
+		/// gives each row its place; the display's other parts, there before the rows, keep theirs.
+		/// </summary>
+		static void Grid(Component display)
+		{
+			var grid = display.gameObject.AddComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(270f, 200f);
+			grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			grid.constraintCount = 4;
+			var rt = (RectTransform)display.transform;
+			rt.anchoredPosition = new Vector2(0f, 400f);
+			rt.sizeDelta = new Vector2(1080f, 800f);
+			WhenBuilt(() => { foreach (Transform part in display.transform) part.gameObject.AddComponent<LayoutElement>().ignoreLayout = true; });
+		}
+
+		/// <summary>
+		/// A list whose display places its rows itself, from the top of the view it lies in: the view
+		/// fills the screen at half size, so that the rows all fit; a row stands from the view's left.
+		/// </summary>
+		static void View(Component display, string view, Func<RectTransform> row)
+		{
+			var rt = Child(display.transform.parent, view);
+			rt.sizeDelta = new Vector2(2160f, 3840f);
+			rt.localScale = Vector3.one * 0.5f;
+			display.transform.SetParent(rt, false);
+			var list = (RectTransform)display.transform;
+			list.anchorMin = new Vector2(0f, 1f);
+			list.anchorMax = list.pivot = new Vector2(1f, 1f);
+			list.sizeDelta = Vector2.zero;
+			WhenBuilt(() => {
+				row().anchorMin = row().anchorMax = new Vector2(0f, 1f);
+				row().sizeDelta = new Vector2(2000f, 180f);
+			});
+		}
+
+		/// <summary>Once the row prefab's slots are filled, its button calls the row's own method.</summary>
+		public static void RowButton<T>(Func<T> row, Func<T, Button> button, string method, params object[] args) where T : Component
+		{
+			WhenBuilt(() => {
+				var b = button(row());
+				if (b.GetComponent<Graphic>() == null) b.gameObject.AddComponent<Image>();
+				b.onClick.AddPersistentCall(row(), method, args);
+			});
+		}
 
 		static FieldInfo FieldOf(Type type, string field)
 		{
@@ -156,6 +209,8 @@ public static partial class Scenes
 			d.prefab_anim_orbe = new OrbsIdentifier[12];
 			for (int i = 0; i < 12; i++) d.prefab_anim_orbe[i] = orb;
 			PurchaseButton(d);
+			Grid(d);
+			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Orbe", true);
 			return d;
 		}
 
@@ -173,6 +228,8 @@ public static partial class Scenes
 			PurchaseButton(d);
 			// Its first enable selects the first emote, which exists once Init_Boutique has made the cells.
 			d.RefreshOnLoad = false;
+			Grid(d);
+			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Emoji");
 			return d;
 		}
 
@@ -199,6 +256,8 @@ public static partial class Scenes
 			var d = Child(shop, "Quotes", typeof(Display_Devises)).GetComponent<Display_Devises>();
 			PurchaseButton(d);
 			Child(Slot(d, "notif_gratis_quotes"), "count", typeof(Text));
+			View(d, "QuotesView", () => (RectTransform)d.Quotes_Prefab.transform);
+			RowButton(() => d.Quotes_Prefab, r => r.equipButton_Button, "OnClick_Devise");
 			return d;
 		}
 
@@ -210,11 +269,17 @@ public static partial class Scenes
 			Set(d, "vizir_Prefab", row);
 			Set(row, "vizirAvatarPrefab", Child(row.transform, "avatar", typeof(Animator), typeof(VizirAvatarController)));
 			Set(row, "vizirNumber", Text("vizirNumber", row.transform, "VIZIR_NUMBER").transform);
-			var dual = Slot(row, "dualButtons");
-			foreach (var b in new[] { "setMain", "setSecondary" }) Child(dual, b, typeof(Image), typeof(Button));
+			var large = Child(Slot(row, "largeButton"), "largeButtonImage", typeof(Image), typeof(Button));
+			Set(row, "largeButtonImage", large.GetComponent<Image>());
+			large.GetComponent<Button>().onClick.AddPersistentCall(row, "OnClick_Vizir");
+			var dual = Slot(row, "dualButtons", typeof(HorizontalLayoutGroup));
+			dual.sizeDelta = new Vector2(400f, 100f);
+			foreach (var b in new[] { "setMain", "setSecondary" })
+				Child(dual, b, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddPersistentCall(row, "Equip_Vizir", b == "setMain");
 			var anim = UIPrefab<Image>("unlockAnim");
 			Child(anim.transform, "light", typeof(Image));
 			Set(row, "unlockAnim_Prefab", anim.gameObject);
+			View(d, "VizirsView", () => (RectTransform)row.transform);
 			return d;
 		}
 

@@ -33,6 +33,7 @@ public static partial class Scenes
 	static partial void WireStore(UI_MainController main);
 	static partial void WireOnline(UI_MainController main);
 	static partial void WirePalaces(UI_MainController main);
+	static partial void WireMenu(UI_MainController main);
 
 	/// <summary>
 	/// Registers the builders, loads the loader scene, lets its splash play and fires what the
@@ -77,11 +78,6 @@ public static partial class Scenes
 		Clips.On<MainLoader>("done", loader => Clips.Events(loader, 1f, "Up", "Enter", "CheckNotificationManager", "SelfDestruct"));
 		// The duel menu shows its palace type slider in the AI and local modes.
 		Clips.OnBool("m_sliderParent", "Show", (animator, show) => animator.transform.GetChild(0).gameObject.SetActive(show));
-		// Opening the profile shows its quote bubble.
-		Clips.On("m_transitionAnimator", "toProfile", animator => {
-			var main = MenuManager.UIMainController;
-			if (main != null) main.m_profilPage.GetComponentInChildren<ProfileBubble>(true).gameObject.SetActive(true);
-		});
 	}
 
 	// ---- Helpers ----
@@ -168,7 +164,8 @@ public static partial class Scenes
 		managers.m_notificationManager = Prefab<NotificationManager>();
 
 		var canvas = Canvas("Canvas");
-		var main = Add<UI_MainController>("MainMenu", canvas);
+		var main = UI<UI_MainController>("MainMenu", canvas);
+		Stretch((RectTransform)main.transform);
 		var locks = Add<LockedContent>("LockedContent", main.transform);
 		var duels = (DuelsMenuController)Obj("DuelMenuPage", main.transform, typeof(RectTransform), typeof(DuelsMenuController)).GetComponent<DuelsMenuController>();
 		main.duelMenuPanel = duels;
@@ -188,12 +185,17 @@ public static partial class Scenes
 			header.GetComponent<Button>().onClick.AddPersistentCall(header, "OnClick");
 			tabs.headers.Add(header);
 		}
+		// The tabs in a row at the top, the play button at the bottom.
+		PlaceRect(tabs.gameObject.AddComponent<HorizontalLayoutGroup>().transform, new Vector2(0.5f, 1f), new Vector2(1080f, 150f), new Vector2(0f, -250f));
+		duels.playButton = Obj("playButton", duels.transform, typeof(RectTransform), typeof(Image), typeof(Button), typeof(Animator), typeof(PlayButtonController));
+		duels.playButton.GetComponent<Button>().onClick.AddPersistentCall(duels, "OnClickPlay");
+		PlaceRect(duels.playButton.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 300f));
 		// The options panel, shut until its menu button opens it; the profile's pseudo field.
 		main.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
 		Obj("Panel", main.optionMenuPanel.transform, typeof(RectTransform));
 		main.optionMenuPanel.SetActive(false);
 		// The profile page: its pseudo field, level, stats and quote bubble.
-		var profile = main.m_profilPage = Add<UI_ProfilMenu>("ProfilePage", main.transform);
+		var profile = main.m_profilPage = UI<UI_ProfilMenu>("ProfilePage", main.transform);
 		main.m_pseudoInputField = profile.playerNameInputField = Add<InputField>("m_pseudoInputField", profile.transform);
 		main.m_playerLevelInBar = Text("m_playerLevelInBar", main.transform, "LEVEL_X");
 		main.m_playerLevelProfilMenu = Text("m_playerLevelProfilMenu", profile.transform, "MAINPROFILE_LEVEL");
@@ -211,5 +213,6 @@ public static partial class Scenes
 		WireStore(main);
 		WireOnline(main);
 		WirePalaces(main);
+		WireMenu(main);
 	}
 }

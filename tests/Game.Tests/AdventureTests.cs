@@ -13,7 +13,7 @@ public class AdventureTests : GameTest
 	/// <summary>Opens quest 1 and reads its intro; the tutorial's bubble that follows is closed.</summary>
 	static void OpenQuestOne()
 	{
-		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
+		Run("tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
 			"call UI_PalaceDialogs.OnClickBubble", "wait 3", "tap 20 20", "wait 1");
 	}
 
@@ -48,7 +48,7 @@ public class AdventureTests : GameTest
 		Assert.Contains("S;1;1;2;lvl1_1", records);
 		Assert.Contains("S;1;2;1;lvl1_2", records);
 		// Quest 1 done once gives less XP the next time.
-		Assert.Contains("m_adventureSimpleContent/QuestButton(Clone)/thisLeveltXp: \"+10\\nXP\"", RunProgram("screen", "quit"));
+		Assert.Contains("m_adventureSimpleContent/QuestButton(Clone)/thisLeveltXp: \"+10\\nXP\"", RunProgram("tap AdventureButton", "screen", "quit"));
 	}
 
 	[Fact]
@@ -59,7 +59,7 @@ public class AdventureTests : GameTest
 		CrossRoomOne();
 		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		Run("call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Run("tap AdventureButton", "call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
 		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
@@ -69,6 +69,7 @@ public class AdventureTests : GameTest
 	public void TheLastQuestEndsWithTheEpilogue()
 	{
 		if (!OwnProcess()) return;
+		Run("tap AdventureButton");
 		MenuManager.UIMainController.m_adventureSimpleLevelsScripts[9].OnClickAdventureLevel();
 		Run("wait 5", "tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 10");
 		var text = Object.FindObjectOfType<EpilogueText>();
@@ -84,7 +85,7 @@ public class AdventureTests : GameTest
 	public void TheRoomsDialogsTutorialBubbleAndTargetShow()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+		Run("tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
 		Assert.Contains("dialogs/bubbleText: \"So this is the palace.", Commands.Screen());
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2");
 		Assert.Contains("dialogs/bubbleText: \"The stairs lead further in.", Commands.Screen());
@@ -103,7 +104,7 @@ public class AdventureTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton",
-			"call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+			"tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
 		Assert.True(GameManager.IgnoreStory);
 		Assert.False(MenuManager.UIPalaceController.dialogs.DialogActive);
 		Run("tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 3");
@@ -136,7 +137,7 @@ public class AdventureTests : GameTest
 	public void ASecretRoomOpensAtItsLevelIsFinishedRetriedAndJumpedToItsEnd()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_SecretsItem.StartSecretRoom", "wait 2");
+		Run("tap SecretsButton", "call UI_SecretsItem.StartSecretRoom", "wait 2");
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
 		SaveManager.PlayerSaveInfo.playerLevel = 2;
 		Run("call UI_SecretsItem.Update_Secret", "call UI_SecretsItem.StartSecretRoom", "wait 4");
@@ -147,7 +148,7 @@ public class AdventureTests : GameTest
 		Assert.Contains("dialogs/bubbleText: \"The secret is mine.", Commands.Screen());
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 4");
 		Assert.True(SaveManager.PlayerSaveInfo.HasFinishedSecret(0));
-		Run("tap chest0", "wait 6", "call UI_SecretsItem.OnClickJumpToEnd", "wait 5");
+		Run("tap chest0", "wait 6", "tap SecretsButton", "call UI_SecretsItem.OnClickJumpToEnd", "wait 5");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
 		Assert.True(MenuManager.UIPalaceController.dialogs.DialogActive);
 	}

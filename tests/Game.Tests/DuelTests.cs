@@ -21,6 +21,8 @@ public class DuelTests : GameTest
 	/// </summary>
 	static void StartDuel(bool local, string layout = null, bool binary = false, string maker = null)
 	{
+		// The duel menu, once it has chosen its saved palace type.
+		if (MenuManager.UIMainController.m_mainMenuPage.gameObject.activeSelf) Run("tap DuelsButton", "wait 1");
 		if (layout != null) {
 			SaveManager.SaveLevel("test", "", 0, layout, false, maker, maker == null ? SaveManager.eLevelType.Draft : SaveManager.eLevelType.Certified);
 			GameManager.TypeLevel = GameManager.eTypeLevel.Created;
@@ -28,7 +30,7 @@ public class DuelTests : GameTest
 		}
 		if (local) Run("call TabGroup.OnClick 1");
 		if (binary) Run("call ModeSwitch.Swipe r");
-		Run("call DuelsMenuController.OnClickPlay", "wait 6");
+		Run("tap playButton", "wait 6");
 	}
 
 	/// <summary>A square of the board, counted from the current player's corner of a symmetric palace.</summary>
@@ -95,7 +97,7 @@ public class DuelTests : GameTest
 	void PlayAgainstTheAI(bool medium, [System.Runtime.CompilerServices.CallerMemberName] string test = null)
 	{
 		if (!OwnProcess(test)) return;
-		if (medium) Run("call DuelsMenuController.ChangeIALevel");
+		if (medium) Run("tap DuelsButton", "wait 1", "call DuelsMenuController.ChangeIALevel");
 		StartDuel(false);
 		Assert.Equal(!medium, GameManager.EasyModeAI);
 		UntilLocalTurn();
@@ -338,7 +340,7 @@ public class DuelTests : GameTest
 		if (!OwnProcess()) return;
 		SaveManager.StatsSaveInfo.AddPalacePlayed("default");
 		// The duel menu's palace type slider: its "New" type is chosen.
-		Run("call UI_Slider.SetSelected New");
+		Run("tap DuelsButton", "wait 1", "call UI_Slider.SetSelected New");
 		StartDuel(true);
 		Assert.Equal("cutoff", PalaceController.CurrentLevelFile);
 		int first = Palace.CurrentPlayerIndex;
@@ -364,7 +366,7 @@ public class DuelTests : GameTest
 	public void AWonDuelGivesResultsAChestAndXPThenTheMainMenu()
 	{
 		if (!OwnProcess()) return;
-		Run("call DuelsMenuController.ChangeIALevel");
+		Run("tap DuelsButton", "wait 1", "call DuelsMenuController.ChangeIALevel");
 		StartDuel(false, string.Concat(Enumerable.Repeat("........\n", 10)) + "......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|11,7", maker: "bob");
 		UntilLocalTurn();
 		if (GameManager.IsPlayingPalace) MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(Lit));

@@ -19,15 +19,15 @@ public class OnlineTests : GameTest
 	}
 
 	/// <summary>The player is at level 5 (friend and ranked tabs open) and its duel menu shows the tab.</summary>
-	static void OpenDuelTab(int tab)
+	static void OpenDuelTab(string tab)
 	{
-		Run("call SaveManager.ExperienceAdd 3000", "call LockedContent.Poll", "call TabGroup.OnClick " + tab, "wait 1");
+		Run("call SaveManager.ExperienceAdd 3000", "call LockedContent.Poll", "tap DuelsButton", "tap " + tab, "wait 1");
 	}
 
 	/// <summary>From the friend tab, the lobby of ROOM1 with Bob in it, both allowed to be ready.</summary>
 	static UI_NecroLobby LobbyWithBob()
 	{
-		Run("type roomName ROOM1", "call DuelsMenuController.OnClickPlay", "wait 3",
+		Run("type roomName ROOM1", "tap playButton", "wait 3",
 			"peer join ROOM1 Bob", BobInfo, "peer rpc RpcRequestInfoToInitNecroLobby", "wait 2", "peer rpc RpcAuthorizeToggleReady", "frames 2");
 		return MenuManager.UIMainController.m_necroLobby;
 	}
@@ -36,7 +36,7 @@ public class OnlineTests : GameTest
 	public void AFriendDuelByRoomNameGoesFromTheLobbyToTheBoard()
 	{
 		if (!OwnProcess()) return;
-		OpenDuelTab(2);
+		OpenDuelTab("duelOnline");
 		var lobby = LobbyWithBob();
 		Assert.True(lobby.gameObject.activeInHierarchy);
 		Assert.Equal("Bob", lobby.m_opponentName.text);
@@ -120,7 +120,7 @@ public class OnlineTests : GameTest
 	public void APlayerBackInARunningDuelGetsItsStateBack()
 	{
 		if (!OwnProcess()) return;
-		OpenDuelTab(2);
+		OpenDuelTab("duelOnline");
 		LobbyWithBob();
 		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
 		PlayBothTurns();
@@ -151,8 +151,8 @@ public class OnlineTests : GameTest
 	public void AnEmptyRoomNameJoinsNothingAndAnOpponentLeavingTheLobbyIsToldOf()
 	{
 		if (!OwnProcess()) return;
-		OpenDuelTab(2);
-		Run("type roomName \"\"", "call DuelsMenuController.OnClickPlay", "wait 1");
+		OpenDuelTab("duelOnline");
+		Run("type roomName \"\"", "tap playButton", "wait 1");
 		Assert.Contains("m_infoText: \"Type the name of a palace to meet your friend.\"", Commands.Screen());
 		Assert.False(PhotonNetwork.inRoom);
 
@@ -167,7 +167,7 @@ public class OnlineTests : GameTest
 	public void AGameThatCannotGetBackToTheServerLeavesTheDuelAndSaysSo()
 	{
 		if (!OwnProcess()) return;
-		OpenDuelTab(2);
+		OpenDuelTab("duelOnline");
 		LobbyWithBob();
 		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
 		Backend.Reachable = false;
@@ -185,13 +185,13 @@ public class OnlineTests : GameTest
 		Backend.Accounts["A1"] = new Backend.Account { Id = "A1", Pseudo = "Anna", Won = new[] { 3, 0 }, Elo = new[] { 1100, 1000 } };
 		Backend.EndTournament();
 		Backend.Accounts["B1"] = new Backend.Account { Id = "B1", Pseudo = "Bea", Won = new[] { 1, 0 }, Elo = new[] { 1050, 1000 } };
-		OpenDuelTab(3);
+		OpenDuelTab("duelRanked");
 		// The tournament ends next Monday at 00:00, by the server's clock.
 		var clock = MenuManager.UIMainController.duelMenuPanel.tournamentCountdown;
 		for (var t = DateTime.UtcNow; !clock.text.Contains("3d 11h 59m") && DateTime.UtcNow - t < TimeSpan.FromSeconds(3); ) Run("frames 1");
 		Assert.Contains("3d 11h 59m", clock.text);
 		var ranks = MenuManager.UIMainController.duelMenuPanel.rankPanel;
-		Run("call DuelsMenuController.OnClickPlay", "frames 1");
+		Run("tap playButton", "frames 1");
 		Assert.Equal("Bea", ranks.simpleRanksElements[0].playerName.text);
 		Assert.Equal("1050", ranks.simpleRanksElements[0].playerElo.text);
 		Assert.Equal("Anna", ranks.waitPanel.bestPlayerName.text);
@@ -202,7 +202,7 @@ public class OnlineTests : GameTest
 		Assert.False(NetworkManager.IsSeakingRanked || PhotonNetwork.inRoom);
 
 		// The next search waits in a new room, where Bob comes; the game, master, starts; Bob gives up.
-		Run("call DuelsMenuController.OnClickPlay", "frames 1", "peer join RANKED_2 Bob", BobInfo, "wait 8", "peer rpc 1 RpcAbandon", "wait 8");
+		Run("tap playButton", "frames 1", "peer join RANKED_2 Bob", BobInfo, "wait 8", "peer rpc 1 RpcAbandon", "wait 8");
 		Assert.Equal(1016, NetworkManager.MyElo[true]);
 		Assert.Equal(new[] { 1016, 984 }, new[] { Backend.Accounts["P1"].Elo[0], Backend.Accounts[Commands.Peer.UserId].Elo[0] });
 		Assert.Contains("duelPanelEnd/winnerElo: \"1016★\"", Commands.Screen());

@@ -34,7 +34,7 @@ public class PalacesTests : GameTest
 		if (!OwnProcess(test)) return;
 		Save("draft", Draft, "2020:02:01:10:00:00");
 		Save("mine", Certified, "2020:03:01:10:00:00");
-		Run("call UI_MainController.OnClickCreatedPalacesPage", "frames 3");
+		Run("tap PalacesButton", "tap CreatedPalacesButton", "frames 3");
 		var entries = ListEntries();
 		Assert.Equal(new[] { "mine", "draft" }, entries.Select(e => e.Level.file));
 		// The default room has water on row 2, column 5, and ground on row 1, column 0.
@@ -59,14 +59,14 @@ public class PalacesTests : GameTest
 		Save("liked", Certified, "2020:04:01:10:00:00", true, "bob");
 		var errors = new List<string>();
 		Application.logMessageReceived += (text, stack, type) => { if (text.Contains("UI_CreationController")) errors.Add(text); };
-		Run("call UI_MainController.OnClickCreatedPalacesPage", "frames 3");
+		Run("tap PalacesButton", "tap CreatedPalacesButton", "frames 3");
 		Tap(ListEntries()[1].m_deleteButton);
 		Run("call UI_InfoPanelController.OnClickChoiceYes", "frames 1");
 		var view = Commands.ScreenPoint(MenuManager.UIMainController.m_pageCreation.m_scrollRect.gameObject);
 		Commands.Drag(view, view - new Vector2(0f, 200f));
 		Assert.Equal(new[] { "mine" }, ListEntries().Select(e => e.Level.file));
 
-		Run("call UI_MainController.OnClickFavoritePalacesPage", "frames 3");
+		Run("tap BackButton", "tap FavoritePalacesButton", "frames 3");
 		Tap(ListEntries()[0].MyMiniPalace);
 		var panel = MenuManager.UIMainController.m_PFcreatedPalace;
 		Run("call UI_PF_CreatedPalace.WaitingToRemovePalaisCreated true");
@@ -77,7 +77,7 @@ public class PalacesTests : GameTest
 		Assert.Empty(ListEntries());
 		Assert.Empty(errors);
 
-		var screen = RunProgram("call UI_MainController.OnClickCreatedPalacesPage", "frames 3", "screen", "call UI_MainController.OnClickFavoritePalacesPage", "frames 3", "screen", "quit");
+		var screen = RunProgram("tap PalacesButton", "tap CreatedPalacesButton", "frames 3", "screen", "tap BackButton", "tap FavoritePalacesButton", "frames 3", "screen", "quit");
 		// The created list holds the draft left, the favourites list nothing.
 		Assert.Single(screen.Split('\n'), l => l.EndsWith("Palaces/CreatedPalace(Clone)/MiniPalaceParent/MiniPalace(Clone) [button]"));
 		Assert.Contains("Palaces/CreatedPalace(Clone)/Type: \"Draft\"", screen);
@@ -89,6 +89,7 @@ public class PalacesTests : GameTest
 		if (!OwnProcess()) return;
 		Save("first", Certified, "2020:02:01:10:00:00", true, "bob");
 		Save("second", Certified, "2020:03:01:10:00:00", true, "alice");
+		Run("tap DuelsButton", "wait 1");
 		var duels = MenuManager.UIMainController.duelMenuPanel;
 		// Saved after the menu opened: the slider offers favourites as it does when there are some.
 		duels.m_sliderParent.GetComponentInChildren<UI_Slider>().EnableChoice(1, true);
@@ -115,9 +116,7 @@ public class PalacesTests : GameTest
 		Backend.Levels["mine"].Voters = 4;
 		// The created palaces page builds the palace in evaluation each time it opens.
 		var page = MenuManager.UIMainController.m_pageCreation;
-		page.gameObject.SetActive(false);
-		page.gameObject.SetActive(true);
-		Run("frames 3");
+		Run("tap PalacesButton", "tap CreatedPalacesButton", "frames 3");
 		var evaluating = Entries(page.m_evaluatingMiniPalaceParent).Single();
 		Assert.Equal("4 evaluations (40%)", evaluating.m_totalMatches.Text.text);
 
@@ -200,7 +199,7 @@ public class PalacesTests : GameTest
 		if (!OwnProcess()) return;
 		// The story is off, so that the room's dialogs don't hold the moves.
 		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton", "call UI_Controller.OnClickOptionMenuButton false", "wait 1",
-			"call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
+			"tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
 		Tap(GameManager.instance.PalaceController.Squares[1, 2]);
 		Run("wait 6");
 		Tap(GameManager.instance.PalaceController.Squares[1, 3]);

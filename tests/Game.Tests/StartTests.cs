@@ -13,9 +13,13 @@ public class StartTests : GameTest
 		Assert.Null(Object.FindObjectOfType<MainLoader>());
 		Assert.False(MenuManager.UIMainController.m_loadingPanel.gameObject.activeSelf);
 		Assert.Equal(SaveManager.DefaultPseudo, SaveManager.PlayerSaveInfo.pseudo);
+		// The main page alone, its buttons leading to the pages.
 		var screen = Commands.Screen();
-		Assert.Contains("m_pseudoInputField: \"" + SaveManager.DefaultPseudo + "\"", screen);
-		Assert.Contains("DuelMenuPage/iaLevel: \"Easy\"", screen);
+		Assert.Contains("MainPage/Buttons/DuelsButton [button]", screen);
+		Assert.DoesNotContain("DuelMenuPage/", screen);
+		Run("tap DuelsButton");
+		Assert.Contains("DuelMenuPage/iaLevel: \"Easy\"", Commands.Screen());
+		Assert.False(MenuManager.UIMainController.m_mainMenuPage.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -24,10 +28,10 @@ public class StartTests : GameTest
 		if (!OwnProcess()) return;
 		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
 			"call UI_OptionPanel.ChangeSoundsButton", "call UI_OptionPanel.ChangeMusicsButton", "call UI_OptionPanel.ChangeVoicesButton",
-			"call UI_OptionPanel.ChangeDialogsButton", "call LocalizationManager.SwitchLanguage french", "frames 1");
+			"call UI_OptionPanel.ChangeDialogsButton", "call LocalizationManager.SwitchLanguage french", "tap DuelsButton");
 		Assert.False(SoundManager.useSounds);
 		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());
-		Run("call UI_OptionPanel.OnClickMainMenu", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
+		Run("tap BackButton", "wait 1", "call UI_OptionPanel.OnClickMainMenu", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
 		Assert.True(Engine.QuitRequested);
 
 		var screen = RunProgram("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "screen", "quit");
@@ -41,7 +45,7 @@ public class StartTests : GameTest
 	public void ANewPseudoIsKeptWithinTheRules()
 	{
 		if (!OwnProcess()) return;
-		Run("type m_pseudoInputField Bob");
+		Run("tap ProfilButton", "type m_pseudoInputField Bob");
 		Assert.Equal("Bob", SaveManager.PlayerSaveInfo.pseudo);
 		Run("type m_pseudoInputField ThisNameIsFarTooLong");
 		Assert.Equal("ThisNameIsFarTo", SaveManager.PlayerSaveInfo.pseudo);
@@ -51,14 +55,14 @@ public class StartTests : GameTest
 		Assert.Equal(SaveManager.DefaultPseudo, SaveManager.PlayerSaveInfo.pseudo);
 		Run("type m_pseudoInputField Bob", "quit");
 
-		Assert.Contains("m_pseudoInputField: \"Bob\"", RunProgram("screen", "quit"));
+		Assert.Contains("m_pseudoInputField: \"Bob\"", RunProgram("tap ProfilButton", "screen", "quit"));
 	}
 
 	[Fact]
 	public void TheProfileShowsLevelStatsAndTheEquippedQuote()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_MainController.OnClickProfilWindow", "wait 2");
+		Run("tap ProfilButton", "wait 2");
 		var screen = Commands.Screen();
 		Assert.Contains("ProfilePage/m_playerLevelProfilMenu: \"Level 1\"", screen);
 		Assert.Contains("ProfilePage/Stats: \"Time played: \\nLocal duels: 0", screen);

@@ -24,12 +24,12 @@ public class StoreTests : GameTest
 		set { File.WriteAllText(Path.Combine(DataDir, "Save", "player.json"), JsonUtility.ToJson(value)); }
 	}
 
-	/// <summary>A button's listener, called while the finger is on the screen.</summary>
-	static void Touching(Action listener)
+	static void Tap(Component c) { Commands.Tap(Commands.ScreenPoint(c.gameObject)); }
+
+	/// <summary>The shop's vizirs: a vizir's row opens its panel, where the hold on the buy button buys it.</summary>
+	static void BuyVizir(int number)
 	{
-		Input.SetTouches(new Touch { position = new Vector2(540, 960), phase = TouchPhase.Began });
-		listener();
-		Input.SetTouches();
+		Run("tap \"Vizir_Prefab, Vizir " + number + "/largeButton/largeButtonImage\"", "frames 1", "call UI_ProfilPanel.BuyVizir", "wait 1");
 	}
 
 	static T Find<T>(Func<T, bool> which) where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().First(which); }
@@ -41,24 +41,24 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Player.virtualMoney = 200;
-		Main.display_orbe.gOrbs_prefab[4].OnClick_Orbe();
-		// The hold on the buy button buys the orb (30), then equips it.
-		Run("call UI_MainController.OnClick_Buy__Orbe", "call UI_MainController.OnClick_Buy__Orbe");
-		Main.display_emojis.gEmojis_prefab[6].OnClick_Emoji();
-		Run("call UI_MainController.OnClick_Buy__Emoji", "call UI_MainController.OnClick_Buy__Devise", "frames 2");
+		// Orb 5's row, then the hold on the buy button buys the orb (30), then equips it.
+		Run("tap StoreButton");
+		Tap(Main.display_orbe.gOrbs_prefab[4].button);
+		Run("call UI_MainController.OnClick_Buy__Orbe", "call UI_MainController.OnClick_Buy__Orbe", "tap ShopRight");
+		Tap(Main.display_emojis.gEmojis_prefab[6].button);
+		Run("call UI_MainController.OnClick_Buy__Emoji", "tap ShopRight", "call UI_MainController.OnClick_Buy__Devise", "frames 2");
 		// The random quote (5) is equipped by a tap on its row.
 		var row = Find<Devise_Prefab>(d => d.devise.Article_Owned && d.devise.Number != 0);
 		int quote = row.devise.Number;
-		Touching(row.OnClick_Devise);
-		// Vizir 8 (50) bought in its panel and made the main one; its second accessory (20).
-		Find<Vizir_Prefab>(v => v.id == 8).OnClick_Vizir();
-		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
-		Find<Vizir_Prefab>(v => v.id == 8).Equip_Vizir(true);
-		Run("call UI_ProfilPanel.OnClick_Accessory 1", "call UI_ProfilPanel.BuyVizir");
+		Tap(row.equipButton_Button);
+		// Vizir 8 (50) bought in its panel and made the main one by its row; its second accessory (20).
+		Run("tap ShopRight");
+		BuyVizir(9);
+		Run("tap \"Vizir_Prefab, Vizir 9/dualButtons/setMain\"", "call UI_ProfilPanel.OnClick_Accessory 1", "call UI_ProfilPanel.BuyVizir");
 		Assert.Equal(200 - 30 - 25 - 5 - 50 - 20, Player.virtualMoney);
 
 		Run("quit");
-		var screen = RunProgram("screen", "quit");
+		var screen = RunProgram("tap StoreButton", "screen", "quit");
 		Assert.Contains("ShopPage/Money_Bank: \"70\"", screen);
 		Assert.Contains("title_orbe_selected: \"Orb 5\"", screen);
 		var saved = Saved;
@@ -87,6 +87,7 @@ public class StoreTests : GameTest
 	public void BuyingAmethystsOrNoAdsGoesToTheStoreWhichAnswersUnpaid()
 	{
 		if (!OwnProcess()) return;
+		Run("tap ProfilButton", "tap ProfileRight");
 		foreach (var id in new[] { 0, 5 }) {
 			Find<Bank_Article>(b => b.ID == id).On_click_purchase();
 			Run("frames 1");
@@ -103,6 +104,7 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		// Only a test's own call pays: the pack of 150.
+		Run("tap ProfilButton", "tap ProfileRight");
 		UnityEngine.Purchasing.BillingStandIn.SetPaid("Amethysts1");
 		Find<Bank_Article>(b => b.ID == 1).On_click_purchase();
 		// A pack given by a badge is claimed without the store.
@@ -119,10 +121,14 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Assert.Equal(3, Player.nbAdsAutorised);
-		Run("call UI_MainController.Play_Pub_Volontary", "wait 4");
+		Run("tap ProfilButton", "tap m_adButton", "wait 4");
 		Assert.Equal(15, Player.exp);
 		Assert.Equal(2, Player.nbAdsAutorised);
 		Assert.False(Main.xpAnims.Busy);
+		// Once the hour's three are spent, the profile's ad button is hidden.
+		Run("tap m_adButton", "wait 4", "tap m_adButton", "wait 4");
+		Assert.Equal(45, Player.exp);
+		Assert.DoesNotContain("m_adButton", Commands.Screen());
 	}
 
 	[Fact]
@@ -145,10 +151,11 @@ public class StoreTests : GameTest
 		// Past level 2, ten minutes after the last ad, a duel won against the medium AI.
 		SaveManager.ExperienceAdd(220);
 		Player.endgameAdTimer = 700;
+		Run("tap DuelsButton", "wait 1");
 		SaveManager.SaveLevel("test", "", 0, "........\n........\n........\n........\n......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|5,7", maker: "bob", type: SaveManager.eLevelType.Certified);
 		GameManager.TypeLevel = GameManager.eTypeLevel.Created;
 		PalaceController.CurrentLevelFile = "test";
-		Run("call DuelsMenuController.ChangeIALevel", "call DuelsMenuController.OnClickPlay", "wait 6");
+		Run("call DuelsMenuController.ChangeIALevel", "tap playButton", "wait 6");
 		var palace = GameManager.instance.PalaceController;
 		for (int i = 0; i < 3600 && GameManager.IsPlayingPalace && !(palace.CurrentPlayer.IsLocalPlayer && !GameManager.PalaceIsLocked); i++) {
 			Engine.Frame();
@@ -176,7 +183,7 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Player.exp = 90;
-		Run("call UI_MainController.Play_Pub_Volontary", "wait 4");
+		Run("tap ProfilButton", "tap m_adButton", "wait 4");
 		var levelUp = Main.xpAnims.levelUp.GetComponent<LevelUpAnim>();
 		Assert.Equal(new[] { 2, 5 }, new[] { Player.playerLevel, Player.exp });
 		var gauge = (Image)typeof(UI_ProfilButton).GetField("xpFill", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Main.profilButton);
@@ -229,13 +236,19 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Player.virtualMoney = 100;
-		Main.profilPanel.OpenPanel(14);
-		Run("frames 1", "call UI_ProfilPanel.BuyVizir", "wait 0.1");
+		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight");
+		BuyVizir(11);
+		BuyVizir(12);
+		Run("wait 0.1");
 		Assert.Equal(100, SpentSuccess.iActual_total);
 		Assert.True(Main.successNotification.IsShowing);
-		var row = Success_Manager.instance.list_prefab_success[(int)eSuccess.AmethystsSpent];
-		Assert.True(row.bGain_XP.interactable);
-		row.Gain_XP();
+		// Back to the main page, the successes' page: a row not reached gives nothing, the Spender's its XP.
+		Run("tap BackButton", "wait 1", "tap BackButton", "wait 1", "tap SuccessesButton");
+		var rows = Success_Manager.instance.list_prefab_success;
+		Tap(rows[0].bGain_XP);
+		Run("wait 4");
+		Assert.Equal(0, Player.exp);
+		Tap(rows[(int)eSuccess.AmethystsSpent].bGain_XP);
 		Run("wait 4");
 		Assert.Equal(50, Player.exp);
 		Assert.Equal(2, SpentSuccess.inb_Palier);
@@ -245,14 +258,14 @@ public class StoreTests : GameTest
 		var player = Saved;
 		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
 		Saved = player;
-		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", RunProgram("screen", "quit"));
+		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", RunProgram("tap SuccessesButton", "screen", "quit"));
 	}
 
 	[Fact]
 	public void AReservedPseudoClaimsItsBadgeAndItsRewardsOpen()
 	{
 		if (!OwnProcess()) return;
-		Run("type m_pseudoInputField vip42master", "wait 3");
+		Run("tap ProfilButton", "type m_pseudoInputField vip42master", "wait 3");
 		Assert.Equal(SaveManager.DefaultPseudo, Player.pseudo);
 		Assert.True(SaveManager.MoreData.PlayerOwnsBadge(NetworkManager.eBadge.VIP));
 		Assert.Contains(1, Backend.Accounts[NetworkManager.PlayerSaveId].Badges);

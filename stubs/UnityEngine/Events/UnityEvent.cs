@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine.Events: UnityEventBase, UnityEvent, UnityEvent<T0>):
-// runtime listeners, and the persistent calls that a scene's Inspector would hold (a target and a
-// method name; Instantiate copies them and points them at the copy). The UnityAction delegates
-// are in SceneManagement.cs.
+// runtime listeners, and the persistent calls that a scene's Inspector would hold (a target, a
+// method name and its static arguments, if any; Instantiate copies them and points them at the
+// copy). The UnityAction delegates are in SceneManagement.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,7 @@ namespace UnityEngine.Events
 	{
 		public Object m_Target;
 		public string m_MethodName;
+		public object[] m_Arguments;
 	}
 
 	[Serializable]
@@ -23,10 +24,10 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 
-		/// <summary>The host's handle (not a Unity API): a call as the Inspector wires it, by target and method name.</summary>
-		public void AddPersistentCall(Object target, string methodName)
+		/// <summary>The host's handle (not a Unity API): a call as the Inspector wires it, by target and method name (and static arguments).</summary>
+		public void AddPersistentCall(Object target, string methodName, params object[] arguments)
 		{
-			m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
+			m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_Arguments = arguments });
 		}
 
 		public void RemoveAllListeners() { m_Calls.Clear(); }
@@ -37,8 +38,8 @@ namespace UnityEngine.Events
 			foreach (var p in m_PersistentCalls.ToArray()) {
 				var c = p.m_Target as Component;
 				if (c == null) continue;
-				bool dynamic = Engine.FindMethod(c.GetType(), p.m_MethodName, args.Length) != null;
-				Engine.CallMethod(c, p.m_MethodName, dynamic ? args : new object[0]);
+				bool dynamic = p.m_Arguments.Length == 0 && Engine.FindMethod(c.GetType(), p.m_MethodName, args.Length) != null;
+				Engine.CallMethod(c, p.m_MethodName, dynamic ? args : p.m_Arguments);
 			}
 			return m_Calls.ToArray().Cast<T>();
 		}

@@ -78,7 +78,9 @@ namespace UnityEngine
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
 		{
 			Vector2 local;
-			if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local)) return false;
+			// A rect scaled to nothing holds no point.
+			var scale = rect.lossyScale;
+			if (scale.x == 0f || scale.y == 0f || !ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local)) return false;
 			Rect r = rect.rect;
 			return local.x >= r.x && local.x <= r.x + r.width && local.y >= r.y && local.y <= r.y + r.height;
 		}
