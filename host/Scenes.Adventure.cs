@@ -24,6 +24,21 @@ public static partial class Scenes
 		quest.lockedQuestNumber = Text("lockedQuestNumber", quest.thisEmptyLevelPanel, "MAINADVENTURE_QUEST_NUMBER");
 		quest.buttonImage = Obj("buttonImage", open, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Image>();
 		quest.buttonImage.GetComponent<Button>().onClick.AddPersistentCall(quest, "OnClickAdventureLevel");
+		// The quest's icon (a fish's easter egg takes taps on one) lies left of the button.
+		quest.thisLevelIcon = Obj("thisLevelIcon", quest.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+		((RectTransform)quest.thisLevelIcon.transform).anchoredPosition = new Vector2(-300f, 0f);
+		// Its unlock effect, off until the menu plays it: its animator's clip turns the locked panel into the open one.
+		var appear = quest.gameObject.AddComponent<LevelButtonAppear>();
+		appear.buttonActive = open.gameObject;
+		appear.buttonInactive = quest.thisEmptyLevelPanel.gameObject;
+		appear.buttonActiveImage = quest.buttonImage;
+		appear.buttonActivateAnimator = quest.gameObject.AddComponent<Animator>();
+		appear.buttonActivateAnimator.enabled = appear.enabled = false;
+		var unlock = quest.gameObject.AddComponent<AnimatorClip>();
+		unlock.animator = appear.buttonActivateAnimator;
+		unlock.image = quest.buttonImage;
+		unlock.target = appear;
+		unlock.events = new[] { "SwapSprite", "OnAnimationEnd" };
 		main.m_adventureLevelPrefab = quest.gameObject;
 
 		// The secrets page: the items that Secrets_Manager makes from its list go in its container.
@@ -31,11 +46,15 @@ public static partial class Scenes
 		main.m_SecretsMenu = (RectTransform)secrets.transform;
 		main.secretScrollContentView = main.Container_Prefab_Secrets = secrets.Container_Prefab_Secrets = (RectTransform)Obj("Container", secrets.transform, typeof(RectTransform)).transform;
 		var item = Engine.CreatePrefab("SecretItem", typeof(RectTransform), typeof(UI_SecretsItem)).GetComponent<UI_SecretsItem>();
+		// Its title, drawn under its button.
+		item.title_text = Text("title_text", item.transform, "SECRETS_TITLE_UNKNOWN").GetComponent<Text>();
 		item.bouton_image = Obj("button", item.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Image>();
 		item.bouton_image.GetComponent<Button>().onClick.AddPersistentCall(item, "StartSecretRoom");
-		item.jumpToEndButton = Obj("jumpToEndButton", item.transform, typeof(RectTransform), typeof(Animator), typeof(Button));
+		// The jump to the end, below the button, hidden until the secret is finished.
+		item.jumpToEndButton = Obj("jumpToEndButton", item.transform, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(Button));
 		item.jumpToEndButton.GetComponent<Button>().onClick.AddPersistentCall(item, "OnClickJumpToEnd");
-		item.title_text = Text("title_text", item.transform, "SECRETS_TITLE_UNKNOWN").GetComponent<Text>();
+		((RectTransform)item.jumpToEndButton.transform).anchoredPosition = new Vector2(0f, -120f);
+		item.jumpToEndButton.SetActive(false);
 
 		// The records of the rooms are kept by a component of the managers, which outlive the scenes.
 		var managers = UnityEngine.Object.FindObjectOfType<SingletonInstantiator>();
@@ -118,6 +137,29 @@ public static partial class Scenes
 		var clip = panel.AddComponent<EnableClip>();
 		clip.length = length;
 		clip.end = end;
+	}
+}
+
+/// <summary>
+/// The clip of an animator that plays once the animator is enabled: at its end the image it fades
+/// in is shown, and its events call the target.
+/// </summary>
+class AnimatorClip : MonoBehaviour
+{
+	public Animator animator;
+	public Image image;
+	public Component target;
+	public float length = 1f;
+	public string[] events;
+	float m_time;
+
+	void Update()
+	{
+		m_time = animator.enabled ? m_time + Time.deltaTime : 0f;
+		if (m_time < length || m_time - Time.deltaTime >= length) return;
+		image.enabled = true;
+		image.color = Color.white;
+		foreach (var e in events) Engine.CallMethod(target, e);
 	}
 }
 

@@ -26,7 +26,7 @@ public static partial class Scenes
 	static partial void WireMenu(UI_MainController main)
 	{
 		var animator = main.canvasAnimator = main.m_transitionAnimator = Add<Animator>("m_transitionAnimator", main.transform);
-		main.m_mainMenuPage = Page(main, "MainPage");
+		main.m_mainMenuPage = Page(main, "MainPage", typeof(MusicMenu));
 		main.m_adventureMenuPage = Page(main, "AdventurePage");
 		main.m_bankPage = Page(main, "BankPage");
 		main.m_constructionPage = Page(main, "CreationPage");
@@ -93,9 +93,11 @@ public static partial class Scenes
 		});
 	}
 
-	static RectTransform Page(UI_MainController main, string name)
+	static RectTransform Page(UI_MainController main, string name, params Type[] parts)
 	{
-		return (RectTransform)Obj(name, main.transform, typeof(RectTransform)).transform;
+		var page = (RectTransform)Obj(name, main.transform, typeof(RectTransform)).transform;
+		foreach (var part in parts) page.gameObject.AddComponent(part);
+		return page;
 	}
 
 	/// <summary>A page fills the screen, behind what lies over the pages (after LockedContent, which the pages ask as they wake).</summary>

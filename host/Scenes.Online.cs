@@ -29,8 +29,14 @@ public static partial class Scenes
 		var ranks = duels.rankPanel = UI<RankPanelController>("RankPanel", duels.transform);
 		ranks.simpleRanksElements = RankRows("Simple", ranks.transform);
 		ranks.binaryRanksElements = RankRows("Binary", ranks.transform);
-		ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
-		ranks.waitPanel.gameObject.AddComponent<Animator>();
+		// The search panel, hidden until its clip shows it; its cancel button closes it.
+		var wait = ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
+		wait.gameObject.AddComponent<Animator>();
+		wait.cancelButton = UI<Button>("cancelButton", wait.transform);
+		wait.cancelButton.gameObject.AddComponent<Image>();
+		wait.cancelButton.onClick.AddPersistentCall(wait, "Close");
+		((RectTransform)wait.cancelButton.transform).anchoredPosition = new Vector2(0f, -400f);
+		wait.gameObject.SetActive(false);
 
 		// The hall of fame: one entry a tournament, its number, two winners and period.
 		var pantheon = UI<Display_Pantheon>("Pantheon", main.transform);
@@ -51,10 +57,12 @@ public static partial class Scenes
 
 	/// <summary>
 	/// The online pages' clips: a lobby vizir panel's "Show" clip ends with OnShowVizirEnd; the
-	/// end-of-tournament box shows or hides its panel.
+	/// end-of-tournament box and the search panel show or hide.
 	/// </summary>
 	static void OnlineClips()
 	{
+		Clips.On<TournamentWaitPanel>("On", panel => panel.gameObject.SetActive(true));
+		Clips.On<TournamentWaitPanel>("Off", panel => panel.gameObject.SetActive(false));
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
 		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));

@@ -191,6 +191,18 @@ public static partial class Scenes
 			// reveal hands the tap on to the next one.
 			Clips.On<LevelUpAnim>("close", panel => Clips.Events(panel, 0.5f, "SpawnAmethysts", "OnAnimationEnd"));
 			Clips.On<UnlockableItem>("UserClick", item => Clips.Events(item, 0.5f, "OnRevealEnd"));
+			// The reward panel's clips: it comes over the menu and takes the taps, then goes, its button with it.
+			Clips.On<RewardPanel>("On", panel => {
+				panel.GetComponent<Image>().enabled = true;
+				panel.transform.SetAsLastSibling();
+			});
+			Clips.On<RewardPanel>("Off", panel => {
+				panel.GetComponent<Image>().enabled = false;
+				Utils.WaitAndMakeAction(0.5f, () => panel.transform.Find("confirmButton").gameObject.SetActive(false));
+			});
+			// The notification panel's clips show and hide its content.
+			Clips.On<NotificationPanel>("On", panel => panel.wholePanel.SetActive(true));
+			Clips.On<NotificationPanel>("Off", panel => panel.wholePanel.SetActive(false));
 		}
 
 		/// <summary>The store's orbs: a row (its arrow for each orb) and the orbs' animation with its particles.</summary>
@@ -351,7 +363,8 @@ public static partial class Scenes
 			var secret = xp.unlockedSecretVizir = Child(xp.transform, "UnlockedSecretVizir", typeof(Animator), typeof(UnlockedSecretVizir)).GetComponent<UnlockedSecretVizir>();
 			Slot(secret, "container").gameObject.SetActive(false);
 
-			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim)).GetComponent<LevelUpAnim>();
+			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim), typeof(OnTop)).GetComponent<LevelUpAnim>();
+			levelUp.confirmButton = TapsOverTheScreen(levelUp, "OnClickOk");
 			levelUp.xpAnims = xp;
 			levelUp.tutorialBubbles = tutorial;
 			levelUp.unlockablePrefab = UnlockablePrefab();
@@ -371,10 +384,35 @@ public static partial class Scenes
 			return s_unlockable = s_unlockable ?? UIPrefab<UnlockableItem>("UnlockableItem", typeof(Animator));
 		}
 
+		/// <summary>
+		/// A panel that reveals its rewards on a tap anywhere: a raycast graphic over the screen (on
+		/// top while shown), and its confirm button at the bottom.
+		/// </summary>
+		static GameObject TapsOverTheScreen(Component panel, string confirm)
+		{
+			var rt = (RectTransform)panel.transform;
+			rt.sizeDelta = new Vector2(1080f, 1920f);
+			panel.gameObject.AddComponent<Image>();
+			var button = Child(rt, "confirmButton", typeof(Image), typeof(Button));
+			button.GetComponent<Button>().onClick.AddPersistentCall(panel, confirm);
+			button.anchoredPosition = new Vector2(0f, -700f);
+			return button.gameObject;
+		}
+
 		/// <summary>The badges' reward panel and its three badges (Prefabs/Badges.json).</summary>
 		public static RewardPanel Rewards(Transform parent)
 		{
 			var panel = Child(parent, "RewardPanel", typeof(Animator), typeof(RewardPanel)).GetComponent<RewardPanel>();
+			// Its confirm button is where the XP balls spring from (an animator and a text), near
+			// their target in the middle, over the rewards.
+			var confirm = TapsOverTheScreen(panel, "OnClickOk");
+			Set(panel, "confirmButton", confirm);
+			confirm.AddComponent<Animator>();
+			confirm.AddComponent<Text>();
+			((RectTransform)confirm.transform).anchoredPosition = Vector2.zero;
+			WhenBuilt(() => confirm.transform.SetAsLastSibling());
+			confirm.SetActive(false);
+			panel.GetComponent<Image>().enabled = false;
 			Set(panel, "unlockableItem_Prefab", UnlockablePrefab());
 			foreach (var badge in Data("Badges").Properties()) {
 				var b = ScriptableObject.CreateInstance<Badge>();
@@ -428,7 +466,13 @@ public static partial class Scenes
 		/// </summary>
 		public static void Notifications(UI_MainController main)
 		{
-			main.m_NotificationPanel = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).gameObject;
+			var notification = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).GetComponent<NotificationPanel>();
+			main.m_NotificationPanel = notification.gameObject;
+			// Its content: the button that gives the reminder's XP, below the screen's middle.
+			var reward = Child(Slot(notification, "wholePanel"), "rewardButton", typeof(Image), typeof(Button));
+			notification.rewardButton = reward.gameObject;
+			reward.GetComponent<Button>().onClick.AddPersistentCall(notification, "OnClickButtonNotificationXP");
+			reward.anchoredPosition = new Vector2(0f, -300f);
 			main.m_NotificationPanel.SetActive(false);
 			var store = Child(main.transform, "StoreButton", typeof(Image), typeof(Button), typeof(CompoundNotificationListener)).GetComponent<CompoundNotificationListener>();
 			main.Nb_Notif_Store = store.notificationObject = Child(store.transform, "Nb_Notif_Store", typeof(Image)).gameObject;
@@ -447,5 +491,14 @@ public static partial class Scenes
 			successes.notificationText = Child(successes.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
 			successes.listenToSuccess = true;
 		}
+	}
+}
+
+/// <summary>A panel that lies over the rest of the menu while it is shown, as its canvas's sorting order would put it.</summary>
+class OnTop : MonoBehaviour
+{
+	void OnEnable()
+	{
+		for (var t = transform; t.parent != null && t.parent.parent != null; t = t.parent) t.SetAsLastSibling();
 	}
 }

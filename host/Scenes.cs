@@ -163,6 +163,8 @@ public static partial class Scenes
 		managers.m_spriteManagerPrefab = Prefab<SpriteManager>();
 		managers.m_notificationManager = Prefab<NotificationManager>();
 
+		// The adventure lists' first-time effect, whose first load marks the quests as seen before the menu builds them.
+		var firstTime = Add<FirstTimeAdventureButtonEffect>("FirstTimeAdventureButtonEffect", null);
 		var canvas = Canvas("Canvas");
 		var main = UI<UI_MainController>("MainMenu", canvas);
 		Stretch((RectTransform)main.transform);
@@ -214,5 +216,7 @@ public static partial class Scenes
 		WireOnline(main);
 		WirePalaces(main);
 		WireMenu(main);
+		firstTime.simpleLevels = main.m_adventureSimpleContent.gameObject;
+		firstTime.binaryLevels = main.m_adventureBinaryContent.gameObject;
 	}
 }

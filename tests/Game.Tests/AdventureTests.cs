@@ -10,10 +10,13 @@ public class AdventureTests : GameTest
 
 	static QuestAnimations Quest { get { return MenuManager.UIPalaceController.dialogs.questAnims; } }
 
+	/// <summary>The first open quest's button: quest 1's on a first launch.</summary>
+	const string QuestOne = "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage";
+
 	/// <summary>Opens quest 1 and reads its intro; the tutorial's bubble that follows is closed.</summary>
 	static void OpenQuestOne()
 	{
-		Run("tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
+		Run("tap AdventureButton", QuestOne, "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
 			"call UI_PalaceDialogs.OnClickBubble", "wait 3", "tap 20 20", "wait 1");
 	}
 
@@ -42,6 +45,11 @@ public class AdventureTests : GameTest
 		Assert.Equal(0, Rooms[0, 0]);
 		Run("wait 3", "tap chest0", "wait 6");
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		// Back on the menu, quest 2's button opens, then takes to its first room.
+		Run("tap AdventureButton", "wait 2");
+		Commands.Tap(Commands.ScreenPoint(MenuManager.UIMainController.m_adventureSimpleLevelsScripts[1].buttonImage.gameObject));
+		Run("wait 2");
+		Assert.Equal("lvl2_1", LevelManager.CurrentLevelFile);
 		Run("quit");
 
 		var records = File.ReadAllText(Path.Combine(DataDir, "records.txt"));
@@ -61,7 +69,7 @@ public class AdventureTests : GameTest
 		Assert.Equal(1, Rooms[0, 0]);
 		Run("tap AdventureButton", "call UI_AdventureButton.OnClickRestart", "frames 2", "call UI_InfoPanelController.OnClickChoiceYes", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
-		Run("call UI_AdventureButton.OnClickAdventureLevel", "wait 2");
+		Run(QuestOne, "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
 	}
 
@@ -85,7 +93,7 @@ public class AdventureTests : GameTest
 	public void TheRoomsDialogsTutorialBubbleAndTargetShow()
 	{
 		if (!OwnProcess()) return;
-		Run("tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+		Run("tap AdventureButton", QuestOne, "wait 6");
 		Assert.Contains("dialogs/bubbleText: \"So this is the palace.", Commands.Screen());
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2");
 		Assert.Contains("dialogs/bubbleText: \"The stairs lead further in.", Commands.Screen());
@@ -104,7 +112,7 @@ public class AdventureTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton",
-			"tap AdventureButton", "call UI_AdventureButton.OnClickAdventureLevel", "wait 6");
+			"tap AdventureButton", QuestOne, "wait 6");
 		Assert.True(GameManager.IgnoreStory);
 		Assert.False(MenuManager.UIPalaceController.dialogs.DialogActive);
 		Run("tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 3");
@@ -137,10 +145,12 @@ public class AdventureTests : GameTest
 	public void ASecretRoomOpensAtItsLevelIsFinishedRetriedAndJumpedToItsEnd()
 	{
 		if (!OwnProcess()) return;
-		Run("tap SecretsButton", "call UI_SecretsItem.StartSecretRoom", "wait 2");
+		// Locked, it shows no jump to its end.
+		Run("tap SecretsButton", "tap SecretItem(Clone)/button", "wait 2");
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain("jumpToEndButton", Commands.Screen());
 		SaveManager.PlayerSaveInfo.playerLevel = 2;
-		Run("call UI_SecretsItem.Update_Secret", "call UI_SecretsItem.StartSecretRoom", "wait 4");
+		Run("call UI_SecretsItem.Update_Secret", "tap SecretItem(Clone)/button", "wait 4");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2", "tap \"Square 2x1\"", "wait 2", "call UI_PalaceController.OnClickRestartLevel", "wait 4");
 		Assert.Equal(0, GameManager.instance.PalaceController.NbMoves);
@@ -148,7 +158,7 @@ public class AdventureTests : GameTest
 		Assert.Contains("dialogs/bubbleText: \"The secret is mine.", Commands.Screen());
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 4");
 		Assert.True(SaveManager.PlayerSaveInfo.HasFinishedSecret(0));
-		Run("tap chest0", "wait 6", "tap SecretsButton", "call UI_SecretsItem.OnClickJumpToEnd", "wait 5");
+		Run("tap chest0", "wait 6", "tap SecretsButton", "tap jumpToEndButton", "wait 5");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
 		Assert.True(MenuManager.UIPalaceController.dialogs.DialogActive);
 	}

@@ -198,8 +198,9 @@ public class OnlineTests : GameTest
 		Assert.Equal("Tournament " + Backend.Tournament, ranks.waitPanel.title.text);
 		Assert.True(NetworkManager.IsSeakingRanked && PhotonNetwork.inRoom);
 
-		Run("call TournamentWaitPanel.Close", "frames 1");
+		Run("tap cancelButton", "frames 1");
 		Assert.False(NetworkManager.IsSeakingRanked || PhotonNetwork.inRoom);
+		Assert.False(ranks.waitPanel.gameObject.activeSelf);
 
 		// The next search waits in a new room, where Bob comes; the game, master, starts; Bob gives up.
 		Run("tap playButton", "frames 1", "peer join RANKED_2 Bob", BobInfo, "wait 8", "peer rpc 1 RpcAbandon", "wait 8");

@@ -192,11 +192,8 @@ public class StoreTests : GameTest
 		Assert.Equal(new[] { "LEVELUP_UNLOCK_ORB", "LEVELUP_UNLOCK_SECRET", "LEVELUP_UNLOCK_MODE_AI", "LEVELUP_REWARD_AMETHYSTS" },
 			levelUp.unlockedParent.GetComponentsInChildren<UnlockableItem>().Select(i => i.text.m_key));
 		// Each tap reveals the next item; the last shows the confirm button.
-		for (int i = 0; i < 4; i++) {
-			levelUp.OnPointerClick(null);
-			Run("wait 1");
-		}
-		Run("call LevelUpAnim.OnClickOk", "wait 3");
+		for (int i = 0; i < 4; i++) Run("tap LevelUp", "wait 1");
+		Run("tap LevelUp/confirmButton", "wait 3");
 		Assert.False(levelUp.gameObject.activeSelf);
 		Assert.Equal("10", Main.Money_Bank.text);
 
@@ -274,12 +271,9 @@ public class StoreTests : GameTest
 		var panel = Main.m_RewardPanel;
 		Assert.Equal(new[] { "REWARD_XP_100", "REWARD_SHIELD", "REWARD_PALACE", "REWARD_VIP_GRADE" },
 			panel.GetComponentsInChildren<UnlockableItem>().Select(i => i.text.m_key));
-		for (int i = 0; i < 4; i++) {
-			panel.OnPointerClick(null);
-			Run("wait 1");
-		}
-		Run("call RewardPanel.OnClickOk", "wait 5");
-		Assert.Equal(2, Player.playerLevel);
+		for (int i = 0; i < 4; i++) Run("tap RewardPanel", "wait 1");
+		Run("tap RewardPanel/confirmButton", "wait 5");
+		Assert.Equal(new[] { 2, 0 }, new[] { Player.playerLevel, Player.exp });
 	}
 
 	[Fact]
@@ -315,8 +309,10 @@ public class StoreTests : GameTest
 		Run("call NotificationManager.SetNotifications");
 		UTNotifications.Manager.Instance.Click(1);
 		Assert.True(NotificationManager.instance.ShowNotificationPanelAfterLoading);
-		Run("call NotificationManager.ShowNotificationPanel", "frames 1", "call NotificationPanel.OnClickButtonNotificationXP", "wait 4");
+		Run("call NotificationManager.ShowNotificationPanel", "frames 1", "tap rewardButton", "wait 4");
 		Assert.Equal(15, Player.exp);
+		// The panel has closed: its XP is given once.
+		Assert.DoesNotContain("NotificationPanel/wholePanel/rewardButton", Commands.Screen());
 	}
 
 	[Fact]
