@@ -1,7 +1,6 @@
 // The Main scene's online part: the friend tab's room name, the friend lobby (UI_NecroLobby), the
 // ranked tab's rankings, tournament clock and search panel, the end-of-tournament panel and the
 // pantheon, and the clips these pages wait on.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,7 +13,7 @@ public static partial class Scenes
 		var room = duels.roomName = main.m_friendRoomNameInputField = UI<InputField>("roomName", duels.transform);
 		room.onEndEdit.AddPersistentCall(duels, "ValidateRoomName");
 
-		// The friend lobby is a page of its own, shown by the canvas's clips.
+		// The friend lobby is a page of its own, shown by the canvas's clips (Scenes.Menu.cs).
 		var lobby = main.m_necroLobby = UI<UI_NecroLobby>("NecroLobby", main.transform);
 		main.m_simpleDuelPage = (RectTransform)lobby.transform;
 		lobby.m_sliderPrefab = TypeSliderPrefab();
@@ -30,8 +29,14 @@ public static partial class Scenes
 		var ranks = duels.rankPanel = UI<RankPanelController>("RankPanel", duels.transform);
 		ranks.simpleRanksElements = RankRows("Simple", ranks.transform);
 		ranks.binaryRanksElements = RankRows("Binary", ranks.transform);
-		ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
-		ranks.waitPanel.gameObject.AddComponent<Animator>();
+		// The search panel, hidden until its clip shows it; its cancel button closes it.
+		var wait = ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
+		wait.gameObject.AddComponent<Animator>();
+		wait.cancelButton = UI<Button>("cancelButton", wait.transform);
+		wait.cancelButton.gameObject.AddComponent<Image>();
+		wait.cancelButton.onClick.AddPersistentCall(wait, "Close");
+		((RectTransform)wait.cancelButton.transform).anchoredPosition = new Vector2(0f, -400f);
+		wait.gameObject.SetActive(false);
 
 		// The hall of fame: one entry a tournament, its number, two winners and period.
 		var pantheon = UI<Display_Pantheon>("Pantheon", main.transform);
@@ -51,29 +56,17 @@ public static partial class Scenes
 	}
 
 	/// <summary>
-	/// The online pages' clips: the canvas's lobby transitions show the lobby on top in place of
-	/// the duel menu, or give the duel menu back; a lobby vizir panel's "Show" clip ends with
-	/// OnShowVizirEnd; the end-of-tournament box shows or hides its panel.
+	/// The online pages' clips: a lobby vizir panel's "Show" clip ends with OnShowVizirEnd; the
+	/// end-of-tournament box and the search panel show or hide.
 	/// </summary>
 	static void OnlineClips()
 	{
-		Action<Animator> show = a => ShowLobby(true), hide = a => ShowLobby(false);
-		Clips.On("canvasAnimator", "toSimpleDual", show);
-		Clips.On("canvasAnimator", "reopenLobby", show);
-		Clips.On("m_transitionAnimator", "rankedBackToDuals", hide);
-		Clips.On("m_transitionAnimator", "fromSimpleDual", hide);
+		Clips.On<TournamentWaitPanel>("On", panel => panel.gameObject.SetActive(true));
+		Clips.On<TournamentWaitPanel>("Off", panel => panel.gameObject.SetActive(false));
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
 		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));
 		Clips.On("EndTournament", "Off", a => a.transform.GetChild(0).gameObject.SetActive(false));
-	}
-
-	static void ShowLobby(bool lobby)
-	{
-		var main = MenuManager.UIMainController;
-		main.m_necroLobby.gameObject.SetActive(lobby);
-		main.m_necroLobby.transform.SetAsLastSibling();
-		main.m_duelMenuPage.gameObject.SetActive(!lobby);
 	}
 
 	static RankElement[] RankRows(string name, Transform parent)

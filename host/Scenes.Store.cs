@@ -30,6 +30,11 @@ public static partial class Scenes
 		main.profilPanel = Shop.VizirPanel(main);
 		main.Money_Bank = Shop.Child(shop, "Money_Bank", typeof(Text)).GetComponent<Text>();
 		main.Money_Bank_Profile = Shop.Child(main.m_profilPage.transform, "Money_Bank_Profile", typeof(Text)).GetComponent<Text>();
+		// The profile's ad button, which AdsManager hides once the hour's ads are spent.
+		var ad = main.m_profilPage.m_adButton = Shop.Child(main.m_profilPage.transform, "m_adButton", typeof(Image), typeof(Button)).GetComponent<Button>();
+		ad.onClick.AddPersistentCall(main, "Play_Pub_Volontary");
+		ad.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -500f);
+		main.Ad_Profile = ad.gameObject;
 		main.m_playerExpBarImage = new Image[1];
 
 		// The menu's tutorial bubbles (none are shown here) and the XP, level-up and reward panels.
@@ -45,6 +50,8 @@ public static partial class Scenes
 		main.successNotification.gameObject.SetActive(false);
 		main.m_successMedalsPage = Shop.Child(main.transform, "SuccessMedalsPage", typeof(Animator), typeof(UI_SuccesMedalsMenu)).GetComponent<UI_SuccesMedalsMenu>();
 		Shop.Child(main.m_successMedalsPage.transform, "Medals", typeof(Display_Medals));
+		var success = managers.m_SuccessManagerPrefab.gPrefab_Success = UIPrefab<Success_Prefab>("gPrefab_Success");
+		Shop.RowButton(() => success, r => r.bGain_XP, "Gain_XP");
 		main.evvivelTrigger = Shop.SecretTrigger(main.transform, "EvvivelTrigger", vizirs[26]);
 		main.fabouTrigger = (FabouTrigger)Shop.SecretTrigger(main.transform, "FabouTrigger", vizirs[25]);
 		Shop.EasterEggs(main.transform);
@@ -98,6 +105,52 @@ public static partial class Scenes
 
 		public static void Set(object owner, string field, object value) { FieldOf(owner.GetType(), field).SetValue(owner, value); }
 
+		/// <summary>
+		/// A list of rows that its display makes in itself, in the upper part of the screen: a grid
+		/// gives each row its place; the display's other parts, there before the rows, keep theirs.
+		/// </summary>
+		static void Grid(Component display)
+		{
+			var grid = display.gameObject.AddComponent<GridLayoutGroup>();
+			grid.cellSize = new Vector2(270f, 200f);
+			grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			grid.constraintCount = 4;
+			var rt = (RectTransform)display.transform;
+			rt.anchoredPosition = new Vector2(0f, 400f);
+			rt.sizeDelta = new Vector2(1080f, 800f);
+			WhenBuilt(() => { foreach (Transform part in display.transform) part.gameObject.AddComponent<LayoutElement>().ignoreLayout = true; });
+		}
+
+		/// <summary>
+		/// A list whose display places its rows itself, from the top of the view it lies in: the view
+		/// fills the screen at half size, so that the rows all fit; a row stands from the view's left.
+		/// </summary>
+		static void View(Component display, string view, Func<RectTransform> row)
+		{
+			var rt = Child(display.transform.parent, view);
+			rt.sizeDelta = new Vector2(2160f, 3840f);
+			rt.localScale = Vector3.one * 0.5f;
+			display.transform.SetParent(rt, false);
+			var list = (RectTransform)display.transform;
+			list.anchorMin = new Vector2(0f, 1f);
+			list.anchorMax = list.pivot = new Vector2(1f, 1f);
+			list.sizeDelta = Vector2.zero;
+			WhenBuilt(() => {
+				row().anchorMin = row().anchorMax = new Vector2(0f, 1f);
+				row().sizeDelta = new Vector2(2000f, 180f);
+			});
+		}
+
+		/// <summary>Once the row prefab's slots are filled, its button calls the row's own method.</summary>
+		public static void RowButton<T>(Func<T> row, Func<T, Button> button, string method, params object[] args) where T : Component
+		{
+			WhenBuilt(() => {
+				var b = button(row());
+				if (b.GetComponent<Graphic>() == null) b.gameObject.AddComponent<Image>();
+				b.onClick.AddPersistentCall(row(), method, args);
+			});
+		}
+
 		static FieldInfo FieldOf(Type type, string field)
 		{
 			for (var t = type; t != null; t = t.BaseType) {
@@ -149,6 +202,18 @@ public static partial class Scenes
 			// reveal hands the tap on to the next one.
 			Clips.On<LevelUpAnim>("close", panel => Clips.Events(panel, 0.5f, "SpawnAmethysts", "OnAnimationEnd"));
 			Clips.On<UnlockableItem>("UserClick", item => Clips.Events(item, 0.5f, "OnRevealEnd"));
+			// The reward panel's clips: it comes over the menu and takes the taps, then goes, its button with it.
+			Clips.On<RewardPanel>("On", panel => {
+				panel.GetComponent<Image>().enabled = true;
+				panel.transform.SetAsLastSibling();
+			});
+			Clips.On<RewardPanel>("Off", panel => {
+				panel.GetComponent<Image>().enabled = false;
+				Utils.WaitAndMakeAction(0.5f, () => panel.transform.Find("confirmButton").gameObject.SetActive(false));
+			});
+			// The notification panel's clips show and hide its content.
+			Clips.On<NotificationPanel>("On", panel => panel.wholePanel.SetActive(true));
+			Clips.On<NotificationPanel>("Off", panel => panel.wholePanel.SetActive(false));
 		}
 
 		/// <summary>The store's orbs: a row (its arrow for each orb) and the orbs' animation with its particles.</summary>
@@ -167,6 +232,8 @@ public static partial class Scenes
 			d.prefab_anim_orbe = new OrbsIdentifier[12];
 			for (int i = 0; i < 12; i++) d.prefab_anim_orbe[i] = orb;
 			PurchaseButton(d);
+			Grid(d);
+			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Orbe", true);
 			return d;
 		}
 
@@ -184,6 +251,8 @@ public static partial class Scenes
 			PurchaseButton(d);
 			// Its first enable selects the first emote, which exists once Init_Boutique has made the cells.
 			d.RefreshOnLoad = false;
+			Grid(d);
+			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Emoji");
 			return d;
 		}
 
@@ -210,6 +279,8 @@ public static partial class Scenes
 			var d = Child(shop, "Quotes", typeof(Display_Devises)).GetComponent<Display_Devises>();
 			PurchaseButton(d);
 			Child(Slot(d, "notif_gratis_quotes"), "count", typeof(Text));
+			View(d, "QuotesView", () => (RectTransform)d.Quotes_Prefab.transform);
+			RowButton(() => d.Quotes_Prefab, r => r.equipButton_Button, "OnClick_Devise");
 			return d;
 		}
 
@@ -221,11 +292,17 @@ public static partial class Scenes
 			Set(d, "vizir_Prefab", row);
 			Set(row, "vizirAvatarPrefab", Child(row.transform, "avatar", typeof(Animator), typeof(VizirAvatarController)));
 			Set(row, "vizirNumber", Text("vizirNumber", row.transform, "VIZIR_NUMBER").transform);
-			var dual = Slot(row, "dualButtons");
-			foreach (var b in new[] { "setMain", "setSecondary" }) Child(dual, b, typeof(Image), typeof(Button));
+			var large = Child(Slot(row, "largeButton"), "largeButtonImage", typeof(Image), typeof(Button));
+			Set(row, "largeButtonImage", large.GetComponent<Image>());
+			large.GetComponent<Button>().onClick.AddPersistentCall(row, "OnClick_Vizir");
+			var dual = Slot(row, "dualButtons", typeof(HorizontalLayoutGroup));
+			dual.sizeDelta = new Vector2(400f, 100f);
+			foreach (var b in new[] { "setMain", "setSecondary" })
+				Child(dual, b, typeof(Image), typeof(Button)).GetComponent<Button>().onClick.AddPersistentCall(row, "Equip_Vizir", b == "setMain");
 			var anim = UIPrefab<Image>("unlockAnim");
 			Child(anim.transform, "light", typeof(Image));
 			Set(row, "unlockAnim_Prefab", anim.gameObject);
+			View(d, "VizirsView", () => (RectTransform)row.transform);
 			return d;
 		}
 
@@ -297,7 +374,8 @@ public static partial class Scenes
 			var secret = xp.unlockedSecretVizir = Child(xp.transform, "UnlockedSecretVizir", typeof(Animator), typeof(UnlockedSecretVizir)).GetComponent<UnlockedSecretVizir>();
 			Slot(secret, "container").gameObject.SetActive(false);
 
-			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim)).GetComponent<LevelUpAnim>();
+			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim), typeof(OnTop)).GetComponent<LevelUpAnim>();
+			levelUp.confirmButton = TapsOverTheScreen(levelUp, "OnClickOk");
 			levelUp.xpAnims = xp;
 			levelUp.tutorialBubbles = tutorial;
 			levelUp.unlockablePrefab = UnlockablePrefab();
@@ -317,10 +395,35 @@ public static partial class Scenes
 			return s_unlockable = s_unlockable ?? UIPrefab<UnlockableItem>("UnlockableItem", typeof(Animator));
 		}
 
+		/// <summary>
+		/// A panel that reveals its rewards on a tap anywhere: a raycast graphic over the screen (on
+		/// top while shown), and its confirm button at the bottom.
+		/// </summary>
+		static GameObject TapsOverTheScreen(Component panel, string confirm)
+		{
+			var rt = (RectTransform)panel.transform;
+			rt.sizeDelta = new Vector2(1080f, 1920f);
+			panel.gameObject.AddComponent<Image>();
+			var button = Child(rt, "confirmButton", typeof(Image), typeof(Button));
+			button.GetComponent<Button>().onClick.AddPersistentCall(panel, confirm);
+			button.anchoredPosition = new Vector2(0f, -700f);
+			return button.gameObject;
+		}
+
 		/// <summary>The badges' reward panel and its three badges (Prefabs/Badges.json).</summary>
 		public static RewardPanel Rewards(Transform parent)
 		{
 			var panel = Child(parent, "RewardPanel", typeof(Animator), typeof(RewardPanel)).GetComponent<RewardPanel>();
+			// Its confirm button is where the XP balls spring from (an animator and a text), near
+			// their target in the middle, over the rewards.
+			var confirm = TapsOverTheScreen(panel, "OnClickOk");
+			Set(panel, "confirmButton", confirm);
+			confirm.AddComponent<Animator>();
+			confirm.AddComponent<Text>();
+			((RectTransform)confirm.transform).anchoredPosition = Vector2.zero;
+			WhenBuilt(() => confirm.transform.SetAsLastSibling());
+			confirm.SetActive(false);
+			panel.GetComponent<Image>().enabled = false;
 			Set(panel, "unlockableItem_Prefab", UnlockablePrefab());
 			foreach (var badge in Data("Badges").Properties()) {
 				var b = ScriptableObject.CreateInstance<Badge>();
@@ -374,7 +477,13 @@ public static partial class Scenes
 		/// </summary>
 		public static void Notifications(UI_MainController main)
 		{
-			main.m_NotificationPanel = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).gameObject;
+			var notification = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).GetComponent<NotificationPanel>();
+			main.m_NotificationPanel = notification.gameObject;
+			// Its content: the button that gives the reminder's XP, below the screen's middle.
+			var reward = Child(Slot(notification, "wholePanel"), "rewardButton", typeof(Image), typeof(Button));
+			notification.rewardButton = reward.gameObject;
+			reward.GetComponent<Button>().onClick.AddPersistentCall(notification, "OnClickButtonNotificationXP");
+			reward.anchoredPosition = new Vector2(0f, -300f);
 			main.m_NotificationPanel.SetActive(false);
 			var store = Child(main.transform, "StoreButton", typeof(Image), typeof(Button), typeof(CompoundNotificationListener)).GetComponent<CompoundNotificationListener>();
 			main.Nb_Notif_Store = store.notificationObject = Child(store.transform, "Nb_Notif_Store", typeof(Image)).gameObject;
@@ -393,5 +502,14 @@ public static partial class Scenes
 			successes.notificationText = Child(successes.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
 			successes.listenToSuccess = true;
 		}
+	}
+}
+
+/// <summary>A panel that lies over the rest of the menu while it is shown, as its canvas's sorting order would put it.</summary>
+class OnTop : MonoBehaviour
+{
+	void OnEnable()
+	{
+		for (var t = transform; t.parent != null && t.parent.parent != null; t = t.parent) t.SetAsLastSibling();
 	}
 }
