@@ -63,11 +63,16 @@ public static partial class Scenes
 		var secrets = main.Container_Prefab_Secrets.gameObject.AddComponent<VerticalLayoutGroup>();
 		PlaceRect(secrets.transform, new Vector2(0.5f, 1f), new Vector2(1080f, 400f), new Vector2(0f, -250f));
 
-		// Over the pages: the back button (top left) and the profile's (top right).
+		// Over the pages: the back button (top left), the options' (top centre, over their panel)
+		// and the profile's (top right).
 		var back = UI<Button>("BackButton", main.transform);
 		back.gameObject.AddComponent<Image>();
 		back.onClick.AddPersistentCall(main, "OnClickReturnMainMenu");
 		PlaceRect(back.transform, new Vector2(0f, 1f), new Vector2(160f, 160f), Vector2.zero);
+		var options = UI<Button>("OptionsButton", main.transform.parent);
+		options.gameObject.AddComponent<Image>();
+		options.onClick.AddPersistentCall(main, "OnClickOptionMenuButton", false);
+		PlaceRect(options.transform, new Vector2(0.5f, 1f), new Vector2(160f, 160f), Vector2.zero);
 		var profile = main.profilButton.gameObject;
 		profile.AddComponent<Image>();
 		profile.AddComponent<Button>().onClick.AddPersistentCall(main, "OnClickProfilWindow");

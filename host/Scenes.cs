@@ -197,6 +197,20 @@ public static partial class Scenes
 		main.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
 		Obj("Panel", main.optionMenuPanel.transform, typeof(RectTransform));
 		main.optionMenuPanel.SetActive(false);
+		// Its settings in a column on the left, each a button showing its setting: sounds, music,
+		// voices, tutorial, the story (its toggle shown when the panel allows it) and quit.
+		var options = main.optionMenuPanel.GetComponent<UI_OptionPanel>();
+		var settings = UI<VerticalLayoutGroup>("Settings", options.transform);
+		PlaceRect(settings.transform, new Vector2(0f, 0.5f), new Vector2(480f, 1000f), Vector2.zero);
+		foreach (var setting in new[] { "Sounds m_soundsText ChangeSoundsButton", "Music m_musicText ChangeMusicsButton", "Voices m_voiceText ChangeVoicesButton",
+			"Tutorial m_freedomText ChangeFreedomButton", "Story m_dialogsText ChangeDialogsButton", "Quit m_quitLocalizedText OnClickMainMenu" }) {
+			var parts = setting.Split(' ');
+			var button = UI<Button>(parts[0], settings.transform);
+			button.gameObject.AddComponent<Image>();
+			button.onClick.AddPersistentCall(options, parts[2]);
+			typeof(UI_OptionPanel).GetField(parts[1]).SetValue(options, Text(parts[1], button.transform, ""));
+		}
+		options.dialogToggle = options.m_dialogsText.transform.parent.gameObject;
 		// The profile page: its pseudo field, level, stats and quote bubble.
 		var profile = main.m_profilPage = UI<UI_ProfilMenu>("ProfilePage", main.transform);
 		main.m_pseudoInputField = profile.playerNameInputField = Add<InputField>("m_pseudoInputField", profile.transform);

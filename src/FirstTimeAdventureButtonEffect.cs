@@ -28,8 +28,8 @@ public class FirstTimeAdventureButtonEffect : MonoBehaviour
 	    {
             // On first load, a player who already progressed past the first level is marked as
             // having seen the list, so no effect plays; a fresh player is marked unseen.
-            hasSeenSimpleLevels = SaveManager.SettingsSaveInfo.HasSeenSimpleAdventureLevels = !HasProgressedFurtherInSimple;
-	        hasSeenBinaryLevels = SaveManager.SettingsSaveInfo.HasSeenBinaryAdventureLevels = !HasProgressedFurtherInBinary;
+            hasSeenSimpleLevels = SaveManager.SettingsSaveInfo.HasSeenSimpleAdventureLevels = HasProgressedFurtherInSimple;
+	        hasSeenBinaryLevels = SaveManager.SettingsSaveInfo.HasSeenBinaryAdventureLevels = HasProgressedFurtherInBinary;
         });
     }
 

@@ -16,7 +16,7 @@ public class AdventureTests : GameTest
 	/// <summary>Opens quest 1 and reads its intro; the tutorial's bubble that follows is closed.</summary>
 	static void OpenQuestOne()
 	{
-		Run("tap AdventureButton", QuestOne, "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
+		Run("tap AdventureButton", "wait 2", QuestOne, "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
 			"call UI_PalaceDialogs.OnClickBubble", "wait 3", "tap 20 20", "wait 1");
 	}
 
@@ -55,8 +55,11 @@ public class AdventureTests : GameTest
 		var records = File.ReadAllText(Path.Combine(DataDir, "records.txt"));
 		Assert.Contains("S;1;1;2;lvl1_1", records);
 		Assert.Contains("S;1;2;1;lvl1_2", records);
-		// Quest 1 done once gives less XP the next time.
-		Assert.Contains("m_adventureSimpleContent/QuestButton(Clone)/thisLeveltXp: \"+10\\nXP\"", RunProgram("tap AdventureButton", "screen", "quit"));
+		// At the next start quest 1, done once, gives less XP, and it and quest 2 stay open.
+		var menu = RunProgram("tap AdventureButton", "screen", "quit");
+		Assert.Contains("m_adventureSimpleContent/QuestButton(Clone)/thisLeveltXp: \"+10\\nXP\"", menu);
+		Assert.Contains("thisLevelPanel/thisLevelQuestNumber: \"Quest 2\"", menu);
+		Assert.DoesNotContain("lockedQuestNumber: \"Quest 1\"", menu);
 	}
 
 	[Fact]
@@ -67,7 +70,7 @@ public class AdventureTests : GameTest
 		CrossRoomOne();
 		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		Run("tap AdventureButton", "call UI_AdventureButton.OnClickRestart", "frames 2", "tap m_yesImage", "wait 1");
+		Run("tap AdventureButton", "wait 2", "call UI_AdventureButton.OnClickRestart", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
 		Run(QuestOne, "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
@@ -95,7 +98,7 @@ public class AdventureTests : GameTest
 	public void TheRoomsDialogsTutorialBubbleAndTargetShow()
 	{
 		if (!OwnProcess()) return;
-		Run("tap AdventureButton", QuestOne, "wait 6");
+		Run("tap AdventureButton", "wait 2", QuestOne, "wait 6");
 		Assert.Contains("dialogs/bubbleText: \"So this is the palace.", Commands.Screen());
 		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2");
 		Assert.Contains("dialogs/bubbleText: \"The stairs lead further in.", Commands.Screen());
@@ -113,8 +116,8 @@ public class AdventureTests : GameTest
 	public void WithoutTheStoryTheRoomOpensWithoutItsDialogs()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton",
-			"tap AdventureButton", QuestOne, "wait 6");
+		Run("tap OptionsButton", "wait 1", "call UI_OptionPanel.ChangeDialogsButton",
+			"tap AdventureButton", "wait 2", QuestOne, "wait 6");
 		Assert.True(GameManager.IgnoreStory);
 		Assert.False(MenuManager.UIPalaceController.dialogs.DialogActive);
 		Run("tap 20 20", "wait 1", "tap \"Square 1x2\"", "wait 3");

@@ -215,8 +215,8 @@ public class PalacesTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		// The story is off, so that the room's dialogs don't hold the moves.
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "call UI_OptionPanel.ChangeDialogsButton", "call UI_Controller.OnClickOptionMenuButton false", "wait 1",
-			"tap AdventureButton", "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
+		Run("tap OptionsButton", "wait 1", "call UI_OptionPanel.ChangeDialogsButton", "tap OptionsButton", "wait 1",
+			"tap AdventureButton", "wait 2", "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
 		Tap(GameManager.instance.PalaceController.Squares[1, 2]);
 		Run("wait 6");
 		Tap(GameManager.instance.PalaceController.Squares[1, 3]);

@@ -26,17 +26,17 @@ public class StartTests : GameTest
 	public void OptionsAndLanguageHoldAfterQuittingFromTheMenu()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1",
-			"call UI_OptionPanel.ChangeSoundsButton", "call UI_OptionPanel.ChangeMusicsButton", "call UI_OptionPanel.ChangeVoicesButton",
-			"call UI_OptionPanel.ChangeDialogsButton", "call LocalizationManager.SwitchLanguage french", "tap DuelsButton");
+		// At level 2 the options show the story's toggle.
+		Run("call SaveManager.ExperienceAdd 100", "wait 3", "tap OptionsButton", "wait 1", "tap Sounds", "tap Music", "tap Voices", "tap Story",
+			"call LocalizationManager.SwitchLanguage french", "tap OptionsButton", "wait 1", "tap DuelsButton");
 		Assert.False(SoundManager.useSounds);
 		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());
-		Run("tap BackButton", "wait 1", "call UI_OptionPanel.OnClickMainMenu", "frames 2");
+		Run("tap BackButton", "wait 1", "tap OptionsButton", "wait 1", "tap Quit", "frames 2");
 		Assert.Contains("m_yesImage/m_yesText: \"Oui\"", Commands.Screen());
 		Run("tap m_yesImage", "wait 1");
 		Assert.True(Engine.QuitRequested);
 
-		var screen = RunProgram("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "screen", "quit");
+		var screen = RunProgram("tap OptionsButton", "wait 1", "screen", "quit");
 		Assert.Contains("m_soundsText: \"Sons<color=#00000000>.</color>: coupés\"", screen);
 		Assert.Contains("m_musicText: \"Musique<color=#00000000>.</color>: coupée\"", screen);
 		Assert.Contains("m_voiceText: \"Voix<color=#00000000>.</color>: coupées\"", screen);

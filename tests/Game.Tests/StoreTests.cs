@@ -323,7 +323,7 @@ public class StoreTests : GameTest
 	public void ABugReportReachesTheServer()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"",
+		Run("tap OptionsButton", "wait 1", "type reportDescriptionInputField \"The orb froze\"",
 			"tap reportTypeSelector", "tap \"Item 1: Bug\"", "tap sendReportButton", "frames 1");
 		Assert.Equal("REPORTPANEL_THANKS_TEXT", Message);
 		var report = Backend.Reports.Single();
@@ -336,7 +336,7 @@ public class StoreTests : GameTest
 	public void AReportWithoutACategoryIsRefused()
 	{
 		if (!OwnProcess()) return;
-		Run("call UI_Controller.OnClickOptionMenuButton false", "wait 1", "type reportDescriptionInputField \"The orb froze\"", "tap sendReportButton", "frames 1");
+		Run("tap OptionsButton", "wait 1", "type reportDescriptionInputField \"The orb froze\"", "tap sendReportButton", "frames 1");
 		Assert.Equal("REPORTPANEL_ERROR_CATEGORY", Message);
 		Assert.Empty(Backend.Reports);
 	}
