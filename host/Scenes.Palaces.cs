@@ -37,6 +37,18 @@ public static partial class Scenes
 			statPanel.m_deleteButton = null;
 		});
 		main.m_PFcreatedPalace = selected;
+		// Hidden until its animator's "On", gone on "Off"; its buttons to play the palace.
+		main.m_constructionPalaisCreatedSelectedPage = selected.panelAnimator = selected.gameObject.AddComponent<Animator>();
+		Clips.On("CreatedPalaceSelectedPage", "On", a => a.gameObject.SetActive(true));
+		Clips.On("CreatedPalaceSelectedPage", "Off", a => a.gameObject.SetActive(false));
+		selected.gameObject.SetActive(false);
+		foreach (var play in new[] { "playAIbutton OnClickStartVsAI -250", "playLocalButton OnClickStartLocal 250" }) {
+			var parts = play.Split(' ');
+			var button = UI<Button>(parts[0], selected.transform);
+			button.gameObject.AddComponent<Image>();
+			button.onClick.AddPersistentCall(selected, parts[1]);
+			typeof(UI_PF_CreatedPalace).GetField(parts[0]).SetValue(selected, PlaceRect(button.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), 200f)));
+		}
 
 		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
 		progression.GetComponent<LocalizedText>().m_key = "CERTIFICATION_PROGRESSION";

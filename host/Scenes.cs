@@ -193,6 +193,10 @@ public static partial class Scenes
 		duels.playButton = Obj("playButton", duels.transform, typeof(RectTransform), typeof(Image), typeof(Button), typeof(Animator), typeof(PlayButtonController));
 		duels.playButton.GetComponent<Button>().onClick.AddPersistentCall(duels, "OnClickPlay");
 		PlaceRect(duels.playButton.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 300f));
+		// The AI's level above it, a button that changes it.
+		duels.iaLevel = Text("iaLevel", duels.transform, "").GetComponent<Text>();
+		duels.iaLevel.gameObject.AddComponent<Button>().onClick.AddPersistentCall(duels, "ChangeIALevel");
+		PlaceRect(duels.iaLevel.transform, new Vector2(0.5f, 0f), new Vector2(400f, 120f), new Vector2(0f, 500f));
 		// The options panel, shut until its menu button opens it; the profile's pseudo field.
 		main.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
 		Obj("Panel", main.optionMenuPanel.transform, typeof(RectTransform));
@@ -226,6 +230,13 @@ public static partial class Scenes
 		locks.duelLocal = tabs.headers[1].gameObject;
 		locks.duelOnline = tabs.headers[2].gameObject;
 		locks.duelRanked = tabs.headers[3].gameObject;
+		// The solo and binary switch, shown from the level that opens binary duels: a tap swipes it.
+		duels.modeSwitch = UI<ModeSwitch>("modeSwitch", duels.transform);
+		duels.modeSwitch.gameObject.AddComponent<Animator>();
+		duels.modeSwitch.gameObject.AddComponent<Image>();
+		duels.modeSwitch.gameObject.AddComponent<Button>().onClick.AddPersistentCall(duels.modeSwitch, "Swipe", "r");
+		PlaceRect(duels.modeSwitch.transform, new Vector2(0.5f, 1f), new Vector2(400f, 120f), new Vector2(0f, -450f));
+		locks.binary = new[] { duels.modeSwitch.gameObject };
 		WireAdventure(main);
 		WireStore(main);
 		WireOnline(main);

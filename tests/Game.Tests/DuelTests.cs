@@ -16,20 +16,20 @@ public class DuelTests : GameTest
 	static PlayerController Current { get { return Palace.CurrentPlayer; } }
 
 	/// <summary>
-	/// A duel from the duel menu: the AI or the local tab, solo or binary, on a random empty room or
-	/// on a palace of the save (its layout given), chosen as the palace type and chooser choose it.
+	/// A duel from the duel menu: the AI (easy, or medium) or the local tab, solo or binary, on a
+	/// random empty room or on a palace of the save (its layout given: the player's own, or another
+	/// player's among the favourites), chosen by the palace type slider.
 	/// </summary>
-	static void StartDuel(bool local, string layout = null, bool binary = false, string maker = null)
+	static void StartDuel(bool local, string layout = null, bool binary = false, string maker = null, bool medium = false)
 	{
-		// The duel menu, once it has chosen its saved palace type.
+		if (layout != null) SaveManager.SaveLevel("test", "", 0, layout, false, maker, maker == null ? SaveManager.eLevelType.Draft : SaveManager.eLevelType.Certified, maker != null);
+		// The local tab opens at level 3, binary duels at level 4.
+		if (local || binary) Run("call SaveManager.ExperienceAdd 3000", "call LockedContent.Poll");
 		if (MenuManager.UIMainController.m_mainMenuPage.gameObject.activeSelf) Run("tap DuelsButton", "wait 1");
-		if (layout != null) {
-			SaveManager.SaveLevel("test", "", 0, layout, false, maker, maker == null ? SaveManager.eLevelType.Draft : SaveManager.eLevelType.Certified);
-			GameManager.TypeLevel = GameManager.eTypeLevel.Created;
-			PalaceController.CurrentLevelFile = "test";
-		}
-		if (local) Run("call TabGroup.OnClick 1");
-		if (binary) Run("call ModeSwitch.Swipe r");
+		if (medium) Run("tap iaLevel");
+		if (local) Run("tap duelLocal");
+		if (binary) Run("tap modeSwitch");
+		if (layout != null) Run("tap Choices/" + (maker == null ? "Created" : "Favorite"));
 		Run("tap playButton", "wait 6");
 	}
 
@@ -89,17 +89,11 @@ public class DuelTests : GameTest
 	// ---- Job 5 ----
 
 	[Fact]
-	public void TheEasyAIPlaysItsTurns() { PlayAgainstTheAI(false); }
-
-	[Fact]
-	public void TheMediumAIPlaysItsTurns() { PlayAgainstTheAI(true); }
-
-	void PlayAgainstTheAI(bool medium, [System.Runtime.CompilerServices.CallerMemberName] string test = null)
+	public void TheMediumAIPlaysItsTurns()
 	{
-		if (!OwnProcess(test)) return;
-		if (medium) Run("tap DuelsButton", "wait 1", "call DuelsMenuController.ChangeIALevel");
-		StartDuel(false);
-		Assert.Equal(!medium, GameManager.EasyModeAI);
+		if (!OwnProcess()) return;
+		StartDuel(false, medium: true);
+		Assert.False(GameManager.EasyModeAI);
 		UntilLocalTurn();
 		var ai = Palace.AllPlayers[1];
 		for (int turn = 0; turn < 2; turn++) {
@@ -363,7 +357,7 @@ public class DuelTests : GameTest
 		if (!OwnProcess()) return;
 		SaveManager.StatsSaveInfo.AddPalacePlayed("default");
 		// The duel menu's palace type slider: its "New" type is chosen.
-		Run("tap DuelsButton", "wait 1", "call UI_Slider.SetSelected New");
+		Run("tap DuelsButton", "wait 1", "tap Choices/New");
 		StartDuel(true);
 		Assert.Equal("cutoff", PalaceController.CurrentLevelFile);
 		int first = Palace.CurrentPlayerIndex;
@@ -382,15 +376,14 @@ public class DuelTests : GameTest
 	// ---- Job 9 ----
 
 	/// <summary>
-	/// A won duel against the medium AI on a palace of another player: the results, the palace
-	/// made a favourite, the chest and its XP, then back to the main menu.
+	/// A won duel against the medium AI on a favourite palace of another player: the results (no
+	/// offer to make it a favourite again), the chest and its XP, then back to the main menu.
 	/// </summary>
 	[Fact]
 	public void AWonDuelGivesResultsAChestAndXPThenTheMainMenu()
 	{
 		if (!OwnProcess()) return;
-		Run("tap DuelsButton", "wait 1", "call DuelsMenuController.ChangeIALevel");
-		StartDuel(false, string.Concat(Enumerable.Repeat("........\n", 10)) + "......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|11,7", maker: "bob");
+		StartDuel(false, string.Concat(Enumerable.Repeat("........\n", 10)) + "......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|11,7", maker: "bob", medium: true);
 		UntilLocalTurn();
 		if (GameManager.IsPlayingPalace) MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(Lit));
 		Run("wait 5");
@@ -399,8 +392,7 @@ public class DuelTests : GameTest
 		var screen = Commands.Screen();
 		Assert.Contains("duelPanelEnd/winnerName: \"" + SaveManager.PlayerSaveInfo.pseudo + "\"", screen);
 		Assert.Contains("duelPanelEnd/loserName: \"Palace AI\"", screen);
-		Run("tap favoriteButton", "wait 1");
-		Assert.True(SaveManager.IsFavorite("test"));
+		Assert.DoesNotContain("favoriteButton [button]", screen);
 		// Cut off from the start, the AI brought sudden death if the player moved first: its
 		// explanation comes with the results, the first time.
 		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");

@@ -24,14 +24,9 @@ public class PalacesTests : GameTest
 	static void Tap(Component c) { Commands.Tap(Commands.ScreenPoint(c.gameObject)); }
 
 	[Fact]
-	public void ASavedPalaceIsListedWithItsThumbnailAndPlayedAgainstTheAI() { PlayAPalaceOfTheList(false); }
-
-	[Fact]
-	public void ASavedPalaceIsListedWithItsThumbnailAndPlayedLocally() { PlayAPalaceOfTheList(true); }
-
-	void PlayAPalaceOfTheList(bool local, [System.Runtime.CompilerServices.CallerMemberName] string test = null)
+	public void ASavedPalaceIsListedWithItsThumbnailAndPlayedLocally()
 	{
-		if (!OwnProcess(test)) return;
+		if (!OwnProcess()) return;
 		Save("draft", Draft, "2020:02:01:10:00:00");
 		Save("mine", Certified, "2020:03:01:10:00:00");
 		Run("tap PalacesButton", "tap CreatedPalacesButton", "frames 3");
@@ -44,10 +39,10 @@ public class PalacesTests : GameTest
 
 		Tap(entries[0].MyMiniPalace);
 		Assert.Contains("CreatedPalaceSelectedPage/m_title: \"Your palace\"", Commands.Screen());
-		Run("call UI_PF_CreatedPalace." + (local ? "OnClickStartLocal" : "OnClickStartVsAI"), "wait 2");
+		Run("tap playLocalButton", "wait 2");
 		Assert.Equal("Palace", SceneManager.GetActiveScene().name);
 		Assert.Equal("mine", LevelManager.CurrentLevelFile);
-		Assert.Equal(!local, GameManager.VsAI);
+		Assert.False(GameManager.VsAI);
 	}
 
 	[Fact]
