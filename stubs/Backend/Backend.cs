@@ -3,7 +3,7 @@
 // evaluation, certified levels and their download, badges, pseudo, last launch and bug reports.
 // Everything is kept in memory and answered from it; NetworkManager (the game's own code) calls it.
 // Reachable = false makes it answer as a server that cannot be reached. Tests may seed it
-// (AddLevel, Accounts, ClockOffset, EndTournament) and Reset() it.
+// (AddLevel, Accounts, ClockOffset, EndTournament).
 //
 // The game's level server is reached over HTTP by UnityEngine.WWW, which hands its request here:
 //   string reply = Backend.Post(url, fields, files, out error);  // fields: name -> value, files: file name -> bytes
@@ -116,24 +116,6 @@ public static class Backend
 	public static DateTime Now { get { return DateTime.UtcNow + ClockOffset; } }
 
 	public static bool Ping() { return Reachable; }
-
-	public static void Reset()
-	{
-		Reachable = true;
-		ClockOffset = TimeSpan.Zero;
-		Accounts.Clear();
-		Levels.Clear();
-		Pantheon.Clear();
-		Reports.Clear();
-		s_seeks[0] = s_seeks[1] = null;
-		s_waits[0].Clear();
-		s_waits[1].Clear();
-		s_best[0] = s_best[1] = null;
-		s_matches.Clear();
-		s_random = new Random(1);
-		s_week = null;
-		s_accounts = s_rankedRooms = 0;
-	}
 
 	static Account Get(string id)
 	{

@@ -85,7 +85,6 @@ namespace UnityEngine
 
 		public static float realtimeSinceStartup { get { return (float)Engine.s_unscaledTime; } }
 
-		public static float timeSinceLevelLoad { get { return (float)(Engine.s_time - Engine.s_levelLoadTime); } }
 
 		public static int frameCount { get { return Engine.s_frame; } }
 	}
@@ -105,19 +104,16 @@ namespace UnityEngine
 
 		public static void Log(object message, Object context) { Log(message); }
 
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 
 		public static void LogWarning(object message) { Write("[warning] ", message, LogType.Warning); }
 
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
 
 		public static void LogError(object message) { Write("[error] ", message, LogType.Error, Environment.StackTrace); }
 
 		public static void LogError(object message, Object context) { LogError(message); }
 
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 
 		public static void LogException(Exception exception)
 		{
@@ -175,12 +171,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
-		}
 
 		public static void DeleteAll()
 		{
@@ -313,7 +303,6 @@ namespace UnityEngine
 
 		public static int touchCount { get { return s_touches.Length; } }
 
-		public static Touch GetTouch(int index) { return s_touches[index]; }
 
 		public static Vector3 mousePosition { get { return s_touches.Length > 0 ? new Vector3(s_touches[0].position.x, s_touches[0].position.y, 0f) : new Vector3(0f, 0f, 0f); } }
 

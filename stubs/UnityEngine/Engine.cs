@@ -44,14 +44,13 @@ namespace UnityEngine
 		static LoadSceneMode s_pendingMode;
 		static AsyncOperation s_pendingOp;
 		internal static int s_frame;
-		internal static double s_time, s_unscaledTime, s_levelLoadTime;
+		internal static double s_time, s_unscaledTime;
 
 		class PendingInvoke
 		{
 			public MonoBehaviour target;
 			public string method;
 			public double time;
-			public float repeat;
 		}
 
 		/// <summary>Runs as each frame begins: where the host waits for work the frame depends on.</summary>
@@ -114,7 +113,7 @@ namespace UnityEngine
 			s_pendingScene = -1;
 			s_pendingOp = null;
 			s_frame = 0;
-			s_time = s_unscaledTime = s_levelLoadTime = 0;
+			s_time = s_unscaledTime = 0;
 			Time.timeScale = 1f;
 			QuitRequested = false;
 			Input.s_touches = new Touch[0];
@@ -490,9 +489,9 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + name + " has no receiver!");
 		}
 
-		internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat)
+		internal static void Invoke(MonoBehaviour mb, string method, float time)
 		{
-			s_invokes.Add(new PendingInvoke { target = mb, method = method, time = s_time + time, repeat = repeat });
+			s_invokes.Add(new PendingInvoke { target = mb, method = method, time = s_time + time });
 		}
 
 		internal static void CancelInvoke(MonoBehaviour mb, string method)
@@ -508,10 +507,8 @@ namespace UnityEngine
 		static void RunInvokes()
 		{
 			foreach (var i in s_invokes.Where(i => i.time <= s_time + 1e-6).ToArray()) {
-				if (i.repeat > 0) i.time += i.repeat;
-				else s_invokes.Remove(i);
-				if (i.target.m_destroyed) s_invokes.Remove(i);
-				else Call(i.target, i.method);
+				s_invokes.Remove(i);
+				if (!i.target.m_destroyed) Call(i.target, i.method);
 			}
 		}
 
@@ -627,10 +624,7 @@ namespace UnityEngine
 				s_active = null;
 			}
 			var sd = NewScene(builder.Key, index);
-			if (mode == LoadSceneMode.Single) {
-				s_active = sd;
-				s_levelLoadTime = s_time;
-			}
+			if (mode == LoadSceneMode.Single) s_active = sd;
 			Build(sd, builder.Value);
 			SceneManager.OnLoaded(new Scene(sd), mode);
 		}

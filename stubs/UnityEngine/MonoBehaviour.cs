@@ -12,8 +12,6 @@ namespace UnityEngine
 		internal bool m_awoken, m_started, m_onEnableSent;
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 
-		public bool useGUILayout { get; set; } = true;
-
 		public static void print(object message) { Debug.Log(message); }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -53,9 +51,7 @@ namespace UnityEngine
 			foreach (var c in m_coroutines.ToArray()) c.Stop();
 		}
 
-		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
+		public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time); }
 
 		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 

@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
 	public class Object
 	{
 		static int s_nextId;
@@ -16,10 +14,6 @@ namespace UnityEngine
 		internal bool m_destroyed;
 
 		public virtual string name { get { return m_name; } set { m_name = value; } }
-
-		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return m_instanceId; }
 
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 

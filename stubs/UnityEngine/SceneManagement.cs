@@ -21,8 +21,6 @@ namespace UnityEngine.SceneManagement
 
 		public bool IsValid() { return m_data != null; }
 
-		public int rootCount { get { return m_data == null ? 0 : m_data.roots.Count; } }
-
 		public GameObject[] GetRootGameObjects() { return m_data == null ? new GameObject[0] : m_data.roots.ToArray(); }
 	}
 

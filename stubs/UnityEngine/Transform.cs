@@ -47,8 +47,6 @@ namespace UnityEngine
 
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null) return;
@@ -64,11 +62,6 @@ namespace UnityEngine
 		{
 			for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (var c in m_children.ToArray()) c.SetParent(null);
 		}
 
 		/// <summary>A child by name, or a path of names separated by '/'.</summary>
@@ -156,8 +149,6 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
 		Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
 		Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
@@ -261,6 +252,5 @@ namespace UnityEngine
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
 		}
 
-		public void ForceUpdateRectTransforms() { }
 	}
 }

@@ -30,8 +30,6 @@ namespace UnityEngine.Events
 			m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_Arguments = arguments });
 		}
 
-		public void RemoveAllListeners() { m_Calls.Clear(); }
-
 		/// <summary>The persistent calls first, then the runtime listeners, as Unity does.</summary>
 		internal IEnumerable<T> Calls<T>(params object[] args) where T : class
 		{

@@ -13,10 +13,7 @@ namespace UnityEngine.UI
 	[Serializable]
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite { get; set; }
 		public Sprite pressedSprite { get; set; }
-		public Sprite selectedSprite { get; set; }
-		public Sprite disabledSprite { get; set; }
 	}
 
 	[RequireComponent(typeof(RectTransform))]
