@@ -64,6 +64,11 @@ public static partial class Scenes
 			((RectTransform)Obj("Slot" + i, slots.transform, typeof(RectTransform)).transform).sizeDelta = new Vector2(400f, 600f);
 		choose.prefabPalaceCree = CreatedPalacePrefab();
 		main.choosePalace = choose;
+		// Hidden until its animator's "On", gone on "Off".
+		choose.animator = choose.gameObject.AddComponent<Animator>();
+		Clips.On<UI_ChoosePalace>("On", c => c.gameObject.SetActive(true));
+		Clips.On<UI_ChoosePalace>("Off", c => c.gameObject.SetActive(false));
+		choose.gameObject.SetActive(false);
 		main.duelMenuPanel.m_miniPalacePrefab = MiniPalacePrefab();
 		main.duelMenuPanel.m_sliderPrefab = TypeSliderPrefab();
 		SceneManager.sceneLoaded -= OnClueRecordingScene;
