@@ -36,6 +36,13 @@ public static class Clips
 		s_clips["type " + typeof(T).Name + "/" + trigger] = c => clip((T)c);
 	}
 
+	/// <summary>The "On" clip of the animator of an object that carries a T shows that object, its "Off" clip hides it.</summary>
+	public static void ShowHide<T>() where T : Component
+	{
+		On<T>("On", c => c.gameObject.SetActive(true));
+		On<T>("Off", c => c.gameObject.SetActive(false));
+	}
+
 	/// <summary>When a trigger is set on the animator of the object of that name, plays the clip.</summary>
 	public static void On(string objectName, string trigger, Action<Animator> clip)
 	{

@@ -46,11 +46,10 @@ public static partial class Scenes
 	/// <summary>A button of the panel, below its texts, calling the panel's method.</summary>
 	static Image InfoButton(string name, Transform parent, float x, UI_InfoPanelController info, string method)
 	{
-		var button = UI<Button>(name, parent);
+		var button = Tappable(name, parent, info, method);
 		var rt = (RectTransform)button.transform;
 		rt.sizeDelta = new Vector2(400f, 150f);
 		rt.anchoredPosition = new Vector2(x, -300f);
-		button.onClick.AddPersistentCall(info, method);
-		return button.gameObject.AddComponent<Image>();
+		return button.GetComponent<Image>();
 	}
 }

@@ -65,14 +65,8 @@ public static partial class Scenes
 
 		// Over the pages: the back button (top left), the options' (top centre, over their panel)
 		// and the profile's (top right).
-		var back = UI<Button>("BackButton", main.transform);
-		back.gameObject.AddComponent<Image>();
-		back.onClick.AddPersistentCall(main, "OnClickReturnMainMenu");
-		PlaceRect(back.transform, new Vector2(0f, 1f), new Vector2(160f, 160f), Vector2.zero);
-		var options = UI<Button>("OptionsButton", main.transform.parent);
-		options.gameObject.AddComponent<Image>();
-		options.onClick.AddPersistentCall(main, "OnClickOptionMenuButton", false);
-		PlaceRect(options.transform, new Vector2(0.5f, 1f), new Vector2(160f, 160f), Vector2.zero);
+		PlaceRect(Tappable("BackButton", main.transform, main, "OnClickReturnMainMenu").transform, new Vector2(0f, 1f), new Vector2(160f, 160f), Vector2.zero);
+		PlaceRect(Tappable("OptionsButton", main.transform.parent, main, "OnClickOptionMenuButton", false).transform, new Vector2(0.5f, 1f), new Vector2(160f, 160f), Vector2.zero);
 		var profile = main.profilButton.gameObject;
 		profile.AddComponent<Image>();
 		profile.AddComponent<Button>().onClick.AddPersistentCall(main, "OnClickProfilWindow");
@@ -125,10 +119,7 @@ public static partial class Scenes
 
 	static void Arrow(UI_MainController main, Transform page, string name, string method, bool right)
 	{
-		var button = UI<Button>(name, page);
-		button.gameObject.AddComponent<Image>();
-		button.onClick.AddPersistentCall(main, method, right);
-		PlaceRect(button.transform, new Vector2(right ? 1f : 0f, 0f), new Vector2(160f, 160f), Vector2.zero);
+		PlaceRect(Tappable(name, page, main, method, right).transform, new Vector2(right ? 1f : 0f, 0f), new Vector2(160f, 160f), Vector2.zero);
 	}
 
 	/// <summary>

@@ -32,9 +32,7 @@ public static partial class Scenes
 		// The search panel, hidden until its clip shows it; its cancel button closes it.
 		var wait = ranks.waitPanel = duels.waitPanel = UI<TournamentWaitPanel>("TournamentWaitPanel", duels.transform);
 		wait.gameObject.AddComponent<Animator>();
-		wait.cancelButton = UI<Button>("cancelButton", wait.transform);
-		wait.cancelButton.gameObject.AddComponent<Image>();
-		wait.cancelButton.onClick.AddPersistentCall(wait, "Close");
+		wait.cancelButton = Tappable("cancelButton", wait.transform, wait, "Close");
 		((RectTransform)wait.cancelButton.transform).anchoredPosition = new Vector2(0f, -400f);
 		wait.gameObject.SetActive(false);
 
@@ -61,8 +59,7 @@ public static partial class Scenes
 	/// </summary>
 	static void OnlineClips()
 	{
-		Clips.On<TournamentWaitPanel>("On", panel => panel.gameObject.SetActive(true));
-		Clips.On<TournamentWaitPanel>("Off", panel => panel.gameObject.SetActive(false));
+		Clips.ShowHide<TournamentWaitPanel>();
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
 		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));

@@ -38,10 +38,8 @@ public static partial class Scenes
 		// The emote panel: its button opens the bubble, whose third child, the emotes' grid, its
 		// clips show and hide; an emote, named as the panel names it, plays it, its label first.
 		var emotes = ui.emotes = UI<UI_EmotePanel>("emotes", ui.transform);
-		emotes.emoteButton = UI<Button>("emoteButton", emotes.transform);
-		emotes.emoteButton.gameObject.AddComponent<Image>();
+		emotes.emoteButton = Tappable("emoteButton", emotes.transform, emotes, "OnClickEmoteMenu");
 		((RectTransform)emotes.emoteButton.transform).anchoredPosition = new Vector2(-400f, -850f);
-		emotes.emoteButton.onClick.AddPersistentCall(emotes, "OnClickEmoteMenu");
 		var bubble = emotes.emoteBubblePanel = UI<Animator>("emoteBubblePanel", emotes.transform);
 		emotes.getEmotesText = Obj("getEmotesText", bubble.transform, typeof(RectTransform));
 		Obj("bubble", bubble.transform, typeof(RectTransform));
@@ -51,10 +49,7 @@ public static partial class Scenes
 		grid.cellSize = new Vector2(200f, 200f);
 		emotes.emoteContainerPanel = grid.gameObject;
 		foreach (var emote in emotes.Emotes) {
-			var button = UI<Button>(emote.Key, grid.transform);
-			button.gameObject.AddComponent<Image>();
-			Text("label", button.transform, "EMOJI_TITLE_" + emote.Value);
-			button.onClick.AddListener(() => emotes.OnClickEmote(emote.Value));
+			Text("label", Tappable(emote.Key, grid.transform, emotes, "OnClickEmote", emote.Value).transform, "EMOJI_TITLE_" + emote.Value);
 		}
 		grid.gameObject.SetActive(false);
 		foreach (var open in new[] { "On", "On_online", "Off" })
@@ -97,6 +92,15 @@ public static partial class Scenes
 	static T UI<T>(string name, Transform parent) where T : Component
 	{
 		return Obj(name, parent, typeof(RectTransform), typeof(T)).GetComponent<T>();
+	}
+
+	/// <summary>A button and its image, calling the target's method as the Inspector wires it (with its static arguments).</summary>
+	static Button Tappable(string name, Transform parent, Component target, string method, params object[] arguments)
+	{
+		var button = UI<Button>(name, parent);
+		button.gameObject.AddComponent<Image>();
+		button.onClick.AddPersistentCall(target, method, arguments);
+		return button;
 	}
 
 	static void Stretch(RectTransform rt)

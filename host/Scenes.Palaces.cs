@@ -39,14 +39,11 @@ public static partial class Scenes
 		main.m_PFcreatedPalace = selected;
 		// Hidden until its animator's "On", gone on "Off"; its buttons to play the palace.
 		main.m_constructionPalaisCreatedSelectedPage = selected.panelAnimator = selected.gameObject.AddComponent<Animator>();
-		Clips.On("CreatedPalaceSelectedPage", "On", a => a.gameObject.SetActive(true));
-		Clips.On("CreatedPalaceSelectedPage", "Off", a => a.gameObject.SetActive(false));
+		Clips.ShowHide<UI_PF_CreatedPalace>();
 		selected.gameObject.SetActive(false);
 		foreach (var play in new[] { "playAIbutton OnClickStartVsAI -250", "playLocalButton OnClickStartLocal 250" }) {
 			var parts = play.Split(' ');
-			var button = UI<Button>(parts[0], selected.transform);
-			button.gameObject.AddComponent<Image>();
-			button.onClick.AddPersistentCall(selected, parts[1]);
+			var button = Tappable(parts[0], selected.transform, selected, parts[1]);
 			typeof(UI_PF_CreatedPalace).GetField(parts[0]).SetValue(selected, PlaceRect(button.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), 200f)));
 		}
 
@@ -66,8 +63,7 @@ public static partial class Scenes
 		main.choosePalace = choose;
 		// Hidden until its animator's "On", gone on "Off".
 		choose.animator = choose.gameObject.AddComponent<Animator>();
-		Clips.On<UI_ChoosePalace>("On", c => c.gameObject.SetActive(true));
-		Clips.On<UI_ChoosePalace>("Off", c => c.gameObject.SetActive(false));
+		Clips.ShowHide<UI_ChoosePalace>();
 		choose.gameObject.SetActive(false);
 		main.duelMenuPanel.m_miniPalacePrefab = MiniPalacePrefab();
 		main.duelMenuPanel.m_sliderPrefab = TypeSliderPrefab();

@@ -192,8 +192,7 @@ public static partial class Scenes
 		public static void RegisterClips()
 		{
 			// The vizir panel shows on "On" and goes on "Off".
-			Clips.On<UI_ProfilPanel>("On", panel => panel.gameObject.SetActive(true));
-			Clips.On<UI_ProfilPanel>("Off", panel => panel.gameObject.SetActive(false));
+			Clips.ShowHide<UI_ProfilPanel>();
 			// A reward ball's clips: it is born, and goes once it has reached its target.
 			Clips.On<XPBall>("Live", ball => Clips.Events(ball, 0f, "OnBirth"));
 			Clips.On<XPBall>("LiveAmethyst", ball => Clips.Events(ball, 0f, "OnBirth"));

@@ -209,9 +209,7 @@ public static partial class Scenes
 		foreach (var setting in new[] { "Sounds m_soundsText ChangeSoundsButton", "Music m_musicText ChangeMusicsButton", "Voices m_voiceText ChangeVoicesButton",
 			"Tutorial m_freedomText ChangeFreedomButton", "Story m_dialogsText ChangeDialogsButton", "Quit m_quitLocalizedText OnClickMainMenu" }) {
 			var parts = setting.Split(' ');
-			var button = UI<Button>(parts[0], settings.transform);
-			button.gameObject.AddComponent<Image>();
-			button.onClick.AddPersistentCall(options, parts[2]);
+			var button = Tappable(parts[0], settings.transform, options, parts[2]);
 			typeof(UI_OptionPanel).GetField(parts[1]).SetValue(options, Text(parts[1], button.transform, ""));
 		}
 		options.dialogToggle = options.m_dialogsText.transform.parent.gameObject;
