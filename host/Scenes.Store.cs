@@ -31,8 +31,7 @@ public static partial class Scenes
 		main.Money_Bank = Shop.Child(shop, "Money_Bank", typeof(Text)).GetComponent<Text>();
 		main.Money_Bank_Profile = Shop.Child(main.m_profilPage.transform, "Money_Bank_Profile", typeof(Text)).GetComponent<Text>();
 		// The profile's ad button, which AdsManager hides once the hour's ads are spent.
-		var ad = main.m_profilPage.m_adButton = Shop.Child(main.m_profilPage.transform, "m_adButton", typeof(Image), typeof(Button)).GetComponent<Button>();
-		ad.onClick.AddPersistentCall(main, "Play_Pub_Volontary");
+		var ad = main.m_profilPage.m_adButton = Tappable("m_adButton", main.m_profilPage.transform, main, "Play_Pub_Volontary");
 		ad.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -500f);
 		main.Ad_Profile = ad.gameObject;
 		main.m_playerExpBarImage = new Image[1];
@@ -72,9 +71,7 @@ public static partial class Scenes
 		types.options.Add(new Dropdown.OptionData("Sélectionner une catégorie"));
 		foreach (var type in Enum.GetNames(typeof(eTypeReport))) types.options.Add(new Dropdown.OptionData(type));
 		types.captionText = options.reportTypeSelectorLabelText = Shop.Child(selector, "Label", typeof(Text)).GetComponent<Text>();
-		var send = Shop.Child(options.transform, "sendReportButton", typeof(Image), typeof(Button));
-		send.anchoredPosition = new Vector2(0f, -700f);
-		send.GetComponent<Button>().onClick.AddPersistentCall(options, "OnClickSendReport");
+		((RectTransform)Tappable("sendReportButton", options.transform, options, "OnClickSendReport").transform).anchoredPosition = new Vector2(0f, -700f);
 
 		Shop.RegisterClips();
 	}
@@ -403,9 +400,8 @@ public static partial class Scenes
 			var rt = (RectTransform)panel.transform;
 			rt.sizeDelta = new Vector2(1080f, 1920f);
 			panel.gameObject.AddComponent<Image>();
-			var button = Child(rt, "confirmButton", typeof(Image), typeof(Button));
-			button.GetComponent<Button>().onClick.AddPersistentCall(panel, confirm);
-			button.anchoredPosition = new Vector2(0f, -700f);
+			var button = Tappable("confirmButton", rt, panel, confirm);
+			((RectTransform)button.transform).anchoredPosition = new Vector2(0f, -700f);
 			return button.gameObject;
 		}
 
@@ -479,10 +475,9 @@ public static partial class Scenes
 			var notification = Child(main.transform, "NotificationPanel", typeof(Animator), typeof(NotificationPanel)).GetComponent<NotificationPanel>();
 			main.m_NotificationPanel = notification.gameObject;
 			// Its content: the button that gives the reminder's XP, below the screen's middle.
-			var reward = Child(Slot(notification, "wholePanel"), "rewardButton", typeof(Image), typeof(Button));
+			var reward = Tappable("rewardButton", Slot(notification, "wholePanel"), notification, "OnClickButtonNotificationXP");
 			notification.rewardButton = reward.gameObject;
-			reward.GetComponent<Button>().onClick.AddPersistentCall(notification, "OnClickButtonNotificationXP");
-			reward.anchoredPosition = new Vector2(0f, -300f);
+			((RectTransform)reward.transform).anchoredPosition = new Vector2(0f, -300f);
 			main.m_NotificationPanel.SetActive(false);
 			var store = Child(main.transform, "StoreButton", typeof(Image), typeof(Button), typeof(CompoundNotificationListener)).GetComponent<CompoundNotificationListener>();
 			main.Nb_Notif_Store = store.notificationObject = Child(store.transform, "Nb_Notif_Store", typeof(Image)).gameObject;
