@@ -1,6 +1,7 @@
-// The host's touch commands: tap, drag and type, delivered as Unity's input module would: the
+// The host's touch commands: tap, hold, drag and type, delivered as Unity's input module would: the
 // touches go to Input.touches (for the game's own touch code) and the pointer to the EventSystem.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -14,10 +15,15 @@ public static partial class Commands
 	static void AddPointerCommands()
 	{
 		s_commands["tap"] = a => Tap(Point(a, 0));
-		s_commands["drag"] = a => {
+		s_commands["hold"] = a => {
 			int next;
-			var from = Point(a, 0, out next);
-			Drag(from, Point(a, next));
+			var p = Point(a, 0, out next);
+			Hold(p, float.Parse(a[next], CultureInfo.InvariantCulture));
+		};
+		s_commands["drag"] = a => {
+			var points = new List<Vector2>();
+			for (int next = 0; next < a.Length;) points.Add(Point(a, next, out next));
+			Drag(points.ToArray());
 		};
 		s_commands["type"] = a => Type(Find(a[0]).GetComponent<InputField>() ?? throw new InvalidOperationException(a[0] + " has no InputField"), a.Length > 1 ? a[1] : "");
 	}
@@ -69,21 +75,37 @@ public static partial class Commands
 		Input.SetTouches();
 	}
 
-	public static void Drag(Vector2 from, Vector2 to)
+	/// <summary>A finger down on a point, kept still there for that many seconds of frames, then lifted.</summary>
+	public static void Hold(Vector2 p, float seconds)
 	{
-		SetTouch(from, Vector2.zero, TouchPhase.Began);
-		EventSystem.Press(from);
+		SetTouch(p, Vector2.zero, TouchPhase.Began);
+		EventSystem.Press(p);
 		Engine.Frame();
-		var last = from;
-		for (int i = 1; i <= DragSteps; i++) {
-			var p = Vector2.Lerp(from, to, i / (float)DragSteps);
-			SetTouch(p, p - last, TouchPhase.Moved);
-			EventSystem.MovePointer(p);
-			Engine.Frame();
-			last = p;
-		}
-		SetTouch(to, Vector2.zero, TouchPhase.Ended);
-		EventSystem.Release(to);
+		SetTouch(p, Vector2.zero, TouchPhase.Stationary);
+		Engine.RunSeconds(seconds);
+		SetTouch(p, Vector2.zero, TouchPhase.Ended);
+		EventSystem.Release(p);
+		Engine.Frame();
+		Input.SetTouches();
+	}
+
+	/// <summary>A finger down on the first point, moved through the others in turn, and lifted on the last.</summary>
+	public static void Drag(params Vector2[] points)
+	{
+		SetTouch(points[0], Vector2.zero, TouchPhase.Began);
+		EventSystem.Press(points[0]);
+		Engine.Frame();
+		var last = points[0];
+		for (int leg = 1; leg < points.Length; leg++)
+			for (int i = 1; i <= DragSteps; i++) {
+				var p = Vector2.Lerp(points[leg - 1], points[leg], i / (float)DragSteps);
+				SetTouch(p, p - last, TouchPhase.Moved);
+				EventSystem.MovePointer(p);
+				Engine.Frame();
+				last = p;
+			}
+		SetTouch(last, Vector2.zero, TouchPhase.Ended);
+		EventSystem.Release(last);
 		Engine.Frame();
 		Input.SetTouches();
 	}
