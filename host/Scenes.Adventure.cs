@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -24,6 +25,12 @@ public static partial class Scenes
 		quest.lockedQuestNumber = Text("lockedQuestNumber", quest.thisEmptyLevelPanel, "MAINADVENTURE_QUEST_NUMBER");
 		quest.buttonImage = Obj("buttonImage", open, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Image>();
 		quest.buttonImage.GetComponent<Button>().onClick.AddPersistentCall(quest, "OnClickAdventureLevel");
+		// The room gauge right of it, shown while the quest is under way, and its button that restarts the quest.
+		quest.thisRoomJauge = (RectTransform)Obj("thisRoomJauge", quest.transform, typeof(RectTransform)).transform;
+		quest.thisRoomJauge.anchoredPosition = new Vector2(400f, 0f);
+		quest.roomJauge = Obj("roomJauge", quest.thisRoomJauge, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+		Tappable("restartButton", quest.thisRoomJauge, quest, "OnClickRestart");
+		quest.thisRoomJauge.gameObject.SetActive(false);
 		// The quest's icon (a fish's easter egg takes taps on one) lies left of the button.
 		quest.thisLevelIcon = Obj("thisLevelIcon", quest.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
 		((RectTransform)quest.thisLevelIcon.transform).anchoredPosition = new Vector2(-300f, 0f);
@@ -83,6 +90,38 @@ public static partial class Scenes
 			OnEnableClip(panel, 2f, () => panel.SetActive(false));
 		}
 
+		// The game over screen (asked for, the placeholder gets the scene's GameOverScreen with its
+		// parts): a tap on it restarts the room, as does its restart button; its quit button leaves
+		// once its Close clip ends.
+		var gameOver = quest.gameOver.GetComponent<GameOverScreen>();
+		PlaceRect(gameOver.transform, new Vector2(0.5f, 0.5f), new Vector2(1080f, 1920f), Vector2.zero);
+		gameOver.gameObject.AddComponent<Image>();
+		gameOver.gameObject.AddComponent<Button>().onClick.AddPersistentCall(gameOver, "OnClick");
+		foreach (var answer in new[] { "restartButton OnClickRestart -250", "quitButton OnClickQuit 250" }) {
+			var parts = answer.Split(' ');
+			PlaceRect(Tappable(parts[0], gameOver.transform, quest, parts[1]).transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
+		}
+
+		// The dialogs' bubble: its text and its skip button (a tap on the bubble turns the page) on
+		// it, so that both go when it hides. The story prompt, shown by a "##dialogprompt" line, with
+		// its buttons to keep the story or not.
+		var bubblePanel = ui.dialogs.bubblePanel;
+		bubblePanel.bubble.sizeDelta = new Vector2(1000f, 300f);
+		foreach (var part in new Component[] { ui.dialogs.bubbleText, bubblePanel.skipButton }) part.transform.SetParent(bubblePanel.bubble, false);
+		Stretch((RectTransform)bubblePanel.skipButton.transform);
+		bubblePanel.skipButton.gameObject.AddComponent<Image>();
+		bubblePanel.skipButton.onClick.AddPersistentCall(bubblePanel, "OnClick");
+		var down = new EventTrigger.Entry { eventID = EventTriggerType.PointerDown };
+		down.callback.AddPersistentCall(ui.dialogs, "OnPointerDown");
+		bubblePanel.skipButton.gameObject.AddComponent<EventTrigger>().triggers.Add(down);
+		var prompt = ui.dialogs.dialogPrompt.AddComponent<DialogPrompt>();
+		foreach (var answer in new[] { "keepStoryButton OPTIONPANEL_DIALOGS_ON -250", "ignoreStoryButton OPTIONPANEL_DIALOGS_OFF 250" }) {
+			var parts = answer.Split(' ');
+			var button = Tappable(parts[0], prompt.transform, prompt, "OnClick", parts[0] == "keepStoryButton");
+			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
+			Text("label", button.transform, parts[1]);
+		}
+
 		quest.openingQuestNumber.m_key = quest.closingQuestNumber.m_key = "MAINADVENTURE_QUEST_NUMBER";
 		quest.closingQuestOver.m_key = "ADVENTURE_QUEST_OVER";
 		foreach (var text in new[] { quest.openingQuestNumber, quest.openingQuestTitle }) text.transform.SetParent(quest.opening.transform, false);
@@ -122,16 +161,24 @@ public static partial class Scenes
 		display.ghostPrefab.animator = display.ghostPrefab.GetComponent<Animator>();
 		clues.dialogGUI.onSeeClue.AddPersistentCall(display, "PlayClue");
 		clues.dialogGUI.onClose.AddPersistentCall(clues, "Close");
-		// Its buy and see buttons, side by side at the top of the screen.
-		ClueButton(clues.dialogGUI, clues.dialogGUI.buyButton, -200f, "OnClickBuy");
-		ClueButton(clues.dialogGUI, clues.dialogGUI.seeButton, 200f, "OnClickSee");
+		// The dialog's window, the animator's object, holds its title, its buy and see buttons side by
+		// side at the top of the screen and its close button below them; its Open clip shows it,
+		// Close and SlowClose hide it. The clue button (top right, shown in adventure rooms) opens it.
+		var window = clues.dialogGUI.animator.gameObject;
+		window.name = "clueDialog";
+		foreach (var part in new[] { clues.dialogGUI.titleText.gameObject, clues.dialogGUI.buyButton, clues.dialogGUI.seeButton }) part.transform.SetParent(window.transform, false);
+		window.SetActive(false);
+		ClueButton(clues.dialogGUI, clues.dialogGUI.buyButton, new Vector2(-200f, 800f), "OnClickBuy");
+		ClueButton(clues.dialogGUI, clues.dialogGUI.seeButton, new Vector2(200f, 800f), "OnClickSee");
+		ClueButton(clues, Obj("closeButton", window.transform, typeof(RectTransform)), new Vector2(0f, 650f), "Close");
+		ClueButton(clues, clues.clueButton, new Vector2(460f, 880f), "Open");
 	}
 
-	static void ClueButton(ClueSystemPlayerInterface dialog, GameObject control, float x, string method)
+	static void ClueButton(Component target, GameObject control, Vector2 position, string method)
 	{
 		control.AddComponent<Image>();
-		control.AddComponent<Button>().onClick.AddPersistentCall(dialog, method);
-		((RectTransform)control.transform).anchoredPosition = new Vector2(x, 800f);
+		control.AddComponent<Button>().onClick.AddPersistentCall(target, method);
+		((RectTransform)control.transform).anchoredPosition = position;
 	}
 
 	static void RegisterAdventureClips()
@@ -140,6 +187,11 @@ public static partial class Scenes
 		Clips.On<TutorialBubbles>("Open", bubbles => bubbles.bubble.gameObject.SetActive(true));
 		Clips.On<TutorialBubbles>("Close", bubbles => bubbles.bubble.gameObject.SetActive(false));
 		Clips.On<ClueSystemGhost>("Disappear", ghost => Clips.Events(ghost, 0.5f, "DestroyObject"));
+		foreach (var trigger in new[] { "Open", "Close", "SlowClose" })
+			Clips.On("clueDialog", trigger, animator => animator.gameObject.SetActive(trigger == "Open"));
+		// The story prompt's close ends with DisableMe; the game over's with the quest animations' end.
+		Clips.On<DialogPrompt>("close", prompt => Clips.Events(prompt, 0.5f, "DisableMe"));
+		Clips.On<GameOverScreen>("Close", screen => Utils.WaitAndMakeAction(0.5f, () => screen.questAnims.OnAnimationEnd(screen.gameObject)));
 	}
 
 	static void OnEnableClip(GameObject panel, float length, Action end)

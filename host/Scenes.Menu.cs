@@ -124,7 +124,8 @@ public static partial class Scenes
 
 	/// <summary>
 	/// Shows only that page; the main page's clip shows the profile button again, which the
-	/// profile page hides; the profile's shows its quote bubble.
+	/// profile page hides; the profile's shows its quote bubble; the adventure's its quests' room
+	/// gauges.
 	/// </summary>
 	static void ShowPage(UI_MainController main, int index)
 	{
@@ -134,6 +135,7 @@ public static partial class Scenes
 		page.gameObject.SetActive(true);
 		if (index == 0) main.profilButton.gameObject.SetActive(true);
 		if (page == main.m_profilPage) page.GetComponentInChildren<ProfileBubble>(true).gameObject.SetActive(true);
+		if (page == main.m_adventureMenuPage) main.UpdateAdventureJauges();
 	}
 
 	/// <summary>The Left and Right clips of a carousel's animator show the part before or after the one shown.</summary>

@@ -31,6 +31,17 @@ public static partial class Scenes
 		ui.m_endTurnButtonMatch.gameObject.AddComponent<Image>();
 		((RectTransform)ui.m_endTurnButtonMatch.transform).anchoredPosition = new Vector2(0f, -850f);
 		ui.m_endTurnButtonMatch.onClick.AddPersistentCall(ui, "OnClickSkipTurn");
+		// The adventure's panel, shown in its rooms, with its own end turn button at the same place;
+		// the room's retry and (a developer's) previous and next rooms along the bottom too.
+		ui.m_adventurePanel = (RectTransform)Obj("m_adventurePanel", ui.transform, typeof(RectTransform)).transform;
+		ui.m_endTurnButtonAdventure = Tappable("m_endTurnButtonAdventure", ui.m_adventurePanel, ui, "OnClickSkipTurn");
+		((RectTransform)ui.m_endTurnButtonAdventure.transform).anchoredPosition = new Vector2(0f, -850f);
+		foreach (var button in new[] { "m_previousLevelButton OnClickPreviousButton -200", "m_nextLevelButton OnClickNextButton 200", "m_restartLevelButton OnClickRestartLevel 400" }) {
+			var parts = button.Split(' ');
+			var tappable = Tappable(parts[0], ui.transform, ui, parts[1]);
+			((RectTransform)tappable.transform).anchoredPosition = new Vector2(float.Parse(parts[2]), -850f);
+			typeof(UI_PalaceController).GetField(parts[0]).SetValue(ui, tappable);
+		}
 		// The chat button's icon holder: chat, (unused), spin unlocked, spin locked, emote.
 		ui.chatButton = UI<Button>("chatButton", ui.transform);
 		var icons = Obj("icons", ui.chatButton.transform, typeof(RectTransform)).transform;
@@ -70,8 +81,26 @@ public static partial class Scenes
 		for (int i = 0; i < 3; i++) {
 			var chest = ui.chestTransforms[i] = (RectTransform)Obj("chest" + i, ui.m_uiReward, typeof(RectTransform), typeof(Animator), typeof(RewardChest), typeof(Image), typeof(Button)).transform;
 			Obj("xpText", UI<XPChest>("xpChest", chest).transform, typeof(RectTransform), typeof(Text));
+			// Its XP modifiers: the ad's line, shown by the animator's "ad".
+			var modifiers = chest.GetComponent<RewardChest>();
+			modifiers.xpModifiers = UI<Animator>("xpModifiers", chest);
+			modifiers.adModifierText = Text("adModifierText", modifiers.xpModifiers.transform, "");
+			modifiers.adModifierText.gameObject.SetActive(false);
 			chest.GetComponent<Button>().onClick.AddListener(() => ui.OnClickRewardButton(chest));
 		}
+		Clips.OnBool("xpModifiers", "ad", (animator, seen) => animator.transform.GetChild(0).gameObject.SetActive(seen));
+		// The ad offer over the chests: its content shown by OpenPrompt and hidden by its animator's
+		// Close, its Yes and No below its text.
+		var ad = ui.m_adPanel = UI<AdsPrompt>("m_adPanel", ui.transform);
+		ad.animator = ad.gameObject.AddComponent<Animator>();
+		ad.contentPanel = Obj("contentPanel", ad.transform, typeof(RectTransform));
+		ad.watchAdSubtext = Text("watchAdSubtext", ad.contentPanel.transform, "");
+		foreach (var answer in new[] { "seeAdYes OnClickSeeAdYes -250", "seeAdNo OnClickSeeAdNo 250" }) {
+			var parts = answer.Split(' ');
+			PlaceRect(Tappable(parts[0], ad.contentPanel.transform, ui, parts[1]).transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
+		}
+		ad.contentPanel.SetActive(false);
+		Clips.On<AdsPrompt>("Close", prompt => prompt.contentPanel.SetActive(false));
 		// The gauges' panel slides with its own animator, whose clips end with OnEndSlide; the end
 		// panel's clip counts the ratings and lets the winner speak.
 		var gauges = ui.playerGauges = UI<PlayerGauges>("playerGauges", ui.transform);
@@ -85,6 +114,9 @@ public static partial class Scenes
 		var bubbles = (TutorialBubbles)Obj("TutorialBubbles", ui.transform, typeof(RectTransform), typeof(Animator), typeof(Image), typeof(TutorialBubbles)).GetComponent<TutorialBubbles>();
 		bubbles.bubble = UI<TutorialBubble>("bubble", bubbles.transform);
 		bubbles.bubble.gameObject.SetActive(false);
+		// The options over the board: their button at the top centre, over their panel.
+		OptionPanel(ui, canvas);
+		PlaceRect(Tappable("OptionsButton", canvas, ui, "OnClickOptionMenuButton", false).transform, new Vector2(0.5f, 1f), new Vector2(160f, 160f), Vector2.zero);
 		if (GameManager.instanceExists) PalacePrefabs(GameManager.instance);
 		ui.currentPC = s_playerPrefab; // set by SetMainPC; not a scene object
 	}

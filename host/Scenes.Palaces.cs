@@ -85,8 +85,9 @@ public static partial class Scenes
 	/// <summary>
 	/// The Palace scene's clue recording, as the scene held it: the clue button's handler (in an
 	/// adventure room it shows the button and lets the moves be recorded), the clue creator's
-	/// record, play and pause buttons, and its sliders: the event's and the clues' bounds, a row
-	/// each in the lower part of the screen, the two handles of a clue's bounds on the same row.
+	/// record, play and pause buttons in a row, and its sliders: the event's and the clues' bounds,
+	/// a row each below them in the lower part of the screen, the two handles of a clue's bounds on
+	/// the same row.
 	/// </summary>
 	static void OnClueRecordingScene(Scene scene, LoadSceneMode mode)
 	{
@@ -102,19 +103,29 @@ public static partial class Scenes
 		creator.recButton.onClick.AddPersistentCall(creator, "StartRecording");
 		creator.playButton.onClick.AddPersistentCall(display, "Play");
 		creator.pauseButton.onClick.AddPersistentCall(display, "Stop");
+		var controls = new[] { creator.recButton, creator.playButton, creator.pauseButton };
+		for (int i = 0; i < controls.Length; i++) {
+			controls[i].gameObject.AddComponent<Image>();
+			PlaceRect(controls[i].transform, new Vector2(0.5f, 0.5f), new Vector2(200f, 100f), new Vector2(300f * (i - 1), -300f));
+		}
 		creator.cluePlayer.slider.onValueChanged.AddPersistentCall(creator.cluePlayer, "OnSliderChanged");
+		SliderRow(creator.cluePlayer.slider, -400f);
 		var setter = creator.cluePlayer.clueSetter;
 		var rows = new[] { setter.clueSetter1, setter.clueSetter2, setter.clueSetter3 };
 		for (int row = 0; row < rows.Length; row++) {
 			var bounds = rows[row];
 			bounds.sliderLeft.onValueChanged.AddPersistentCall(bounds, "OnLeftSliderChanged");
 			bounds.sliderRight.onValueChanged.AddPersistentCall(bounds, "OnRightSliderChanged");
-			foreach (var slider in new[] { bounds.sliderLeft, bounds.sliderRight }) {
-				PlaceRect(slider.transform, new Vector2(0.5f, 0.5f), new Vector2(900f, 60f), new Vector2(0f, -500f - 100f * row));
-				slider.handleRect = PlaceRect(UI<Image>("Handle", slider.transform).transform, new Vector2(0f, 0.5f), new Vector2(60f, 60f), Vector2.zero);
-				slider.handleRect.pivot = new Vector2(0.5f, 0.5f);
-			}
+			foreach (var slider in new[] { bounds.sliderLeft, bounds.sliderRight }) SliderRow(slider, -500f - 100f * row);
 		}
+	}
+
+	/// <summary>A slider across the screen at that height, with its handle.</summary>
+	static void SliderRow(Slider slider, float y)
+	{
+		PlaceRect(slider.transform, new Vector2(0.5f, 0.5f), new Vector2(900f, 60f), new Vector2(0f, y));
+		slider.handleRect = PlaceRect(UI<Image>("Handle", slider.transform).transform, new Vector2(0f, 0.5f), new Vector2(60f, 60f), Vector2.zero);
+		slider.handleRect.pivot = new Vector2(0.5f, 0.5f);
 	}
 
 	/// <summary>

@@ -78,6 +78,14 @@ public static partial class Scenes
 		Clips.On<MainLoader>("done", loader => Clips.Events(loader, 1f, "Up", "Enter", "CheckNotificationManager", "SelfDestruct"));
 		// The duel menu shows its palace type slider in the AI and local modes.
 		Clips.OnBool("m_sliderParent", "Show", (animator, show) => animator.transform.GetChild(0).gameObject.SetActive(show));
+		// The options panel opens (either scene's floatingPanelOn) with its events: it checks its
+		// story switch and its quit label; a forced close hides it.
+		Clips.On("m_transitionAnimator", "floatingPanelOn", animator => {
+			var options = animator.GetComponentInParent<UI_Controller>().optionMenuPanel.GetComponent<UI_OptionPanel>();
+			options.OnPanelOpen();
+			options.UpdateMenu();
+		});
+		Clips.On<UI_OptionPanel>("ForceClose", options => options.gameObject.SetActive(false));
 	}
 
 	// ---- Helpers ----
@@ -118,6 +126,28 @@ public static partial class Scenes
 	static T Prefab<T>() where T : Component
 	{
 		return Engine.CreatePrefab(typeof(T).Name, typeof(T)).GetComponent<T>();
+	}
+
+	/// <summary>
+	/// A scene's options panel, shut until its menu button opens it: its settings in a column on the
+	/// left, each a button showing its setting: sounds, music, voices, tutorial, the story (its
+	/// toggle shown when the panel allows it) and quit (or leave, or give up).
+	/// </summary>
+	static void OptionPanel(UI_Controller ui, Transform canvas)
+	{
+		ui.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
+		Obj("Panel", ui.optionMenuPanel.transform, typeof(RectTransform));
+		ui.optionMenuPanel.SetActive(false);
+		var options = ui.optionMenuPanel.GetComponent<UI_OptionPanel>();
+		var settings = UI<VerticalLayoutGroup>("Settings", options.transform);
+		PlaceRect(settings.transform, new Vector2(0f, 0.5f), new Vector2(480f, 1000f), Vector2.zero);
+		foreach (var setting in new[] { "Sounds m_soundsText ChangeSoundsButton", "Music m_musicText ChangeMusicsButton", "Voices m_voiceText ChangeVoicesButton",
+			"Tutorial m_freedomText ChangeFreedomButton", "Story m_dialogsText ChangeDialogsButton", "Quit m_quitLocalizedText OnClickMainMenu" }) {
+			var parts = setting.Split(' ');
+			var button = Tappable(parts[0], settings.transform, options, parts[2]);
+			typeof(UI_OptionPanel).GetField(parts[1]).SetValue(options, Text(parts[1], button.transform, ""));
+		}
+		options.dialogToggle = options.m_dialogsText.transform.parent.gameObject;
 	}
 
 	// ---- Scenes ----
@@ -197,22 +227,8 @@ public static partial class Scenes
 		duels.iaLevel = Text("iaLevel", duels.transform, "").GetComponent<Text>();
 		duels.iaLevel.gameObject.AddComponent<Button>().onClick.AddPersistentCall(duels, "ChangeIALevel");
 		PlaceRect(duels.iaLevel.transform, new Vector2(0.5f, 0f), new Vector2(400f, 120f), new Vector2(0f, 500f));
-		// The options panel, shut until its menu button opens it; the profile's pseudo field.
-		main.optionMenuPanel = Obj("OptionPanel", canvas, typeof(RectTransform), typeof(Animator), typeof(UI_OptionPanel));
-		Obj("Panel", main.optionMenuPanel.transform, typeof(RectTransform));
-		main.optionMenuPanel.SetActive(false);
-		// Its settings in a column on the left, each a button showing its setting: sounds, music,
-		// voices, tutorial, the story (its toggle shown when the panel allows it) and quit.
-		var options = main.optionMenuPanel.GetComponent<UI_OptionPanel>();
-		var settings = UI<VerticalLayoutGroup>("Settings", options.transform);
-		PlaceRect(settings.transform, new Vector2(0f, 0.5f), new Vector2(480f, 1000f), Vector2.zero);
-		foreach (var setting in new[] { "Sounds m_soundsText ChangeSoundsButton", "Music m_musicText ChangeMusicsButton", "Voices m_voiceText ChangeVoicesButton",
-			"Tutorial m_freedomText ChangeFreedomButton", "Story m_dialogsText ChangeDialogsButton", "Quit m_quitLocalizedText OnClickMainMenu" }) {
-			var parts = setting.Split(' ');
-			var button = Tappable(parts[0], settings.transform, options, parts[2]);
-			typeof(UI_OptionPanel).GetField(parts[1]).SetValue(options, Text(parts[1], button.transform, ""));
-		}
-		options.dialogToggle = options.m_dialogsText.transform.parent.gameObject;
+		// The options panel; the profile's pseudo field.
+		OptionPanel(main, canvas);
 		// The profile page: its pseudo field, level, stats and quote bubble.
 		var profile = main.m_profilPage = UI<UI_ProfilMenu>("ProfilePage", main.transform);
 		main.m_pseudoInputField = profile.playerNameInputField = Add<InputField>("m_pseudoInputField", profile.transform);

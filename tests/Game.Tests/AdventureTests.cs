@@ -13,18 +13,21 @@ public class AdventureTests : GameTest
 	/// <summary>The first open quest's button: quest 1's on a first launch.</summary>
 	const string QuestOne = "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage";
 
-	/// <summary>Opens quest 1 and reads its intro; the tutorial's bubble that follows is closed.</summary>
+	/// <summary>Four quick taps over the board.</summary>
+	static readonly string[] FourTaps = { "tap 540 1650", "tap 540 1650", "tap 540 1650", "tap 540 1650" };
+
+	/// <summary>Opens quest 1 and reads its intro, keeping the story at its prompt; the tutorial's bubble that follows is closed.</summary>
 	static void OpenQuestOne()
 	{
-		Run("tap AdventureButton", "wait 2", QuestOne, "wait 6", "call UI_PalaceDialogs.OnClickBubble", "wait 2",
-			"call UI_PalaceDialogs.OnClickBubble", "wait 3", "tap 20 20", "wait 1");
+		Run("tap AdventureButton", "wait 2", QuestOne, "wait 6", "tap skipButton", "wait 2", "tap keepStoryButton", "wait 2",
+			"tap skipButton", "wait 3", "tap 20 20", "wait 1");
 	}
 
 	/// <summary>Room 1: the beetle, its text, then the stairs to room 2 and its intro.</summary>
 	static void CrossRoomOne()
 	{
-		Run("tap \"Square 1x2\"", "wait 3", "call UI_PalaceDialogs.OnClickBubble", "wait 2", "tap \"Square 1x3\"", "wait 8",
-			"call UI_PalaceDialogs.OnClickBubble", "wait 3");
+		Run("tap \"Square 1x2\"", "wait 3", "tap skipButton", "wait 2", "tap \"Square 1x3\"", "wait 8",
+			"tap skipButton", "wait 3");
 	}
 
 	[Fact]
@@ -36,9 +39,9 @@ public class AdventureTests : GameTest
 		Assert.Equal("lvl1_2", LevelManager.CurrentLevelFile);
 		Assert.Equal(1, Rooms[0, 2]);
 		// Room 2 allows one turn: a turn spent elsewhere than on the stairs loses it.
-		Run("tap \"Square 2x1\"", "wait 2", "call UI_PalaceDialogs.OnClickBubble", "wait 5");
+		Run("tap \"Square 2x1\"", "wait 2", "tap skipButton", "wait 5");
 		Assert.True(Quest.gameOver.activeSelf);
-		Run("call QuestAnimations.OnClickRestart", "wait 4", "tap \"Square 1x2\"", "wait 8");
+		Run("tap restartButton", "wait 4", "tap \"Square 1x2\"", "wait 8");
 		Assert.Equal(1, SaveManager.AdventureSaveInfo.GetProgress(false)[0]);
 		Assert.True(SaveManager.AdventureSaveInfo.GetBeetleMedal(false)[0]);
 		Assert.True(SaveManager.AdventureSaveInfo.GetTurnMedal(false)[0]);
@@ -68,9 +71,15 @@ public class AdventureTests : GameTest
 		if (!OwnProcess()) return;
 		OpenQuestOne();
 		CrossRoomOne();
-		Run("call UI_PalaceController.LeaveDuringGame", "wait 4");
+		// Left by the options' button, which says it saves.
+		Run("tap OptionsButton", "wait 1");
+		Assert.Contains("Quit/m_quitLocalizedText: \"Save and quit\"", Commands.Screen());
+		Run("tap Quit", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		Run("tap AdventureButton", "wait 2", "call UI_AdventureButton.OnClickRestart", "frames 2", "tap m_yesImage", "wait 1");
+		// The quest's room gauge and its restart: answered No, then Yes.
+		Run("tap AdventureButton", "wait 2", "tap restartButton", "frames 2", "tap m_noImage", "wait 1");
+		Assert.Equal(1, Rooms[0, 0]);
+		Run("tap restartButton", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
 		Run(QuestOne, "wait 2");
 		Assert.Equal("lvl1_1", LevelManager.CurrentLevelFile);
@@ -99,17 +108,26 @@ public class AdventureTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Run("tap AdventureButton", "wait 2", QuestOne, "wait 6");
-		Assert.Contains("dialogs/bubbleText: \"So this is the palace.", Commands.Screen());
-		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2");
-		Assert.Contains("dialogs/bubbleText: \"The stairs lead further in.", Commands.Screen());
-		Run("call UI_PalaceDialogs.OnClickBubble", "wait 3");
-		Assert.Contains("TutorialBubbles/bubble/bubbleText: \"Tap a lit square to move there.\"", Commands.Screen());
+		// Four quick taps skip the story only once its prompt has been answered.
+		Run(FourTaps);
+		Assert.Contains("bubble/bubbleText: \"So this is the palace.", Commands.Screen());
+		Run("tap skipButton", "wait 2", "tap keepStoryButton", "wait 2");
+		Assert.True(SaveManager.StatsSaveInfo.HasSeenDialogPrompt);
+		Assert.Contains("bubble/bubbleText: \"The stairs lead further in.", Commands.Screen());
+		Run("tap skipButton", "wait 3");
+		var screen = Commands.Screen();
+		Assert.DoesNotContain("The stairs lead further in.", screen);
+		Assert.Contains("TutorialBubbles/bubble/bubbleText: \"Tap a lit square to move there.\"", screen);
 		// The tutorial's target: only the square it marks can be moved on.
 		Assert.NotNull(GameObject.Find("Square 1x2").transform.Find("moveTargetPrefab(Clone)"));
 		Run("tap 20 20", "wait 1", "tap \"Square 2x1\"", "wait 2");
 		Assert.Equal(0, GameManager.instance.PalaceController.NbMoves);
 		Run("tap \"Square 1x2\"", "wait 3");
-		Assert.Contains("dialogs/bubbleText: \"A golden beetle!", Commands.Screen());
+		Assert.Contains("bubble/bubbleText: \"A golden beetle!", Commands.Screen());
+		Run(FourTaps);
+		Run("wait 1");
+		Assert.False(MenuManager.UIPalaceController.dialogs.DialogActive);
+		Assert.DoesNotContain("A golden beetle!", Commands.Screen());
 	}
 
 	[Fact]
@@ -133,8 +151,11 @@ public class AdventureTests : GameTest
 		var clues = MenuManager.UIPalaceController.cluePanel;
 		Run("wait 100");
 		Assert.False(clues.dialogGUI.buyButton.activeSelf);
-		Run("wait 20", "call ClueSystemPanel.Open", "wait 1");
-		Assert.True(clues.dialogGUI.buyButton.activeSelf);
+		// Ready, the clue is offered once the clue button opens the dialog.
+		Run("wait 20");
+		Assert.DoesNotContain("buyButton", Commands.Screen());
+		Run("tap clueButton", "wait 1");
+		Assert.True(clues.dialogGUI.buyButton.activeInHierarchy);
 		Run("tap buyButton", "wait 0.5");
 		Assert.Equal(1, ClueSystemPlayerInterface.CluesAvailable);
 		Assert.Equal(1, ClueSystemSaver.GetDataFor("lvl1_1"));
@@ -144,7 +165,7 @@ public class AdventureTests : GameTest
 		Run("wait 3");
 		Assert.Equal(0, display.transform.childCount);
 		// Seen again from its button.
-		Run("tap seeButton", "wait 0.5");
+		Run("tap clueButton", "wait 1", "tap seeButton", "wait 0.5");
 		Assert.Equal("ghostPrefab(Clone)", display.transform.GetChild(0).name);
 	}
 
@@ -159,11 +180,11 @@ public class AdventureTests : GameTest
 		SaveManager.PlayerSaveInfo.playerLevel = 2;
 		Run("call UI_SecretsItem.Update_Secret", "tap SecretItem(Clone)/button", "wait 4");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
-		Run("call UI_PalaceDialogs.OnClickBubble", "wait 2", "tap \"Square 2x1\"", "wait 2", "call UI_PalaceController.OnClickRestartLevel", "wait 4");
+		Run("tap skipButton", "wait 2", "tap \"Square 2x1\"", "wait 2", "tap m_restartLevelButton", "wait 4");
 		Assert.Equal(0, GameManager.instance.PalaceController.NbMoves);
 		Run("tap \"Square 1x2\"", "wait 5");
-		Assert.Contains("dialogs/bubbleText: \"The secret is mine.", Commands.Screen());
-		Run("call UI_PalaceDialogs.OnClickBubble", "wait 4");
+		Assert.Contains("bubble/bubbleText: \"The secret is mine.", Commands.Screen());
+		Run("tap skipButton", "wait 4");
 		Assert.True(SaveManager.PlayerSaveInfo.HasFinishedSecret(0));
 		Run("tap chest0", "wait 6", "tap SecretsButton", "tap jumpToEndButton", "wait 5");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);

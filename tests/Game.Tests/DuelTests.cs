@@ -118,7 +118,7 @@ public class DuelTests : GameTest
 			var squares = Palace.AllPlayers.Select(p => p.currentOccupiedSquare).ToArray();
 			Assert.Equal(new[] { Palace.GridHeight - 1, Palace.GridLength - 1 }, new[] { squares[0].Height + squares[1].Height, squares[0].Length + squares[1].Length });
 			starts[duel] = squares[0].ToStringLight() + squares[1].ToStringLight();
-			Run("call UI_PalaceController.LeaveDuringGame", "wait 6");
+			Run("tap OptionsButton", "wait 1", "tap Quit", "wait 6");
 		}
 		Assert.NotEqual(starts[0], starts[1]);
 	}
@@ -400,7 +400,10 @@ public class DuelTests : GameTest
 		// The chests are drawn in random bands; one off the screen's centre, where the info panel lies.
 		Tap(MenuManager.UIPalaceController.chestTransforms.First(c => c.anchorMin.y != 1f / 3));
 		Run("wait 1");
-		Assert.Contains("xpText: \"", Commands.Screen());
+		// No ad was seen: the chest says nothing of one.
+		var chest = Commands.Screen();
+		Assert.Contains("xpText: \"", chest);
+		Assert.DoesNotContain("adModifierText", chest);
 		Run("wait 5");
 		Assert.InRange(SaveManager.PlayerSaveInfo.exp, 5, 10);
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);

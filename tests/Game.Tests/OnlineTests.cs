@@ -75,10 +75,13 @@ public class OnlineTests : GameTest
 		Assert.Equal(moved, Squares(state));
 		Assert.Subset(Squares(state.CurrentDownCasesHeight, state.CurrentDownCasesLength).ToHashSet(), spawns.Concat(moved.Select((m, i) => Offset(m, i == 0 ? 2 : -2, 0))).ToHashSet());
 
-		// Bob gives up: the game is told, Bob's vizir falls and the game wins.
-		Run("peer rpc 1 RpcAbandon", "wait 6");
-		Assert.True(palace.OpponentHasAbandoned && palace.DeadPlayers[0] && !palace.DeadPlayers[1]);
-		Assert.Contains("duelPanelEnd/winnerName: \"Vizir\"", Commands.Screen());
+		// The game gives up from the options, asked first: Bob is told.
+		Run("tap OptionsButton", "wait 1", "tap Quit", "frames 2");
+		var question = Commands.Screen();
+		Assert.Contains("m_choiceTitle: \"Give up?\"", question);
+		Assert.Contains("m_choiceText: \"Your friend wins the duel if you leave now.\"", question);
+		Run("tap m_yesImage", "wait 3");
+		Assert.Contains("rpc 1 RpcAbandon", Received);
 	}
 
 	static string[] Squares(int[] heights, int[] lengths) { return heights.Select((h, i) => h + "," + lengths[i]).ToArray(); }

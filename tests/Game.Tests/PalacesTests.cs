@@ -211,7 +211,7 @@ public class PalacesTests : GameTest
 		if (!OwnProcess()) return;
 		// The story is off, so that the room's dialogs don't hold the moves.
 		Run("tap OptionsButton", "wait 1", "call UI_OptionPanel.ChangeDialogsButton", "tap OptionsButton", "wait 1",
-			"tap AdventureButton", "wait 2", "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1", "call ClueSystemCreator.StartRecording");
+			"tap AdventureButton", "wait 2", "tap m_adventureSimpleContent/QuestButton(Clone)/thisLevelPanel/buttonImage", "wait 6", "tap 20 20", "wait 1", "call ClueSystemPanel.OnClickCreation", "frames 1", "tap recButton", "wait 1");
 		Tap(GameManager.instance.PalaceController.Squares[1, 2]);
 		Run("wait 6");
 		Tap(GameManager.instance.PalaceController.Squares[1, 3]);
@@ -222,7 +222,7 @@ public class PalacesTests : GameTest
 		Assert.Equal(new[] { 0, 2, 0, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
 
 		// Back in the room, drags on the creator's sliders end the first clue at the second move and start the second clue at the third.
-		Run("call UI_PalaceController.OnClickPreviousButton", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1");
+		Run("tap m_previousLevelButton", "wait 6", "call ClueSystemPanel.OnClickCreation", "frames 1");
 		var creator = MenuManager.UIPalaceController.cluePanel.creator;
 		var right = creator.cluePlayer.clueSetter.clueSetter1.sliderRight;
 		var left = creator.cluePlayer.clueSetter.clueSetter2.sliderLeft;
@@ -231,11 +231,12 @@ public class PalacesTests : GameTest
 		Run("call ClueSystemPanel.OnClickLeaveCreation");
 		Assert.Equal(new[] { 0, 1, 2, 2, 0, 2 }, recordings.FindEntry("lvl1_1").clueBounds);
 
-		// Played back from the first event.
+		// Played back from the first event, the event slider's handle taken to its left end.
 		Run("call ClueSystemPanel.OnClickCreation", "frames 1");
-		creator.cluePlayer.slider.value = 0;
-		creator.playButton.onClick.Invoke();
-		Run("wait 1.2");
+		var events = creator.cluePlayer.slider;
+		Commands.Drag(Commands.ScreenPoint(events.handleRect.gameObject), Commands.ScreenPoint(events.gameObject) - new Vector2(450f, 0f));
+		Assert.Equal(0f, events.value);
+		Run("tap playButton", "wait 1.2");
 		Assert.NotNull(Object.FindObjectOfType<ClueSystemGhost>());
 		Assert.Equal(1f, creator.cluePlayer.slider.value);
 		Assert.False(creator.playButton.interactable);

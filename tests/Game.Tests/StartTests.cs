@@ -26,8 +26,8 @@ public class StartTests : GameTest
 	public void OptionsAndLanguageHoldAfterQuittingFromTheMenu()
 	{
 		if (!OwnProcess()) return;
-		// At level 2 the options show the story's toggle.
-		Run("call SaveManager.ExperienceAdd 100", "wait 3", "tap OptionsButton", "wait 1", "tap Sounds", "tap Music", "tap Voices", "tap Story",
+		// Opened at level 1, then at level 2, the options show the story's toggle.
+		Run("tap OptionsButton", "wait 1", "tap OptionsButton", "wait 1", "call SaveManager.ExperienceAdd 100", "wait 3", "tap OptionsButton", "wait 1", "tap Sounds", "tap Music", "tap Voices", "tap Story",
 			"call LocalizationManager.SwitchLanguage french", "tap OptionsButton", "wait 1", "tap DuelsButton");
 		Assert.False(SoundManager.useSounds);
 		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());

@@ -170,14 +170,12 @@ public class StoreTests : GameTest
 		Run("wait 6", "call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
 		Assert.True(MenuManager.UIPalaceController.m_adPanel.contentPanel.activeSelf);
 		int xp = MenuManager.GrantedXP;
-		Run("call UI_PalaceController.OnClickSeeAdYes", "wait 2");
+		Run("tap seeAdYes", "wait 2");
 		Assert.Equal(2 * xp, MenuManager.GrantedXP);
 		// The sudden death's explanation, if the AI brought it, is closed first.
 		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
 		Run("tap chest1", "wait 1");
-		var chest = Find<RewardChest>(c => c.name == "chest1");
-		Assert.True(chest.xpModifiers.GetBool("ad"));
-		Assert.Equal("REWARD_DOUBLEXP_FROM_ADS", chest.adModifierText.m_key);
+		Assert.Contains("chest1/xpModifiers/adModifierText: \"XP doubled by the ad\"", Commands.Screen());
 	}
 
 	[Fact]
