@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -64,6 +65,12 @@ public static partial class Scenes
 		end.favoriteButton.gameObject.AddComponent<Image>();
 		((RectTransform)end.favoriteButton.transform).anchoredPosition = new Vector2(400f, -800f);
 		end.favoriteButton.onClick.AddListener(() => end.OnClick(end.favoriteButton));
+		// Its continue button, held to go on to the rewards, its fill over it.
+		var next = UI<Button>("continueAfterDuelEndButton", ui.duelPanelEnd.transform);
+		next.gameObject.AddComponent<Image>();
+		((RectTransform)next.transform).anchoredPosition = new Vector2(0f, -650f);
+		ui.continueAfterDuelEndButton = next.gameObject;
+		ui.continueButtonFillImage = Held(next, ui, "ContinueButton", "continueButtonFillImage");
 		ui.m_uiReward = (RectTransform)Obj("m_uiReward", ui.transform, typeof(RectTransform), typeof(Animator)).transform;
 		Stretch(ui.m_uiReward);
 		ui.chestTransforms = new RectTransform[3];
@@ -101,6 +108,26 @@ public static partial class Scenes
 		button.gameObject.AddComponent<Image>();
 		button.onClick.AddPersistentCall(target, method, arguments);
 		return button;
+	}
+
+	/// <summary>
+	/// A button held to confirm, as the Inspector wires it: its event trigger calls the target's
+	/// method with true on pointer down and false on pointer up; the fill image that the game polls,
+	/// named after its field, lies over it, empty (the game tests the finger against the fill).
+	/// </summary>
+	static Image Held(Component button, Component target, string method, string fill)
+	{
+		var trigger = button.gameObject.AddComponent<EventTrigger>();
+		foreach (var down in new[] { true, false }) {
+			var entry = new EventTrigger.Entry { eventID = down ? EventTriggerType.PointerDown : EventTriggerType.PointerUp };
+			entry.callback.AddPersistentCall(target, method, down);
+			trigger.triggers.Add(entry);
+		}
+		var image = UI<Image>(fill, button.transform);
+		Stretch((RectTransform)image.transform);
+		image.type = Image.Type.Filled;
+		image.fillAmount = 0f;
+		return image;
 	}
 
 	static void Stretch(RectTransform rt)

@@ -46,6 +46,25 @@ public static partial class Scenes
 			var button = Tappable(parts[0], selected.transform, selected, parts[1]);
 			typeof(UI_PF_CreatedPalace).GetField(parts[0]).SetValue(selected, PlaceRect(button.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), 200f)));
 		}
+		// Above them, a favourite's delete button, held to remove it from the favourites, its fill over it.
+		var delete = UI<Button>("deleteButton", selected.transform);
+		delete.gameObject.AddComponent<Image>();
+		selected.deleteButton = PlaceRect(delete.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 400f));
+		selected.deletePalaceProgression = Held(delete, selected, "WaitingToRemovePalaisCreated", "deletePalaceProgression");
+
+		// The certification's panel, shown by its animator's "On" and hidden by "Off": its cancel
+		// button and the evaluation's, side by side, each held, its fill over it.
+		main.m_certificationInProgressPanel = Obj("m_certificationInProgressPanel", main.transform, typeof(RectTransform), typeof(Animator)).GetComponent<Animator>();
+		foreach (var trigger in new[] { "On", "Off" })
+			Clips.On("m_certificationInProgressPanel", trigger, animator => animator.gameObject.SetActive(trigger == "On"));
+		foreach (var cancel in new[] { "cancelCertificationButton WaitingToCancelCertification m_cancelCertificationProgression -250", "cancelEvaluationButton WaitingToCancelEvaluation cancelEvaluationButtonProgression 250" }) {
+			var parts = cancel.Split(' ');
+			var button = UI<Button>(parts[0], main.m_certificationInProgressPanel.transform);
+			button.gameObject.AddComponent<Image>();
+			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[3]), -250f));
+			typeof(UI_MainController).GetField(parts[2]).SetValue(main, Held(button, main, parts[1], parts[2]));
+		}
+		main.m_certificationInProgressPanel.gameObject.SetActive(false);
 
 		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
 		progression.GetComponent<LocalizedText>().m_key = "CERTIFICATION_PROGRESSION";

@@ -27,6 +27,11 @@ public static partial class Scenes
 		main.display_vizir = Shop.VizirList(shop);
 		main.iapBank = Shop.Bank(shop);
 		main.m_amethystButton = main.iapBank.button_purchase;
+		// Each tab's buy button is held: its event trigger tells the menu, which fills the image over it.
+		main.fill_orbe_progression = Held(main.display_orbe.button_purchase, main, "Waiting_To_Buy_Orbs", "fill_orbe_progression");
+		main.fill_emote_progression = Held(main.display_emojis.button_purchase, main, "Waiting_To_Buy_Emoji", "fill_emote_progression");
+		main.fill_devise_progression = Held(main.displayDevises.button_purchase, main, "Waiting_To_Buy_Devise", "fill_devise_progression");
+		main.fill_amethyste_progression = Held(main.iapBank.button_purchase, main, "Waiting_To_Buy_Amethyste", "fill_amethyste_progression");
 		main.profilPanel = Shop.VizirPanel(main);
 		main.Money_Bank = Shop.Child(shop, "Money_Bank", typeof(Text)).GetComponent<Text>();
 		main.Money_Bank_Profile = Shop.Child(main.m_profilPage.transform, "Money_Bank_Profile", typeof(Text)).GetComponent<Text>();
@@ -227,28 +232,33 @@ public static partial class Scenes
 			orb.canonball = orb.transform.GetChild(4).gameObject;
 			d.prefab_anim_orbe = new OrbsIdentifier[12];
 			for (int i = 0; i < 12; i++) d.prefab_anim_orbe[i] = orb;
-			PurchaseButton(d);
+			PurchaseButton(d, 960f, 1f);
 			Grid(d);
 			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Orbe", true);
 			return d;
 		}
 
-		/// <summary>The hold-to-buy button of a store tab, its label first.</summary>
-		static void PurchaseButton(Component display)
+		/// <summary>
+		/// The hold-to-buy button of a store tab, its label first: each tab's in the same place, low in
+		/// the middle of the screen, below the lists (the display's bottom lies at that height on the
+		/// screen, and is drawn at that scale).
+		/// </summary>
+		static void PurchaseButton(Component display, float bottom, float scale)
 		{
 			var button = Slot(display, "button_purchase", typeof(Image), typeof(UI_EventAllButtons));
 			Set(display, "text_purchase", Child(button, "text_purchase", typeof(Text), typeof(LocalizedText), typeof(Shadow), typeof(CanvasGroup)).GetComponent<Text>());
+			PlaceRect(button, new Vector2(0.5f, 0f), new Vector2(500f / scale, 140f / scale), new Vector2(0f, (450f - bottom) / scale));
 		}
 
 		/// <summary>The store's emotes.</summary>
 		public static Display_Emojis Emotes(Transform shop)
 		{
 			var d = Child(shop, "Emotes", typeof(Display_Emojis)).GetComponent<Display_Emojis>();
-			PurchaseButton(d);
-			// Its first enable selects the first emote, which exists once Init_Boutique has made the cells.
-			d.RefreshOnLoad = false;
+			PurchaseButton(d, 960f, 1f);
 			Grid(d);
 			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Emoji");
+			// Hidden until the store shows it: its first enable selects the first emote, once Init_Boutique has made the cells.
+			d.gameObject.SetActive(false);
 			return d;
 		}
 
@@ -273,7 +283,7 @@ public static partial class Scenes
 		public static Display_Devises Quotes(Transform shop)
 		{
 			var d = Child(shop, "Quotes", typeof(Display_Devises)).GetComponent<Display_Devises>();
-			PurchaseButton(d);
+			PurchaseButton(d, 0f, 0.5f);
 			Child(Slot(d, "notif_gratis_quotes"), "count", typeof(Text));
 			View(d, "QuotesView", () => (RectTransform)d.Quotes_Prefab.transform);
 			RowButton(() => d.Quotes_Prefab, r => r.equipButton_Button, "OnClick_Devise");
@@ -303,8 +313,10 @@ public static partial class Scenes
 		}
 
 		/// <summary>
-		/// The vizir panel: hidden until its animator's "On"; its six accessory slots (a slot's
-		/// frame, its image first); the buy button's image.
+		/// The vizir panel: hidden until its animator's "On"; its six accessory slots in a row below
+		/// the vizirs' rows (a slot's frame, its image first), each a button that selects its
+		/// accessory; the buy button lower, between the main page's buttons and the store's buy
+		/// buttons, held to buy, its fill over it.
 		/// </summary>
 		public static UI_ProfilPanel VizirPanel(UI_MainController main)
 		{
@@ -312,20 +324,27 @@ public static partial class Scenes
 			p.gameObject.SetActive(false);
 			Set(p, "vizirPanel", p.GetComponent<Animator>());
 			Set(p, "displayVizir", main.display_vizir);
-			var slots = Slot(p, "accessoriesParent");
+			var slots = Slot(p, "accessoriesParent", typeof(HorizontalLayoutGroup));
+			PlaceRect(slots, new Vector2(0.5f, 0.5f), new Vector2(1080f, 180f), new Vector2(0f, -350f));
 			var images = new Image[6];
-			for (int i = 0; i < 6; i++)
-				images[i] = Child(Child(slots, "accessory" + i, typeof(Image), typeof(Animator), typeof(Button)), "item", typeof(Image)).GetComponent<Image>();
+			for (int i = 0; i < 6; i++) {
+				var slot = Child(slots, "accessory" + i, typeof(Image), typeof(Animator), typeof(Button));
+				slot.GetComponent<Button>().onClick.AddPersistentCall(p, "OnClick_Accessory", i);
+				images[i] = Child(slot, "item", typeof(Image)).GetComponent<Image>();
+			}
 			Set(p, "accessoriesImage", images);
 			var buy = Slot(p, "purchaseButton", typeof(Image)).GetComponent<Button>();
 			buy.targetGraphic = buy.GetComponent<Image>();
+			PlaceRect(buy.transform, new Vector2(0.5f, 0.5f), new Vector2(500f, 90f), new Vector2(0f, -630f));
+			Set(p, "vizirFillProgression", Held(buy, p, "WaitingToBuyVizir", "vizirFillProgression"));
 			return p;
 		}
 
 		/// <summary>
 		/// The bank: its six articles (a card: the amount and its icon, the image, the title's
-		/// label) and the header whose fourth child shows the chosen article (its title row with
-		/// the amounts, its subtitle, description and image).
+		/// label, then its buy and unlock buttons over it, which choose it), in a grid as the store's
+		/// orbs, and the header whose fourth child shows the chosen article (its title row with the
+		/// amounts, its subtitle, description and image).
 		/// </summary>
 		public static Display_Bank_Amethystes Bank(Transform shop)
 		{
@@ -337,6 +356,13 @@ public static partial class Scenes
 			Child(amount, "icon", typeof(Image));
 			Child(card.transform, "image", typeof(Image));
 			Child(card.transform, "title", typeof(Text), typeof(LocalizedText));
+			foreach (var button in new[] { "m_buyButton On_click_descriptionButton buttonBuyImage", "m_unlockButton OnClickUnlock buttonUnlockImage" }) {
+				var parts = button.Split(' ');
+				var rt = Slot(card, parts[0], typeof(Image));
+				Stretch(rt);
+				rt.GetComponent<Button>().onClick.AddPersistentCall(card, parts[1]);
+				Set(card, parts[2], rt.GetComponent<Image>());
+			}
 			Set(d, "prefab_bank_amethystes", card.gameObject);
 			var header = Slot(d, "amethysteBoutiqueHeader");
 			for (int i = 0; i < 3; i++) Child(header, "part" + i);
@@ -347,7 +373,8 @@ public static partial class Scenes
 			Child(chosen, "subtitle", typeof(Text), typeof(LocalizedText));
 			Child(chosen, "description", typeof(Text), typeof(LocalizedText));
 			Child(chosen, "image", typeof(Image));
-			PurchaseButton(d);
+			PurchaseButton(d, 960f, 1f);
+			Grid(d);
 			return d;
 		}
 

@@ -396,7 +396,10 @@ public class DuelTests : GameTest
 		// Cut off from the start, the AI brought sudden death if the player moved first: its
 		// explanation comes with the results, the first time.
 		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
-		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
+		// Its continue button is held: a tap doesn't continue.
+		Run("tap continueAfterDuelEndButton", "wait 1");
+		Assert.False(MenuManager.UIPalaceController.DuringChestScreen);
+		Run("hold continueAfterDuelEndButton 1", "wait 2");
 		// The chests are drawn in random bands; one off the screen's centre, where the info panel lies.
 		Tap(MenuManager.UIPalaceController.chestTransforms.First(c => c.anchorMin.y != 1f / 3));
 		Run("wait 1");
@@ -417,7 +420,7 @@ public class DuelTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		SaveManager.PlayerSaveInfo.virtualMoney = 25;
-		Run("tap StoreButton", "tap ShopRight", "tap 135 1660", "call UI_MainController.OnClick_Buy__Emoji", "tap BackButton", "wait 1", "tap BackButton", "wait 1");
+		Run("tap StoreButton", "tap ShopRight", "tap 135 1660", "hold button_purchase 1", "tap BackButton", "wait 1", "tap BackButton", "wait 1");
 		StartDuel(false);
 		Run("tap emoteButton", "wait 1", "tap laugh", "wait 4");
 		Assert.Equal(1, SaveManager.StatsSaveInfo.Emojis_Launched);

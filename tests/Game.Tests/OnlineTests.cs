@@ -221,7 +221,7 @@ public class OnlineTests : GameTest
 
 		// The week ends on the server, Bea first, the player second: back in the menu, its medal and the pantheon show.
 		Backend.EndTournament();
-		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 3", "tap chest1", "wait 8");
+		Run("hold continueAfterDuelEndButton 1", "wait 3", "tap chest1", "wait 8");
 		var screen = Commands.Screen();
 		Assert.Contains("EndTournamentPanel/m_rank: \"Rank 2\"", screen);
 		Assert.Contains("EndTournamentPanel/m_ankh: \"Gold ankh\"", screen);

@@ -63,12 +63,7 @@ public class PalacesTests : GameTest
 
 		Run("tap BackButton", "tap FavoritePalacesButton", "frames 3");
 		Tap(ListEntries()[0].MyMiniPalace);
-		var panel = MenuManager.UIMainController.m_PFcreatedPalace;
-		Run("call UI_PF_CreatedPalace.WaitingToRemovePalaisCreated true");
-		Input.SetTouches(new Touch { position = Commands.ScreenPoint(panel.deletePalaceProgression.gameObject), phase = TouchPhase.Stationary });
-		Run("wait 1");
-		Input.SetTouches();
-		Run("frames 1");
+		Run("hold deleteButton 1", "frames 1");
 		Assert.Empty(ListEntries());
 		Assert.Empty(errors);
 
@@ -118,7 +113,7 @@ public class PalacesTests : GameTest
 		Tap(evaluating.MyMiniPalace);
 		Assert.Equal(0.4f, MenuManager.UIMainController.m_progressionBar.fillAmount, 3);
 		Assert.Equal("40% evaluated", MenuManager.UIMainController.m_progessionText.text);
-		Run("call UI_MainController.CancelCertification", "frames 1");
+		Run("hold cancelCertificationButton 1", "frames 1");
 		Assert.Equal(Draft, SaveManager.GetLevelInfo("mine").type);
 		Assert.False(Backend.Levels.ContainsKey("mine"));
 		Assert.Empty(Entries(page.m_evaluatingMiniPalaceParent));

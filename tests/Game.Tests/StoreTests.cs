@@ -29,7 +29,7 @@ public class StoreTests : GameTest
 	/// <summary>The shop's vizirs: a vizir's row opens its panel, where the hold on the buy button buys it.</summary>
 	static void BuyVizir(int number)
 	{
-		Run("tap \"Vizir_Prefab, Vizir " + number + "/largeButton/largeButtonImage\"", "frames 1", "call UI_ProfilPanel.BuyVizir", "wait 1");
+		Run("tap \"Vizir_Prefab, Vizir " + number + "/largeButton/largeButtonImage\"", "frames 1", "hold purchaseButton 1", "wait 1");
 	}
 
 	static T Find<T>(Func<T, bool> which) where T : Component { return UnityEngine.Object.FindObjectsOfType<T>().First(which); }
@@ -41,12 +41,23 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Player.virtualMoney = 200;
-		// Orb 5's row, then the hold on the buy button buys the orb (30), then equips it.
+		// Orb 5's row: a tap on the buy button buys nothing, a hold buys the orb (30), and the finger
+		// lifted from the button, now in Equip, equips it.
 		Run("tap StoreButton");
 		Tap(Main.display_orbe.gOrbs_prefab[4].button);
-		Run("call UI_MainController.OnClick_Buy__Orbe", "call UI_MainController.OnClick_Buy__Orbe", "tap ShopRight");
+		Run("tap button_purchase");
+		Assert.Equal(200, Player.virtualMoney);
+		Run("hold button_purchase 1");
+		Assert.Equal(4, Player.iOrbEquiped);
+		// Orb 1, owned: a tap at the screen's centre on the next page equips nothing, a tap on the button equips it.
+		Tap(Main.display_orbe.gOrbs_prefab[0].button);
+		Run("tap ShopRight", "tap 540 960");
+		Assert.Equal(4, Player.iOrbEquiped);
+		Run("tap ShopLeft", "tap button_purchase", "tap ShopRight");
+		Assert.Equal(0, Player.iOrbEquiped);
+		// An emote (25) and a random quote (5), each held.
 		Tap(Main.display_emojis.gEmojis_prefab[6].button);
-		Run("call UI_MainController.OnClick_Buy__Emoji", "tap ShopRight", "call UI_MainController.OnClick_Buy__Devise", "frames 2");
+		Run("hold button_purchase 1", "tap ShopRight", "hold button_purchase 1", "frames 2");
 		// The random quote (5) is equipped by a tap on its row.
 		var row = Find<Devise_Prefab>(d => d.devise.Article_Owned && d.devise.Number != 0);
 		int quote = row.devise.Number;
@@ -54,16 +65,16 @@ public class StoreTests : GameTest
 		// Vizir 8 (50) bought in its panel and made the main one by its row; its second accessory (20).
 		Run("tap ShopRight");
 		BuyVizir(9);
-		Run("tap \"Vizir_Prefab, Vizir 9/dualButtons/setMain\"", "call UI_ProfilPanel.OnClick_Accessory 1", "call UI_ProfilPanel.BuyVizir");
+		Run("tap \"Vizir_Prefab, Vizir 9/dualButtons/setMain\"", "tap accessoriesParent/accessory1", "hold purchaseButton 1");
 		Assert.Equal(200 - 30 - 25 - 5 - 50 - 20, Player.virtualMoney);
 
 		Run("quit");
 		var screen = RunProgram("tap StoreButton", "screen", "quit");
 		Assert.Contains("ShopPage/Money_Bank: \"70\"", screen);
-		Assert.Contains("title_orbe_selected: \"Orb 5\"", screen);
+		Assert.Contains("title_orbe_selected: \"Orb 1\"", screen);
 		var saved = Saved;
 		Assert.Equal(new[] { "ORB_4", "EMOJI_6", "DEVISE_" + quote, "VIZIR_8" }, saved.allItems.Skip(4));
-		Assert.Equal(new[] { 4, quote, 8, 2 }, new[] { saved.iOrbEquiped, saved.iQuoteEquiped, saved.equipedSkin, saved.GetEquippedItem(8, true) });
+		Assert.Equal(new[] { 0, quote, 8, 2 }, new[] { saved.iOrbEquiped, saved.iQuoteEquiped, saved.equipedSkin, saved.GetEquippedItem(8, true) });
 		Assert.Equal(new[] { 1 + 6 * 8 }, saved.Accessories_Vizir);
 	}
 
@@ -72,12 +83,12 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Player.virtualMoney = 4;
-		Main.display_orbe.gOrbs_prefab[4].OnClick_Orbe();
-		Run("call UI_MainController.OnClick_Buy__Orbe", "frames 1");
+		Run("tap StoreButton");
+		Tap(Main.display_orbe.gOrbs_prefab[4].button);
+		Run("hold button_purchase 1", "frames 1");
 		Assert.Equal("ERROR_NOT_ENOUGH_MONEY", Message);
-		Run("call UI_MainController.OnClick_Buy__Devise");
-		Main.profilPanel.OpenPanel(8);
-		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
+		Run("tap m_okButton", "tap ShopRight", "tap ShopRight", "hold button_purchase 1", "frames 1", "tap m_okButton", "tap ShopRight");
+		BuyVizir(9);
 		Assert.Equal(4, Player.virtualMoney);
 		Assert.Equal(new[] { "VIZIR_0", "VIZIR_1", "ORB_0", "DEVISE_0" }, Player.allItems);
 		Assert.Equal("ERROR_NOT_ENOUGH_MONEY", Message);
@@ -87,11 +98,12 @@ public class StoreTests : GameTest
 	public void BuyingAmethystsOrNoAdsGoesToTheStoreWhichAnswersUnpaid()
 	{
 		if (!OwnProcess()) return;
+		// The first pack, chosen at the start, then the no-ads card (the second row's second), each held.
 		Run("tap ProfilButton", "tap ProfileRight");
-		foreach (var id in new[] { 0, 5 }) {
-			Find<Bank_Article>(b => b.ID == id).On_click_purchase();
-			Run("frames 1");
+		foreach (var card in new[] { "135 1660", "405 1460" }) {
+			Run("tap " + card, "hold button_purchase 1", "frames 1");
 			Assert.Equal("ERROR_SERVOR", Message);
+			Run("tap m_okButton");
 		}
 		// Nor can the start reach what grants a bank article.
 		Run("call IAPManager.OnBuyingConsumable Amethysts4 4", "call IAPManager.OnBuyingConsumable NoAds 5", "call ItemSaveWrapper.UnlockItem Bank 0", "call Bank_Article.On_click_purchase", "wait 5");
@@ -110,7 +122,8 @@ public class StoreTests : GameTest
 		// A pack given by a badge is claimed without the store.
 		ItemSaveWrapper.UnlockItem(ItemSaveWrapper.eTypeItem.Bank, 0);
 		Find<Bank_Article>(b => b.ID == 0).On_click_purchase();
-		Run("wait 5");
+		// The balls fly at the game's speed, here in screen pixels, from each card to the bank's counter.
+		Run("wait 50");
 		Assert.Equal(200, Player.virtualMoney);
 		Assert.Equal(200, Main.iapBank.Money);
 		Assert.Empty(Player.allItemsUnlocked);
@@ -167,7 +180,7 @@ public class StoreTests : GameTest
 			Run("wait 0.5");
 			for (int i = 0; i < 2; i++) Commands.Tap(Commands.ScreenPoint(palace.CurrentPlayer.currentOccupiedSquare.gameObject));
 		}
-		Run("wait 6", "call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
+		Run("wait 6", "hold continueAfterDuelEndButton 1", "wait 2");
 		Assert.True(MenuManager.UIPalaceController.m_adPanel.contentPanel.activeSelf);
 		int xp = MenuManager.GrantedXP;
 		Run("call UI_PalaceController.OnClickSeeAdYes", "wait 2");
@@ -291,7 +304,7 @@ public class StoreTests : GameTest
 		Run("frames 2");
 		Assert.True(VizirManager.IsAvailable(25));
 		Main.profilPanel.OpenPanel(25);
-		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
+		Run("frames 1", "hold purchaseButton 1");
 		Assert.True(VizirManager.IsOwned(25));
 		Assert.Single(SaveManager.PlayerSaveInfo.AllHiddenAcquiredVizir);
 	}
