@@ -43,6 +43,8 @@ public static partial class Scenes
 		MenuButton(animator, row.transform, main.Nb_Notif_Store.transform.parent.name, "fromMain", "toShop");
 		MenuButton(animator, row.transform, main.Nb_Notif_Stats_Success.transform.parent.name, "fromMain", "toSuccesMedailles");
 		MenuButton(animator, row.transform, "PalacesButton", "fromMain", "toCreation");
+		// The main page's own parts that the store's builder made: the loyalty button, Fabou's trigger, the illuminati's zones.
+		foreach (var part in new[] { "LoyaltyButton", "FabouTrigger", "Illuminati" }) main.transform.Find(part).SetParent(main.m_mainMenuPage, false);
 		// The palaces' page: the created and the favourite palaces, each opening the list.
 		var palaces = UI<HorizontalLayoutGroup>("Buttons", main.m_constructionPage);
 		PlaceRect(palaces.transform, new Vector2(0.5f, 0.5f), new Vector2(1080f, 300f), new Vector2(0f, 400f));
@@ -89,6 +91,7 @@ public static partial class Scenes
 			main.m_adventureBinaryContent.gameObject.SetActive(false);
 			foreach (var part in new Component[] { main.display_emojis, main.displayDevises.transform.parent, main.display_vizir.transform.parent })
 				part.gameObject.SetActive(false);
+			main.m_successMedalsPage.GetComponentInChildren<BeetleSpawner>(true).gameObject.SetActive(true);
 		});
 	}
 

@@ -41,6 +41,13 @@ public static partial class Scenes
 		tutorial.gameObject.AddComponent<Image>();
 		tutorial.bubbles = new List<TutorialBubbles.TutorialHelpBubble>();
 		main.profilButton = Shop.Child(main.transform, "ProfilButton", typeof(UI_ProfilButton)).GetComponent<UI_ProfilButton>();
+		// Its level texts, and its badge: the bank's gifts waiting (the bank is the profile's), hidden once the profile is opened.
+		foreach (var level in new[] { "levelText", "levelTextNotButton" })
+			Shop.Set(main.profilButton, level, Text(level, main.profilButton.transform, "LEVEL_X_SHORT").GetComponent<Text>());
+		var profileBadge = Shop.Slot(main.profilButton, "notifications").GetComponent<CompoundNotificationListener>();
+		Shop.Badge(profileBadge, "Nb_Notif_Profile", "BANK_");
+		profileBadge.listenTo = "BANK_";
+		profileBadge.HideOnNotified = true;
 		main.xpAnims = Shop.XP(main, tutorial);
 		main.m_RewardPanel = Shop.Rewards(main.transform);
 
@@ -48,16 +55,24 @@ public static partial class Scenes
 		main.successNotification = Shop.Child(main.transform, "SuccessGranted", typeof(Animator), typeof(UI_SuccessGranted)).GetComponent<UI_SuccessGranted>();
 		main.successNotification.gameObject.SetActive(false);
 		main.m_successMedalsPage = Shop.Child(main.transform, "SuccessMedalsPage", typeof(Animator), typeof(UI_SuccesMedalsMenu)).GetComponent<UI_SuccesMedalsMenu>();
-		Shop.Child(main.m_successMedalsPage.transform, "Medals", typeof(Display_Medals));
+		var medals = Shop.Child(main.m_successMedalsPage.transform, "Medals", typeof(Display_Medals)).GetComponent<Display_Medals>();
+		// A medal card's period: its month and year.
+		WhenBuilt(() => medals.medals_Prefab.tmedal_period.GetComponent<LocalizedText>().m_key = "PANTHEON_PERIOD");
 		var success = managers.m_SuccessManagerPrefab.gPrefab_Success = UIPrefab<Success_Prefab>("gPrefab_Success");
 		Shop.RowButton(() => success, r => r.bGain_XP, "Gain_XP");
 		main.evvivelTrigger = Shop.SecretTrigger(main.transform, "EvvivelTrigger", vizirs[26]);
 		main.fabouTrigger = (FabouTrigger)Shop.SecretTrigger(main.transform, "FabouTrigger", vizirs[25]);
-		Shop.EasterEggs(main.transform);
+		// Fabou's in the main page's top right corner, under the profile button.
+		PlaceRect(main.fabouTrigger.transform, new Vector2(1f, 1f), new Vector2(200f, 200f), new Vector2(-40f, -200f));
+		Shop.EasterEggs(main);
 
 		// The daily gifts, the notifications and their badges.
 		Shop.Loyalty(main.transform, vizirs);
 		Shop.Notifications(main);
+		// The palace reward panel, hidden until its animator's "On".
+		var palaceReward = main.m_palaceRewardPanel = Shop.Child(main.transform, "m_palaceRewardPanel", typeof(Animator), typeof(UI_PalaceRewardPanel)).GetComponent<UI_PalaceRewardPanel>();
+		palaceReward.m_myAnimator = palaceReward.GetComponent<Animator>();
+		palaceReward.gameObject.SetActive(false);
 
 		// The bug report's description field on the options panel, its text shown by its label.
 		var options = main.optionMenuPanel.GetComponent<UI_OptionPanel>();
@@ -188,8 +203,12 @@ public static partial class Scenes
 		/// <summary>The clips these panels wait on.</summary>
 		public static void RegisterClips()
 		{
-			// The vizir panel shows on "On" and goes on "Off".
+			// The vizir panel and the palace reward panel show on "On" and go on "Off".
 			Clips.ShowHide<UI_ProfilPanel>();
+			Clips.ShowHide<UI_PalaceRewardPanel>();
+			// The loyalty panel stays awake for the button's daily check: its content shows on "On" and goes on "Off".
+			Clips.On<LoyaltyPanel>("On", panel => panel.rewardGrid.transform.parent.gameObject.SetActive(true));
+			Clips.On<LoyaltyPanel>("Off", panel => panel.rewardGrid.transform.parent.gameObject.SetActive(false));
 			// A reward ball's clips: it is born, and goes once it has reached its target.
 			Clips.On<XPBall>("Live", ball => Clips.Events(ball, 0f, "OnBirth"));
 			Clips.On<XPBall>("LiveAmethyst", ball => Clips.Events(ball, 0f, "OnBirth"));
@@ -198,14 +217,16 @@ public static partial class Scenes
 			// reveal hands the tap on to the next one.
 			Clips.On<LevelUpAnim>("close", panel => Clips.Events(panel, 0.5f, "SpawnAmethysts", "OnAnimationEnd"));
 			Clips.On<UnlockableItem>("UserClick", item => Clips.Events(item, 0.5f, "OnRevealEnd"));
-			// The reward panel's clips: it comes over the menu and takes the taps, then goes, its button with it.
+			// The reward panel's clips: it comes over the menu and takes the taps, then goes whole once
+			// its XP has sprung from its button.
 			Clips.On<RewardPanel>("On", panel => {
+				panel.gameObject.SetActive(true);
 				panel.GetComponent<Image>().enabled = true;
 				panel.transform.SetAsLastSibling();
 			});
 			Clips.On<RewardPanel>("Off", panel => {
 				panel.GetComponent<Image>().enabled = false;
-				Utils.WaitAndMakeAction(0.5f, () => panel.transform.Find("confirmButton").gameObject.SetActive(false));
+				Utils.WaitAndMakeAction(0.5f, () => panel.gameObject.SetActive(false));
 			});
 			// The notification panel's clips show and hide its content.
 			Clips.On<NotificationPanel>("On", panel => panel.wholePanel.SetActive(true));
@@ -249,6 +270,8 @@ public static partial class Scenes
 			d.RefreshOnLoad = false;
 			Grid(d);
 			RowButton(() => d.prefab_Orbe, r => r.button, "OnClick_Emoji");
+			// Its image, where the barrel roll's trigger lies, is the button's own.
+			WhenBuilt(() => d.prefab_Orbe.i_possession = d.prefab_Orbe.button.GetComponent<Image>());
 			return d;
 		}
 
@@ -372,6 +395,7 @@ public static partial class Scenes
 
 			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim), typeof(OnTop)).GetComponent<LevelUpAnim>();
 			levelUp.confirmButton = TapsOverTheScreen(levelUp, "OnClickOk");
+			levelUp.levelText = Text("levelText", levelUp.transform, "MAINPROFILE_LEVEL");
 			levelUp.xpAnims = xp;
 			levelUp.tutorialBubbles = tutorial;
 			levelUp.unlockablePrefab = UnlockablePrefab();
@@ -437,32 +461,78 @@ public static partial class Scenes
 			return trigger;
 		}
 
-		/// <summary>The easter eggs' manager and its effects, each hidden until launched and gone at its clip's end.</summary>
-		public static void EasterEggs(Transform parent)
+		/// <summary>
+		/// The easter eggs' manager and its effects, each hidden until launched and gone at its clip's end (the
+		/// vintage filter when launched again), and their triggers: the options' music, sounds and voices buttons
+		/// (the vintage filter's sequence); the beetles' spawner over the successes' page and, in its header, a
+		/// band that a finger held goes back and forth over; the illuminati's three zones over the main page,
+		/// inside their confirmer.
+		/// </summary>
+		public static void EasterEggs(UI_MainController main)
 		{
-			var manager = Child(parent, "EasterEggs", typeof(EasterEggsManager));
+			var manager = Child(main.transform, "EasterEggs", typeof(EasterEggsManager));
 			foreach (EasterEggsManager.EasterEggType type in Enum.GetValues(typeof(EasterEggsManager.EasterEggType))) {
 				var egg = Child(manager, type.ToString(), typeof(Animator), type == EasterEggsManager.EasterEggType.vintage ? typeof(EasterEggVintage) : typeof(EasterEgg)).GetComponent<EasterEgg>();
 				egg.type = type;
+				egg.gameObject.SetActive(false);
 				if (type == EasterEggsManager.EasterEggType.vintage) continue;
 				var clip = egg.gameObject.AddComponent<EnableClip>();
 				clip.length = 2f;
 				clip.end = egg.OnAnimationEnd;
-				egg.gameObject.SetActive(false);
+			}
+			var settings = main.optionMenuPanel.transform.Find("Settings");
+			var options = new[] { "Music", "Sounds", "Voices" };
+			for (int i = 0; i < options.Length; i++)
+				settings.Find(options[i]).gameObject.AddComponent<EasterEggOptionTrigger>().type = (EasterEggOptionTrigger.EasterEggOptionType)i;
+
+			var page = main.m_successMedalsPage.transform;
+			var spawner = Child(page, "Beetles", typeof(BeetleSpawner));
+			Stretch(spawner);
+			spawner.GetComponent<BeetleSpawner>().beetleModel = UIPrefab<ScarabeeController>("Beetle", typeof(Animator));
+			// It wakes with its page, which the canvas's entry hides first (Scenes.Menu.cs).
+			spawner.gameObject.SetActive(false);
+			var beetles = Child(page, "BeetlesTrigger", typeof(Image), typeof(EasterBeetlesTrigger));
+			PlaceRect(beetles, new Vector2(0.5f, 1f), new Vector2(800f, 140f), new Vector2(0f, -170f));
+			Set(beetles.GetComponent<EasterBeetlesTrigger>(), "leftThreshold", 340);
+			Set(beetles.GetComponent<EasterBeetlesTrigger>(), "rightThreshold", 740);
+
+			// The zones in the order they are drawn from: lead (left), platinum (right), the eye (above).
+			var confirmer = Child(main.transform, "Illuminati", typeof(EasterEggIlluminatiConfirmed));
+			PlaceRect(confirmer, new Vector2(0.5f, 0.5f), new Vector2(1080f, 800f), new Vector2(0f, 250f));
+			var corners = new[] { new Vector2(-300f, -200f), new Vector2(300f, -200f), new Vector2(0f, 250f) };
+			for (int i = 0; i < corners.Length; i++) {
+				var zone = Child(confirmer, ((EasterIlluminatiTrigger.EasterIlluminatiTriggerType)i).ToString(), typeof(EasterIlluminatiTrigger)).GetComponent<EasterIlluminatiTrigger>();
+				zone.triggerType = (EasterIlluminatiTrigger.EasterIlluminatiTriggerType)i;
+				zone.illuminatiConfirmer = confirmer.GetComponent<EasterEggIlluminatiConfirmed>();
+				PlaceRect(zone.transform, new Vector2(0.5f, 0.5f), new Vector2(200f, 200f), corners[i]);
 			}
 		}
 
 		/// <summary>
-		/// The loyalty button and its panel: the grid of the 30 days' gifts (Prefabs/LoyaltyRewardGrid.json;
-		/// a day's cell: Prefabs/LoyaltyRewardGridCell.json) and the vizirs a vizir gift gives, in order.
+		/// The loyalty button (the main page's top left corner), which opens its panel, and the panel: the
+		/// grid of the 30 days' gifts (Prefabs/LoyaltyRewardGrid.json; a day's cell:
+		/// Prefabs/LoyaltyRewardGridCell.json) and the vizirs a vizir gift gives, in order; the take button
+		/// below, the close button at the right, the countdown's text, the gift panel (its big gift hidden
+		/// until a gift shows it) and the flash of a reset, all in its content, hidden until its "On" clip.
 		/// </summary>
 		public static void Loyalty(Transform parent, List<Vizir> vizirs)
 		{
 			var button = Child(parent, "LoyaltyButton", typeof(Image), typeof(Button), typeof(Animator), typeof(LoyaltyButton)).GetComponent<LoyaltyButton>();
+			PlaceRect(button.transform, new Vector2(0f, 1f), new Vector2(200f, 200f), new Vector2(40f, -200f));
 			var panel = button.panel = Child(parent, "LoyaltyPanel", typeof(Animator), typeof(LoyaltyPanel)).GetComponent<LoyaltyPanel>();
-			var grid = panel.rewardGrid = Child(panel.transform, "rewardGrid", typeof(LoyaltyRewardGrid)).GetComponent<LoyaltyRewardGrid>();
+			button.GetComponent<Button>().onClick.AddPersistentCall(panel, "Open");
+			var content = Child(panel.transform, "content");
+			PlaceRect(content, new Vector2(0.5f, 0.5f), new Vector2(1080f, 1920f), Vector2.zero);
+			content.gameObject.SetActive(false);
+			var grid = panel.rewardGrid = Child(content, "rewardGrid", typeof(LoyaltyRewardGrid)).GetComponent<LoyaltyRewardGrid>();
 			grid.cellModel = UIPrefab<LoyaltyRewardGridCell>("LoyaltyRewardGridCell", typeof(Animator));
 			grid.earlyVizirs = vizirs.GetRange(8, 12).ToArray();
+			panel.getRewardButton = PlaceRect(Tappable("getRewardButton", content, panel, "OnTakeReward").transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 400f)).gameObject;
+			PlaceRect(Tappable("closeButton", content, panel, "OnClickClose").transform, new Vector2(1f, 1f), new Vector2(160f, 160f), new Vector2(-40f, -400f));
+			panel.rewardText = Child(content, "rewardText", typeof(Text), typeof(LocalizedText), typeof(Animator)).GetComponent<LocalizedText>();
+			panel.flashImage = Child(content, "flashImage", typeof(Image)).GetComponent<Image>();
+			var gift = panel.giftPanel = Child(content, "giftPanel", typeof(Animator), typeof(LoyaltyGift)).GetComponent<LoyaltyGift>();
+			Slot(gift, "bigGiftPanel", typeof(Animator)).gameObject.SetActive(false);
 		}
 
 		/// <summary>
@@ -480,21 +550,32 @@ public static partial class Scenes
 			((RectTransform)reward.transform).anchoredPosition = new Vector2(0f, -300f);
 			main.m_NotificationPanel.SetActive(false);
 			var store = Child(main.transform, "StoreButton", typeof(Image), typeof(Button), typeof(CompoundNotificationListener)).GetComponent<CompoundNotificationListener>();
-			main.Nb_Notif_Store = store.notificationObject = Child(store.transform, "Nb_Notif_Store", typeof(Image)).gameObject;
-			store.notificationText = Child(store.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
+			main.Nb_Notif_Store = Badge(store, "Nb_Notif_Store", "ORB_", "EMOJI_", "VIZIR_", "BANK_", "");
 			store.listenTo = "_";
 			store.listenToQuotes = true;
-			store.compound = new List<NotificationListener>();
-			foreach (var prefix in new[] { "ORB_", "EMOJI_", "VIZIR_", "BANK_", "" }) {
-				var listener = Child(store.transform, prefix == "" ? "quotes" : prefix, typeof(NotificationListener)).GetComponent<NotificationListener>();
-				listener.listenTo = prefix;
-				listener.listenToQuotes = prefix == "";
-				store.compound.Add(listener);
-			}
 			var successes = Child(main.transform, "SuccessesButton", typeof(Image), typeof(Button), typeof(NotificationListener)).GetComponent<NotificationListener>();
 			main.Nb_Notif_Stats_Success = successes.notificationObject = Child(successes.transform, "Nb_Notif_Stats_Success", typeof(Image)).gameObject;
 			successes.notificationText = Child(successes.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
 			successes.listenToSuccess = true;
+		}
+
+		/// <summary>
+		/// A compound listener's badge, its count inside, and the listeners it sums (items of a prefix, or
+		/// the free quotes for ""), inside the badge, each showing its own count only while it counts.
+		/// </summary>
+		public static GameObject Badge(CompoundNotificationListener badge, string name, params string[] prefixes)
+		{
+			badge.notificationObject = Child(badge.transform, name, typeof(Image)).gameObject;
+			badge.notificationText = Child(badge.notificationObject.transform, "count", typeof(Text)).GetComponent<Text>();
+			badge.compound = new List<NotificationListener>();
+			foreach (var prefix in prefixes) {
+				var listener = Child(badge.notificationObject.transform, prefix == "" ? "quotes" : prefix, typeof(NotificationListener)).GetComponent<NotificationListener>();
+				listener.listenTo = prefix;
+				listener.listenToQuotes = prefix == "";
+				listener.notificationText = Child(Slot(listener, "notificationObject"), "count", typeof(Text)).GetComponent<Text>();
+				badge.compound.Add(listener);
+			}
+			return badge.notificationObject;
 		}
 	}
 }

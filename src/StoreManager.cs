@@ -224,7 +224,9 @@ public class StoreManager : MonoSingleton<StoreManager>
                 MenuManager.UIMainController.fireworks.LaunchFireworks();
             }
 
-            Success_Manager.instance.IncrementSuccess(eSuccess.DevisesUnlocked);
+            // The first, the default quote, is not one the successes count.
+            if (!first)
+                Success_Manager.instance.IncrementSuccess(eSuccess.DevisesUnlocked);
 
             ItemSaveWrapper.AddItem(ItemSaveWrapper.eTypeItem.Quote, availableDevises[index].Number);
         }

@@ -182,7 +182,6 @@ public class VizirManager : MonoSingleton<VizirManager>
 		{
 			if (!HasAcquiredItem(eTypeItem.Vizir, firstVizirID))
 			{
-				Success_Manager.instance.IncrementSuccess(eSuccess.NonHiddenVizirsUnlocked, 1);
 				AddItem(eTypeItem.Vizir, firstVizirID);
                 SetVizir(firstVizirID == 0, firstVizirID);
             }

@@ -16,6 +16,8 @@ public class StartTests : GameTest
 		// The main page alone, its buttons leading to the pages.
 		var screen = Commands.Screen();
 		Assert.Contains("MainPage/Buttons/DuelsButton [button]", screen);
+		Assert.Contains("ProfilButton/levelText: \"Lvl 1\"", screen);
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", screen);
 		Assert.DoesNotContain("DuelMenuPage/", screen);
 		Run("tap DuelsButton");
 		Assert.Contains("DuelMenuPage/iaLevel: \"Easy\"", Commands.Screen());

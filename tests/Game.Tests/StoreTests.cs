@@ -191,6 +191,7 @@ public class StoreTests : GameTest
 		var gauge = (Image)typeof(UI_ProfilButton).GetField("xpFill", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Main.profilButton);
 		Assert.Equal(0.82f * 5 / 120 + 0.09f, gauge.fillAmount, 3);
 		Assert.True(levelUp.gameObject.activeSelf);
+		Assert.Contains("LevelUp/levelText: \"Level 2\"", Commands.Screen());
 		Assert.Equal(new[] { "LEVELUP_UNLOCK_ORB", "LEVELUP_UNLOCK_SECRET", "LEVELUP_UNLOCK_MODE_AI", "LEVELUP_REWARD_AMETHYSTS" },
 			levelUp.unlockedParent.GetComponentsInChildren<UnlockableItem>().Select(i => i.text.m_key));
 		// Each tap reveals the next item; the last shows the confirm button.
@@ -220,13 +221,15 @@ public class StoreTests : GameTest
 		RunProgram("wait 1", "quit");
 		Assert.Equal(new[] { 1, 0 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked });
 
-		RunProgram("call LoyaltyPanel.Open", "wait 1", "call LoyaltyPanel.OnTakeReward", "wait 5", "quit");
+		// The gift is taken once: its button goes with it.
+		RunProgram("tap LoyaltyButton", "wait 1", "tap getRewardButton", "wait 5", "tap getRewardButton", "wait 5", "tap closeButton", "quit");
 		Assert.Equal(new[] { 1, 1, 50 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked, Saved.exp });
 
+		// The missed day shows on the button; the gifts start again when the panel opens.
 		player = Saved;
 		player.lastLaunch = daysAgo(3);
 		Saved = player;
-		RunProgram("wait 3", "quit");
+		Assert.Contains("LoyaltyButton/giftMarker: \"Lost!\"", RunProgram("wait 1", "screen", "tap LoyaltyButton", "wait 3", "quit"));
 		Assert.Equal(new[] { 0, 0 }, new[] { Saved.loyaltyPending, Saved.loyaltyUnlocked });
 	}
 
@@ -234,6 +237,9 @@ public class StoreTests : GameTest
 	public void ASuccessReachesItsStepShowsAndItsXPIsTakenAndTheMedalsShow()
 	{
 		if (!OwnProcess()) return;
+		// The first launch counts what a restart counts: the two vizirs given once, the default quote not at all.
+		var successes = Success_Manager.instance.success_active_list;
+		Assert.Equal(new[] { 2f, 0f }, new[] { eSuccess.NonHiddenVizirsUnlocked, eSuccess.DevisesUnlocked }.Select(e => successes.First(s => s.successEnum == e).iActual_total));
 		Player.virtualMoney = 100;
 		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight");
 		BuyVizir(11);
@@ -257,7 +263,9 @@ public class StoreTests : GameTest
 		var player = Saved;
 		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
 		Saved = player;
-		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", RunProgram("tap SuccessesButton", "screen", "quit"));
+		var screen = RunProgram("tap SuccessesButton", "screen", "quit");
+		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", screen);
+		Assert.Contains("tmedal_period: \"Jan 2026\"", screen);
 	}
 
 	[Fact]
@@ -276,20 +284,30 @@ public class StoreTests : GameTest
 		for (int i = 0; i < 4; i++) Run("tap RewardPanel", "wait 1");
 		Run("tap RewardPanel/confirmButton", "wait 5");
 		Assert.Equal(new[] { 2, 0 }, new[] { Player.playerLevel, Player.exp });
+		Assert.DoesNotContain("RewardPanel/", Commands.Screen());
 	}
 
+	static bool Launched(EasterEggsManager.EasterEggType type) { return UnityEngine.Object.FindObjectsOfType<EasterEgg>().Any(e => e.type == type); }
+
 	[Fact]
-	public void TheBarrelRollsTapsFireItAndTheSecretVizirsTapsUnlockHim()
+	public void TheEasterEggsTouchesFireThemAndTheSecretVizirsTapsUnlockHim()
 	{
 		if (!OwnProcess()) return;
-		// Mocking, perplexed, three times over, on the store's emotes.
-		foreach (var emote in new[] { 8, 9, 8, 9, 8, 9 })
-			Main.display_emojis.gEmojis_prefab[emote].i_possession.GetComponent<EasterEggEmoteTrigger>().OnPointerDown(null);
-		Assert.Contains(UnityEngine.Object.FindObjectsOfType<EasterEgg>(), e => e.type == EasterEggsManager.EasterEggType.barrelroll);
+		// The illuminati's triangle drawn in one touch over the main page.
+		Run("drag Illuminati/lead Illuminati/platinum Illuminati/eye Illuminati/lead");
+		Assert.True(Launched(EasterEggsManager.EasterEggType.illuminati) && MenuManager.IlluminatiMode);
+		// Music, music, music, sounds, sounds, music in the options.
+		Run("tap OptionsButton", "wait 1", "tap Music", "tap Music", "tap Music", "tap Sounds", "tap Sounds", "tap Music", "tap OptionsButton", "wait 1");
+		Assert.True(EasterEggsManager.IsVintageEffectOn && Launched(EasterEggsManager.EasterEggType.vintage));
+		// Four times back and forth over the successes' header while held.
+		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
+		Assert.True(BeetleSpawner.ActiveSpawer.BeetleCount >= 12);
 
-		for (int i = 0; i < 5; i++) Main.fabouTrigger.OnPointerDown(null);
-		Run("frames 2");
+		Run("tap BackButton", "wait 1", "tap BackButton", "wait 1", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "frames 2");
 		Assert.True(VizirManager.IsAvailable(25));
+		// Mocking, perplexed, three times over, on the store's emotes.
+		Run("tap StoreButton", "tap ShopRight", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260");
+		Assert.True(Launched(EasterEggsManager.EasterEggType.barrelroll));
 		Main.profilPanel.OpenPanel(25);
 		Run("frames 1", "call UI_ProfilPanel.BuyVizir");
 		Assert.True(VizirManager.IsOwned(25));
@@ -308,6 +326,10 @@ public class StoreTests : GameTest
 		Assert.True(Main.Nb_Notif_Store.activeSelf);
 		Assert.Equal("2", Main.Nb_Notif_Store.GetComponentInChildren<Text>().text);
 		Assert.False(Main.Nb_Notif_Stats_Success.activeSelf);
+		// The profile button's badge counts the bank's gift, until the profile is opened.
+		Assert.Contains("ProfilButton/notifications/Nb_Notif_Profile/count: \"1\"", Commands.Screen());
+		Run("tap ProfilButton", "wait 1", "tap BackButton", "wait 1");
+		Assert.DoesNotContain("Nb_Notif_Profile", Commands.Screen());
 
 		// The reminders set when quitting; one is tapped on the phone.
 		Run("call NotificationManager.SetNotifications");
