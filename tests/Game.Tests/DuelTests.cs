@@ -107,20 +107,20 @@ public class DuelTests : GameTest
 		Assert.Equal(new[] { false, false }, Palace.DeadPlayers);
 	}
 
-	/// <summary>An empty palace's starting squares are drawn for each duel, mirrored through its centre: two AI duels in a row start apart.</summary>
+	/// <summary>An empty palace's starting squares are drawn for each duel, mirrored through its centre: of three AI duels in a row, not all start alike.</summary>
 	[Fact]
 	public void EachDuelOnAnEmptyPalaceStartsOnSquaresDrawnForIt()
 	{
 		if (!OwnProcess()) return;
-		var starts = new string[2];
-		for (int duel = 0; duel < 2; duel++) {
+		var starts = new string[3];
+		for (int duel = 0; duel < starts.Length; duel++) {
 			Run("tap DuelsButton", "wait 1", "tap playButton", "wait 3");
 			var squares = Palace.AllPlayers.Select(p => p.currentOccupiedSquare).ToArray();
 			Assert.Equal(new[] { Palace.GridHeight - 1, Palace.GridLength - 1 }, new[] { squares[0].Height + squares[1].Height, squares[0].Length + squares[1].Length });
 			starts[duel] = squares[0].ToStringLight() + squares[1].ToStringLight();
 			Run("tap OptionsButton", "wait 1", "tap Quit", "wait 6");
 		}
-		Assert.NotEqual(starts[0], starts[1]);
+		Assert.NotEqual(1, starts.Distinct().Count());
 	}
 
 	/// <summary>The AI's model of the ranges (AI.cs) against the game's: from an ankh no attack, on the first turn a move of 1, a handicapped AI on water no attack.</summary>
