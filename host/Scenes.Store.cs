@@ -214,6 +214,7 @@ public static partial class Scenes
 			// The loyalty panel stays awake for the button's daily check: its content shows on "On" and goes on "Off".
 			Clips.On<LoyaltyPanel>("On", panel => panel.rewardGrid.transform.parent.gameObject.SetActive(true));
 			Clips.On<LoyaltyPanel>("Off", panel => panel.rewardGrid.transform.parent.gameObject.SetActive(false));
+			Clips.On<BigLoyaltyGiftPanel>("Close", panel => Clips.Events(panel, 0.5f, "OnClose"));
 			// A reward ball's clips: it is born, and goes once it has reached its target.
 			Clips.On<XPBall>("Live", ball => Clips.Events(ball, 0f, "OnBirth"));
 			Clips.On<XPBall>("LiveAmethyst", ball => Clips.Events(ball, 0f, "OnBirth"));
@@ -559,7 +560,14 @@ public static partial class Scenes
 			panel.rewardText = Child(content, "rewardText", typeof(Text), typeof(LocalizedText), typeof(Animator)).GetComponent<LocalizedText>();
 			panel.flashImage = Child(content, "flashImage", typeof(Image)).GetComponent<Image>();
 			var gift = panel.giftPanel = Child(content, "giftPanel", typeof(Animator), typeof(LoyaltyGift)).GetComponent<LoyaltyGift>();
-			Slot(gift, "bigGiftPanel", typeof(Animator)).gameObject.SetActive(false);
+			// A quote's or a vizir's gift: shown over the panel, its opening shows the gift, a tap closes it.
+			var big = Slot(gift, "bigGiftPanel", typeof(Animator), typeof(Image), typeof(Button)).GetComponent<BigLoyaltyGiftPanel>();
+			((RectTransform)big.transform).sizeDelta = new Vector2(1080f, 1920f);
+			big.GetComponent<Button>().onClick.AddPersistentCall(big, "OnClick");
+			var opening = big.gameObject.AddComponent<EnableClip>();
+			opening.length = 1f;
+			opening.end = big.OnOpen;
+			big.gameObject.SetActive(false);
 		}
 
 		/// <summary>
