@@ -361,6 +361,8 @@ public static partial class Scenes
 			buy.targetGraphic = buy.GetComponent<Image>();
 			PlaceRect(buy.transform, new Vector2(0.5f, 0.5f), new Vector2(500f, 90f), new Vector2(0f, -630f));
 			Set(p, "vizirFillProgression", Held(buy, p, "WaitingToBuyVizir", "vizirFillProgression"));
+			// Its close button at the top right sets its animator's "Off".
+			PlaceRect(Tappable("closeButton", p.transform, p.GetComponent<Animator>(), "SetTrigger", "Off").transform, new Vector2(0.5f, 0.5f), new Vector2(140f, 140f), new Vector2(400f, 600f));
 			return p;
 		}
 
