@@ -25,7 +25,10 @@ public static partial class Commands
 			for (int next = 0; next < a.Length;) points.Add(Point(a, next, out next));
 			Drag(points.ToArray());
 		};
-		s_commands["type"] = a => Type(Find(a[0]).GetComponent<InputField>() ?? throw new InvalidOperationException(a[0] + " has no InputField"), a.Length > 1 ? a[1] : "");
+		s_commands["type"] = a => {
+			if (a[0] == "keyboard") TypeOnKeyboard(a.Length > 1 ? a[1] : "");
+			else Type(Find(a[0]).GetComponent<InputField>() ?? throw new InvalidOperationException(a[0] + " has no InputField"), a.Length > 1 ? a[1] : "");
+		};
 	}
 
 	/// <summary>The first active object in hierarchy order with that name, or whose path ends with that path.</summary>
@@ -108,6 +111,14 @@ public static partial class Commands
 		EventSystem.Release(last);
 		Engine.Frame();
 		Input.SetTouches();
+	}
+
+	/// <summary>The phone's keyboard that the game opened (TouchScreenKeyboard.Open): the text typed on it, then Done, seen in the next frame.</summary>
+	static void TypeOnKeyboard(string text)
+	{
+		if (!TouchScreenKeyboard.visible) throw new InvalidOperationException("no keyboard open");
+		TouchScreenKeyboard.Submit(text);
+		Engine.Frame();
 	}
 
 	/// <summary>Focuses the field for a frame, sets its text, then ends the edit (onEndEdit) as leaving the field does.</summary>

@@ -1,8 +1,8 @@
 // The quest editor, a start of its own (--editor): the quest's rooms (Resources/UnlocalizedLevels),
 // the room's grid of tiles with its painter, the tile palette, the vizir selector, the dialog
-// editor and the quest's room buttons. The editor writes the quest's room files in the folder
-// "UnlocalizedLevels" of the data folder (Application.persistentDataPath), where Resources.Load
-// reads them once it holds them.
+// editor, the quest's room buttons, the quests' buttons and the editing modes' buttons. The editor
+// writes the quest's room files in the folder "UnlocalizedLevels" of the data folder
+// (Application.persistentDataPath), where Resources.Load reads them once it holds them.
 using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -129,6 +129,20 @@ public static partial class Scenes
 		row.button1 = EditorRoomButton(row.transform, "Room", rooms);
 		row.button2 = EditorRoomButton(row.transform, "VariationA", rooms);
 		row.button3 = EditorRoomButton(row.transform, "VariationB", rooms);
+
+		// The quests, a button each in a column on the right of the room, named after its rooms'
+		// files: the simple quests, the binary ones, then the secrets (quest 11).
+		var quests = Obj("AllQuestsView", canvas, typeof(RectTransform), typeof(VerticalLayoutGroup));
+		PlaceRect(quests.transform, Vector2.one, new Vector2(60f, 1260f), Vector2.zero);
+		ui.allQuestsView = quests;
+		foreach (var tag in new[] { "", "B" })
+			for (int n = 1; n <= 10; n++) Tappable("lvl" + tag + n, quests.transform, rooms, "ShowQuest", tag, n);
+		Tappable("secret", quests.transform, rooms, "ShowQuest", "", 11);
+		// The editing modes, in a row under the room: tiles, vizirs, dialogs, the general options.
+		var modes = Obj("Modes", canvas, typeof(RectTransform), typeof(HorizontalLayoutGroup));
+		PlaceRect(modes.transform, new Vector2(0.5f, 0f), new Vector2(1080f, 80f), new Vector2(0f, 400f));
+		foreach (var mode in new[] { "Tiles OnClickEditTiles", "Vizirs OnClickEditVizirs", "Dialogs OnClickEditDialogs", "Options OnClickGeneralOptions" })
+			Tappable(mode.Split(' ')[0], modes.transform, ui, mode.Split(' ')[1]);
 	}
 
 	/// <summary>A part over the whole of its parent (a panel over the whole screen).</summary>

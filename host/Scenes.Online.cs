@@ -1,6 +1,7 @@
 // The Main scene's online part: the friend tab's room name, the friend lobby (UI_NecroLobby), the
 // ranked tab's rankings, tournament clock and search panel, the end-of-tournament panel and the
 // pantheon, and the clips these pages wait on.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,6 +23,22 @@ public static partial class Scenes
 		sliderParent.anchoredPosition = new Vector2(0f, -600f);
 		sliderParent.sizeDelta = new Vector2(800f, 100f);
 		lobby.m_readyText = Text("m_readyText", lobby.transform, "NECROLOBBY_READY");
+		// The ready button at the bottom, the chat button (it opens the phone's keyboard) at its
+		// right, the quit button at its left.
+		var ready = Tappable("m_readyImageButton", lobby.transform, lobby, "OnClickReadyNecroLobby");
+		lobby.m_readyImageButton = ready.GetComponent<Image>();
+		PlaceRect(ready.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 100f));
+		PlaceRect(Tappable("ChatButton", lobby.transform, lobby, "OnClickAnswerChatMessage").transform, Vector2.right, new Vector2(160f, 160f), new Vector2(0f, 100f));
+		PlaceRect(Tappable("QuitButton", lobby.transform, lobby, "OnClickQuitNecroLobby").transform, Vector2.zero, new Vector2(160f, 160f), new Vector2(0f, 100f));
+		// The duel mode near the top: its texts, the simple one shown first, between its arrows.
+		var mode = lobby.m_duelModeAnimator = UI<Animator>("m_duelModeAnimator", lobby.transform);
+		PlaceRect(mode.transform, new Vector2(0.5f, 1f), new Vector2(1080f, 150f), new Vector2(0f, -400f));
+		lobby.m_simpleTextsNecroLobby = new[] { Text("Simple", mode.transform, "MEDAL_HIERARCHY_MODE_SIMPLE").GetComponent<Text>() };
+		lobby.m_binaryTextsNecroLobby = new[] { Text("Binary", mode.transform, "MEDAL_HIERARCHY_MODE_BINARY").GetComponent<Text>() };
+		lobby.m_binaryTextsNecroLobby[0].color = Color.clear;
+		lobby.m_binaryTextsNecroLobby[0].gameObject.SetActive(false);
+		foreach (var left in new[] { true, false })
+			PlaceRect(Tappable(left ? "ModeLeft" : "ModeRight", mode.transform, lobby, "OnClickArrowNecroLobby", left).transform, new Vector2(left ? 0f : 1f, 0.5f), new Vector2(150f, 150f), Vector2.zero);
 		lobby.gameObject.SetActive(false);
 		OnlineClips();
 
@@ -55,10 +72,19 @@ public static partial class Scenes
 
 	/// <summary>
 	/// The online pages' clips: a lobby vizir panel's "Show" clip ends with OnShowVizirEnd; the
+	/// lobby's mode turns by one (Left or Right: the mode shown fades out, the other in); the
 	/// end-of-tournament box and the search panel show or hide.
 	/// </summary>
 	static void OnlineClips()
 	{
+		foreach (var turn in new[] { "Left", "Right" })
+			Clips.On("m_duelModeAnimator", turn, a => {
+				var lobby = MenuManager.UIMainController.m_necroLobby;
+				foreach (var text in lobby.m_simpleTextsNecroLobby.Concat(lobby.m_binaryTextsNecroLobby)) {
+					text.color = new Color(text.color.r, text.color.g, text.color.b, 1f - text.color.a);
+					text.gameObject.SetActive(text.color.a == 1f);
+				}
+			});
 		Clips.ShowHide<TournamentWaitPanel>();
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));

@@ -28,8 +28,11 @@ public static partial class Scenes
 		list.m_createdButton = Text("CreatedButton", list.transform, "MAINCREATEDPALACE_TITLE");
 		list.m_favoriteButton = Text("FavoriteButton", list.transform, "MAINFAVORITEDPALACE_TITLE");
 		main.m_pageCreation = list;
+		// Under the list, on the left: the count of the player's palaces.
+		main.m_createdPalaceText = PlaceRect(Obj("m_createdPalaceText", list.transform, typeof(RectTransform), typeof(Text)).transform, Vector2.zero, new Vector2(360f, 100f), new Vector2(0f, 620f)).GetComponent<Text>();
 
-		var selected = Obj("CreatedPalaceSelectedPage", main.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
+		// The panel of the palace selected in the list, over the list.
+		var selected = Obj("CreatedPalaceSelectedPage", list.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
 		// The panel shows the palace in its stat-panel form, the entry without a delete button.
 		var statPanel = selected.prefabPalaceCree = CreatedPalacePrefab();
 		WhenBuilt(() => {
@@ -47,7 +50,14 @@ public static partial class Scenes
 			typeof(UI_PF_CreatedPalace).GetField(parts[0]).SetValue(selected, PlaceRect(button.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), 200f)));
 		}
 
-		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
+		// The certification panel, under the list on the right, hidden until its animator's "On", gone
+		// on "Off": the progress of the palace in evaluation.
+		var certification = main.m_certificationInProgressPanel = UI<Animator>("m_certificationInProgressPanel", list.transform);
+		PlaceRect(certification.transform, Vector2.right, new Vector2(360f, 100f), new Vector2(0f, 620f));
+		Clips.On("m_certificationInProgressPanel", "On", a => a.gameObject.SetActive(true));
+		Clips.On("m_certificationInProgressPanel", "Off", a => a.gameObject.SetActive(false));
+		certification.gameObject.SetActive(false);
+		var progression = Obj("ProgressionText", certification.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
 		progression.GetComponent<LocalizedText>().m_key = "CERTIFICATION_PROGRESSION";
 		main.m_progessionText = progression.GetComponent<Text>();
 

@@ -175,6 +175,8 @@ public static partial class Scenes
 		main.m_duelMenuPage = (RectTransform)duels.transform;
 		// The palace type slider's holder: an element of the AI and local modes, shown by its clip.
 		duels.m_sliderParent = (RectTransform)Obj("m_sliderParent", duels.transform, typeof(RectTransform), typeof(Animator)).transform;
+		// The chosen palace's preview above it: a tap opens the palace chooser.
+		duels.m_miniPalaceParent = PlaceRect(Obj("m_miniPalaceParent", duels.transform, typeof(RectTransform)).transform, new Vector2(0.5f, 0.5f), new Vector2(220f, 330f), new Vector2(0f, 220f));
 		duels.IAElements = new List<GameObject> { duels.m_sliderParent.gameObject };
 		duels.LocalElements = new List<GameObject> { duels.m_sliderParent.gameObject };
 		// The duel menu's four tabs (AI, local, online, ranked), each a button that LockedContent

@@ -441,6 +441,7 @@ public partial class PalaceController : PunBehaviour
             m_squares[state.CurrentPlayersPositionsHeight[i], state.CurrentPlayersPositionsLength[i]].State = SquareController.eState.Occupied;
             m_allPlayersController[i].transform.position = m_squares[state.CurrentPlayersPositionsHeight[i], state.CurrentPlayersPositionsLength[i]].transform.position;
             m_allPlayersSquares[i] = m_squares[state.CurrentPlayersPositionsHeight[i], state.CurrentPlayersPositionsLength[i]];
+            m_allPlayersController[i].currentOccupiedSquare = m_allPlayersSquares[i];
         }
         // Down squares are applied after players; a player square listed as down ends up down.
         for (int i = 0; i < state.CurrentDownCasesHeight.Length; i++)

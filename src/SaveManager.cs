@@ -425,7 +425,8 @@ public class SaveManager : MonoSingleton<SaveManager>
 	public static List<LevelInfo> FavoriteLevels => m_levels.levels.FindAll(x => x.isFavorite);
 	public static LevelInfo MyEvaluating => CreatedLevels.Find(x => x.type == eLevelType.Evaluating);
 
-	public static LevelInfo GetLevelInfo(string file) => m_levels.levels.Find(x => x.file == file);
+	/// <summary>A level's name matches with or without ".bytes", as LevelManager.LoadLevelByName takes it.</summary>
+	public static LevelInfo GetLevelInfo(string file) => m_levels.levels.Find(x => x.file?.Replace(".bytes", "") == file?.Replace(".bytes", ""));
 	public static bool PlayerKnowsLevel(string file) => GetLevelInfo(file) != null;
 	public static bool IsFavorite(string file) => PlayerKnowsLevel(file) && GetLevelInfo(file).isFavorite;
 	public static bool IsCreated(string file) => CreatedLevels.Exists(x => x.file == file);

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's player loop, and the host's handle on it (not a Unity API):
 // scenes built by registered builders, prefabs kept outside the scenes, the messages (Awake,
-// OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit) found by name as
-// Unity does, coroutines, Invoke, end-of-frame destruction, Instantiate's copy, and the blank
-// placeholders that stand for the Inspector's references when a builder makes an object.
+// OnEnable, Start, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit) found by
+// name as Unity does, coroutines, Invoke, end-of-frame destruction, Instantiate's copy, and the
+// blank placeholders that stand for the Inspector's references when a builder makes an object.
 // One frame is 1/60 s of game time.
 using System;
 using System.Collections;
@@ -146,6 +146,11 @@ namespace UnityEngine
 			foreach (var mb in s_behaviours.ToArray())
 				if (mb.m_started && Running(mb)) Call(mb, "LateUpdate");
 			BeforeRender?.Invoke();
+			foreach (var mb in s_behaviours.ToArray())
+				if (mb.m_started && Running(mb) && FindMethod(mb.GetType(), "OnGUI") != null) {
+					GUILayout.Begin();
+					Call(mb, "OnGUI");
+				}
 			RunCoroutines(true);
 			RunDestroyQueue();
 		}

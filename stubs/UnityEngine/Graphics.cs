@@ -15,10 +15,28 @@ namespace UnityEngine
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
 	}
 
-	/// <summary>The immediate-mode GUI: nothing is drawn, so nothing is clicked.</summary>
+	/// <summary>
+	/// The immediate-mode GUI: nothing is drawn. A behaviour's OnGUI lays its buttons out one under
+	/// the other from the top left corner, as Unity's automatic layout does with the default skin (a
+	/// margin of 4, a line 21 high, the text's width at 7 a letter and a padding of 6 each side); a
+	/// button answers true in the frame that a touch lands on it.
+	/// </summary>
 	public static class GUILayout
 	{
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+		const float Margin = 4f, Height = 21f;
+		static float s_top;
+
+		/// <summary>Called by the engine before each OnGUI: its layout starts at the top left corner.</summary>
+		internal static void Begin() { s_top = Margin; }
+
+		public static bool Button(string text, params GUILayoutOption[] options)
+		{
+			var rect = new Rect(Margin, Screen.height - s_top - Height, 7f * text.Length + 12f, Height);
+			s_top += Height + Margin;
+			foreach (var touch in Input.touches)
+				if (touch.phase == TouchPhase.Began && rect.Contains(touch.position)) return true;
+			return false;
+		}
 	}
 
 	public sealed class GUILayoutOption { }

@@ -376,26 +376,36 @@ public class DuelTests : GameTest
 	// ---- Job 9 ----
 
 	/// <summary>
-	/// A won duel against the medium AI on a favourite palace of another player: the results (no
-	/// offer to make it a favourite again), the chest and its XP, then back to the main menu.
+	/// A won duel against the medium AI on the cut-off room, a palace of the game's own: the results and the
+	/// offer to make it a favourite, taken (it is then in the favourites list), the chest and its XP,
+	/// then back to the main menu.
 	/// </summary>
 	[Fact]
 	public void AWonDuelGivesResultsAChestAndXPThenTheMainMenu()
 	{
 		if (!OwnProcess()) return;
-		StartDuel(false, string.Concat(Enumerable.Repeat("........\n", 10)) + "......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|11,7", maker: "bob", medium: true);
-		UntilLocalTurn();
-		if (GameManager.IsPlayingPalace) MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(Lit));
+		SaveManager.StatsSaveInfo.AddPalacePlayed("default");
+		Run("tap DuelsButton", "wait 1", "tap Choices/New");
+		StartDuel(false, medium: true);
+		Assert.Equal("cutoff", PalaceController.CurrentLevelFile);
+		// Each side walks its own half, the player a square at a time through all of it; the AI,
+		// trying its moves at random, runs out of moves first.
+		foreach (var square in "0x1 0x2 0x3 0x4 0x5 0x6 1x7 1x6 1x5 1x4 1x3 1x2 2x1 1x0 2x0 3x0 3x1 2x2 2x3 2x4 2x5 2x6 2x7 3x7 4x7 4x6 3x6 3x5 4x5 4x4 3x4 3x3 4x3 4x2 3x2 4x1 4x0".Split(' ')) {
+			UntilLocalTurn();
+			if (!GameManager.IsPlayingPalace) break;
+			var hl = square.Split('x');
+			MoveAndEndTurn(Palace.Squares[int.Parse(hl[0]), int.Parse(hl[1])]);
+		}
 		Run("wait 5");
 		Assert.True(Palace.DeadPlayers[1]);
 		Assert.Equal(1, SaveManager.StatsSaveInfo.mediumAiMatchesWon);
 		var screen = Commands.Screen();
 		Assert.Contains("duelPanelEnd/winnerName: \"" + SaveManager.PlayerSaveInfo.pseudo + "\"", screen);
 		Assert.Contains("duelPanelEnd/loserName: \"Palace AI\"", screen);
-		Assert.DoesNotContain("favoriteButton [button]", screen);
-		// Cut off from the start, the AI brought sudden death if the player moved first: its
-		// explanation comes with the results, the first time.
+		// Sudden death's explanation comes with the results, the first time.
 		if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
+		Run("tap favoriteButton", "wait 1");
+		Assert.True(SaveManager.IsFavorite("cutoff"));
 		Run("call UI_PalaceController.ContinueAfterDuelEndPanel", "wait 2");
 		// The chests are drawn in random bands; one off the screen's centre, where the info panel lies.
 		Tap(MenuManager.UIPalaceController.chestTransforms.First(c => c.anchorMin.y != 1f / 3));
@@ -404,6 +414,8 @@ public class DuelTests : GameTest
 		Run("wait 5");
 		Assert.InRange(SaveManager.PlayerSaveInfo.exp, 5, 10);
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Run("tap PalacesButton", "tap FavoritePalacesButton", "frames 3");
+		Assert.Equal(new[] { "cutoff.bytes" }, MenuManager.UIMainController.m_pageCreation.palaisCreesContainer.GetComponentsInChildren<UI_CreatedPalace>().Select(e => e.Level.file));
 	}
 
 	// ---- Job 10 ----

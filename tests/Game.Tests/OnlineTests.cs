@@ -43,19 +43,20 @@ public class OnlineTests : GameTest
 		Assert.True(lobby.m_readyImageButton.GetComponent<UnityEngine.UI.Button>().interactable);
 		Assert.Contains("rpc 2 RpcPlayerInfo \"Vizir\" 0,1,0,0,1,1,0,0 False False 0 0 \"DEVISE_0\" 1000 0 False True", Received);
 
-		// The mode and the palace type go each way, and so do chat messages.
-		Run("call UI_NecroLobby.OnClickArrowNecroLobby true", "tap NecroLobby/SliderParent/TypeSlider(Clone)/Choices/New",
-			"call UI_NecroLobby.OnClickAnswerChatMessage", "call UnityEngine.TouchScreenKeyboard.Submit \"Hello Bob\"", "frames 1");
+		// The mode (by its arrow) and the palace type go each way, and so do chat messages (typed on the
+		// phone's keyboard that the chat button opens).
+		Run("tap ModeLeft", "tap NecroLobby/SliderParent/TypeSlider(Clone)/Choices/New", "tap ChatButton", "type keyboard \"Hello Bob\"");
 		Assert.Equal(new[] { "rpc 2 RpcBinaryChange True", "rpc 2 RpcTypeLevelChange 3", "rpc 2 RpcChatMessage \"Vizir\" \"Hello Bob\"" }, Received.Where(r => r.Contains("Change ") || r.Contains("Chat")));
 		Run("peer rpc RpcBinaryChange false", "peer rpc RpcTypeLevelChange 0", "peer rpc RpcChatMessage Bob \"Hi there\"", "wait 1");
 		Assert.False(GameManager.BinaryMode);
+		Assert.Contains("m_duelModeAnimator/Simple: \"Simple\"", Commands.Screen());
 		Assert.Equal(GameManager.eTypeLevel.Empty, GameManager.TypeLevel);
 		var chat = Commands.Screen();
 		Assert.Contains("m_message: \"<b>Vizir</b> : Hello Bob\"", chat);
 		Assert.Contains("m_message: \"<b>Bob</b> : Hi there\"", chat);
 
 		// Both ready: the master (the game, first in the room) starts with its level and starting player.
-		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		Run("tap m_readyImageButton", "peer rpc RpcToggleReady true", "wait 6");
 		var start = Received.Single(r => r.Contains("RpcStartGame"));
 		Assert.StartsWith("rpc 2 RpcStartGame \"" + PalaceController.CurrentLevelFile + "\"", start);
 		Assert.Contains("instantiate PalaceController 1001 12 8 False", Received);
@@ -98,11 +99,12 @@ public class OnlineTests : GameTest
 
 	static Vector2 Square(string square) { return Commands.ScreenPoint(At(square).gameObject); }
 
-	/// <summary>The ground square beside this one, towards the middle column if it can.</summary>
-	static string Beside(string square)
+	/// <summary>The ground square beside this one, towards the middle column if it can, with a square to attack that many rows ahead.</summary>
+	static string Beside(string square, int ahead)
 	{
 		int towards = int.Parse(square.Split(',')[1]) < 4 ? 1 : -1;
-		return new[] { towards, -towards }.Select(d => Offset(square, 0, d)).First(s => At(s) != null && At(s).Type == SquareController.eType.Ground);
+		return new[] { towards, -towards }.Select(d => Offset(square, 0, d)).First(s => At(s) != null && At(s).Type == SquareController.eType.Ground
+			&& !new[] { SquareController.eType.Empty, SquareController.eType.Wall, SquareController.eType.Ankh }.Contains(At(Offset(s, ahead, 0)).Type));
 	}
 
 	/// <summary>
@@ -113,7 +115,7 @@ public class OnlineTests : GameTest
 	{
 		var state = GameManager.instance.PalaceController.GetPalaceState();
 		var from = Squares(state);
-		var to = from.Select(Beside).ToArray();
+		var to = from.Select((square, team) => Beside(square, team == 0 ? 2 : -2)).ToArray();
 		for (int turn = 0; turn < 2; turn++) {
 			if ((state.CurrentTeam == 0) == (turn == 0)) {
 				Run("peer rpc 1 RpcMoveOnClients " + from[0].Replace(",", " ") + " " + to[0].Replace(",", " ") + " 0", "wait 2", "peer rpc 1 RpcRequestAttack Bottom 2 0", "wait 3");
@@ -133,7 +135,7 @@ public class OnlineTests : GameTest
 		if (!OwnProcess()) return;
 		OpenDuelTab("duelOnline");
 		LobbyWithBob();
-		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		Run("tap m_readyImageButton", "peer rpc RpcToggleReady true", "wait 6");
 		PlayBothTurns();
 		var palace = GameManager.instance.PalaceController;
 		var before = palace.GetPalaceState();
@@ -154,6 +156,7 @@ public class OnlineTests : GameTest
 		var after = palace.GetPalaceState();
 		Assert.False(NetworkManager.IAmRequestingPalaceState);
 		Assert.Equal(Squares(before), Squares(after));
+		Assert.Equal(Squares(before), palace.AllPlayers.Select(p => p.currentOccupiedSquare.Height + "," + p.currentOccupiedSquare.Length));
 		Assert.Equal(Squares(before.CurrentDownCasesHeight, before.CurrentDownCasesLength), Squares(after.CurrentDownCasesHeight, after.CurrentDownCasesLength));
 		Assert.Equal(new[] { before.CurrentTeam, before.NbMoves }, new[] { after.CurrentTeam, after.NbMoves });
 	}
@@ -172,6 +175,11 @@ public class OnlineTests : GameTest
 		Assert.Equal("Waiting...", lobby.m_opponentName.text);
 		Assert.False(lobby.m_readyImageButton.GetComponent<UnityEngine.UI.Button>().interactable);
 		Assert.Contains("m_message: \"Bob left the palace\"", Commands.Screen());
+
+		// The lobby's quit leaves the room, back to the duel menu.
+		Run("tap QuitButton", "wait 2");
+		Assert.False(PhotonNetwork.inRoom);
+		Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf && !lobby.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -180,7 +188,7 @@ public class OnlineTests : GameTest
 		if (!OwnProcess()) return;
 		OpenDuelTab("duelOnline");
 		LobbyWithBob();
-		Run("call UI_NecroLobby.OnClickReadyNecroLobby", "peer rpc RpcToggleReady true", "wait 6");
+		Run("tap m_readyImageButton", "peer rpc RpcToggleReady true", "wait 6");
 		Backend.Reachable = false;
 		Run("call PhotonNetwork.Disconnect", "wait 6");
 		Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -233,7 +241,8 @@ public class OnlineTests : GameTest
 	public void TheLevelUploadTestPostsARoomAndReadsItBack()
 	{
 		if (!OwnProcess()) return;
-		Run("add LevelUploader", "frames 1", "call LevelUploader.StartUpload", "wait 16");
+		// Its GUI button, the first in the top left corner.
+		Run("add LevelUploader", "frames 1", "tap 40 1905", "wait 16");
 		var level = Backend.Levels.Values.Single();
 		Assert.Equal("test", level.Maker);
 		Assert.Equal(Resources.Load<TextAsset>("Levels/Aventure/lvl1_2").text, level.Content);
