@@ -38,8 +38,11 @@ public class PalacesTests : GameTest
 		Assert.NotEqual(thumbnail.GetPixels(5 * 16 + 8, 9 * 16 + 8, 1, 1)[0].r, thumbnail.GetPixels(8, 10 * 16 + 8, 1, 1)[0].r);
 
 		Tap(entries[0].MyMiniPalace);
-		Assert.Contains("CreatedPalaceSelectedPage/m_title: \"Your palace\"", Commands.Screen());
-		Run("tap playLocalButton", "wait 2");
+		Assert.Contains("CreatedPalacesPage/CreatedPalaceSelectedPage/m_title: \"Your palace\"", Commands.Screen());
+		// The panel lies in the list's page: back on the palaces' page, it is gone with the list.
+		Run("tap BackButton", "wait 1");
+		Assert.DoesNotContain("playLocalButton", Commands.Screen());
+		Run("tap CreatedPalacesButton", "frames 3", "tap playLocalButton", "wait 2");
 		Assert.Equal("Palace", SceneManager.GetActiveScene().name);
 		Assert.Equal("mine", LevelManager.CurrentLevelFile);
 		Assert.False(GameManager.VsAI);
@@ -84,14 +87,9 @@ public class PalacesTests : GameTest
 		if (!OwnProcess()) return;
 		Save("first", Certified, "2020:02:01:10:00:00", true, "bob");
 		Save("second", Certified, "2020:03:01:10:00:00", true, "alice");
-		Run("tap DuelsButton", "wait 1");
-		var duels = MenuManager.UIMainController.duelMenuPanel;
-		// Saved after the menu opened: the slider offers favourites as it does when there are some.
-		duels.m_sliderParent.GetComponentInChildren<UI_Slider>().EnableChoice(1, true);
-		duels.m_sliderParent.GetComponentsInChildren<UI_SliderChoice>().First(c => c.m_toCast == (int)GameManager.eTypeLevel.Favorite).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-		var preview = duels.m_miniPalaceParent.GetComponentInChildren<UI_MiniPalace>();
-		preview.m_button.onClick.Invoke();
-		Run("wait 1.2");
+		// The palace type slider offers the favourites; the preview of the palace chosen opens the chooser.
+		Run("tap DuelsButton", "wait 1", "tap Choices/Favorite", "tap m_miniPalaceParent", "wait 1.2");
+		var preview = MenuManager.UIMainController.duelMenuPanel.m_miniPalaceParent.GetComponentInChildren<UI_MiniPalace>();
 		var choices = MenuManager.UIMainController.choosePalace.palacesToChooseParent.GetComponentsInChildren<UI_CreatedPalace>();
 		Assert.Equal(new[] { "second", "first" }, choices.Select(e => e.Level.file));
 		var other = choices.First(e => e.Level.file != PalaceController.CurrentLevelFile);
@@ -117,8 +115,9 @@ public class PalacesTests : GameTest
 
 		Tap(evaluating.MyMiniPalace);
 		Assert.Equal(0.4f, MenuManager.UIMainController.m_progressionBar.fillAmount, 3);
-		Assert.Equal("40% evaluated", MenuManager.UIMainController.m_progessionText.text);
+		Assert.Contains("CreatedPalacesPage/m_certificationInProgressPanel/ProgressionText: \"40% evaluated\"", Commands.Screen());
 		Run("call UI_MainController.CancelCertification", "frames 1");
+		Assert.DoesNotContain("ProgressionText", Commands.Screen());
 		Assert.Equal(Draft, SaveManager.GetLevelInfo("mine").type);
 		Assert.False(Backend.Levels.ContainsKey("mine"));
 		Assert.Empty(Entries(page.m_evaluatingMiniPalaceParent));
@@ -131,7 +130,7 @@ public class PalacesTests : GameTest
 		// The editor's own start.
 		Engine.Reset();
 		Scenes.Start(true);
-		Run("call QuestViewBuilder.ShowQuest \"\" 1", "frames 2");
+		Run("tap lvl1", "frames 2");
 		var rooms = Object.FindObjectOfType<QuestViewBuilder>().buttonsParent.GetComponentsInChildren<TriButton>();
 		Assert.Equal(2, rooms.Length);
 		Tap(rooms[0].button1);
@@ -154,12 +153,12 @@ public class PalacesTests : GameTest
 		Run("wait 0.5");
 		Assert.Null(room.GetTileAt(2, 1).CurrentTile);
 
-		Run("call UIEditorController.OnClickEditVizirs", "frames 1", "tap Slot0", "frames 1", "tap <Scory>", "frames 1");
+		Run("tap Vizirs", "frames 1", "tap Slot0", "frames 1", "tap <Scory>", "frames 1");
 		Tap(room.GetTileAt(2, 3));
 		Run("wait 0.5");
 		Assert.Equal((int)Vizirs.VIZIRS.SCORY, room.GetTileAt(2, 3).Vizir.index);
 
-		Run("call UIEditorController.OnClickEditDialogs", "frames 1");
+		Run("tap Dialogs", "frames 1");
 		Tap(room.GetTileAt(4, 6));
 		Run("wait 0.5", "type DialogEditorPanel/InputField \"Hello there\"");
 		Assert.Equal("slabText|6,4|[/center/left/0/0] Hello there\n", Object.FindObjectOfType<DialogEditorPanel>().ExportDialogs());
@@ -179,7 +178,7 @@ public class PalacesTests : GameTest
 		// A second start of the editor reads back the quest it wrote.
 		Engine.Reset();
 		Scenes.Start(true);
-		Run("call QuestViewBuilder.ShowQuest \"\" 1", "frames 2");
+		Run("tap lvl1", "frames 2");
 		Tap(Object.FindObjectOfType<QuestViewBuilder>().buttonsParent.GetComponentsInChildren<TriButton>()[0].button1);
 		room = Object.FindObjectOfType<PalaceGenerator>();
 		Assert.Equal(new[] { 'w', 'h', 's' }, new[] { room.GetTileAt(1, 1).CurrentTile.character, room.GetTileAt(7, 4).CurrentTile.character, room.GetTileAt(3, 2).CurrentTile.character });
@@ -197,7 +196,7 @@ public class PalacesTests : GameTest
 		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
 		foreach (var room in new[] { "lvl1_1", "lvl1_2" }) File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "UnlocalizedLevels", room + ".bytes"), Path.Combine(folder, room + ".bytes"));
 		foreach (var old in new[] { "lvl1_3", "lvl1_3_a", "lvl1_3_b" }) File.WriteAllText(Path.Combine(folder, old + ".bytes"), "old");
-		Run("call QuestViewBuilder.ShowQuest \"\" 1", "call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_3", "call CurrentEditedQuest.CreateVariationsIfNeeded UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
+		Run("tap lvl1", "call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_3", "call CurrentEditedQuest.CreateVariationsIfNeeded UnlocalizedLevels/lvl1_1", "call CurrentEditedQuest.SaveAllToFiles");
 		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes", "lvl1_2_a.bytes", "lvl1_2_b.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
 		Assert.Equal("fadeout", File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes")).Last());
 		var variation = File.ReadAllLines(Path.Combine(folder, "lvl1_2_a.bytes"));
