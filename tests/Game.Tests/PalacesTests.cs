@@ -39,10 +39,12 @@ public class PalacesTests : GameTest
 
 		Tap(entries[0].MyMiniPalace);
 		Assert.Contains("CreatedPalacesPage/CreatedPalaceSelectedPage/m_title: \"Your palace\"", Commands.Screen());
-		// The panel lies in the list's page: back on the palaces' page, it is gone with the list.
+		// The panel lies in the list's page: back on the palaces' page, it goes with the list.
 		Run("tap BackButton", "wait 1");
 		Assert.DoesNotContain("playLocalButton", Commands.Screen());
-		Run("tap CreatedPalacesButton", "frames 3", "tap playLocalButton", "wait 2");
+		Run("tap CreatedPalacesButton", "frames 3");
+		Tap(ListEntries()[0].MyMiniPalace);
+		Run("tap playLocalButton", "wait 2");
 		Assert.Equal("Palace", SceneManager.GetActiveScene().name);
 		Assert.Equal("mine", LevelManager.CurrentLevelFile);
 		Assert.False(GameManager.VsAI);
