@@ -28,8 +28,11 @@ public static partial class Scenes
 		list.m_createdButton = Text("CreatedButton", list.transform, "MAINCREATEDPALACE_TITLE");
 		list.m_favoriteButton = Text("FavoriteButton", list.transform, "MAINFAVORITEDPALACE_TITLE");
 		main.m_pageCreation = list;
+		// Under the list, on the left: the count of the player's palaces.
+		main.m_createdPalaceText = PlaceRect(Obj("m_createdPalaceText", list.transform, typeof(RectTransform), typeof(Text)).transform, Vector2.zero, new Vector2(360f, 100f), new Vector2(0f, 620f)).GetComponent<Text>();
 
-		var selected = Obj("CreatedPalaceSelectedPage", main.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
+		// The panel of the palace selected in the list, over the list.
+		var selected = Obj("CreatedPalaceSelectedPage", list.transform, typeof(RectTransform), typeof(UI_PF_CreatedPalace)).GetComponent<UI_PF_CreatedPalace>();
 		// The panel shows the palace in its stat-panel form, the entry without a delete button.
 		var statPanel = selected.prefabPalaceCree = CreatedPalacePrefab();
 		WhenBuilt(() => {
@@ -52,23 +55,24 @@ public static partial class Scenes
 		selected.deleteButton = PlaceRect(delete.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 400f));
 		selected.deletePalaceProgression = Held(delete, selected, "WaitingToRemovePalaisCreated", "deletePalaceProgression");
 
-		// The certification's panel, shown by its animator's "On" and hidden by "Off": its cancel
-		// button and the evaluation's, side by side, each held, its fill over it.
-		main.m_certificationInProgressPanel = Obj("m_certificationInProgressPanel", main.transform, typeof(RectTransform), typeof(Animator)).GetComponent<Animator>();
-		foreach (var trigger in new[] { "On", "Off" })
-			Clips.On("m_certificationInProgressPanel", trigger, animator => animator.gameObject.SetActive(trigger == "On"));
-		foreach (var cancel in new[] { "cancelCertificationButton WaitingToCancelCertification m_cancelCertificationProgression -250", "cancelEvaluationButton WaitingToCancelEvaluation cancelEvaluationButtonProgression 250" }) {
-			var parts = cancel.Split(' ');
-			var button = UI<Button>(parts[0], main.m_certificationInProgressPanel.transform);
-			button.gameObject.AddComponent<Image>();
-			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[3]), -250f));
-			typeof(UI_MainController).GetField(parts[2]).SetValue(main, Held(button, main, parts[1], parts[2]));
-		}
-		main.m_certificationInProgressPanel.gameObject.SetActive(false);
-
-		var progression = Obj("ProgressionText", main.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
+		// The certification panel, under the list on the right, hidden until its animator's "On", gone
+		// on "Off": the progress of the palace in evaluation, its cancel button and the evaluation's
+		// below it, side by side, each held, its fill over it.
+		var certification = main.m_certificationInProgressPanel = UI<Animator>("m_certificationInProgressPanel", list.transform);
+		PlaceRect(certification.transform, Vector2.right, new Vector2(360f, 100f), new Vector2(0f, 620f));
+		Clips.On("m_certificationInProgressPanel", "On", a => a.gameObject.SetActive(true));
+		Clips.On("m_certificationInProgressPanel", "Off", a => a.gameObject.SetActive(false));
+		certification.gameObject.SetActive(false);
+		var progression = Obj("ProgressionText", certification.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
 		progression.GetComponent<LocalizedText>().m_key = "CERTIFICATION_PROGRESSION";
 		main.m_progessionText = progression.GetComponent<Text>();
+		foreach (var cancel in new[] { "cancelCertificationButton WaitingToCancelCertification m_cancelCertificationProgression -330", "cancelEvaluationButton WaitingToCancelEvaluation cancelEvaluationButtonProgression 0" }) {
+			var parts = cancel.Split(' ');
+			var button = UI<Button>(parts[0], certification.transform);
+			button.gameObject.AddComponent<Image>();
+			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(300f, 150f), new Vector2(float.Parse(parts[3]), -250f));
+			typeof(UI_MainController).GetField(parts[2]).SetValue(main, Held(button, main, parts[1], parts[2]));
+		}
 
 		var choose = Obj("ChoosePalace", main.transform, typeof(RectTransform), typeof(UI_ChoosePalace)).GetComponent<UI_ChoosePalace>();
 		choose.nbElementsPerPage = 4;
