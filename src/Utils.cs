@@ -158,7 +158,10 @@ public static class Utils
     public static DateTime ConvertStringToDateTime(string date, char separator)
     {
         int[] p = date.Split(separator).Select(int.Parse).ToArray();
-        return new DateTime(p[0], p[1], p[2], p.Length > 3 ? p[3] : 0, p.Length > 4 ? p[4] : 0, p.Length > 5 ? p[5] : 0);
+        // Year first, as ConvertDateToString writes; the game's own rooms are dated day first
+        // (LevelManager.OnFirstLoad).
+        bool dayFirst = p[2] > 31;
+        return new DateTime(dayFirst ? p[2] : p[0], p[1], dayFirst ? p[0] : p[2], p.Length > 3 ? p[3] : 0, p.Length > 4 ? p[4] : 0, p.Length > 5 ? p[5] : 0);
     }
 
     /// <summary>

@@ -422,6 +422,10 @@ public class DuelTests : GameTest
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
 		Run("tap PalacesButton", "tap FavoritePalacesButton", "frames 3");
 		Assert.Equal(new[] { "cutoff.bytes" }, MenuManager.UIMainController.m_pageCreation.palaisCreesContainer.GetComponentsInChildren<UI_CreatedPalace>().Select(e => e.Level.file));
+		// Its entry shows its name and when the game certified it (its rooms are dated day first).
+		var entry = Commands.Screen();
+		Assert.Contains("CreatedPalace(Clone)/Type: \"The Cut-off Room\"", entry);
+		Assert.Matches("CreatedPalace\\(Clone\\)/m_dateText: \"Certified \\d+d \\d+h ago\"", entry);
 	}
 
 	// ---- Job 10 ----
