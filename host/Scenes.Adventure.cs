@@ -97,10 +97,8 @@ public static partial class Scenes
 		PlaceRect(gameOver.transform, new Vector2(0.5f, 0.5f), new Vector2(1080f, 1920f), Vector2.zero);
 		gameOver.gameObject.AddComponent<Image>();
 		gameOver.gameObject.AddComponent<Button>().onClick.AddPersistentCall(gameOver, "OnClick");
-		foreach (var answer in new[] { "restartButton OnClickRestart -250", "quitButton OnClickQuit 250" }) {
-			var parts = answer.Split(' ');
-			PlaceRect(Tappable(parts[0], gameOver.transform, quest, parts[1]).transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
-		}
+		Answer("restartButton", gameOver.transform, quest, "OnClickRestart", -250f);
+		Answer("quitButton", gameOver.transform, quest, "OnClickQuit", 250f);
 
 		// The dialogs' bubble: its text and its skip button (a tap on the bubble turns the page) on
 		// it, so that both go when it hides. The story prompt, shown by a "##dialogprompt" line, with
@@ -115,12 +113,8 @@ public static partial class Scenes
 		down.callback.AddPersistentCall(ui.dialogs, "OnPointerDown");
 		bubblePanel.skipButton.gameObject.AddComponent<EventTrigger>().triggers.Add(down);
 		var prompt = ui.dialogs.dialogPrompt.AddComponent<DialogPrompt>();
-		foreach (var answer in new[] { "keepStoryButton OPTIONPANEL_DIALOGS_ON -250", "ignoreStoryButton OPTIONPANEL_DIALOGS_OFF 250" }) {
-			var parts = answer.Split(' ');
-			var button = Tappable(parts[0], prompt.transform, prompt, "OnClick", parts[0] == "keepStoryButton");
-			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
-			Text("label", button.transform, parts[1]);
-		}
+		Text("label", Answer("keepStoryButton", prompt.transform, prompt, "OnClick", -250f, true).transform, "OPTIONPANEL_DIALOGS_ON");
+		Text("label", Answer("ignoreStoryButton", prompt.transform, prompt, "OnClick", 250f, false).transform, "OPTIONPANEL_DIALOGS_OFF");
 
 		quest.openingQuestNumber.m_key = quest.closingQuestNumber.m_key = "MAINADVENTURE_QUEST_NUMBER";
 		quest.closingQuestOver.m_key = "ADVENTURE_QUEST_OVER";

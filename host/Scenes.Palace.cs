@@ -102,10 +102,8 @@ public static partial class Scenes
 		ad.animator = ad.gameObject.AddComponent<Animator>();
 		ad.contentPanel = Obj("contentPanel", ad.transform, typeof(RectTransform));
 		ad.watchAdSubtext = Text("watchAdSubtext", ad.contentPanel.transform, "");
-		foreach (var answer in new[] { "seeAdYes OnClickSeeAdYes -250", "seeAdNo OnClickSeeAdNo 250" }) {
-			var parts = answer.Split(' ');
-			PlaceRect(Tappable(parts[0], ad.contentPanel.transform, ui, parts[1]).transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(float.Parse(parts[2]), -300f));
-		}
+		Answer("seeAdYes", ad.contentPanel.transform, ui, "OnClickSeeAdYes", -250f);
+		Answer("seeAdNo", ad.contentPanel.transform, ui, "OnClickSeeAdNo", 250f);
 		ad.contentPanel.SetActive(false);
 		Clips.On<AdsPrompt>("Close", prompt => prompt.contentPanel.SetActive(false));
 		// The gauges' panel slides with its own animator, whose clips end with OnEndSlide; the end
@@ -139,6 +137,14 @@ public static partial class Scenes
 		var button = UI<Button>(name, parent);
 		button.gameObject.AddComponent<Image>();
 		button.onClick.AddPersistentCall(target, method, arguments);
+		return button;
+	}
+
+	/// <summary>One of a panel's two answers, side by side below its middle (x -250 or 250).</summary>
+	static Button Answer(string name, Transform panel, Component target, string method, float x, params object[] arguments)
+	{
+		var button = Tappable(name, panel, target, method, arguments);
+		PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(400f, 150f), new Vector2(x, -300f));
 		return button;
 	}
 
