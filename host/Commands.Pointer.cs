@@ -39,13 +39,12 @@ public static partial class Commands
 		return g;
 	}
 
-	/// <summary>The screen point of an object's centre (an overlay canvas's world position is in screen pixels).</summary>
+	/// <summary>The screen point of an object's centre, as the camera shows it.</summary>
 	public static Vector2 ScreenPoint(GameObject g)
 	{
 		var rt = g.transform as RectTransform;
-		if (rt == null) return g.transform.position;
-		var r = rt.rect;
-		return rt.TransformPoint(new Vector3(r.x + r.width / 2f, r.y + r.height / 2f, 0f));
+		var r = rt == null ? new Rect(0f, 0f, 0f, 0f) : rt.rect;
+		return RectTransformUtility.WorldToScreenPoint(null, g.transform.TransformPoint(new Vector3(r.x + r.width / 2f, r.y + r.height / 2f, 0f)));
 	}
 
 	static Vector2 Point(string[] a, int i) { int next; return Point(a, i, out next); }

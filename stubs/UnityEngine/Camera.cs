@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's cameras and input helpers (UnityEngine.Camera, LayerMask,
-// TouchScreenKeyboard). The game's UI is a screen overlay whose world units are screen pixels, so
-// a camera maps world points to the screen as they are (1080 x 1920); nothing is rendered.
+// TouchScreenKeyboard). A camera is Unity's default one, orthographic and 10 units high, which
+// shows the game's UI canvases on the 1080 x 1920 screen (Canvas.ToScreen); nothing is rendered.
 using System.Linq;
 
 namespace UnityEngine
@@ -31,13 +31,14 @@ namespace UnityEngine
 
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
-		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
+		public Vector3 WorldToScreenPoint(Vector3 position) { return Canvas.ToScreen(position); }
 
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
+		public Vector3 ScreenToWorldPoint(Vector3 position) { return Canvas.ToWorld(position); }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
-			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+			position = Canvas.ToScreen(position);
+			return new Vector3(position.x / Canvas.ScreenWidth, position.y / Canvas.ScreenHeight, position.z);
 		}
 
 		/// <summary>Renders into targetTexture: nothing is drawn.</summary>

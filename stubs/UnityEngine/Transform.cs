@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (Transform, RectTransform): the hierarchy, local and world
 // positions, rotation and scale, and the RectTransform geometry (anchors, pivot, sizeDelta, rect)
-// that places UI objects on the 1080 x 1920 screen, as an overlay canvas does.
+// that places UI objects on the 1080 x 1920 screen, under a canvas that the camera sees.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -122,8 +122,8 @@ public class StoreTests : GameTest
 		// A pack given by a badge is claimed without the store.
 		ItemSaveWrapper.UnlockItem(ItemSaveWrapper.eTypeItem.Bank, 0);
 		Find<Bank_Article>(b => b.ID == 0).On_click_purchase();
-		// The balls fly at the game's speed, here in screen pixels, from each card to the bank's counter.
-		Run("wait 50");
+		// The balls fly at the game's speed, in the camera's world units, from each card to the bank's counter.
+		Run("wait 5");
 		Assert.Equal(200, Player.virtualMoney);
 		Assert.Equal(200, Main.iapBank.Money);
 		Assert.Empty(Player.allItemsUnlocked);

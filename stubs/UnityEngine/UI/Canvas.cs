@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's UI module (UnityEngine: Canvas, CanvasGroup,
-// RectTransformUtility). A root canvas is a screen-space overlay on the 1080 x 1920 screen, so a
-// world position under it is a screen pixel; cameras are ignored.
+// RectTransformUtility). A root canvas is a Screen Space - Camera canvas on the 1080 x 1920 screen,
+// seen by Unity's default camera (orthographic, 10 units high, centred on the world's origin): a
+// pixel is 10 / 1920 world units.
 using System.Linq;
 using UnityEngine.UI;
 
@@ -9,7 +10,12 @@ namespace UnityEngine
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : MonoBehaviour
 	{
-		public const float ScreenWidth = 1080f, ScreenHeight = 1920f;
+		public const float ScreenWidth = 1080f, ScreenHeight = 1920f, Unit = 10f / ScreenHeight;
+
+		/// <summary>The world point that the camera shows at a screen point, and back.</summary>
+		internal static Vector3 ToWorld(Vector3 s) { return new Vector3((s.x - ScreenWidth / 2f) * Unit, (s.y - ScreenHeight / 2f) * Unit, s.z); }
+
+		internal static Vector3 ToScreen(Vector3 w) { return new Vector3(w.x / Unit + ScreenWidth / 2f, w.y / Unit + ScreenHeight / 2f, w.z); }
 
 		public Camera worldCamera { get; set; }
 
@@ -25,16 +31,16 @@ namespace UnityEngine
 
 		void Awake() { FitScreen(); }
 
-		/// <summary>A root canvas covers the screen: 1080 x 1920, centred, pivot in the middle.</summary>
+		/// <summary>A root canvas covers the screen: 1080 x 1920 pixels, centred on the camera, pivot in the middle.</summary>
 		internal void FitScreen()
 		{
 			if (!isRootCanvas) return;
 			var rt = (RectTransform)transform;
 			rt.pivot = new Vector2(0.5f, 0.5f);
 			rt.sizeDelta = new Vector2(ScreenWidth, ScreenHeight);
-			rt.localScale = Vector3.one;
+			rt.localScale = Vector3.one * Unit;
 			rt.rotation = Quaternion.identity;
-			rt.position = new Vector3(ScreenWidth / 2f, ScreenHeight / 2f, 0f);
+			rt.position = Vector3.zero;
 		}
 
 		/// <summary>Lays out every layout group and size fitter now, as Unity's canvas update does.</summary>
@@ -54,15 +60,14 @@ namespace UnityEngine
 
 	public static class RectTransformUtility
 	{
-		/// <summary>Where the screen point's ray (along +z, as an overlay canvas sees it) meets the rect's plane.</summary>
+		/// <summary>Where the screen point's ray (along +z, as the orthographic camera sees it) meets the rect's plane.</summary>
 		public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
 		{
 			var n = rect.forward;
 			var p = rect.position;
-			worldPoint = new Vector3(screenPoint.x, screenPoint.y, 0f);
+			worldPoint = Canvas.ToWorld(screenPoint);
 			if (Mathf.Abs(n.z) < 1e-6f) return false;
-			float z = p.z - (n.x * (screenPoint.x - p.x) + n.y * (screenPoint.y - p.y)) / n.z;
-			worldPoint = new Vector3(screenPoint.x, screenPoint.y, z);
+			worldPoint.z = p.z - (n.x * (worldPoint.x - p.x) + n.y * (worldPoint.y - p.y)) / n.z;
 			return true;
 		}
 
@@ -85,6 +90,6 @@ namespace UnityEngine
 			return local.x >= r.x && local.x <= r.x + r.width && local.y >= r.y && local.y <= r.y + r.height;
 		}
 
-		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) { return new Vector2(worldPoint.x, worldPoint.y); }
+		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) { return Canvas.ToScreen(worldPoint); }
 	}
 }
