@@ -4,6 +4,7 @@
 // names, the host's for a page that the code never names). The carousels' clips show one part at a
 // time; the canvas's entry shows the main page and each carousel's first part.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,11 +16,11 @@ public static partial class Scenes
 		m => m.m_constructionPalaisCreatedPage,
 	};
 
-	/// <summary>The triggers whose clips show each page, in the pages' order.</summary>
+	/// <summary>The triggers whose clips show each page, in the pages' order (a skip target's "R": the way back from a room).</summary>
 	static readonly string[] s_pageTriggers = {
 		"toMain adventureBackToMain dualsBackToMain secretsBackToMain profileBackToMain succesBackToMain shopBackToMain creationBackToMain",
-		"toAdventure", "toDuals rankedBackToDuals fromSimpleDual", "toSimpleDual reopenLobby", "toSecrets",
-		"toProfile shopBackToProfile succesMedaillesBackToProfile", "", "toShop", "toSuccesMedailles", "toCreation palaceCreatedBackToCreation",
+		"toAdventure skipToAdventureR", "toDuals rankedBackToDuals fromSimpleDual skipToDuelsR", "toSimpleDual reopenLobby", "toSecrets skipToSecretsR",
+		"toProfile shopBackToProfile succesMedaillesBackToProfile", "", "toShop", "toSuccesMedailles", "toCreation palaceCreatedBackToCreation skipToCreationR",
 		"toCreatedPalaces",
 	};
 
@@ -86,8 +87,11 @@ public static partial class Scenes
 			}
 		Carousel("m_boutiqueAnim", m => m.display_orbe, m => m.display_emojis, m => m.displayDevises.transform.parent, m => m.display_vizir.transform.parent);
 		Carousel("m_profilAnim", m => m.m_profilPage, m => m.m_bankPage);
+		// The entry shows the main page, then the page of the way back whose trigger the game set as the scene woke.
 		OnEnableClip(animator.gameObject, 0f, () => {
 			ShowPage(main, 0);
+			int back = Array.FindIndex(s_pageTriggers, t => t.Split(' ').Any(n => n.StartsWith("skipTo") && animator.GetBool(n)));
+			if (back > 0) ShowPage(main, back);
 			main.m_adventureBinaryContent.gameObject.SetActive(false);
 			foreach (var part in new Component[] { main.display_emojis, main.displayDevises.transform.parent, main.display_vizir.transform.parent })
 				part.gameObject.SetActive(false);

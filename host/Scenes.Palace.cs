@@ -84,6 +84,10 @@ public static partial class Scenes
 		ui.continueButtonFillImage = Held(next, ui, "ContinueButton", "continueButtonFillImage");
 		ui.m_uiReward = (RectTransform)Obj("m_uiReward", ui.transform, typeof(RectTransform), typeof(Animator)).transform;
 		Stretch(ui.m_uiReward);
+		// Its texts, behind the chests: the heading, the reward's line, the ad's line (shown once an ad is seen).
+		ui.m_rewardUpText = Text("m_rewardUpText", ui.m_uiReward, "REWARD_UP_TEXT_WIN");
+		ui.m_rewardText = Text("m_rewardText", ui.m_uiReward, "REWARD_CHEST_REWARD");
+		(ui.m_rewardAdText = Text("m_rewardAdText", ui.m_uiReward, "REWARD_EXTRALINE_AD")).gameObject.SetActive(false);
 		ui.chestTransforms = new RectTransform[3];
 		for (int i = 0; i < 3; i++) {
 			var chest = ui.chestTransforms[i] = (RectTransform)Obj("chest" + i, ui.m_uiReward, typeof(RectTransform), typeof(Animator), typeof(RewardChest), typeof(Image), typeof(Button)).transform;

@@ -415,6 +415,7 @@ public static partial class Scenes
 			xp.screenBlocker = Slot(xp, "screenBlocker").gameObject;
 			xp.screenBlocker.SetActive(false);
 			xp.profileButton = main.profilButton;
+			xp.target = xp.targetAds = main.profilButton.transform; // the XP balls fly to the profile button
 			xp.profilePage = main.m_profilPage.gameObject;
 			xp.profileAmethystText = main.Money_Bank_Profile;
 			var ball = UIPrefab<XPBall>("XPBall", typeof(Animator), typeof(Canvas));

@@ -389,12 +389,12 @@ public class XPAnims : MonoBehaviour {
     }
 
     /// <summary>
-    /// Turns badge updates back on and resets the "was/had" baseline to the saved values for the
-    /// next reward.
+    /// Turns badge updates back on, refreshes the badge and the menu's level texts, and resets the
+    /// "was/had" baseline to the saved values for the next reward.
     /// </summary>
     public void OnLastBallDeath() {
         this.profileButton.AllowUpdates = true;
-        this.profileButton.UpdateXP(SaveManager.PlayerSaveInfo.playerLevel, SaveManager.PlayerSaveInfo.exp, SaveManager.StepLevelUp);
+        MenuManager.UpdateExperience();
 
         MenuManager.GrantedXP = 0;
         MenuManager.PlayerWasLevel = SaveManager.PlayerSaveInfo.playerLevel;

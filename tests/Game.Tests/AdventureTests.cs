@@ -46,10 +46,20 @@ public class AdventureTests : GameTest
 		Assert.True(SaveManager.AdventureSaveInfo.GetBeetleMedal(false)[0]);
 		Assert.True(SaveManager.AdventureSaveInfo.GetTurnMedal(false)[0]);
 		Assert.Equal(0, Rooms[0, 0]);
-		Run("wait 3", "tap chest0", "wait 6");
+		// The chests' screen: the quest's heading and reward, no ad's line (no ad was seen).
+		Run("wait 3");
+		var chests = Commands.Screen();
+		Assert.Contains("m_uiReward/m_rewardUpText: \"Quest 1\"", chests);
+		Assert.Contains("m_uiReward/m_rewardText: \"Your reward: ", chests);
+		Assert.DoesNotContain("m_rewardAdText", chests);
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", chests);
+		Run("tap chest0", "wait 6");
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
-		// Back on the menu, quest 2's button opens, then takes to its first room.
-		Run("tap AdventureButton", "wait 2");
+		// Back on the menu's adventure page, the quest's XP has flown to the profile button untouched,
+		// and quest 2's button opens, then takes to its first room.
+		Assert.True(MenuManager.UIMainController.m_adventureMenuPage.gameObject.activeSelf);
+		Assert.False(MenuManager.UIMainController.xpAnims.Busy);
+		Run("wait 2");
 		Commands.Tap(Commands.ScreenPoint(MenuManager.UIMainController.m_adventureSimpleLevelsScripts[1].buttonImage.gameObject));
 		Run("wait 2");
 		Assert.Equal("lvl2_1", LevelManager.CurrentLevelFile);
@@ -76,8 +86,8 @@ public class AdventureTests : GameTest
 		Assert.Contains("Quit/m_quitLocalizedText: \"Save and quit\"", Commands.Screen());
 		Run("tap Quit", "wait 4");
 		Assert.Equal(1, Rooms[0, 0]);
-		// The quest's room gauge and its restart: answered No, then Yes.
-		Run("tap AdventureButton", "wait 2", "tap restartButton", "frames 2", "tap m_noImage", "wait 1");
+		// Back on the adventure page: the quest's room gauge and its restart, answered No, then Yes.
+		Run("wait 2", "tap restartButton", "frames 2", "tap m_noImage", "wait 1");
 		Assert.Equal(1, Rooms[0, 0]);
 		Run("tap restartButton", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.Equal(0, Rooms[0, 0]);
@@ -186,7 +196,9 @@ public class AdventureTests : GameTest
 		Assert.Contains("bubble/bubbleText: \"The secret is mine.", Commands.Screen());
 		Run("tap skipButton", "wait 4");
 		Assert.True(SaveManager.PlayerSaveInfo.HasFinishedSecret(0));
-		Run("tap chest0", "wait 6", "tap SecretsButton", "tap jumpToEndButton", "wait 5");
+		Run("tap chest0", "wait 6");
+		Assert.True(MenuManager.UIMainController.m_SecretsMenu.gameObject.activeSelf);
+		Run("tap jumpToEndButton", "wait 5");
 		Assert.Equal(GameManager.eGameMode.Secret, GameManager.GameMode);
 		Assert.True(MenuManager.UIPalaceController.dialogs.DialogActive);
 	}

@@ -107,18 +107,35 @@ public class DuelTests : GameTest
 		Assert.Equal(new[] { false, false }, Palace.DeadPlayers);
 	}
 
-	/// <summary>An empty palace's starting squares are drawn for each duel, mirrored through its centre: of three AI duels in a row, not all start alike.</summary>
+	/// <summary>
+	/// An empty palace's starting squares are drawn for each duel, mirrored through its centre, where
+	/// a vizir can stand: of ten AI duels in a row, not all start alike, the AI plays its first turn,
+	/// and the duel left, the menu opens on the duel page.
+	/// </summary>
 	[Fact]
 	public void EachDuelOnAnEmptyPalaceStartsOnSquaresDrawnForIt()
 	{
 		if (!OwnProcess()) return;
-		var starts = new string[3];
+		// No square the draw can give (rows 1-4 and 7-10, columns 1-6) is a wall, a peak or a portal.
+		foreach (var room in new[] { "empty_1", "empty_2" }) {
+			var rows = Resources.Load<TextAsset>("Levels/Empty/" + room).text.Split('\n');
+			foreach (var row in new[] { 1, 2, 3, 4, 7, 8, 9, 10 }) Assert.DoesNotMatch("[#po]", rows[row].Substring(1, 6));
+		}
+		var starts = new string[10];
+		Run("tap DuelsButton", "wait 1");
 		for (int duel = 0; duel < starts.Length; duel++) {
-			Run("tap DuelsButton", "wait 1", "tap playButton", "wait 3");
+			Run("tap playButton", "wait 3");
 			var squares = Palace.AllPlayers.Select(p => p.currentOccupiedSquare).ToArray();
 			Assert.Equal(new[] { Palace.GridHeight - 1, Palace.GridLength - 1 }, new[] { squares[0].Height + squares[1].Height, squares[0].Length + squares[1].Length });
 			starts[duel] = squares[0].ToStringLight() + squares[1].ToStringLight();
+			Run("wait 3");
+			UntilLocalTurn();
+			MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(Lit));
+			UntilLocalTurn();
+			Assert.NotSame(squares[1], Palace.AllPlayers[1].currentOccupiedSquare);
+			Assert.Equal(new[] { false, false }, Palace.DeadPlayers);
 			Run("tap OptionsButton", "wait 1", "tap Quit", "wait 6");
+			Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf);
 		}
 		Assert.NotEqual(1, starts.Distinct().Count());
 	}
@@ -400,6 +417,7 @@ public class DuelTests : GameTest
 		Assert.True(Palace.DeadPlayers[1]);
 		Assert.Equal(1, SaveManager.StatsSaveInfo.mediumAiMatchesWon);
 		var screen = Commands.Screen();
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", screen);
 		Assert.Contains("duelPanelEnd/winnerName: \"" + SaveManager.PlayerSaveInfo.pseudo + "\"", screen);
 		Assert.Contains("duelPanelEnd/loserName: \"Palace AI\"", screen);
 		// Sudden death's explanation comes with the results, the first time.
@@ -417,10 +435,13 @@ public class DuelTests : GameTest
 		var chest = Commands.Screen();
 		Assert.Contains("xpText: \"", chest);
 		Assert.DoesNotContain("adModifierText", chest);
+		Assert.Contains("m_rewardUpText: \"Victory!\"", chest);
 		Run("wait 5");
 		Assert.InRange(SaveManager.PlayerSaveInfo.exp, 5, 10);
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
-		Run("tap PalacesButton", "tap FavoritePalacesButton", "frames 3");
+		// Back on the duel page; the palaces' from the main page.
+		Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf);
+		Run("tap BackButton", "wait 1", "tap PalacesButton", "tap FavoritePalacesButton", "frames 3");
 		Assert.Equal(new[] { "cutoff.bytes" }, MenuManager.UIMainController.m_pageCreation.palaisCreesContainer.GetComponentsInChildren<UI_CreatedPalace>().Select(e => e.Level.file));
 		// Its entry shows its name and when the game certified it (its rooms are dated day first).
 		var entry = Commands.Screen();

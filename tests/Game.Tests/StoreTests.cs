@@ -26,6 +26,8 @@ public class StoreTests : GameTest
 
 	static void Tap(Component c) { Commands.Tap(Commands.ScreenPoint(c.gameObject)); }
 
+	static Image Gauge { get { return (Image)typeof(UI_ProfilButton).GetField("xpFill", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Main.profilButton); } }
+
 	/// <summary>The shop's vizirs: a vizir's row opens its panel, where the hold on the buy button buys it.</summary>
 	static void BuyVizir(int number)
 	{
@@ -134,8 +136,10 @@ public class StoreTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Assert.Equal(3, Player.nbAdsAutorised);
-		Run("tap ProfilButton", "tap m_adButton", "wait 4");
+		Run("tap ProfilButton", "tap m_adButton", "wait 2");
 		Assert.Equal(15, Player.exp);
+		// Its balls have reached the profile button's gauge.
+		Assert.Equal(0.82f * 15 / 100 + 0.09f, Gauge.fillAmount, 3);
 		Assert.Equal(2, Player.nbAdsAutorised);
 		Assert.False(Main.xpAnims.Busy);
 		// Once the hour's three are spent, the profile's ad button is hidden.
@@ -199,8 +203,7 @@ public class StoreTests : GameTest
 		Run("tap ProfilButton", "tap m_adButton", "wait 4");
 		var levelUp = Main.xpAnims.levelUp.GetComponent<LevelUpAnim>();
 		Assert.Equal(new[] { 2, 5 }, new[] { Player.playerLevel, Player.exp });
-		var gauge = (Image)typeof(UI_ProfilButton).GetField("xpFill", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Main.profilButton);
-		Assert.Equal(0.82f * 5 / 120 + 0.09f, gauge.fillAmount, 3);
+		Assert.Equal(0.82f * 5 / 120 + 0.09f, Gauge.fillAmount, 3);
 		Assert.True(levelUp.gameObject.activeSelf);
 		Assert.Contains("LevelUp/levelText: \"Level 2\"", Commands.Screen());
 		Assert.Equal(new[] { "LEVELUP_UNLOCK_ORB", "LEVELUP_UNLOCK_SECRET", "LEVELUP_UNLOCK_MODE_AI", "LEVELUP_REWARD_AMETHYSTS" },
@@ -210,6 +213,10 @@ public class StoreTests : GameTest
 		Run("tap LevelUp/confirmButton", "wait 3");
 		Assert.False(levelUp.gameObject.activeSelf);
 		Assert.Equal("10", Main.Money_Bank.text);
+		// The profile page's level and its bar read the save, without a restart.
+		var profile = Commands.Screen();
+		Assert.Contains("m_playerLevelProfilMenu: \"Level 2\"", profile);
+		Assert.Contains("m_playerLevelInBar: \"5 / 120 XP\"", profile);
 
 		Assert.False(LockedContent.instance.duelLocal.GetComponent<Button>().interactable);
 		SaveManager.ExperienceAdd(120);
