@@ -24,6 +24,9 @@ public static partial class Scenes
 		((RectTransform)board.transform).sizeDelta = new Vector2(1000f, 1500f);
 		ui.palaceParent = board;
 		board.AddComponent<InputRect>().mode = InputManager.eMode.Game;
+		// Told over the board while the online opponent is away (OpponentDisconnected shows it).
+		ui.disconnectedOpponentText = Text("disconnectedOpponentText", ui.transform, "DUELS_OPPONENT_DISCONNECTED").gameObject;
+		ui.disconnectedOpponentText.SetActive(false);
 		ui.m_playerOneName = new Text[2];
 		ui.m_playerTwoName = new Text[2];
 		ui.m_movingParticleSystem = new ParticleSystem[10]; // dust of each kind of square, then the flash move

@@ -103,7 +103,8 @@ public partial class PalaceController : PunBehaviour
 				break;
 		}
 
-		player.IsMine = player.Team == 0;
+		// Online, team 0 is the master client's opponent: the player's own vizirs are the local ones.
+		player.IsMine = GameManager.Online ? player.IsLocalPlayer : player.Team == 0;
 		player.IsSecondary = player.PlayerNbInTeam == 1;
 
 		m_allOrbs[player.Team, player.PlayerNbInTeam].transform.SetParent(Orb_Parent.transform, false);

@@ -1156,7 +1156,8 @@ public partial class PalaceController : PunBehaviour
             Debug.LogError("Not supposed to make request on offline mode !");
             return false;
         }
-        return true;
+        // Back in a duel, the board is a placeholder until the opponent's state comes: nothing is sent before.
+        return !NetworkManager.IAmRequestingPalaceState;
     }
     /// <summary>
     /// Checks that the request has to be executed by this client and that the palace controller is online

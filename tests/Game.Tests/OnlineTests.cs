@@ -64,6 +64,7 @@ public class OnlineTests : GameTest
 		var palace = GameManager.instance.PalaceController;
 		var words = start.Split(' ');
 		Assert.Equal(words[words.Length - 2] == "1" ? 0 : 1, palace.GetPalaceState().CurrentTeam);
+		AssertTurnNamed(palace);
 
 		// The vizirs start on the squares the master sent; Bob (team 0) and the game (team 1, by touch)
 		// each move a square sideways and attack 2 squares ahead, in turn.
@@ -83,6 +84,12 @@ public class OnlineTests : GameTest
 		Assert.Contains("m_choiceText: \"Your friend wins the duel if you leave now.\"", question);
 		Run("tap m_yesImage", "wait 3");
 		Assert.Contains("rpc 1 RpcAbandon", Received);
+	}
+
+	/// <summary>The turn's name panel names whose turn it is: the game's (team 1, as the master made it) or Bob's.</summary>
+	static void AssertTurnNamed(PalaceController palace)
+	{
+		Assert.Contains("playerNamePanel/playerNameText: \"" + (palace.GetPalaceState().CurrentTeam == 1 ? "Vizir" : "Bob") + "\"", Commands.Screen());
 	}
 
 	static string[] Squares(int[] heights, int[] lengths) { return heights.Select((h, i) => h + "," + lengths[i]).ToArray(); }
@@ -155,7 +162,13 @@ public class OnlineTests : GameTest
 		Assert.Equal("rpc 2 RpcRequestPalaceState", Received.Last());
 		palace = GameManager.instance.PalaceController;
 		Assert.NotEqual(Squares(before), Squares(palace.GetPalaceState()));
+		// Until the state comes, a tap beside the game's vizir on this board sends nothing.
+		int sent = Received.Length;
+		Commands.Tap(Square("1,2"));
+		Run("wait 1");
+		Assert.Equal(sent, Received.Length);
 		Run("peer " + state, "wait 2");
+		AssertTurnNamed(palace);
 		var after = palace.GetPalaceState();
 		Assert.False(NetworkManager.IAmRequestingPalaceState);
 		Assert.Equal(Squares(before), Squares(after));
