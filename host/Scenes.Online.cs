@@ -1,6 +1,6 @@
 // The Main scene's online part: the friend tab's room name, the friend lobby (UI_NecroLobby), the
 // ranked tab's rankings, tournament clock and search panel, the end-of-tournament panel and the
-// pantheon, and the clips these pages wait on.
+// pantheon (a panel of the successes page), and the clips these pages wait on.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,8 +53,16 @@ public static partial class Scenes
 		((RectTransform)wait.cancelButton.transform).anchoredPosition = new Vector2(0f, -400f);
 		wait.gameObject.SetActive(false);
 
-		// The hall of fame: one entry a tournament, its number, two winners and period.
-		var pantheon = UI<Display_Pantheon>("Pantheon", main.transform);
+		// The hall of fame: one entry a tournament, its number, two winners and period; the successes
+		// page's third panel, after the successes and the medals, its arrows turning them as the shop's do.
+		var page = main.m_successMedalsPage.transform;
+		var pantheon = UI<Display_Pantheon>("Pantheon", page);
+		var medals = page.GetComponentInChildren<Display_Medals>(true);
+		Arrow(main, page, "SuccessesLeft", "OnClickChangeMedalSuccesPantheon", false);
+		Arrow(main, page, "SuccessesRight", "OnClickChangeMedalSuccesPantheon", true);
+		Carousel("m_medalSuccesPantheonAnim", m => m.Container_Success.transform, m => medals, m => pantheon);
+		medals.gameObject.SetActive(false);
+		pantheon.gameObject.SetActive(false);
 		pantheon.Pantheon_Prefab = Engine.CreatePrefab("PantheonEntry", typeof(RectTransform), typeof(Pantheon_Prefab)).GetComponent<Pantheon_Prefab>();
 		var entry = Obj("Entry", pantheon.Pantheon_Prefab.transform, typeof(RectTransform)).transform;
 		UI<UnityEngine.UI.Text>("Number", entry);
@@ -67,6 +75,8 @@ public static partial class Scenes
 		var end = main.m_endTournamentPanel = UI<UI_EndTournamentPanel>("EndTournamentPanel", box.transform);
 		end.m_myAnimator = box.GetComponent<Animator>();
 		end.m_rank = Text("m_rank", end.transform, "ENDTOURNAMENTPANEL_RANK");
+		// Its button, below the texts, takes the medal's reward and closes it.
+		Answer("takeRewardButton", end.transform, end, "OnClickReward", 0f);
 		end.gameObject.SetActive(false);
 	}
 
@@ -89,7 +99,11 @@ public static partial class Scenes
 		Clips.On("localVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(true)));
 		Clips.On("opponentVizirPanelAnimator", "Show", a => Utils.WaitAndMakeAction(1f, () => MenuManager.UIMainController.m_necroLobby.OnShowVizirEnd(false)));
 		Clips.On("EndTournament", "On", a => a.transform.GetChild(0).gameObject.SetActive(true));
-		Clips.On("EndTournament", "Off", a => a.transform.GetChild(0).gameObject.SetActive(false));
+		// The Off clip hides the panel at its end, unless the next medal's On came meanwhile.
+		Clips.On("EndTournament", "Off", a => {
+			a.ResetTrigger("On");
+			Utils.WaitAndMakeAction(1f, () => a.transform.GetChild(0).gameObject.SetActive(a.GetBool("On")));
+		});
 	}
 
 	static RankElement[] RankRows(string name, Transform parent)

@@ -85,6 +85,7 @@ public class UI_EndTournamentPanel : MonoBehaviour
             }
 
             if (m_medal.GetMedalReward() > 0) {
+                SaveManager.PlayerSaveInfo.virtualMoney += m_medal.GetMedalReward();
                 // Set when nothing is left to show after this panel, so the amethyst spawn can
                 // tell it is the last one.
                 var dequeued = MenuManager.ToShowQueueEndTournament == null || MenuManager.ToShowQueueEndTournament.Count == 0 || MenuManager.ToShowQueueEndTournament.Peek() == null;

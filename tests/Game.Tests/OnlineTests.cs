@@ -243,14 +243,34 @@ public class OnlineTests : GameTest
 		Assert.Equal(new[] { 1016, 984 }, new[] { Backend.Accounts["P1"].Elo[0], Backend.Accounts[Commands.Peer.UserId].Elo[0] });
 		Assert.Contains("duelPanelEnd/winnerElo: \"1016★\"", Commands.Screen());
 
-		// The week ends on the server, Bea first, the player second: back in the menu, its medal and the pantheon show.
+		// The week ends on the server: Bea first, twenty players after her, then the player (22nd solo; 21st
+		// in binary, by a lost duel there). Back in the menu, its two bronze medals show one after the other,
+		// their button taking their amethyst and closing them.
+		for (int i = 0; i < 20; i++)
+			Backend.Accounts["Z" + i] = new Backend.Account { Id = "Z" + i, Pseudo = "Zed", Won = new[] { 1, 1 }, Elo = new[] { 1040, 1040 } };
+		Backend.Accounts["P1"].Lost[1] = 1;
 		Backend.EndTournament();
 		Run("hold continueAfterDuelEndButton 1", "wait 3", "tap chest1", "wait 8");
-		var screen = Commands.Screen();
-		Assert.Contains("EndTournamentPanel/m_rank: \"Rank 2\"", screen);
-		Assert.Contains("EndTournamentPanel/m_ankh: \"Gold ankh\"", screen);
-		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Bea\"", screen);
-		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Anna\"", screen);
+		int amethysts = SaveManager.PlayerSaveInfo.virtualMoney;
+		foreach (var medal in new[] { "Solo 22", "Duo 21" }) {
+			var screen = Commands.Screen();
+			Assert.Contains("EndTournamentPanel/m_title: \"" + medal.Split(' ')[0] + " tournament", screen);
+			Assert.Contains("EndTournamentPanel/m_rank: \"Rank " + medal.Split(' ')[1] + "\"", screen);
+			Assert.Contains("EndTournamentPanel/m_ankh: \"Bronze ankh\"", screen);
+			Run("tap takeRewardButton", "wait 3");
+		}
+		Assert.Equal(amethysts + 2, SaveManager.PlayerSaveInfo.virtualMoney);
+		Assert.False(MenuManager.UIMainController.m_endTournamentPanel.gameObject.activeInHierarchy);
+
+		// The pantheon shows on its own panel of the successes page, the third, by its arrow.
+		Assert.DoesNotContain("Pantheon", Commands.Screen());
+		Run("tap SuccessesButton", "wait 1", "tap SuccessesRight", "wait 1");
+		Assert.DoesNotContain("Pantheon", Commands.Screen());
+		Run("tap SuccessesRight", "wait 1");
+		var pantheon = Commands.Screen();
+		Assert.Contains("SuccessMedalsPage/Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Bea\"", pantheon);
+		Assert.Contains("SuccessMedalsPage/Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Anna\"", pantheon);
+		Assert.DoesNotContain("Container_Success", pantheon);
 	}
 
 	[Fact]
