@@ -270,11 +270,11 @@ public class StoreTests : GameTest
 		Assert.Equal(2, SpentSuccess.inb_Palier);
 		Assert.Equal(2, SaveManager.StatsSaveInfo.Paliers_Success[(int)eSuccess.AmethystsSpent]);
 
-		// A gold medal (3rd of 40) won in a tournament shows in the medals' page.
+		// A gold medal (3rd of 40) won in a tournament shows in the medals' panel, right of the successes'.
 		var player = Saved;
 		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
 		Saved = player;
-		var screen = RunProgram("tap SuccessesButton", "screen", "quit");
+		var screen = RunProgram("tap SuccessesButton", "tap SuccessesRight", "screen", "quit");
 		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", screen);
 		Assert.Contains("tmedal_period: \"Jan 2026\"", screen);
 	}
