@@ -64,6 +64,7 @@ public class OnlineTests : GameTest
 		var palace = GameManager.instance.PalaceController;
 		var words = start.Split(' ');
 		Assert.Equal(words[words.Length - 2] == "1" ? 0 : 1, palace.GetPalaceState().CurrentTeam);
+		AssertTurnNamed(palace);
 
 		// The vizirs start on the squares the master sent; Bob (team 0) and the game (team 1, by touch)
 		// each move a square sideways and attack 2 squares ahead, in turn.
@@ -83,6 +84,12 @@ public class OnlineTests : GameTest
 		Assert.Contains("m_choiceText: \"Your friend wins the duel if you leave now.\"", question);
 		Run("tap m_yesImage", "wait 3");
 		Assert.Contains("rpc 1 RpcAbandon", Received);
+	}
+
+	/// <summary>The turn's name panel names whose turn it is: the game's (team 1, as the master made it) or Bob's.</summary>
+	static void AssertTurnNamed(PalaceController palace)
+	{
+		Assert.Contains("playerNamePanel/playerNameText: \"" + (palace.GetPalaceState().CurrentTeam == 1 ? "Vizir" : "Bob") + "\"", Commands.Screen());
 	}
 
 	static string[] Squares(int[] heights, int[] lengths) { return heights.Select((h, i) => h + "," + lengths[i]).ToArray(); }
@@ -155,7 +162,13 @@ public class OnlineTests : GameTest
 		Assert.Equal("rpc 2 RpcRequestPalaceState", Received.Last());
 		palace = GameManager.instance.PalaceController;
 		Assert.NotEqual(Squares(before), Squares(palace.GetPalaceState()));
+		// Until the state comes, a tap beside the game's vizir on this board sends nothing.
+		int sent = Received.Length;
+		Commands.Tap(Square("1,2"));
+		Run("wait 1");
+		Assert.Equal(sent, Received.Length);
 		Run("peer " + state, "wait 2");
+		AssertTurnNamed(palace);
 		var after = palace.GetPalaceState();
 		Assert.False(NetworkManager.IAmRequestingPalaceState);
 		Assert.Equal(Squares(before), Squares(after));
@@ -230,14 +243,34 @@ public class OnlineTests : GameTest
 		Assert.Equal(new[] { 1016, 984 }, new[] { Backend.Accounts["P1"].Elo[0], Backend.Accounts[Commands.Peer.UserId].Elo[0] });
 		Assert.Contains("duelPanelEnd/winnerElo: \"1016★\"", Commands.Screen());
 
-		// The week ends on the server, Bea first, the player second: back in the menu, its medal and the pantheon show.
+		// The week ends on the server: Bea first, twenty players after her, then the player (22nd solo; 21st
+		// in binary, by a lost duel there). Back in the menu, its two bronze medals show one after the other,
+		// their button taking their amethyst and closing them.
+		for (int i = 0; i < 20; i++)
+			Backend.Accounts["Z" + i] = new Backend.Account { Id = "Z" + i, Pseudo = "Zed", Won = new[] { 1, 1 }, Elo = new[] { 1040, 1040 } };
+		Backend.Accounts["P1"].Lost[1] = 1;
 		Backend.EndTournament();
 		Run("hold continueAfterDuelEndButton 1", "wait 3", "tap chest1", "wait 8");
-		var screen = Commands.Screen();
-		Assert.Contains("EndTournamentPanel/m_rank: \"Rank 2\"", screen);
-		Assert.Contains("EndTournamentPanel/m_ankh: \"Gold ankh\"", screen);
-		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Bea\"", screen);
-		Assert.Contains("Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Anna\"", screen);
+		int amethysts = SaveManager.PlayerSaveInfo.virtualMoney;
+		foreach (var medal in new[] { "Solo 22", "Duo 21" }) {
+			var screen = Commands.Screen();
+			Assert.Contains("EndTournamentPanel/m_title: \"" + medal.Split(' ')[0] + " tournament", screen);
+			Assert.Contains("EndTournamentPanel/m_rank: \"Rank " + medal.Split(' ')[1] + "\"", screen);
+			Assert.Contains("EndTournamentPanel/m_ankh: \"Bronze ankh\"", screen);
+			Run("tap takeRewardButton", "wait 3");
+		}
+		Assert.Equal(amethysts + 2, SaveManager.PlayerSaveInfo.virtualMoney);
+		Assert.False(MenuManager.UIMainController.m_endTournamentPanel.gameObject.activeInHierarchy);
+
+		// The pantheon shows on its own panel of the successes page, the third, by its arrow.
+		Assert.DoesNotContain("Pantheon", Commands.Screen());
+		Run("tap SuccessesButton", "wait 1", "tap SuccessesRight", "wait 1");
+		Assert.DoesNotContain("Pantheon", Commands.Screen());
+		Run("tap SuccessesRight", "wait 1");
+		var pantheon = Commands.Screen();
+		Assert.Contains("SuccessMedalsPage/Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Bea\"", pantheon);
+		Assert.Contains("SuccessMedalsPage/Pantheon/PantheonEntry(Clone)/Entry/SoloWinner: \"Anna\"", pantheon);
+		Assert.DoesNotContain("Container_Success", pantheon);
 	}
 
 	[Fact]
