@@ -2,7 +2,8 @@
 // the room's grid of tiles with its painter, the tile palette, the vizir selector, the dialog
 // editor, the quest's room buttons, the quests' buttons and the editing modes' buttons. The editor
 // writes the quest's room files in the folder "UnlocalizedLevels" of the data folder
-// (Application.persistentDataPath), where Resources.Load reads them once it holds them.
+// (Application.persistentDataPath), which stands for the Resources folder (Resources.Load fills it
+// with the game's rooms when it first reads it empty).
 using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;

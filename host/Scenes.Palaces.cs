@@ -57,7 +57,8 @@ public static partial class Scenes
 
 		// The certification panel, under the list on the right, hidden until its animator's "On", gone
 		// on "Off": the progress of the palace in evaluation, its cancel button and the evaluation's
-		// below it, side by side, each held, its fill over it.
+		// below it, one over the other, right of the evaluating palace and above the play buttons,
+		// each held, its fill over it.
 		var certification = main.m_certificationInProgressPanel = UI<Animator>("m_certificationInProgressPanel", list.transform);
 		PlaceRect(certification.transform, Vector2.right, new Vector2(360f, 100f), new Vector2(0f, 620f));
 		Clips.On("m_certificationInProgressPanel", "On", a => a.gameObject.SetActive(true));
@@ -66,11 +67,11 @@ public static partial class Scenes
 		var progression = Obj("ProgressionText", certification.transform, typeof(RectTransform), typeof(Text), typeof(LocalizedText));
 		progression.GetComponent<LocalizedText>().m_key = "CERTIFICATION_PROGRESSION";
 		main.m_progessionText = progression.GetComponent<Text>();
-		foreach (var cancel in new[] { "cancelCertificationButton WaitingToCancelCertification m_cancelCertificationProgression -330", "cancelEvaluationButton WaitingToCancelEvaluation cancelEvaluationButtonProgression 0" }) {
+		foreach (var cancel in new[] { "cancelCertificationButton WaitingToCancelCertification m_cancelCertificationProgression -145", "cancelEvaluationButton WaitingToCancelEvaluation cancelEvaluationButtonProgression -305" }) {
 			var parts = cancel.Split(' ');
 			var button = UI<Button>(parts[0], certification.transform);
 			button.gameObject.AddComponent<Image>();
-			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(300f, 150f), new Vector2(float.Parse(parts[3]), -250f));
+			PlaceRect(button.transform, new Vector2(0.5f, 0.5f), new Vector2(300f, 150f), new Vector2(0f, float.Parse(parts[3])));
 			typeof(UI_MainController).GetField(parts[2]).SetValue(main, Held(button, main, parts[1], parts[2]));
 		}
 

@@ -140,13 +140,14 @@ public static partial class Scenes
 
 		/// <summary>
 		/// A list whose display places its rows itself, from the top of the view it lies in: the view
-		/// fills the screen at half size, so that the rows all fit; a row stands from the view's left.
+		/// fills the screen at that scale (the quotes' at half size, so that their rows all fit); a row
+		/// stands from the view's left.
 		/// </summary>
-		static void View(Component display, string view, Func<RectTransform> row)
+		static void View(Component display, string view, Func<RectTransform> row, float scale)
 		{
 			var rt = Child(display.transform.parent, view);
-			rt.sizeDelta = new Vector2(2160f, 3840f);
-			rt.localScale = Vector3.one * 0.5f;
+			rt.sizeDelta = new Vector2(1080f / scale, 1920f / scale);
+			rt.localScale = Vector3.one * scale;
 			display.transform.SetParent(rt, false);
 			var list = (RectTransform)display.transform;
 			list.anchorMin = new Vector2(0f, 1f);
@@ -154,7 +155,7 @@ public static partial class Scenes
 			list.sizeDelta = Vector2.zero;
 			WhenBuilt(() => {
 				row().anchorMin = row().anchorMax = new Vector2(0f, 1f);
-				row().sizeDelta = new Vector2(2000f, 180f);
+				row().sizeDelta = new Vector2(1000f / scale, 180f);
 			});
 		}
 
@@ -234,6 +235,11 @@ public static partial class Scenes
 				panel.GetComponent<Image>().enabled = false;
 				Utils.WaitAndMakeAction(0.5f, () => panel.gameObject.SetActive(false));
 			});
+			// The secret vizir's reveal shows its banner (the vizir's name over him) for two seconds.
+			Clips.On<UnlockedSecretVizir>("unlock", secret => {
+				secret.container.SetActive(true);
+				Utils.WaitAndMakeAction(2f, () => secret.container.SetActive(false));
+			});
 			// The notification panel's clips show and hide its content.
 			Clips.On<NotificationPanel>("On", panel => panel.wholePanel.SetActive(true));
 			Clips.On<NotificationPanel>("Off", panel => panel.wholePanel.SetActive(false));
@@ -309,7 +315,7 @@ public static partial class Scenes
 			var d = Child(shop, "Quotes", typeof(Display_Devises)).GetComponent<Display_Devises>();
 			PurchaseButton(d, 0f, 0.5f);
 			Child(Slot(d, "notif_gratis_quotes"), "count", typeof(Text));
-			View(d, "QuotesView", () => (RectTransform)d.Quotes_Prefab.transform);
+			View(d, "QuotesView", () => (RectTransform)d.Quotes_Prefab.transform, 0.5f);
 			RowButton(() => d.Quotes_Prefab, r => r.equipButton_Button, "OnClick_Devise");
 			return d;
 		}
@@ -332,7 +338,15 @@ public static partial class Scenes
 			var anim = UIPrefab<Image>("unlockAnim");
 			Child(anim.transform, "light", typeof(Image));
 			Set(row, "unlockAnim_Prefab", anim.gameObject);
-			View(d, "VizirsView", () => (RectTransform)row.transform);
+			View(d, "VizirsView", () => (RectTransform)row.transform, 1f);
+			// A drag scrolls the list in its view, as the palaces' list does: the rows that leave the screen come back at its other end.
+			var view = d.transform.parent.gameObject;
+			view.AddComponent<Image>();
+			var scroll = view.AddComponent<ScrollRect>();
+			scroll.horizontal = false;
+			scroll.content = (RectTransform)d.transform;
+			// The row's large button over its blank parts, which the scroll would let take the touch.
+			WhenBuilt(() => large.parent.SetAsLastSibling());
 			return d;
 		}
 
@@ -407,7 +421,7 @@ public static partial class Scenes
 		/// <summary>
 		/// The XP balls' animations: the screen blocker (up while balls fly), the ball, the level-up
 		/// panel (hidden until a level is reached; its opening ends after a second), the secret
-		/// vizir's reveal (hidden until shown).
+		/// vizir's reveal (its banner in its container, hidden until shown).
 		/// </summary>
 		public static XPAnims XP(UI_MainController main, TutorialBubbles tutorial)
 		{
@@ -421,7 +435,9 @@ public static partial class Scenes
 			ball.xpAnims = xp;
 			xp.xpBallModel = ball.gameObject;
 			var secret = xp.unlockedSecretVizir = Child(xp.transform, "UnlockedSecretVizir", typeof(Animator), typeof(UnlockedSecretVizir)).GetComponent<UnlockedSecretVizir>();
-			Slot(secret, "container").gameObject.SetActive(false);
+			var container = Slot(secret, "container");
+			secret.topText = Child(container, "topText", typeof(Text)).GetComponent<Text>();
+			container.gameObject.SetActive(false);
 
 			var levelUp = Child(xp.transform, "LevelUp", typeof(Animator), typeof(LevelUpAnim), typeof(OnTop)).GetComponent<LevelUpAnim>();
 			levelUp.confirmButton = TapsOverTheScreen(levelUp, "OnClickOk");
@@ -494,8 +510,8 @@ public static partial class Scenes
 		/// <summary>
 		/// The easter eggs' manager and its effects, each hidden until launched and gone at its clip's end (the
 		/// vintage filter when launched again), and their triggers: the options' music, sounds and voices buttons
-		/// (the vintage filter's sequence); the beetles' spawner over the successes' page and, in its header, a
-		/// band that a finger held goes back and forth over; the illuminati's three zones over the main page,
+		/// (the vintage filter's sequence); the beetles' spawner over the successes' page (a beetle tapped is
+		/// crushed) and, in its header, a band that a finger held goes back and forth over; the illuminati's three zones over the main page,
 		/// inside their confirmer.
 		/// </summary>
 		public static void EasterEggs(UI_MainController main)
@@ -518,9 +534,15 @@ public static partial class Scenes
 			var page = main.m_successMedalsPage.transform;
 			var spawner = Child(page, "Beetles", typeof(BeetleSpawner));
 			Stretch(spawner);
-			spawner.GetComponent<BeetleSpawner>().beetleModel = UIPrefab<ScarabeeController>("Beetle", typeof(Animator));
-			// It wakes with its page, which the canvas's entry hides first (Scenes.Menu.cs).
+			var spawns = spawner.GetComponent<BeetleSpawner>();
+			var beetle = spawns.beetleModel = UIPrefab<ScarabeeController>("Beetle", typeof(Animator));
+			// A beetle's body is a button that crushes it; a death tells the easter eggs (the satan egg's beetle on the star).
+			Stretch((RectTransform)Tappable("body", beetle.transform, beetle, "Kill").transform);
+			spawns.onBeetleDeath = new UnityEngine.Events.UnityEvent();
+			spawns.onBeetleDeath.AddPersistentCall(manager.GetComponent<EasterEggsManager>(), "KillBeetle");
+			// It wakes with its page, which the canvas's entry hides first (Scenes.Menu.cs); its beetles walk over the page's successes.
 			spawner.gameObject.SetActive(false);
+			WhenBuilt(() => spawner.SetAsLastSibling());
 			var beetles = Child(page, "BeetlesTrigger", typeof(Image), typeof(EasterBeetlesTrigger));
 			PlaceRect(beetles, new Vector2(0.5f, 1f), new Vector2(800f, 140f), new Vector2(0f, -170f));
 			Set(beetles.GetComponent<EasterBeetlesTrigger>(), "leftThreshold", 340);

@@ -213,8 +213,9 @@ namespace UnityEngine
 
 	/// <summary>
 	/// Loads Resources/&lt;path&gt;.* beside the assemblies; .bytes, .txt, .csv and .json are TextAssets.
-	/// A folder of the data folder that holds files stands instead for the Resources folder of that
-	/// name: the quest editor writes its rooms there, as it does in the project's Resources.
+	/// A folder of the data folder stands instead for the Resources folder of that name, the project's
+	/// one folder where the quest editor writes and deletes its rooms: read the first time while empty,
+	/// it takes the built-in folder's files, so that it holds every file that the game has not deleted.
 	/// </summary>
 	public static class Resources
 	{
@@ -229,7 +230,10 @@ namespace UnityEngine
 			if (s_cache.TryGetValue(path, out found)) return found;
 			var dir = Path.GetDirectoryName(path);
 			var written = Path.Combine(Application.persistentDataPath, dir);
-			var root = dir != "" && Directory.Exists(written) && Directory.EnumerateFiles(written).Any() ? Application.persistentDataPath : Path.Combine(AppContext.BaseDirectory, "Resources");
+			var builtIn = Path.Combine(AppContext.BaseDirectory, "Resources");
+			var root = dir != "" && Directory.Exists(written) ? Application.persistentDataPath : builtIn;
+			if (root != builtIn && !Directory.EnumerateFiles(written).Any() && Directory.Exists(Path.Combine(builtIn, dir)))
+				foreach (var f in Directory.GetFiles(Path.Combine(builtIn, dir))) File.Copy(f, Path.Combine(written, Path.GetFileName(f)));
 			var file = s_textExtensions.Select(e => Path.Combine(root, path + e)).FirstOrDefault(File.Exists);
 			if (file != null) found = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			s_cache[path] = found;

@@ -101,6 +101,7 @@ public class PalacesTests : GameTest
 	{
 		if (!OwnProcess()) return;
 		Save("mine", Evaluating, "2020:02:01:10:00:00");
+		Save("other", Certified, "2020:03:01:10:00:00");
 		NetworkManager.CheckMellarelConnectionAndMakeAction(null, true);
 		Backend.SubmitPalace(NetworkManager.PlayerSaveId, "mine", "", System.DateTime.Now);
 		Backend.Levels["mine"].Voters = 4;
@@ -113,6 +114,10 @@ public class PalacesTests : GameTest
 		Tap(evaluating.MyMiniPalace);
 		Assert.Equal(0.4f, MenuManager.UIMainController.m_progressionBar.fillAmount, 3);
 		Assert.Contains("CreatedPalacesPage/m_certificationInProgressPanel/ProgressionText: \"40% evaluated\"", Commands.Screen());
+		// Another palace selected, the one in evaluation is tapped again in its middle: the certification's cancel lies elsewhere.
+		Tap(ListEntries()[0].MyMiniPalace);
+		Tap(evaluating.MyMiniPalace);
+		Assert.Equal(new object[] { "mine", Evaluating }, new object[] { page.SelectedPalace.Level.file, SaveManager.GetLevelInfo("mine").type });
 		Run("hold cancelCertificationButton 1", "frames 1");
 		Assert.DoesNotContain("ProgressionText", Commands.Screen());
 		Assert.Equal(Draft, SaveManager.GetLevelInfo("mine").type);
@@ -127,15 +132,19 @@ public class PalacesTests : GameTest
 		// The editor's own start.
 		Engine.Reset();
 		Scenes.Start(true);
-		Run("tap lvl1", "frames 2");
+		// Quest 2's room painted and the quest written first: quest 1, not edited, stays readable.
+		Run("tap lvl2", "tap Room", "frames 2");
+		var room = Object.FindObjectOfType<PalaceGenerator>();
+		var palette = Object.FindObjectOfType<TileButtonInstantiator>().GetComponentsInChildren<TileButton>();
+		Tap(palette.First(b => b.info.character == 'w'));
+		Tap(room.GetTileAt(1, 1));
+		Run("wait 0.5", "call CurrentEditedQuest.SaveAllToFiles", "tap lvl1", "frames 2");
 		var rooms = Object.FindObjectOfType<QuestViewBuilder>().buttonsParent.GetComponentsInChildren<TriButton>();
 		Assert.Equal(2, rooms.Length);
 		Tap(rooms[0].button1);
-		var room = Object.FindObjectOfType<PalaceGenerator>();
 		Assert.Equal(new[] { 8, 12 }, new[] { room.Width, room.Height });
 		Assert.Equal('s', room.GetTileAt(3, 2).CurrentTile.character);
 
-		var palette = Object.FindObjectOfType<TileButtonInstantiator>().GetComponentsInChildren<TileButton>();
 		Tap(palette.First(b => b.info.character == 'w'));
 		Tap(room.GetTileAt(1, 1));
 		Run("wait 0.5");
@@ -166,13 +175,13 @@ public class PalacesTests : GameTest
 		CurrentEditedQuest.AddRoomAt("UnlocalizedLevels/lvl1_2", empty, true);
 		Run("call CurrentEditedQuest.DeleteRoomAt UnlocalizedLevels/lvl1_2", "call CurrentEditedQuest.SaveAllToFiles");
 		var folder = Path.Combine(DataDir, "UnlocalizedLevels");
-		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
+		Assert.Equal(new[] { "lvl1_1.bytes", "lvl1_2.bytes", "lvl2_1.bytes" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal));
 		var first = File.ReadAllLines(Path.Combine(folder, "lvl1_1.bytes"));
 		Assert.Equal(new[] { "xwx....x", "x..s...x", "xhhhhhhh", "spawnPlayer1|3,2", "slabText|6,4|[/center/left/0/0] Hello there", "fadein", "questName|MAINADVENTURE_LEVELNAME_1_SIMPLE" }, first.Skip(1).Take(2).Concat(first.Skip(4).Take(1)).Concat(first.Skip(12)));
 		var second = File.ReadAllLines(Path.Combine(folder, "lvl1_2.bytes"));
 		Assert.Equal(empty.Split('\n').Where(l => l.Trim() != "").Select(l => l.Trim()).Concat(new[] { "fadeout" }), second);
 
-		// A second start of the editor reads back the quest it wrote.
+		// A second start of the editor reads back the quests it wrote: quest 1 without its deleted room, quest 2's room painted.
 		Engine.Reset();
 		Scenes.Start(true);
 		Run("tap lvl1", "frames 2");
@@ -181,6 +190,8 @@ public class PalacesTests : GameTest
 		Assert.Equal(new[] { 'w', 'h', 's' }, new[] { room.GetTileAt(1, 1).CurrentTile.character, room.GetTileAt(7, 4).CurrentTile.character, room.GetTileAt(3, 2).CurrentTile.character });
 		Assert.Contains("slabText|6,4|[/center/left/0/0] Hello there", CurrentEditedQuest.AllRooms["UnlocalizedLevels/lvl1_1"]);
 		Assert.Equal(second, CurrentEditedQuest.AllRooms["UnlocalizedLevels/lvl1_2"].Split('\n').Select(l => l.Trim()).Where(l => l != "").ToArray());
+		Run("tap lvl2", "tap Room", "frames 2");
+		Assert.Equal('w', room.GetTileAt(1, 1).CurrentTile.character);
 	}
 
 	[Fact]

@@ -252,9 +252,13 @@ public class StoreTests : GameTest
 		var successes = Success_Manager.instance.success_active_list;
 		Assert.Equal(new[] { 2f, 0f }, new[] { eSuccess.NonHiddenVizirsUnlocked, eSuccess.DevisesUnlocked }.Select(e => successes.First(s => s.successEnum == e).iActual_total));
 		Player.virtualMoney = 100;
-		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight");
-		BuyVizir(11);
-		BuyVizir(12);
+		// The vizirs' list dragged to its end: vizir 20 (100), its story told in its panel.
+		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight", "drag 540 300 540 1800", "drag 540 300 540 1800");
+		BuyVizir(20);
+		var screen = Commands.Screen();
+		Assert.Contains("VizirPanel/storyText: \"Vizir 20's story\"", screen);
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", screen);
+		Assert.True(VizirManager.IsOwned(19));
 		Run("wait 0.1");
 		Assert.Equal(100, SpentSuccess.iActual_total);
 		Assert.True(Main.successNotification.IsShowing);
@@ -274,7 +278,7 @@ public class StoreTests : GameTest
 		var player = Saved;
 		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
 		Saved = player;
-		var screen = RunProgram("tap SuccessesButton", "screen", "quit");
+		screen = RunProgram("tap SuccessesButton", "screen", "quit");
 		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", screen);
 		Assert.Contains("tmedal_period: \"Jan 2026\"", screen);
 	}
@@ -316,11 +320,16 @@ public class StoreTests : GameTest
 
 		Run("tap BackButton", "wait 1", "tap BackButton", "wait 1", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "frames 2");
 		Assert.True(VizirManager.IsAvailable(25));
+		// His banner shows his name, then goes.
+		Run("wait 0.5");
+		Assert.Contains("UnlockedSecretVizir/container/topText: \"Vizir 26\"", Commands.Screen());
+		Run("wait 2");
+		Assert.DoesNotContain("topText", Commands.Screen());
 		// Mocking, perplexed, three times over, on the store's emotes.
 		Run("tap StoreButton", "tap ShopRight", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260");
 		Assert.True(Launched(EasterEggsManager.EasterEggType.barrelroll));
-		Main.profilPanel.OpenPanel(25);
-		Run("frames 1", "hold purchaseButton 1");
+		// His row is the list's last.
+		Run("tap ShopRight", "tap ShopRight", "drag 540 300 540 1800", "drag 540 300 540 1800", "tap \"Vizir_Prefab, Vizir 26/largeButton/largeButtonImage\"", "frames 1", "hold purchaseButton 1");
 		Assert.True(VizirManager.IsOwned(25));
 		Assert.Single(SaveManager.PlayerSaveInfo.AllHiddenAcquiredVizir);
 	}
