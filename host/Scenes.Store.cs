@@ -536,6 +536,8 @@ public static partial class Scenes
 			Stretch(spawner);
 			var spawns = spawner.GetComponent<BeetleSpawner>();
 			var beetle = spawns.beetleModel = UIPrefab<ScarabeeController>("Beetle", typeof(Animator));
+			// Its spawner is the page's (a blank one in its slot would spawn beetles of its own).
+			beetle.spawner = spawns;
 			// A beetle's body is a button that crushes it; a death tells the easter eggs (the satan egg's beetle on the star).
 			Stretch((RectTransform)Tappable("body", beetle.transform, beetle, "Kill").transform);
 			spawns.onBeetleDeath = new UnityEngine.Events.UnityEvent();

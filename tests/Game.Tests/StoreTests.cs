@@ -304,6 +304,15 @@ public class StoreTests : GameTest
 
 	static bool Launched(EasterEggsManager.EasterEggType type) { return UnityEngine.Object.FindObjectsOfType<EasterEgg>().Any(e => e.type == type); }
 
+	/// <summary>The first beetle (not one crushed already) that walks where asked, waited for.</summary>
+	static ScarabeeController Beetle(Func<ScarabeeController, bool> where, System.Collections.Generic.List<ScarabeeController> crushed)
+	{
+		for (int i = 0; i < 10800; i++, Engine.Frame())
+			foreach (var b in UnityEngine.Object.FindObjectsOfType<ScarabeeController>())
+				if (!crushed.Contains(b) && where(b)) { crushed.Add(b); return b; }
+		throw new Exception("no beetle there");
+	}
+
 	[Fact]
 	public void TheEasterEggsTouchesFireThemAndTheSecretVizirsTapsUnlockHim()
 	{
@@ -317,6 +326,20 @@ public class StoreTests : GameTest
 		// Four times back and forth over the successes' header while held.
 		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
 		Assert.True(BeetleSpawner.ActiveSpawer.BeetleCount >= 12);
+		// Three beetles crushed by a tap where they walk, on the screen below its header.
+		var crushed = new System.Collections.Generic.List<ScarabeeController>();
+		for (int i = 0; i < 3; i++) Tap(Beetle(b => new Rect(100f, 100f, 880f, 1500f).Contains(Commands.ScreenPoint(b.gameObject)), crushed));
+		Assert.Equal(3, Success_Manager.instance.success_active_list.First(s => s.successEnum == eSuccess.BeetlesCrushed).iActual_total);
+		// A beetle crushed on the Level success's star; once it has gone, three taps on the star (when no beetle is over it).
+		var star = Success_Manager.instance.list_prefab_success[EasterEggsManager.satanSuccess].image_success;
+		Func<ScarabeeController, float> fromStar = b => Vector3.Distance(b.transform.position, star.transform.position);
+		Tap(Beetle(b => fromStar(b) < 0.55f, crushed));
+		Run("wait 2.1");
+		for (int i = 0; i < 3; i++) {
+			for (int f = 0; f < 600 && UnityEngine.Object.FindObjectsOfType<ScarabeeController>().Any(b => fromStar(b) < 0.7f); f++) Engine.Frame();
+			Tap(star);
+		}
+		Assert.True(Launched(EasterEggsManager.EasterEggType.satan));
 
 		Run("tap BackButton", "wait 1", "tap BackButton", "wait 1", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "frames 2");
 		Assert.True(VizirManager.IsAvailable(25));
