@@ -259,9 +259,13 @@ public class StoreTests : GameTest
 		var successes = Success_Manager.instance.success_active_list;
 		Assert.Equal(new[] { 2f, 0f }, new[] { eSuccess.NonHiddenVizirsUnlocked, eSuccess.DevisesUnlocked }.Select(e => successes.First(s => s.successEnum == e).iActual_total));
 		Player.virtualMoney = 100;
-		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight");
-		BuyVizir(11);
-		BuyVizir(12);
+		// The vizirs' list dragged to its end: vizir 20 (100), its story told in its panel.
+		Run("tap StoreButton", "tap ShopRight", "tap ShopRight", "tap ShopRight", "drag 540 300 540 1800", "drag 540 300 540 1800");
+		BuyVizir(20);
+		var screen = Commands.Screen();
+		Assert.Contains("VizirPanel/storyText: \"Vizir 20's story\"", screen);
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", screen);
+		Assert.True(VizirManager.IsOwned(19));
 		Run("wait 0.1");
 		Assert.Equal(100, SpentSuccess.iActual_total);
 		Assert.True(Main.successNotification.IsShowing);
@@ -281,7 +285,7 @@ public class StoreTests : GameTest
 		var player = Saved;
 		player.Player_Medals.AddRange(new[] { "3", "40", "True", Utils.ConvertDateToString(new DateTime(2026, 1, 5), true), "7", "5", "2" });
 		Saved = player;
-		var screen = RunProgram("tap SuccessesButton", "tap SuccessesRight", "screen", "quit");
+		screen = RunProgram("tap SuccessesButton", "tap SuccessesRight", "screen", "quit");
 		Assert.Contains("Medals/tNb_Medals_Gold: \"x1\"", screen);
 		Assert.Contains("tmedal_period: \"Jan 2026\"", screen);
 	}
@@ -307,6 +311,15 @@ public class StoreTests : GameTest
 
 	static bool Launched(EasterEggsManager.EasterEggType type) { return UnityEngine.Object.FindObjectsOfType<EasterEgg>().Any(e => e.type == type); }
 
+	/// <summary>The first beetle (not one crushed already) that walks where asked, waited for.</summary>
+	static ScarabeeController Beetle(Func<ScarabeeController, bool> where, System.Collections.Generic.List<ScarabeeController> crushed)
+	{
+		for (int i = 0; i < 10800; i++, Engine.Frame())
+			foreach (var b in UnityEngine.Object.FindObjectsOfType<ScarabeeController>())
+				if (!crushed.Contains(b) && where(b)) { crushed.Add(b); return b; }
+		throw new Exception("no beetle there");
+	}
+
 	[Fact]
 	public void TheEasterEggsTouchesFireThemAndTheSecretVizirsTapsUnlockHim()
 	{
@@ -320,14 +333,33 @@ public class StoreTests : GameTest
 		// Four times back and forth over the successes' header while held.
 		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
 		Assert.True(BeetleSpawner.ActiveSpawer.BeetleCount >= 12);
+		// Three beetles crushed by a tap where they walk, on the screen below its header.
+		var crushed = new System.Collections.Generic.List<ScarabeeController>();
+		for (int i = 0; i < 3; i++) Tap(Beetle(b => new Rect(100f, 100f, 880f, 1500f).Contains(Commands.ScreenPoint(b.gameObject)), crushed));
+		Assert.Equal(3, Success_Manager.instance.success_active_list.First(s => s.successEnum == eSuccess.BeetlesCrushed).iActual_total);
+		// A beetle crushed on the Level success's star; once it has gone, three taps on the star (when no beetle is over it).
+		var star = Success_Manager.instance.list_prefab_success[EasterEggsManager.satanSuccess].image_success;
+		Func<ScarabeeController, float> fromStar = b => Vector3.Distance(b.transform.position, star.transform.position);
+		Tap(Beetle(b => fromStar(b) < 0.55f, crushed));
+		Run("wait 2.1");
+		for (int i = 0; i < 3; i++) {
+			for (int f = 0; f < 600 && UnityEngine.Object.FindObjectsOfType<ScarabeeController>().Any(b => fromStar(b) < 0.7f); f++) Engine.Frame();
+			Tap(star);
+		}
+		Assert.True(Launched(EasterEggsManager.EasterEggType.satan));
 
 		Run("tap BackButton", "wait 1", "tap BackButton", "wait 1", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "tap FabouTrigger", "frames 2");
 		Assert.True(VizirManager.IsAvailable(25));
+		// His banner shows his name, then goes.
+		Run("wait 0.5");
+		Assert.Contains("UnlockedSecretVizir/container/topText: \"Vizir 26\"", Commands.Screen());
+		Run("wait 2");
+		Assert.DoesNotContain("topText", Commands.Screen());
 		// Mocking, perplexed, three times over, on the store's emotes.
 		Run("tap StoreButton", "tap ShopRight", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260", "tap 135 1260", "tap 405 1260");
 		Assert.True(Launched(EasterEggsManager.EasterEggType.barrelroll));
-		Main.profilPanel.OpenPanel(25);
-		Run("frames 1", "hold purchaseButton 1");
+		// His row is the list's last.
+		Run("tap ShopRight", "tap ShopRight", "drag 540 300 540 1800", "drag 540 300 540 1800", "tap \"Vizir_Prefab, Vizir 26/largeButton/largeButtonImage\"", "frames 1", "hold purchaseButton 1");
 		Assert.True(VizirManager.IsOwned(25));
 		Assert.Single(SaveManager.PlayerSaveInfo.AllHiddenAcquiredVizir);
 	}
