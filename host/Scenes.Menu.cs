@@ -19,7 +19,7 @@ public static partial class Scenes
 	/// <summary>The triggers whose clips show each page, in the pages' order (a skip target's "R": the way back from a room).</summary>
 	static readonly string[] s_pageTriggers = {
 		"toMain adventureBackToMain dualsBackToMain secretsBackToMain profileBackToMain succesBackToMain shopBackToMain creationBackToMain",
-		"toAdventure skipToAdventureR", "toDuals rankedBackToDuals fromSimpleDual skipToDuelsR", "toSimpleDual reopenLobby", "toSecrets skipToSecretsR",
+		"toAdventure skipToAdventureR", "toDuals rankedBackToDuals fromSimpleDual skipToDuelsR skipToDuels_lobbyR", "toSimpleDual reopenLobby", "toSecrets skipToSecretsR",
 		"toProfile shopBackToProfile succesMedaillesBackToProfile", "", "toShop", "toSuccesMedailles", "toCreation palaceCreatedBackToCreation skipToCreationR",
 		"toCreatedPalaces",
 	};

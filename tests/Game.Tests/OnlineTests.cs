@@ -262,7 +262,10 @@ public class OnlineTests : GameTest
 		Assert.Equal(amethysts + 2, SaveManager.PlayerSaveInfo.virtualMoney);
 		Assert.False(MenuManager.UIMainController.m_endTournamentPanel.gameObject.activeInHierarchy);
 
-		// The pantheon shows on its own panel of the successes page, the third, by its arrow.
+		// The pantheon shows on its own panel of the successes page, the third, by its arrow: not on the
+		// duel page, where the duel led back, nor on the main page.
+		Assert.DoesNotContain("Pantheon", Commands.Screen());
+		Run("tap BackButton", "wait 1");
 		Assert.DoesNotContain("Pantheon", Commands.Screen());
 		Run("tap SuccessesButton", "wait 1", "tap SuccessesRight", "wait 1");
 		Assert.DoesNotContain("Pantheon", Commands.Screen());
