@@ -172,7 +172,7 @@ public class StoreTests : GameTest
 		SaveManager.SaveLevel("test", "", 0, "........\n........\n........\n........\n......xx\n......x.\nspawnPlayer1|1,1\nspawnPlayer2|5,7", maker: "bob", type: SaveManager.eLevelType.Certified);
 		GameManager.TypeLevel = GameManager.eTypeLevel.Created;
 		PalaceController.CurrentLevelFile = "test";
-		Run("call DuelsMenuController.ChangeIALevel", "tap playButton", "wait 6");
+		Run("tap iaLevel", "tap playButton", "wait 6");
 		var palace = GameManager.instance.PalaceController;
 		for (int i = 0; i < 3600 && GameManager.IsPlayingPalace && !(palace.CurrentPlayer.IsLocalPlayer && !GameManager.PalaceIsLocked); i++) {
 			Engine.Frame();
