@@ -130,7 +130,7 @@ public class DuelTests : GameTest
 			starts[duel] = squares[0].ToStringLight() + squares[1].ToStringLight();
 			Run("wait 3");
 			UntilLocalTurn();
-			MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(Lit));
+			MoveAndEndTurn(Palace.Squares.Cast<SquareController>().First(s => Lit(s) && s.Type == eType.Ground));
 			UntilLocalTurn();
 			Assert.NotSame(squares[1], Palace.AllPlayers[1].currentOccupiedSquare);
 			Assert.Equal(new[] { false, false }, Palace.DeadPlayers);
