@@ -85,7 +85,6 @@ namespace UnityEngine
 
 		public static float realtimeSinceStartup { get { return (float)Engine.s_unscaledTime; } }
 
-
 		public static int frameCount { get { return Engine.s_frame; } }
 	}
 
@@ -104,16 +103,13 @@ namespace UnityEngine
 
 		public static void Log(object message, Object context) { Log(message); }
 
-
 		public static void LogWarning(object message) { Write("[warning] ", message, LogType.Warning); }
 
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 
-
 		public static void LogError(object message) { Write("[error] ", message, LogType.Error, Environment.StackTrace); }
 
 		public static void LogError(object message, Object context) { LogError(message); }
-
 
 		public static void LogException(Exception exception)
 		{
@@ -306,7 +302,6 @@ namespace UnityEngine
 		public static Touch[] touches { get { return s_touches; } }
 
 		public static int touchCount { get { return s_touches.Length; } }
-
 
 		public static Vector3 mousePosition { get { return s_touches.Length > 0 ? new Vector3(s_touches[0].position.x, s_touches[0].position.y, 0f) : new Vector3(0f, 0f, 0f); } }
 

@@ -251,6 +251,5 @@ namespace UnityEngine
 			GetLocalCorners(fourCornersArray);
 			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
 		}
-
 	}
 }
