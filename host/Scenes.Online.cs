@@ -75,6 +75,7 @@ public static partial class Scenes
 		var end = main.m_endTournamentPanel = UI<UI_EndTournamentPanel>("EndTournamentPanel", box.transform);
 		end.m_myAnimator = box.GetComponent<Animator>();
 		end.m_rank = Text("m_rank", end.transform, "ENDTOURNAMENTPANEL_RANK");
+		end.m_top1Reward = Text("m_top1Reward", end.transform, "ENDTOURNAMENTPANEL_TOP1_REWARD");
 		// Its button, below the texts, takes the medal's reward and closes it.
 		Answer("takeRewardButton", end.transform, end, "OnClickReward", 0f);
 		end.gameObject.SetActive(false);

@@ -243,6 +243,8 @@ public static partial class Scenes
 			// The notification panel's clips show and hide its content.
 			Clips.On<NotificationPanel>("On", panel => panel.wholePanel.SetActive(true));
 			Clips.On<NotificationPanel>("Off", panel => panel.wholePanel.SetActive(false));
+			// A crushed beetle leaves nothing to tap.
+			Clips.On<ScarabeeController>("Die", crushed => crushed.transform.Find("body").gameObject.SetActive(false));
 		}
 
 		/// <summary>The store's orbs: a row (its arrow for each orb) and the orbs' animation with its particles.</summary>
@@ -419,15 +421,18 @@ public static partial class Scenes
 		}
 
 		/// <summary>
-		/// The XP balls' animations: the screen blocker (up while balls fly), the ball, the level-up
+		/// The XP balls' animations: the screen blocker (up while balls fly, over the whole screen), the
+		/// duel page's XP bonus text that balls rise from after a duel, the ball, the level-up
 		/// panel (hidden until a level is reached; its opening ends after a second), the secret
 		/// vizir's reveal (its banner in its container, hidden until shown).
 		/// </summary>
 		public static XPAnims XP(UI_MainController main, TutorialBubbles tutorial)
 		{
 			var xp = Child(main.transform, "XPAnims", typeof(XPAnims)).GetComponent<XPAnims>();
-			xp.screenBlocker = Slot(xp, "screenBlocker").gameObject;
+			xp.screenBlocker = Slot(xp, "screenBlocker", typeof(Image)).gameObject;
+			((RectTransform)xp.screenBlocker.transform).sizeDelta = new Vector2(1080f, 1920f);
 			xp.screenBlocker.SetActive(false);
+			xp.duelEmitter = main.duelMenuPanel.xpBonus.gameObject;
 			xp.profileButton = main.profilButton;
 			xp.target = xp.targetAds = main.profilButton.transform; // the XP balls fly to the profile button
 			xp.profilePage = main.m_profilPage.gameObject;

@@ -147,6 +147,8 @@ public static partial class Scenes
 			var button = Tappable(parts[0], settings.transform, options, parts[2]);
 			typeof(UI_OptionPanel).GetField(parts[1]).SetValue(options, Text(parts[1], button.transform, ""));
 		}
+		// Quit also shuts the panel (at once, off the main page), after the menu has read its quit text.
+		options.m_quitLocalizedText.transform.parent.GetComponent<Button>().onClick.AddPersistentCall(ui, "OnClickOptionMenuButton", true);
 		options.dialogToggle = options.m_dialogsText.transform.parent.gameObject;
 	}
 
@@ -167,6 +169,8 @@ public static partial class Scenes
 		managers.m_levelManagerPrefab = Prefab<LevelManager>();
 		managers.m_levelManagerPrefab.defaultMellarelLevel.Add(Resources.Load<TextAsset>("Levels/DuelRooms/default"));
 		managers.m_levelManagerPrefab.defaultMellarelLevel.Add(Resources.Load<TextAsset>("Levels/DuelRooms/cutoff"));
+		// The server in service holds the palaces its players certified: here, the game's own duel rooms.
+		foreach (var room in managers.m_levelManagerPrefab.defaultMellarelLevel) Backend.AddLevel(room.name, room.text, "DuelRooms", true);
 		managers.m_saveManagerPrefab = Prefab<SaveManager>();
 		managers.m_gameManagerPrefab = Prefab<GameManager>();
 		managers.m_menuManagerPrefab = Prefab<MenuManager>();
@@ -225,6 +229,9 @@ public static partial class Scenes
 		duels.playButton = Obj("playButton", duels.transform, typeof(RectTransform), typeof(Image), typeof(Button), typeof(Animator), typeof(PlayButtonController));
 		duels.playButton.GetComponent<Button>().onClick.AddPersistentCall(duels, "OnClickPlay");
 		PlaceRect(duels.playButton.transform, new Vector2(0.5f, 0f), new Vector2(400f, 150f), new Vector2(0f, 300f));
+		// The XP bonus of the mode chosen, beside it.
+		duels.xpBonus = UI<Text>("xpBonus", duels.transform);
+		PlaceRect(duels.xpBonus.transform, new Vector2(0.5f, 0f), new Vector2(200f, 150f), new Vector2(320f, 300f));
 		// The AI's level above it, a button that changes it.
 		duels.iaLevel = Text("iaLevel", duels.transform, "").GetComponent<Text>();
 		duels.iaLevel.gameObject.AddComponent<Button>().onClick.AddPersistentCall(duels, "ChangeIALevel");

@@ -140,6 +140,37 @@ public class DuelTests : GameTest
 		Assert.NotEqual(1, starts.Distinct().Count());
 	}
 
+	/// <summary>
+	/// Three AI duels on the "New" type, each played to its end: the game's two duel rooms, then,
+	/// both played, a palace that the server holds certified.
+	/// </summary>
+	[Fact]
+	public void ThreeNewDuelsEachStartOnAPalaceAndEnd()
+	{
+		if (!OwnProcess()) return;
+		var played = new string[3];
+		Run("tap DuelsButton", "wait 1", "tap Choices/New");
+		for (int duel = 0; duel < played.Length; duel++) {
+			Run("tap playButton", "wait 6");
+			Assert.Equal(2, Palace.AllPlayers.Count(p => p.currentOccupiedSquare != null));
+			played[duel] = PalaceController.CurrentLevelFile;
+			for (UntilLocalTurn(); GameManager.IsPlayingPalace; UntilLocalTurn()) {
+				var lit = Palace.Squares.Cast<SquareController>().FirstOrDefault(Lit);
+				if (lit != null) MoveAndEndTurn(lit);
+				else Run("wait 1");
+			}
+			Run("wait 5");
+			if (MenuManager.InfoPanelIsActive()) Run("tap m_okButton");
+			// A won duel's chest screen comes first.
+			Run("hold continueAfterDuelEndButton 1", "wait 2");
+			if (MenuManager.UIPalaceController != null && MenuManager.UIPalaceController.DuringChestScreen) Run("tap chest1");
+			Run("wait 8");
+			Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf);
+		}
+		Assert.Equal(new[] { "cutoff", "default" }, played.Take(2).OrderBy(l => l));
+		Assert.Contains(played[2], played.Take(2));
+	}
+
 	/// <summary>The AI's model of the ranges (AI.cs) against the game's: from an ankh no attack, on the first turn a move of 1, a handicapped AI on water no attack.</summary>
 	[Fact]
 	public void TheAIRangesAreTheGameRanges()
@@ -439,12 +470,14 @@ public class DuelTests : GameTest
 		Run("wait 5");
 		Assert.InRange(SaveManager.PlayerSaveInfo.exp, 5, 10);
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
-		// Back on the duel page; the palaces' from the main page.
+		// Back on the duel page, whose XP bonus the balls rose from; the palaces' from the main page, with no XP bonus.
 		Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf);
+		Assert.Contains("DuelMenuPage/xpBonus: \"+", Commands.Screen());
 		Run("tap BackButton", "wait 1", "tap PalacesButton", "tap FavoritePalacesButton", "frames 3");
 		Assert.Equal(new[] { "cutoff.bytes" }, MenuManager.UIMainController.m_pageCreation.palaisCreesContainer.GetComponentsInChildren<UI_CreatedPalace>().Select(e => e.Level.file));
 		// Its entry shows its name and when the game certified it (its rooms are dated day first).
 		var entry = Commands.Screen();
+		Assert.DoesNotContain("\\nXP\"", entry);
 		Assert.Contains("CreatedPalace(Clone)/Type: \"The Cut-off Room\"", entry);
 		Assert.Matches("CreatedPalace\\(Clone\\)/m_dateText: \"Certified \\d+d \\d+h ago\"", entry);
 	}

@@ -276,13 +276,45 @@ public class OnlineTests : GameTest
 		Assert.DoesNotContain("Container_Success", pantheon);
 	}
 
+	/// <summary>
+	/// Three ranked duels that Bob gives up: the game's two duel rooms, then a palace that the server
+	/// holds certified; the week's end then gives the player the first place's medal.
+	/// </summary>
+	[Fact]
+	public void ThreeRankedDuelsOnPalacesThenAPlatinumMedal()
+	{
+		if (!OwnProcess()) return;
+		OpenDuelTab("duelRanked");
+		var played = new string[3];
+		for (int duel = 0; duel < played.Length; duel++) {
+			// Bob seeks nowhere, so the server keeps the game waiting in its first room.
+			Run("tap playButton", "frames 1", "peer join RANKED_1 Bob", BobInfo, "wait 8");
+			played[duel] = PalaceController.CurrentLevelFile;
+			Assert.StartsWith("rpc 2 RpcStartGame \"" + played[duel] + "\"", Received.Where(r => r.Contains("RpcStartGame")).ElementAt(duel));
+			Assert.Equal(2, GameManager.instance.PalaceController.AllPlayers.Count(p => p.currentOccupiedSquare != null));
+			Run("peer rpc 1 RpcAbandon", "wait 8", "peer leave");
+			// After the third, the week ends on the server, the player first in solo.
+			if (duel == 2) Backend.EndTournament();
+			Run("hold continueAfterDuelEndButton 1", "wait 3", "tap chest1", "wait 8");
+		}
+		Assert.Equal(new[] { "cutoff", "default" }, played.Take(2).OrderBy(l => l));
+		Assert.Contains(played[2], played.Take(2));
+		// The first place's medal says what it wins, in each language.
+		var screen = Commands.Screen();
+		Assert.Contains("EndTournamentPanel/m_ankh: \"Platinum ankh\"", screen);
+		Assert.Contains("EndTournamentPanel/m_top1Reward: \"Your name in the pantheon\"", screen);
+		Assert.DoesNotContain("##LOCALIZED TEXT NOT FOUND##", screen);
+		Run("call LocalizationManager.SwitchLanguage french", "frames 1");
+		Assert.Contains("EndTournamentPanel/m_top1Reward: \"Votre nom au panthéon\"", Commands.Screen());
+	}
+
 	[Fact]
 	public void TheLevelUploadTestPostsARoomAndReadsItBack()
 	{
 		if (!OwnProcess()) return;
 		// Its GUI button, the first in the top left corner.
 		Run("add LevelUploader", "frames 1", "tap 40 1905", "wait 16");
-		var level = Backend.Levels.Values.Single();
+		var level = Backend.Levels.Values.Single(l => !l.Certified);
 		Assert.Equal("test", level.Maker);
 		Assert.Equal(Resources.Load<TextAsset>("Levels/Aventure/lvl1_2").text, level.Content);
 	}

@@ -33,9 +33,17 @@ public class StartTests : GameTest
 			"call LocalizationManager.SwitchLanguage french", "tap OptionsButton", "wait 1", "tap DuelsButton");
 		Assert.False(SoundManager.useSounds);
 		Assert.Contains("iaLevel: \"Facile\"", Commands.Screen());
-		Run("tap BackButton", "wait 1", "tap OptionsButton", "wait 1", "tap Quit", "frames 2");
+		// The options' quit leads from the duel page to the main page and shuts them; there it asks, and No keeps the game.
+		var options = MenuManager.UIMainController.optionMenuPanel;
+		Run("tap OptionsButton", "wait 1", "tap Quit", "wait 1");
+		Assert.True(MenuManager.UIMainController.m_mainMenuPage.gameObject.activeSelf);
+		Assert.False(options.activeSelf);
+		Run("tap OptionsButton", "wait 1", "tap Quit", "wait 1");
 		Assert.Contains("m_yesImage/m_yesText: \"Oui\"", Commands.Screen());
-		Run("tap m_yesImage", "wait 1");
+		Assert.False(options.activeSelf);
+		Run("tap m_noImage", "wait 1");
+		Assert.False(Engine.QuitRequested);
+		Run("tap OptionsButton", "wait 1", "tap Quit", "frames 2", "tap m_yesImage", "wait 1");
 		Assert.True(Engine.QuitRequested);
 
 		var screen = RunProgram("tap OptionsButton", "wait 1", "screen", "quit");

@@ -142,8 +142,12 @@ public class StoreTests : GameTest
 		Assert.Equal(0.82f * 15 / 100 + 0.09f, Gauge.fillAmount, 3);
 		Assert.Equal(2, Player.nbAdsAutorised);
 		Assert.False(Main.xpAnims.Busy);
+		// While its balls fly, the screen is blocked: a second tap half a second later spends no ad.
+		Run("tap m_adButton", "wait 0.5", "tap m_adButton", "wait 4");
+		Assert.Equal(30, Player.exp);
+		Assert.Equal(1, Player.nbAdsAutorised);
 		// Once the hour's three are spent, the profile's ad button is hidden.
-		Run("tap m_adButton", "wait 4", "tap m_adButton", "wait 4");
+		Run("tap m_adButton", "wait 4");
 		Assert.Equal(45, Player.exp);
 		Assert.DoesNotContain("m_adButton", Commands.Screen());
 	}
@@ -333,9 +337,15 @@ public class StoreTests : GameTest
 		// Four times back and forth over the successes' header while held.
 		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
 		Assert.True(BeetleSpawner.ActiveSpawer.BeetleCount >= 12);
-		// Three beetles crushed by a tap where they walk, on the screen below its header.
+		// Three beetles crushed by a tap where they walk, on the screen below its header; the first,
+		// with no other beetle near, tapped again at once counts once.
 		var crushed = new System.Collections.Generic.List<ScarabeeController>();
-		for (int i = 0; i < 3; i++) Tap(Beetle(b => new Rect(100f, 100f, 880f, 1500f).Contains(Commands.ScreenPoint(b.gameObject)), crushed));
+		Func<ScarabeeController, bool> alone = b => UnityEngine.Object.FindObjectsOfType<ScarabeeController>().All(o => o == b || Vector2.Distance(Commands.ScreenPoint(o.gameObject), Commands.ScreenPoint(b.gameObject)) > 250f);
+		for (int i = 0; i < 3; i++) {
+			var beetle = Beetle(b => new Rect(100f, 100f, 880f, 1500f).Contains(Commands.ScreenPoint(b.gameObject)) && (i > 0 || alone(b)), crushed);
+			Tap(beetle);
+			if (i == 0) Tap(beetle);
+		}
 		Assert.Equal(3, Success_Manager.instance.success_active_list.First(s => s.successEnum == eSuccess.BeetlesCrushed).iActual_total);
 		// A beetle crushed on the Level success's star; once it has gone, three taps on the star (when no beetle is over it).
 		var star = Success_Manager.instance.list_prefab_success[EasterEggsManager.satanSuccess].image_success;
