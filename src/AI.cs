@@ -285,7 +285,7 @@ public static class AI
                     {
                         foreach (Move perso1 in movesFirstPlayer)
                         {
-                            Position p1Played = AI.GetNewPosition(currentNode.position, perso1, true, false);
+                            Position p1Played = AI.GetNewPosition(currentNode.position, perso1, true, movesSecondPlayer == null);
 
                             if (movesSecondPlayer != null)
                             {
@@ -294,7 +294,7 @@ public static class AI
                                     // The partner's move is checked again on the position after
                                     // the first move, since that move may have killed or occupied
                                     // the partner's target.
-                                    if (IsMovePlayable(p1Played, perso2, 3))
+                                    if (IsMovePlayable(p1Played, perso2, currentNode.position.playerTurn + 1))
                                     {
                                         Position p2Played = AI.GetNewPosition(p1Played, perso2, false, true);
                                         if (!PositionIsChild(currentNode, p2Played))
@@ -312,13 +312,13 @@ public static class AI
                     {
                         foreach (Move perso2 in movesSecondPlayer)
                         {
-                            Position p2Played = AI.GetNewPosition(currentNode.position, perso2, false, false);
+                            Position p2Played = AI.GetNewPosition(currentNode.position, perso2, false, movesFirstPlayer == null);
 
                             if (movesFirstPlayer != null)
                             {
                                 foreach (Move perso1 in movesFirstPlayer)
                                 {
-                                    if (IsMovePlayable(p2Played, perso1, 2))
+                                    if (IsMovePlayable(p2Played, perso1, currentNode.position.playerTurn))
                                     {
                                         Position p1Played = AI.GetNewPosition(p2Played, perso1, true, true);
                                         if (!PositionIsChild(currentNode, p1Played))
@@ -354,9 +354,11 @@ public static class AI
         /// </summary>
         private static void KeepNBestMovesOfCharacter(Node currentNode, ref List<Move> currentMoves)
         {
+            // Only the second piece's list contains a move onto the second piece's own square.
+            bool firstPlayer = !m_binary || !currentMoves.Exists(m => m.charMove.Equals(currentNode.position.playerPosition[currentNode.position.playerTurn + 1]));
             Func<Move, float> func = (x) =>
             {
-                return GetPositionValue(AI.GetNewPosition(currentNode.position, x, true, !m_binary));
+                return GetPositionValue(AI.GetNewPosition(currentNode.position, x, firstPlayer, !m_binary));
             };
             // The moves are sorted so that the moves best for the side to play come first. The AI
             // prefers low scores and the human prefers high scores.
