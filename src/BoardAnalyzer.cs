@@ -437,9 +437,9 @@ public class BoardAnalyzer
 
         // Visited squares are left out so the greedy search never loops. They still do not block
         // the scan, which continues past them.
-        if (Valid(sq) && !visited.Contains(sq))
+        if (Valid(sq))
         {
-            space.Add(new PathNode(sq, Manhattan(sq, target)));
+            if (!visited.Contains(sq)) space.Add(new PathNode(sq, Manhattan(sq, target)));
         }
         else if (!Spikes(sq) && (!wings)) return false;
 
