@@ -114,6 +114,7 @@ public class ClueSystemPlayerInterface : MonoBehaviour
 
                 // Saved before advancing so the new count persists even if later steps fail.
                 ClueSystemSaver.SetDataFor(LevelManager.CurrentLevelFile, CluesAvailable);
+                ClueSystemSaver.SetUnlockableDataFor(LevelManager.CurrentLevelFile, false);
                 NextPanel();
                 onSeeClue.Invoke();
             }
@@ -135,9 +136,6 @@ public class ClueSystemPlayerInterface : MonoBehaviour
 
     public void OnClickBuy()
     {
-        // The unlocked-but-unclaimed mark is cleared on every click, even before the ad result is
-        // known.
-        ClueSystemSaver.SetUnlockableDataFor(LevelManager.CurrentLevelFile, false);
         currentState.OnClick(this);
     }
 
