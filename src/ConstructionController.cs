@@ -1096,6 +1096,7 @@ public partial class ConstructionController : MonoBehaviour {
                 DestroyWall(square.m_wall_deco);
             }
             else if (square.Type != SquareController.eType.Ground) {
+                AddPreviousState();
                 square.SetSlab(SquareController.eType.Ground);
             }
             else if (IsSquareEmptyable(square)) {
