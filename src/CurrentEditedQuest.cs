@@ -360,8 +360,8 @@ public class CurrentEditedQuest : MonoBehaviour
             }
 
             string contentCommon = RemoveCommands(AllRooms[AllRoomsInOrder[i]]);
-            // Overwrites the stripped text, so base rooms keep their commands and get the padding.
-            contentCommon = PadContent(i, AllRooms[AllRoomsInOrder[i]]);
+            // Pads the stripped text, so only the first and last rooms get the commands.
+            contentCommon = PadContent(i, contentCommon);
             data.Add(finalName, contentCommon);
         }
 
