@@ -81,11 +81,15 @@ public class Display_Devises : MonoBehaviour
                 {
                     displayedDevises[11].devise = lockDevises[lockDevises.IndexOf(displayedDevises[0].devise) - 1];
                 }
-                else
+                else if (unlockDevises.Count > 0)
                 {
                     // Crossing upward from the first locked quote lands on the last owned one;
-                    // this index is -1 if nothing is owned.
+                    // this branch only runs when something is owned.
                     displayedDevises[11].devise = unlockDevises[unlockDevises.Count - 1];
+                }
+                else
+                {
+                    return;
                 }
             }
 
