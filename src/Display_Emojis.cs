@@ -53,7 +53,7 @@ public class Display_Emojis : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        if (firstTimeLoad)
+        if (firstTimeLoad && gEmojis_prefab.Count > 0)
         {
             // Needs Display_All_Emojis to have run already, or the list is empty.
             gEmojis_prefab[0].OnClick_Emoji(false);
@@ -70,6 +70,11 @@ public class Display_Emojis : MonoBehaviour
         }
 
         Display_All_Emojis();
+
+        if (isActiveAndEnabled)
+        {
+            OnEnable();
+        }
     }    
 
     public void Update_Emojis_By_SaveManager()
