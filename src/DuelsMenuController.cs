@@ -372,7 +372,7 @@ public class DuelsMenuController : MonoBehaviour, MiniPalaceChangeListener
         }
         TimeSpan ts = nextSunday.Subtract(now);
         // Rolls over to the following Monday once less than a second remains.
-        if (ts.Days == 0 && ts.Hours == 0 && ts.Minutes == 0 && ts.Seconds <= 0)
+        if (ts < TimeSpan.FromSeconds(1))
         {
             FindNextSunday();
         }
