@@ -11,6 +11,7 @@ public class EasterBeetlesTrigger : MonoBehaviour, IPointerDownHandler, IPointer
 	private bool mouseDown;
 	private bool autoResetRunning;
 	private bool mouseExited;
+	private Coroutine autoResetRoutine;
 
 	private bool printedLeft;
 	private bool printedRight;
@@ -31,7 +32,7 @@ public class EasterBeetlesTrigger : MonoBehaviour, IPointerDownHandler, IPointer
 	{
 		mouseDown = true;
 		mouseExited = false;
-		StartCoroutine(AutoReset());
+		if (!autoResetRunning) autoResetRoutine = StartCoroutine(AutoReset());
 	}
 
 	public void OnPointerUp(PointerEventData e)
@@ -90,6 +91,7 @@ public class EasterBeetlesTrigger : MonoBehaviour, IPointerDownHandler, IPointer
 		// cleared afterwards so it fires once per hold.
 		if(triggerCounter >= triggerAt && !mouseExited) EasterEggsManager.SpawnBeetles(beetlesToSpawn);
 		triggerCounter = 0;
-		StopCoroutine(AutoReset());
+		if (autoResetRoutine != null) StopCoroutine(autoResetRoutine);
+		autoResetRoutine = null;
 	}
 }

@@ -334,8 +334,9 @@ public class StoreTests : GameTest
 		// Music, music, music, sounds, sounds, music in the options.
 		Run("tap OptionsButton", "wait 1", "tap Music", "tap Music", "tap Music", "tap Sounds", "tap Sounds", "tap Music", "tap OptionsButton", "wait 1");
 		Assert.True(EasterEggsManager.IsVintageEffectOn && Launched(EasterEggsManager.EasterEggType.vintage));
-		// Four times back and forth over the successes' header while held.
-		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
+		// Four times back and forth over the successes' header while held, begun 2 s after a short touch
+		// let go, before that touch's 3 s timer would have run out.
+		Run("tap SuccessesButton", "wait 1.5", "drag 540 1680 600 1680", "wait 2", "drag 540 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680 200 1680 880 1680");
 		Assert.True(BeetleSpawner.ActiveSpawer.BeetleCount >= 12);
 		// Three beetles crushed by a tap where they walk, on the screen below its header; the first,
 		// with no other beetle near, tapped again at once counts once.
