@@ -56,8 +56,8 @@ public class GameOverScreen : MonoBehaviour
 		// entries or the lookup goes out of bounds.
 		stayTimes = new float[] { longTime, longTime, longTime, shortTime, mediumTime, longTime, mediumTime, shortTime, mediumTime, shortTime, longTime, shortTime, longTime, mediumTime, shortTime, mediumTime, mediumTime, longTime, longTime, shortTime, mediumTime, shortTime };
 		Queue<FadeableText> allTexts = new Queue<FadeableText>();
-		// range.y texts are queued, though the loop over them starts counting at range.x.
-		for (int i = 0; i < (int)range.y; i++)
+		// range.y - range.x texts are queued, matching the keys counted from range.x.
+		for (int i = 0; i < (int)range.y - (int)range.x; i++)
 		{
 			FadeableText text = new FadeableText();
 			text.text = subText;
