@@ -43,10 +43,14 @@ public class HideIfOutsideOfScreen : MonoBehaviour {
     bool InViewportCameraBoth() {
         transform.localScale = Vector3.one;
         rectTransform.GetWorldCorners(corners);
+        Vector3 min = Camera.main.WorldToViewportPoint(corners[0]);
+        Vector3 max = min;
         foreach (Vector3 corner in corners) {
-            if (IsInViewPort(Camera.main.WorldToViewportPoint(corner))) return true;
+            Vector3 point = Camera.main.WorldToViewportPoint(corner);
+            min = Vector3.Min(min, point);
+            max = Vector3.Max(max, point);
         }
-        return false;
+        return min.x <= 1 && max.x >= 0 && min.y <= 1 && max.y >= 0;
     }
 
     bool IsInViewPort(Vector3 point) {
