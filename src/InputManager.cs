@@ -287,6 +287,11 @@ public class InputManager : MonoSingleton<InputManager>
             if (m_currentMode == eMode.None)
             {
                 m_began = false;
+                m_isSliding = false;
+                m_nbLeftRight = 0;
+                m_lastCheckPoint = null;
+                m_isWaitingForOpposite = false;
+                m_isWaitingForEndSweep = true;
                 return;
             }
 
