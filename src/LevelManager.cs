@@ -1411,7 +1411,14 @@ public class LevelManager : MonoSingleton<LevelManager>
                         // Any value other than the exact text "false" counts as true. The save
                         // data is written during parsing, not when the room is played.
                         bool endGame = command[1] == "false" ? false : true;
-                        SaveManager.AdventureSaveInfo.endGameSimple = endGame;
+                        if (GameManager.BinaryMode)
+                        {
+                            SaveManager.AdventureSaveInfo.endGameBinary = endGame;
+                        }
+                        else
+                        {
+                            SaveManager.AdventureSaveInfo.endGameSimple = endGame;
+                        }
                         level.endGameConditionCandidate = endGame;
                         break;
 
