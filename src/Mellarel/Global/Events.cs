@@ -12,6 +12,7 @@ namespace Mellarel.Global
 	public class Events
 	{
 		private static bool hasEvent;
+		private static readonly object timedEventsLock = new object();
 		/// <summary>
 		/// Starts as a no-op delegate, so invoking it never hits a null delegate.
 		/// </summary>
@@ -61,11 +62,16 @@ namespace Mellarel.Global
 
 		private static void CheckTimedEvents()
 		{
-			if(hasEvent) {
-				timedEvents();
-				timedEvents = DoAction;
-				hasEvent = false;
+			Action toRun = null;
+			lock(timedEventsLock) {
+				if(hasEvent) {
+					toRun = timedEvents;
+					timedEvents = DoAction;
+					hasEvent = false;
+				}
 			}
+			if(toRun != null)
+				toRun();
 		}
 
 		private static void CheckPredicatedEvents()
@@ -208,8 +214,10 @@ namespace Mellarel.Global
 
 		private static void AddTimedEvent(Action a)
 		{
-			timedEvents += a;
-			hasEvent = true;
+			lock(timedEventsLock) {
+				timedEvents += a;
+				hasEvent = true;
+			}
 		}
 
 		private static void DoAction()
