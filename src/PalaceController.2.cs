@@ -481,7 +481,11 @@ public partial class PalaceController : Photon.PunBehaviour
 				if (LevelManager.LevelInfos != null)
 				{
 					m_allStartingSquares[1] = m_binaryMode ? m_squares[LevelManager.LevelInfos.spawnPlayers[2].height, LevelManager.LevelInfos.spawnPlayers[2].length] : m_squares[LevelManager.LevelInfos.spawnPlayers[1].height, LevelManager.LevelInfos.spawnPlayers[1].length];
-					if (solo1v2) m_allStartingSquares[2] = m_squares[LevelManager.LevelInfos.spawnPlayers[3].height, LevelManager.LevelInfos.spawnPlayers[3].length];
+					if (solo1v2)
+					{
+						m_allStartingSquares[2] = m_squares[LevelManager.LevelInfos.spawnPlayers[3].height, LevelManager.LevelInfos.spawnPlayers[3].length];
+						m_allStartingSquares[2].State = SquareController.eState.Occupied;
+					}
 				}
 				else
 				{
