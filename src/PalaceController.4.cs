@@ -304,7 +304,7 @@ public partial class PalaceController : PunBehaviour
             return true;
         }
 
-        return !m_binaryMode ? m_isDead[1] : m_isDead[2] && m_isDead[3];
+        return !m_binaryMode ? m_isDead[1] && (!solo1v2 || m_isDead[2]) : m_isDead[2] && m_isDead[3];
     }
 
     /// <summary>
