@@ -322,8 +322,11 @@ public class PlayerController : Photon.PunBehaviour
         OffsetEyes();
 
         // On desactive et on active pour que les scripts d'animations se relancent normalement
+        bool wasBlinking = currentlyBlinking;
         OnDisable();
         OnEnable();
+        if (wasBlinking && !currentlyBlinking)
+            blinkCoroutine = StartCoroutine(Blink());
     }
 
     public void InitOutline(
@@ -433,7 +436,8 @@ public class PlayerController : Photon.PunBehaviour
 
     public void DestroyOrb()
     {
-        Destroy(player_orb);
+        if (player_orb != null)
+            Destroy(player_orb.gameObject);
     }
 
     //Pour le effet d'aura
@@ -466,7 +470,7 @@ public class PlayerController : Photon.PunBehaviour
 
         // Grows by half. Example: a height of 100 reaches 150.
         float targeth = starth + 0.5f * starth;
-        float targetw = starth + 0.5f * startw;
+        float targetw = startw + 0.5f * startw;
 
         // 0.25 s to grow plus 0.25 s to shrink back.
         float timeToEnlarge = 0.25f;
@@ -474,27 +478,27 @@ public class PlayerController : Photon.PunBehaviour
 
         while (elapsedTime < timeToEnlarge)
         {
-            m_rectTransform.sizeDelta = new Vector2(Mathf.Lerp(starth, targeth, (elapsedTime / timeToEnlarge)),
-                                           Mathf.Lerp(startw, targetw, (elapsedTime / timeToEnlarge)));
+            m_rectTransform.sizeDelta = new Vector2(Mathf.Lerp(startw, targetw, (elapsedTime / timeToEnlarge)),
+                                           Mathf.Lerp(starth, targeth, (elapsedTime / timeToEnlarge)));
             elapsedTime += Time.deltaTime;
             yield return null;
         }
 
         // Snaps to the exact target because the loop stops at a fractional time.
-        m_rectTransform.sizeDelta = new Vector2(targeth, targetw);
+        m_rectTransform.sizeDelta = new Vector2(targetw, targeth);
 
         float timeToNarrow = 0.25f;
         elapsedTime = 0f;
 
         while (elapsedTime < timeToNarrow)
         {
-            m_rectTransform.sizeDelta = new Vector2(Mathf.Lerp(targeth, starth, (elapsedTime / timeToNarrow)),
-                                           Mathf.Lerp(targetw, startw, (elapsedTime / timeToNarrow)));
+            m_rectTransform.sizeDelta = new Vector2(Mathf.Lerp(targetw, startw, (elapsedTime / timeToNarrow)),
+                                           Mathf.Lerp(targeth, starth, (elapsedTime / timeToNarrow)));
             elapsedTime += Time.deltaTime;
             yield return null;
         }
 
-        m_rectTransform.sizeDelta = new Vector2(starth, startw);
+        m_rectTransform.sizeDelta = new Vector2(startw, starth);
         OpenMouth(false);
         Enlarging = false;
         yield break;
