@@ -122,6 +122,8 @@ public class PlayerGauge : MonoBehaviour
 
         if (moveRange == 0)
             moveGauge.Empty(gaugeOff, disabledMaterial);
+        else
+            moveGauge.Empty(gaugeMove, null, Color.black);
     }
 
     public void SetPlayerActive(bool b)
