@@ -52,7 +52,7 @@ public static class RequestCompressor
 		if(fav.Count == 0 && unfav.Count == 0)
 			return string.Empty;
 		// The count prefix marks where favourites end. fav [a,b] and unfav [c] give "2|a|b|c".
-		sb.Append(fav.Count).Append('|');
+		sb.Append(Math.Min(fav.Count, SentPalaceCap)).Append('|');
 
 		for(int i = 0; i < SentPalaceCap; i++) {
 			if(i < fav.Count) {
