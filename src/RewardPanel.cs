@@ -84,8 +84,8 @@ public class RewardPanel : MonoBehaviour, IPointerClickHandler, IPointerDownHand
             this.rewards.Add(unlockableItem2);
         }
 
-        // Unlike the other rewards, this item is always added, even when the amethyste value
-        // matches none of the three cases and it stays unfilled.
+        // This item is added before its type is known, and is removed again when the amethyste
+        // value matches none of the three cases.
         UnlockableItem unlockableItem3 = Instantiate(unlockableItem_Prefab, rewardContainer.transform);
         unlockableItem3.userClick_Text = userClickText.gameObject;
         this.rewards.Add(unlockableItem3);
@@ -100,6 +100,11 @@ public class RewardPanel : MonoBehaviour, IPointerClickHandler, IPointerDownHand
         else if (currentBadge.amethyste == eAmethysteArticle.oasis_500)
         {
             unlockableItem3.Fill(data[UnlockableItemData.eType.amethysteOasis]);
+        }
+        else
+        {
+            this.rewards.Remove(unlockableItem3);
+            Destroy(unlockableItem3.gameObject);
         }
 
         if (currentBadge.grade == eGradeRewardBadge.vip)
