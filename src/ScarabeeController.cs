@@ -98,9 +98,9 @@ public class ScarabeeController : MonoBehaviour
 
             this.oldPos = this.transform.position;
             this.transform.position = Vector3.MoveTowards(new Vector3(this.transform.position.x, this.transform.position.y, this.transform.parent.position.z), new Vector3(this.scarabeeNewPos.x, this.scarabeeNewPos.y, this.transform.parent.position.z), Time.deltaTime * this.scarabeeSpeed);
-            // A frame with no progress (on either axis after the first move, or in total distance)
+            // A frame with no progress (on both axes after the first move, or in total distance)
             // ends the move so the beetle cannot stall forever.
-            if (!this.firstMove && (Approximately(this.transform.position.x, this.oldPos.x) || Approximately(this.transform.position.y, this.oldPos.y)) || Approximately(Vector2.Distance(this.transform.position, this.oldPos), 0f))
+            if (!this.firstMove && (Approximately(this.transform.position.x, this.oldPos.x) && Approximately(this.transform.position.y, this.oldPos.y)) || Approximately(Vector2.Distance(this.transform.position, this.oldPos), 0f))
             {
                 this.scarabeeNewPos.z = this.transform.parent.position.z;
                 this.transform.position = this.oldPos;
