@@ -23,9 +23,10 @@ public class SleepSettings : MonoBehaviour
     private float updateEach = 1;
     void Update()
     {
-        // Online games leave the timeout as OnEnable set it, never sleeping.
+        // Online games keep the timeout at never sleeping.
         if (GameManager.Online)
         {
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
             return;
         }
 
