@@ -45,6 +45,11 @@ public class SuperCoroutine
 			yield return WaitDelais(this);
 		}
 
+		if (state == SuperCoroutineState.Finished)
+		{
+			yield break;
+		}
+
 		while (routine.MoveNext())
 		{
 			yield return routine.Current;
@@ -97,9 +102,9 @@ public class SuperCoroutine
 	{
 		while (!superCoroutineToWait.IsFinished())
 			yield return null;
-		// The chained routine is run to the end within a single frame, ignoring whatever it
-		// yields.
-		while(iEnumerator.MoveNext()) { }
+		// The chained routine is run to the end, passing on whatever it yields.
+		while(iEnumerator.MoveNext())
+			yield return iEnumerator.Current;
 	}
 
 	/// <summary>
