@@ -13,7 +13,7 @@ public class TabHeader : MonoBehaviour
 	public void Select()
 	{
 		// Locked tabs keep their current look and interactivity.
-		if (base.GetComponentInChildren<ButtonLock>().Locked)
+		if (base.GetComponentInChildren<ButtonLock>(true).Locked)
 		{
 			return;
 		}
