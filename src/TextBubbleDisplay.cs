@@ -131,7 +131,7 @@ public class TextBubbleDisplay
         bool openColorTag = false;
         string tagColorCode = string.Empty;
 
-        // Each pass strips leading tags, adds one visible character with its open tags rewrapped,
+        // Each pass strips one leading tag, or adds one visible character with its open tags rewrapped,
         // and shows the rest transparent so line wrapping stays fixed while typing.
         while (hiddenText.Length > 0)
         {
@@ -139,24 +139,28 @@ public class TextBubbleDisplay
             {
                 openBTag = true;
                 hiddenText = hiddenText.Substring(3);
+                continue;
             }
 
             if (hiddenText.StartsWith("</b>"))
             {
                 openBTag = false;
                 hiddenText = hiddenText.Substring(4);
+                continue;
             }
 
             if (hiddenText.StartsWith("<i>"))
             {
                 openITag = true;
                 hiddenText = hiddenText.Substring(3);
+                continue;
             }
 
             if (hiddenText.StartsWith("</i>"))
             {
                 openITag = false;
                 hiddenText = hiddenText.Substring(4);
+                continue;
             }
 
             if (hiddenText.StartsWith("<color="))
@@ -172,12 +176,14 @@ public class TextBubbleDisplay
                     hiddenText = hiddenText.Substring(1);
                 }
                 hiddenText = hiddenText.Substring(1);
+                continue;
             }
 
             if (hiddenText.StartsWith("</color>"))
             {
                 openColorTag = false;
                 hiddenText = hiddenText.Substring(8);
+                continue;
             }
 
             // Assumes a character is left after the tags. Text that ends with a tag has no
