@@ -40,7 +40,7 @@ public class TimedLocalizedText : MonoBehaviour
             return LocalizationManager.GetLocalizedText("SPECIALHOUR_MIDDAY");
         }
         
-        // "hh" is a 12-hour clock with no AM/PM, so 13:30 shows as 01:30.
-        return toDisplay.ToString("hh:mm");
+        // "HH" is a 24-hour clock, so 13:30 shows as 13:30.
+        return toDisplay.ToString("HH:mm");
     }
 }
