@@ -54,5 +54,5 @@ public class TypeAudioSource
     /// A fixed 0.5, not scaled by the master volume.
     /// </summary>
     private static readonly TypeAudioSource sfxLoop = new TypeAudioSource(MonoSingleton<SoundManager>.instance.audioSources[(int)EAudioSource.SFX_LOOP], null, 0.15f, 0.5f, true);
-    private static readonly TypeAudioSource mfxLoop = new TypeAudioSource(MonoSingleton<SoundManager>.instance.audioSources[(int)EAudioSource.MFX_LOOP], null, 0.15f, 0.5f, false);
+    private static readonly TypeAudioSource mfxLoop = new TypeAudioSource(MonoSingleton<SoundManager>.instance.audioSources[(int)EAudioSource.MFX_LOOP], null, 0.15f, 0.5f, true);
 }
