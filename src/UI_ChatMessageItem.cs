@@ -47,12 +47,16 @@ public class UI_ChatMessageItem : MonoBehaviour
 		{
 			Destroy(lt);
 		}
-		// The pseudo and the message are inserted as rich text without escaping, so any tags they
-		// contain are rendered.
-		this.m_message.text = "<b>" + pseudo + "</b> : " + message;
+		// The pseudo and the message are escaped so any tags they contain are shown as plain text.
+		this.m_message.text = "<b>" + EscapeRichText(pseudo) + "</b> : " + EscapeRichText(message);
 		this.m_message.color = m_newMessageColor;
 		yield return new WaitForSeconds(0.25f);
 		this.m_message.color = m_messageColor;
+	}
+
+	private static string EscapeRichText(string text)
+	{
+		return text == null ? text : text.Replace("<", "<noparse><</noparse>");
 	}
 
 	public void SetInfoMessage(string pseudo, eInfoMessage type)
@@ -66,7 +70,7 @@ public class UI_ChatMessageItem : MonoBehaviour
 		this.m_message.fontStyle = FontStyles.Italic;
 		// Needs the LocalizedText component, so it must not follow SetChatMessage on the same
 		// item; None has no key.
-		this.m_message.GetComponent<LocalizedText>().UpdateKey(m_keyDictionary[type], pseudo);
+		this.m_message.GetComponent<LocalizedText>().UpdateKey(m_keyDictionary[type], EscapeRichText(pseudo));
 		this.m_message.color = m_newMessageColor;
 		yield return new WaitForSeconds(0.25f);
 		this.m_message.color = m_infoColor;
