@@ -64,7 +64,8 @@ public class UI_CreatedPalace : MonoBehaviour
     private void Start()
     {
         //INITIALIZE MINI PALACE
-        if (GetComponentInChildren<UI_MiniPalace>() == null)
+        m_myMiniPalace = GetComponentInChildren<UI_MiniPalace>();
+        if (m_myMiniPalace == null)
         {
             m_myMiniPalace = Instantiate(m_miniPalacePrefab);
 
