@@ -213,6 +213,8 @@ public class UI_NecroLobby : MonoBehaviour
         ResetOpponentSkin();
         localVizir.ApplySkin(VizirManager.MainVizir, null);
 
+        BinaryChange(binary);
+
         // The opponent's level type is applied without picking a new Created or Favorite level.
         // The level itself is then requested from the opponent instead of being chosen locally.
         TypeLevelChange(mode, false, true);

@@ -196,6 +196,12 @@ public class OnlineTests : GameTest
 		Run("tap QuitButton", "wait 2");
 		Assert.False(PhotonNetwork.inRoom);
 		Assert.True(MenuManager.UIMainController.m_duelMenuPage.gameObject.activeSelf && !lobby.gameObject.activeSelf);
+
+		// In a room that Bob holds, the game asks for his lobby's settings and takes his mode.
+		Run("peer join ROOM2 Bob", "type roomName ROOM2", "tap playButton", "wait 3", "peer rpc RpcInitNecroLobby true 0", "wait 1");
+		Assert.Contains("rpc 2 RpcRequestInfoToInitNecroLobby", Received);
+		Assert.True(GameManager.BinaryMode);
+		Assert.Contains("m_duelModeAnimator/Binary: \"Binary\"", Commands.Screen());
 	}
 
 	[Fact]
