@@ -27,6 +27,7 @@ public class UI_PalaceRewardPanel : MonoBehaviour {
 	//////////////////////////////////////////////////////////////////////////////
 
 	bool m_hadReward;
+	UI_MiniPalace m_miniPalace;
 
 	//////////////////////////////////////////////////////////////////////////////
 
@@ -45,13 +46,18 @@ public class UI_PalaceRewardPanel : MonoBehaviour {
 
 		bool isCertif = level.type == SaveManager.eLevelType.Certified;
 
+		if (m_miniPalace != null){
+			Destroy(m_miniPalace.gameObject);
+		}
 		UI_MiniPalace miniP = Instantiate(m_miniPalacePrefab);
+		m_miniPalace = miniP;
 		miniP.transform.SetParent(m_miniPalaceParent, false);
 		miniP.DisplayMiniPalaceContent(level, UI_MiniPalace.eMode.Reward);
 
 		// Sorting layers are switched after a short wait rather than right away, so the mini
 		// palace is drawn on the floating panel layer once it exists.
 		Utils.WaitAndMakeAction(2, delegate {
+			if (miniP == null) return;
 			miniP.m_minipalaceCanvas.sortingLayerName = "FloatingPanel";
 			miniP.m_backgroundCanvas.sortingLayerName = "FloatingPanel";
 		});
