@@ -90,7 +90,7 @@ public class UI_Slider : MonoBehaviour {
 			m_sliderSelector.transform.position = new Vector3(m_leftestChoice.transform.position.x, m_sliderSelector.transform.position.y, m_sliderSelector.transform.position.z);
 			SetSelectedWithoutCallback(m_leftestChoice);
 		}
-		else {
+		else if (m_hasMadeAtLeastOneSelection == false) {
 			float posX = 0;
 			foreach (UI_SliderChoice choice in m_allChoices) {
 				posX += choice.transform.position.x;
