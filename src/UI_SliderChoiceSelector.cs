@@ -28,10 +28,10 @@ public class UI_SliderChoiceSelector : MonoBehaviour, IBeginDragHandler, IDragHa
 	}
 
 	UI_SliderChoice GetClosest(Vector3 position){
-		// The first choice is the starting pick even when disabled; later ones replace it only if
-		// enabled and strictly closer.
+		// The first choice is kept only when no choice is enabled; otherwise the nearest enabled
+		// choice is picked.
 		UI_SliderChoice closest = m_allChoices[0];
-		float closestDistance = (m_allChoices[0].transform.position - position).magnitude;
+		float closestDistance = float.MaxValue;
 
 		foreach (UI_SliderChoice item in m_allChoices) {
 			float currentDistance = (item.transform.position - position).magnitude;
