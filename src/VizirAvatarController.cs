@@ -37,6 +37,7 @@ public class VizirAvatarController : MonoBehaviour {
     float speakDelay;
     float speakCounter;
     bool shouldKeepEyesClosed = false;
+    Coroutine speakingCR = null;
 
     /// <summary>
     /// Sets the bust flag before ApplySkin, because ApplySkin reads it to decide whether the bust
@@ -112,6 +113,7 @@ public class VizirAvatarController : MonoBehaviour {
         // loop from starting.
         if (enableBlink && gameObject.activeInHierarchy) {
             StopAllCoroutines();
+            if (alreadyRunning) speakingCR = StartCoroutine(WaitAndStopSpeakingCR(speakDelay, shouldKeepEyesClosed));
             StartCoroutine(BlinkCR());
         }
 
@@ -363,7 +365,7 @@ public class VizirAvatarController : MonoBehaviour {
             speakCounter = 0;
 
             if (!alreadyRunning)
-                StartCoroutine(WaitAndStopSpeakingCR(f, alsoCloseEyes));
+                speakingCR = StartCoroutine(WaitAndStopSpeakingCR(f, alsoCloseEyes));
         }
     }
 
@@ -387,7 +389,8 @@ public class VizirAvatarController : MonoBehaviour {
     /// Always leaves the eyes open and clears the closed-eyes hold, even if no speech was running.
     /// </summary>
     public void StopSpeaking() {
-        if (alreadyRunning) StopCoroutine(WaitAndStopSpeakingCR(0));
+        if (alreadyRunning && speakingCR != null) StopCoroutine(speakingCR);
+        speakingCR = null;
         alreadyRunning = false;
         OpenEyes(true);
         shouldKeepEyesClosed = false;

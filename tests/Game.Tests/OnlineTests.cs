@@ -72,10 +72,10 @@ public class OnlineTests : GameTest
 		Assert.Equal(Squares(words[5].Split(',').Select(int.Parse).ToArray(), words[6].Split(',').Select(int.Parse).ToArray()), spawns);
 		var moved = PlayBothTurns();
 		Assert.Contains("rpc 1 RpcMoveOnClients " + spawns[1].Replace(",", " ") + " " + moved[1].Replace(",", " ") + " 1", Received);
-		Assert.Contains("rpc 1 RpcRequestAttack Top 2 1", Received);
+		Assert.Contains("rpc 1 RpcRequestAttack " + (Ahead(spawns, 1) < 0 ? "Top" : "Bottom") + " 2 1", Received);
 		var state = palace.GetPalaceState();
 		Assert.Equal(moved, Squares(state));
-		Assert.Subset(Squares(state.CurrentDownCasesHeight, state.CurrentDownCasesLength).ToHashSet(), spawns.Concat(moved.Select((m, i) => Offset(m, i == 0 ? 2 : -2, 0))).ToHashSet());
+		Assert.Subset(Squares(state.CurrentDownCasesHeight, state.CurrentDownCasesLength).ToHashSet(), spawns.Concat(moved.Select((m, i) => Offset(m, Ahead(spawns, i), 0))).ToHashSet());
 
 		// The game gives up from the options, asked first: Bob is told.
 		Run("tap OptionsButton", "wait 1", "tap Quit", "frames 2");
@@ -117,22 +117,25 @@ public class OnlineTests : GameTest
 			&& !new[] { SquareController.eType.Empty, SquareController.eType.Wall, SquareController.eType.Ankh }.Contains(At(Offset(s, ahead, 0)).Type));
 	}
 
+	/// <summary>The rows from a team's vizir to the square it attacks 2 squares towards the other's: down from the upper one, up from the lower.</summary>
+	static int Ahead(string[] squares, int team) { return int.Parse(squares[team].Split(',')[0]) < int.Parse(squares[1 - team].Split(',')[0]) ? 2 : -2; }
+
 	/// <summary>
-	/// Whoever starts, on either empty palace: Bob moves a square sideways onto ground and attacks 2 squares
-	/// down; the game does the same by a tap and a slide 2 squares up. Returns where they stand.
+	/// Whoever starts, on either empty palace and either side: Bob moves a square sideways onto ground and attacks 2 squares
+	/// towards the game; the game does the same by a tap and a slide 2 squares towards Bob. Returns where they stand.
 	/// </summary>
 	static string[] PlayBothTurns()
 	{
 		var state = GameManager.instance.PalaceController.GetPalaceState();
 		var from = Squares(state);
-		var to = from.Select((square, team) => Beside(square, team == 0 ? 2 : -2)).ToArray();
+		var to = from.Select((square, team) => Beside(square, Ahead(from, team))).ToArray();
 		for (int turn = 0; turn < 2; turn++) {
 			if ((state.CurrentTeam == 0) == (turn == 0)) {
-				Run("peer rpc 1 RpcMoveOnClients " + from[0].Replace(",", " ") + " " + to[0].Replace(",", " ") + " 0", "wait 2", "peer rpc 1 RpcRequestAttack Bottom 2 0", "wait 3");
+				Run("peer rpc 1 RpcMoveOnClients " + from[0].Replace(",", " ") + " " + to[0].Replace(",", " ") + " 0", "wait 2", "peer rpc 1 RpcRequestAttack " + (Ahead(from, 0) > 0 ? "Bottom" : "Top") + " 2 0", "wait 3");
 			} else {
 				Commands.Tap(Square(to[1]));
 				Run("wait 2");
-				Commands.Drag(Square(to[1]), Square(Offset(to[1], -2, 0)));
+				Commands.Drag(Square(to[1]), Square(Offset(to[1], Ahead(from, 1), 0)));
 				Run("wait 3");
 			}
 		}
