@@ -32,6 +32,7 @@ public class VizirPicker : MonoBehaviour{
 
     public void OnClickRemoveSkin() {
         currentButton.ApplySkin(null);
+        options.SetLocutor(null, currentButton.locutor);
         this.gameObject.SetActive(false);
     }
 
