@@ -236,7 +236,11 @@ public class XPAnims : MonoBehaviour {
 
         for (int i = 0; i < this.currentBalls.Length; i++)
             this.currentBalls[i] = this.InstantiateBall(amethysts, i);
-        this.StartCoroutine(this.ActivateBalls());
+        if (ballsToSpawn == 0 && !amethysts) {
+            this.OnLastBallBirth();
+            this.OnLastBallDeath();
+        } else
+            this.StartCoroutine(this.ActivateBalls());
     }
 
     /// <summary>
