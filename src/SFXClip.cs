@@ -27,7 +27,7 @@ public class SFXLoopClip : Clip
 	public SFXLoopClip(AudioClip audioClip) : base(audioClip)
 	{ }
 	/// <summary>
-	/// Replaces the clip on the looping source; looping depends on how that source is set up.
+	/// Replaces the clip on the looping source and sets it looping again, as StopSound clears it.
 	/// </summary>
 	public override void Play()
 	{
@@ -35,6 +35,7 @@ public class SFXLoopClip : Clip
 		TypeAudioSource.SFXLoop.audioSource.timeSamples = 0;
 		TypeAudioSource.SFXLoop.audioSource.volume = SoundManager.useSounds ? TypeAudioSource.SFXLoop.volume : 0;
 		TypeAudioSource.SFXLoop.audioSource.clip = this.audioClip;
+		TypeAudioSource.SFXLoop.audioSource.loop = true;
 		TypeAudioSource.SFXLoop.audioSource.Play();
 	}
 }
