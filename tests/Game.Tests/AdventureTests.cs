@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Jobs 11 to 14: the adventure's quests, their dialogs and clues, and the secret rooms.</summary>
+/// <summary>The adventure's quests, their dialogs and clues, and the secret rooms.</summary>
 public class AdventureTests : GameTest
 {
 	static int[,] Rooms { get { return SaveManager.AdventureSaveInfo.GetSaveLevelProgress(false); } }

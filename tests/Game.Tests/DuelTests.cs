@@ -6,7 +6,7 @@ using Xunit;
 using eType = SquareController.eType;
 
 /// <summary>
-/// Jobs 5 to 10: duels against the AI and on one device, binary duels, the turn timer and sudden
+/// Duels against the AI and on one device, binary duels, the turn timer and sudden
 /// death, the end of a duel and emotes; then the rules they rest on. The palaces of the rules are
 /// symmetric through their centre, so whoever starts, each side meets the same squares.
 /// </summary>
@@ -86,7 +86,7 @@ public class DuelTests : GameTest
 		Run("wait 0.5");
 	}
 
-	// ---- Job 5 ----
+	// ---- A duel against the AI ----
 
 	[Fact]
 	public void TheMediumAIPlaysItsTurns()
@@ -199,7 +199,7 @@ public class DuelTests : GameTest
 		Assert.True(AI.IsSquareAttackableFrom(new AI.Square(2, 4), from, AIManager.GetAiType(eType.Hill), true));
 	}
 
-	// ---- Job 6 ----
+	// ---- A turn by touch ----
 
 	const string Open = "........\n........\n........\n........\n........\n........\n........\n........\nspawnPlayer1|0,0\nspawnPlayer2|7,7";
 
@@ -368,7 +368,7 @@ public class DuelTests : GameTest
 		Assert.Equal(1, SaveManager.StatsSaveInfo.easyAiMatchesLost);
 	}
 
-	// ---- Job 7 ----
+	// ---- Local and binary duels ----
 
 	/// <summary>A binary duel on one device: a turn of 60 s, a tap on the partner hands it the turn, and the screen turns to the other side after the turn.</summary>
 	[Fact]
@@ -391,7 +391,7 @@ public class DuelTests : GameTest
 		Assert.NotEqual(spun, MenuManager.UIPalaceController.ScreenIsSpun);
 	}
 
-	// ---- Job 8 ----
+	// ---- The turn timer and sudden death ----
 
 	/// <summary>
 	/// The timer ends a turn that runs out (the vizir that moved stays); on the default palace not
@@ -421,7 +421,7 @@ public class DuelTests : GameTest
 		Assert.Contains("m_infoTitle: \"Sudden death\"", Commands.Screen());
 	}
 
-	// ---- Job 9 ----
+	// ---- The end of a duel ----
 
 	/// <summary>
 	/// A won duel against the medium AI on the cut-off room, a palace of the game's own: the results and the
@@ -482,7 +482,7 @@ public class DuelTests : GameTest
 		Assert.Matches("CreatedPalace\\(Clone\\)/m_dateText: \"Certified \\d+d \\d+h ago\"", entry);
 	}
 
-	// ---- Job 10 ----
+	// ---- Emotes ----
 
 	/// <summary>
 	/// An emote bought in the store, then played against the AI from the emote panel: the player's

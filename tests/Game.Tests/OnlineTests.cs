@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 24 to 26 and 31: online duels against a second client typed for (the host's "peer"), ranked play, reconnection, the level upload test.</summary>
+/// <summary>Online duels against a second client typed for (the host's "peer"), ranked play, reconnection, the level upload test.</summary>
 public class OnlineTests : GameTest
 {
 	/// <summary>What the other player's client sends on joining: pseudo, skins, badges, medals, quote, elo, rank, binary, answer.</summary>

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static SaveManager.eLevelType;
 
-/// <summary>Jobs 27 to 30: palaces made by players, their certification, the quest editor and clue recording.</summary>
+/// <summary>Palaces made by players, their certification, the quest editor and clue recording.</summary>
 public class PalacesTests : GameTest
 {
 	static void Save(string file, SaveManager.eLevelType type, string date, bool favorite = false, string maker = null)

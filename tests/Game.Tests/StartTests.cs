@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1 to 4: the start, the options, the languages and the profile's pseudo.</summary>
+/// <summary>The start, the options, the languages and the profile's pseudo.</summary>
 public class StartTests : GameTest
 {
 	[Fact]

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 15 to 23: buying and equipping, the bank, ads, XP and level-ups, the daily gifts,
+/// Buying and equipping, the bank, ads, XP and level-ups, the daily gifts,
 /// successes and medals, badges and easter eggs, notifications and the bug report.
 /// </summary>
 public class StoreTests : GameTest
