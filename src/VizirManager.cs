@@ -120,9 +120,6 @@ public class VizirManager : MonoSingleton<VizirManager>
 
 	void OnFirstLoad()
 	{
-		SetMainVizir(SaveManager.PlayerSaveInfo.equipedSkin);
-		SetSecondaryVizir(SaveManager.PlayerSaveInfo.equipedSkin_Sec);
-
 		foreach (Vizir vizir in vizirs)
 		{
 			vizir.Equip(
@@ -130,6 +127,9 @@ public class VizirManager : MonoSingleton<VizirManager>
 				SaveManager.PlayerSaveInfo.GetEquippedItem(vizir.index, false)
 				);
 		}
+
+		SetMainVizir(SaveManager.PlayerSaveInfo.equipedSkin);
+		SetSecondaryVizir(SaveManager.PlayerSaveInfo.equipedSkin_Sec);
 
 		equipmentLoaded = true;
 	}
